@@ -1,0 +1,10 @@
+namespace SmartMovie
+{
+    public interface IPublicInterface
+    {
+        /// <summary>
+        /// Text that describes the service.
+        /// </summary>
+        string Description { get; }
+    }
+}

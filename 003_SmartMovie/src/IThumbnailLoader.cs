@@ -1,0 +1,11 @@
+namespace SmartMovie
+{
+    public interface IThumbnailLoader : IPublicInterface
+    {
+        ISample GetRecordThumb(ThumbnailQueryStruct str);
+        /// <summary>
+        /// Returns whether a cache entry was made for the thumbnail.
+        /// </summary>
+        bool TryCreateThumbCache(ThumbnailQueryStruct str);
+    }
+}

@@ -1,0 +1,14 @@
+namespace SmartMovie
+{
+    public enum SortByEnum
+    {
+        Name,
+        Duration,
+    }
+
+    public enum SortDirection
+    {
+        Order,
+        ReverseOrder
+    }
+}

@@ -1,0 +1,8 @@
+namespace SmartMovie
+{
+    public enum TagType
+    {
+        None = 0x0000,
+        Folder = 0x0001,
+    }
+}

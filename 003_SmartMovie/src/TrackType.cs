@@ -1,0 +1,11 @@
+namespace SmartMovie
+{
+    public enum TrackType
+    {
+        TrackType_Normal = 0x0000,
+        /// <summary>
+        /// Marks a background track.
+        /// </summary>
+        TrackType_BG = 0x0001,
+    }
+}

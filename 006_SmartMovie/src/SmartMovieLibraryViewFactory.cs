@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using System.IO;
+using System.Windows;
+using System.Windows.Forms;
+
+namespace SmartMovie
+{
+    public class SmartMovieLibraryViewFactory : IViewFactory
+    {
+        public MvRanking GetRanking(IModel model, MvViewHint hint)
+        {
+            // Only a LibraryModel gets this view, at normal ranking; any other model, or null,
+            // ranks None.
+            LibraryModel viewModel = model as LibraryModel;
+            if (viewModel != null)
+                return MvRanking.Normal;
+            return MvRanking.None;
+        }
+
+        public IView Create(IModel model, MvViewHint hint)
+        {
+            return new LibraryView();
+        }
+    }
+    internal class Media
+    {
+        bool _isValid = false;
+        string _filePath = string.Empty;
+        uint _fileAssetType = DbAssetManager.InValid;
+
+        public string GetDisplayName() 
+        {
+            return Path.GetFileNameWithoutExtension(_filePath);
+        }
+        public DateTime GetCreateTime() 
+        {
+            try
+            {
+                return File.GetCreationTime(_filePath);
+            }
+            catch (Exception)
+            { 
+            }
+            // Any failure reading the creation time, such as an invalid path or denied access,
+            // yields DateTime.MinValue instead of an exception.
+            return DateTime.MinValue;
+        }
+        public string GetDisplayGroup() 
+        {
+            return Path.GetDirectoryName(_filePath);
+        }
+        public Media(string fileName)
+        {
+            _filePath = fileName;
+            // A missing file leaves the media invalid and the asset type at
+            // DbAssetManager.InValid, as does an existing file whose extension is in neither list.
+            if (File.Exists(fileName))
+            {
+                _isValid = true;
+                IDbAssetSupport assetSupport = PublicInterface.Get<IDbAssetSupport>();
+                List<string> list = new List<string>();
+                list.AddRange(assetSupport.SupportImageFormats);
+
+                List<string> list1 = new List<string>();
+                list1.AddRange(assetSupport.SupportVideoFormats);
+
+                // Extensions match only when the supported-format lists hold lowercase entries
+                // with the leading dot, as Path.GetExtension returns; images are checked before
+                // videos, so an extension in both lists counts as a picture.
+                if (list.Contains(Path.GetExtension(_filePath).ToLower()))
+                {
+                    _fileAssetType = DbAssetManager.PictureAsset;
+                }
+                else if (list1.Contains(Path.GetExtension(_filePath).ToLower()))
+                {
+                    _fileAssetType = DbAssetManager.VideoAsset;
+                }
+            }
+        }
+        public bool Valid { get { return _isValid; } }
+        public string FilePath { get { return _filePath; } }
+        public uint FileAssetType { get { return _fileAssetType; } }
+    }
+}

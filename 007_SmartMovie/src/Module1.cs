@@ -1,0 +1,660 @@
+using vfcore;
+using SmartMovie;
+using std;
+using SmartPlayer;
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+    /// <summary>
+    /// HRESULTs with the high bit set are negative and mean failure, so they become exceptions.
+    /// Success codes, including positive ones, pass through.
+    /// </summary>
+    internal static void ThrowIfFailed(int hr)
+    {
+      if (hr < 0)
+        Marshal.ThrowExceptionForHR(hr);
+    }
+
+    internal static unsafe void ForwardAssetDbNotification(AssetDbNotificationWrapper* notificationWrapper, uint dwReason, void* lpParam)
+    {
+      aqv(notificationWrapper, dwReason, lpParam);
+    }
+
+    internal static unsafe void ReleaseObjectMemory(ObjectMemoryHandle* d) => cbz((CPObjectMemory*) d);
+
+    internal static unsafe ObjectMemoryHandle* AssignObjectMemory(
+      ObjectMemoryHandle* d,
+      ObjectMemoryHandle* A_0)
+    {
+      cbx((CPObjectMemory*) d, (CPObjectMemory*) A_0);
+      return d;
+    }
+
+    internal static unsafe void ReleaseRtObjectRef(RtObjectRef* d) => cby((CPRTObject*) d);
+
+    /// <summary>
+    /// Always releases the held memory. Bit 0 of A_0 also frees the 8-byte handle itself. The
+    /// pointer is returned in both cases and must not be used after it was freed.
+    /// </summary>
+    internal static unsafe void* FreeObjectMemory(ObjectMemoryHandle* d, uint A_0)
+    {
+      ReleaseObjectMemory(d);
+      if ((A_0 & 1U) != 0U)
+        delete((void*) d, 8UL);
+      return (void*) d;
+    }
+
+    internal static unsafe ObjectMemoryHandle* ResetObjectMemory(ObjectMemoryHandle* d)
+    {
+      cbt((CPObjectMemory*) d);
+      return d;
+    }
+
+    internal static unsafe CNGDocument* ResolveNgDocument(ObjectMemoryHandle* d)
+    {
+      CNGDocument* cngDocumentPtr = arg(d);
+      return cngDocumentPtr;
+    }
+
+    /// <summary>
+    /// Identical to ResolveNgDocument. Both return what arg gives for the handle.
+    /// </summary>
+    internal static unsafe CNGDocument* ResolveNgDocumentAlt(ObjectMemoryHandle* d)
+    {
+      CNGDocument* cngDocumentPtr = arg(d);
+      return cngDocumentPtr;
+    }
+
+    internal static unsafe void ReleaseBjObject(void* pObject, ulong sSizeObject) => ari((BjObjectHandle*) pObject);
+
+    internal static unsafe void AssignBjObject(
+      void* pObject,
+      void* pOther,
+      ulong sSizeObject)
+    {
+      ari((BjObjectHandle*) pObject, (BjObjectHandle*) pOther);
+    }
+
+    internal static unsafe void ReleaseNgDocument(void* pObject, ulong sSizeObject) => cbn((CNGDocument*) pObject);
+
+    internal static unsafe void InitObjectAllocator()
+    {
+      oh = cct(8UL);
+    }
+
+    internal static unsafe void FreeObjectAllocation(CCPRTObjectAllocator.CCPRTObjectNewDelete* d, void* p) => ccr(oh, p);
+
+    internal static unsafe void InitRtoAllocator()
+    {
+      od = cct(8UL);
+    }
+
+    internal static unsafe void FreeRtoAllocation(CCPRTOAllocator.CCPRTONewDelete* d, void* p) => ccr(od, p);
+
+    internal static unsafe void InitNgoAllocator()
+    {
+      nz = cct(8UL);
+    }
+
+    internal static unsafe void FreeNgoAllocation(CCPNGOAllocator.CCPNGONewDelete* d, void* p) => ccr(nz, p);
+
+    internal static unsafe void InitRtiAllocator()
+    {
+      nv = cct(16UL);
+    }
+
+    internal static unsafe void FreeRtiAllocation(CCPRTIAllocator.CCPRTINewDelete* d, void* p) => ccr(nv, p);
+
+    internal static unsafe void ReleaseRtObjectWrapper(NativeObject* d) => cby((CPRTObject*) d);
+
+    internal static unsafe void ReleaseCqObject(CqObjectHandle* d) => cby((CPRTObject*) d);
+
+    internal static unsafe NativeObject* ResetRtObjectWrapper(NativeObject* d)
+    {
+      cbs((CPRTObject*) d);
+      return d;
+    }
+
+    internal static unsafe CRTObject* GetCrtObject(NativeObject* d)
+    {
+      CRTObject* crtObjectPtr = ccv((CPRTObject*) d);
+      return crtObjectPtr;
+    }
+
+    internal static unsafe NativeObject* AssignRtObjectWrapper(NativeObject* d, NativeObject* other)
+    {
+      cbq((CPRTObject*) d, (CPRTObject*) other);
+      return d;
+    }
+
+    internal static unsafe void ReleaseCuObject(CuObjectHandle* d) => cby((CPRTObject*) d);
+
+    /// <summary>
+    /// The placement form of delete does nothing, because placement new does not allocate.
+    /// </summary>
+    internal static unsafe void delete(void* A_0, void* A_1, m.__clr_placement_new_t A_2)
+    {
+    }
+
+    /// <summary>
+    /// Placement new allocates nothing and only returns the given address.
+    /// </summary>
+    internal static unsafe void* PlacementNew(ulong __unnamed000, void* _Where, m.__clr_placement_new_t __unnamed002) => _Where;
+
+    internal static unsafe void ReleaseDeObject(DeObjectHandle* d) => cby((CPRTObject*) d);
+
+    /// <summary>
+    /// Any value not listed, including unknown future states, maps to PLAYER_LOADING.
+    /// </summary>
+    internal static unsafe EPlayerStatus ConvertPlayerStatus(PlayerStatus* type)
+    {
+      EPlayerStatus playerStatus;
+      switch (*type)
+      {
+        case PlayerStatus.Loading:
+          playerStatus = EPlayerStatus.PLAYER_LOADING;
+          break;
+        case PlayerStatus.Ready:
+          playerStatus = EPlayerStatus.PLAYER_READY;
+          break;
+        case PlayerStatus.Playing:
+          playerStatus = EPlayerStatus.PLAYER_PLAYING;
+          break;
+        case PlayerStatus.PlayFinish:
+          playerStatus = EPlayerStatus.PLAYER_PLAY_FINISH;
+          break;
+        case PlayerStatus.Closed:
+          playerStatus = EPlayerStatus.PLAYER_CLOSED;
+          break;
+        default:
+          playerStatus = EPlayerStatus.PLAYER_LOADING;
+          break;
+      }
+      return playerStatus;
+    }
+
+    internal static unsafe void ReleaseBxObject(FixedBlock8A* d) => cbl((CPNGObject*) d);
+
+    internal static unsafe FixedBlock8A* ResetBxObject(FixedBlock8A* d)
+    {
+      cbu((CPNGObject*) d);
+      return d;
+    }
+
+    internal static unsafe void ReleaseBvObject(FixedBlock8B* d) => cbl((CPNGObject*) d);
+
+    internal static unsafe void ReleaseEnObject(EnObjectHandle* d) => cby((CPRTObject*) d);
+
+    internal static unsafe void ReleaseEoObject(EoObjectHandle* d) => cby((CPRTObject*) d);
+
+    internal static unsafe void ReleaseEpObject(FixedBlock8C* d) => cbl((CPNGObject*) d);
+
+    internal static unsafe DyObjectHandle* ResetDyObject(DyObjectHandle* d)
+    {
+      att((EtObjectHandle*) d);
+      return d;
+    }
+
+    internal static unsafe void ReleaseBwObject(BwObjectHandle* d) => cby((CPRTObject*) d);
+
+    internal static unsafe void ReleaseEuObject(EuObjectHandle* d) => awi((FlObjectHandle*) d);
+
+    /// <summary>
+    /// Returns true to continue and false when a listener set IsCancel. RemainFiles is count minus
+    /// p, so p 3 of count 10 reports 7.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool NotifyCreateProgress(n.__l6.ProgressTarget* d, int p, int count)
+    {
+      CreateProgressEventArgs progressEventArgs = new CreateProgressEventArgs();
+      progressEventArgs.IsCancel = false;
+      progressEventArgs.Status = CreateStatus.Create_Resource;
+      progressEventArgs.TotalCount = count;
+      progressEventArgs.RemainFiles = count - p;
+      IDocumentManager publicObject = PublicInterface.Get<IDocumentManager>();
+      // The registered IDocumentManager is expected to be the concrete DocumentManager, because
+      // only that type exposes NotifyCreateFilesProgress.
+      DocumentManager documentManager = publicObject as DocumentManager;
+      documentManager.NotifyCreateFilesProgress(ref progressEventArgs);
+      int num = !progressEventArgs.IsCancel ? 1 : 0;
+      return num != 0;
+    }
+
+    internal static unsafe void ReleaseEvObject(EvObjectHandle* d) => ReleasePlayerSlot((FkObjectHandle*) d);
+
+    internal static Dictionary<int, List<CreateResource>> FilterResource_SimilarityDetection_VIDEO(
+      Dictionary<int, List<CreateResource>> res)
+    {
+      Dictionary<int, List<CreateResource>> createResourceListMap = new Dictionary<int, List<CreateResource>>();
+      List<CreateResource> list1 = new List<CreateResource>();
+      // list1 is shared by every key, so a video is compared against the videos kept under all
+      // earlier keys as well, not just its own list.
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
+      {
+        List<CreateResource> list2 = new List<CreateResource>();
+        int count = keyValuePair.Value.Count;
+        for (int index = 0; index < count; ++index)
+        {
+          bool flag = true;
+          // Items that are not videos leave flag true and are always copied through unchanged.
+          if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.VideoAsset)
+          {
+            double numDuration = (double) keyValuePair.Value[index].Record.Duration;
+            DateTime dateTime = keyValuePair.Value[index].Record.DateTaken;
+            // Favorites and videos dated 1980 or earlier skip the comparison and are always kept.
+            // They are still added to list1, so later videos are checked against them.
+            if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0 && dateTime.Year > 1980)
+            {
+              foreach (CreateResource createResource in list1)
+              {
+                DateTime dateTaken1 = createResource.Record.DateTaken;
+                // A video counts as a near-duplicate when its date taken, shifted back by its
+                // duration, is within 20 seconds of an already kept video's date, or the reverse.
+                // The duration is used as a TimeSpan tick count.
+                if (Math.Abs((dateTime - new TimeSpan((long) numDuration) - dateTaken1).TotalSeconds) >= 20.0)
+                {
+                  if (Math.Abs((createResource.Record.DateTaken - new TimeSpan((long) numDuration) - dateTime).TotalSeconds) >= 20.0)
+                    continue;
+                }
+                flag = false;
+                break;
+              }
+            }
+            if (flag)
+              list1.Add(keyValuePair.Value[index]);
+          }
+          if (flag)
+          {
+            CreateResource createResource = new CreateResource();
+            createResource = keyValuePair.Value[index];
+            list2.Add(createResource);
+          }
+        }
+        createResourceListMap[keyValuePair.Key] = list2;
+      }
+      return createResourceListMap;
+    }
+
+    internal static Dictionary<int, List<CreateResource>> FilterResource_DbFileRecordToResource(
+      Dictionary<int, List<DbFileRecord>> dbFileRecordList)
+    {
+      IAssetDbQuery publicInterface = PublicInterface.Get<IAssetDbQuery>();
+      Dictionary<int, List<CreateResource>> createResourceListMap = new Dictionary<int, List<CreateResource>>();
+      foreach (KeyValuePair<int, List<DbFileRecord>> dbFileRecord in dbFileRecordList)
+      {
+        int count = dbFileRecord.Value.Count;
+        List<CreateResource> list = new List<CreateResource>();
+        for (int index = 0; index < count; ++index)
+        {
+          CreateResource createResource = new CreateResource();
+          // Each record is reloaded from the asset database by its Guid. If the returned object is
+          // not a DbFileRecord, the Record is null.
+          createResource.Record = (object) publicInterface.GetDbObject(((DbRecord) dbFileRecord.Value[index]).Guid) as DbFileRecord;
+          list.Add(createResource);
+        }
+        createResourceListMap[dbFileRecord.Key] = list;
+      }
+      return createResourceListMap;
+    }
+
+    /// <summary>
+    /// Sums the playback length of each item. For example, MarkIn 10, MarkOut 40 and Speed 2 give
+    /// 15. Items with Speed 0 are skipped to avoid dividing by zero.
+    /// </summary>
+    internal static double FilterResource_GetDuration(
+      Dictionary<int, List<CreateResource>> inList)
+    {
+      double num1 = 0.0;
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in inList)
+      {
+        int count = keyValuePair.Value.Count;
+        for (int index = 0; index < count; ++index)
+        {
+          if (keyValuePair.Value[index].Speed != 0.0)
+          {
+            CreateResource createResource = keyValuePair.Value[index];
+            num1 += (createResource.MarkOut - createResource.MarkIn) / createResource.Speed;
+          }
+        }
+      }
+      return num1;
+    }
+
+    internal static Dictionary<int, List<CreateResource>> FilterResource_RemovePhotosWithOutFace(
+      Dictionary<int, List<CreateResource>> res,
+      int folderID)
+    {
+      Dictionary<int, List<CreateResource>> createResourceListMap = new Dictionary<int, List<CreateResource>>();
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
+      {
+        int count = keyValuePair.Value.Count;
+        List<CreateResource> list = new List<CreateResource>();
+        for (int index = 0; index < count; ++index)
+        {
+          bool flag = false;
+          // Only non-favorite pictures are tested. They are kept when the face list filed under
+          // folderID holds this key. A key of -1 accepts any face recorded under folderID.
+          if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.PictureAsset
+            && ((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
+          {
+            foreach (int key1 in keyValuePair.Value[index].Record.FaceIDs.Keys)
+            {
+              if (key1 == folderID)
+              {
+                List<int> faceId = keyValuePair.Value[index].Record.FaceIDs[folderID];
+                foreach (int key2 in faceId)
+                {
+                  if (key2 == keyValuePair.Key || keyValuePair.Key == -1)
+                  {
+                    flag = true;
+                    break;
+                  }
+                }
+                if (flag)
+                  break;
+              }
+            }
+          }
+          else
+            flag = true;
+          if (flag)
+          {
+            CreateResource createResource = new CreateResource();
+            createResource = keyValuePair.Value[index];
+            list.Add(createResource);
+          }
+        }
+        createResourceListMap[keyValuePair.Key] = list;
+      }
+      return createResourceListMap;
+    }
+
+    internal static Dictionary<int, List<CreateResource>> FilterResource_RemoveVideosWithOutFace(
+      Dictionary<int, List<CreateResource>> res,
+      int folderID)
+    {
+      Dictionary<int, List<CreateResource>> createResourceListMap = new Dictionary<int, List<CreateResource>>();
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
+      {
+        int count = keyValuePair.Value.Count;
+        List<CreateResource> list = new List<CreateResource>();
+        for (int index = 0; index < count; ++index)
+        {
+          bool flag = false;
+          // Same rule as FilterResource_RemovePhotosWithOutFace, applied to non-favorite videos.
+          if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.VideoAsset
+            && ((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
+          {
+            foreach (int key1 in keyValuePair.Value[index].Record.FaceIDs.Keys)
+            {
+              if (key1 == folderID)
+              {
+                List<int> faceId = keyValuePair.Value[index].Record.FaceIDs[folderID];
+                foreach (int key2 in faceId)
+                {
+                  if (key2 == keyValuePair.Key || keyValuePair.Key == -1)
+                  {
+                    flag = true;
+                    break;
+                  }
+                }
+                if (flag)
+                  break;
+              }
+            }
+          }
+          else
+            flag = true;
+          if (flag)
+          {
+            CreateResource createResource = new CreateResource();
+            createResource = keyValuePair.Value[index];
+            list.Add(createResource);
+          }
+        }
+        createResourceListMap[keyValuePair.Key] = list;
+      }
+      return createResourceListMap;
+    }
+
+    internal static Dictionary<int, List<CreateResource>> FilterResource_RemovePhotosWithFace(
+      Dictionary<int, List<CreateResource>> res)
+    {
+      Dictionary<int, List<CreateResource>> createResourceListMap = new Dictionary<int, List<CreateResource>>();
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
+      {
+        int count = keyValuePair.Value.Count;
+        List<CreateResource> list = new List<CreateResource>();
+        for (int index = 0; index < count; ++index)
+        {
+          bool flag = true;
+          if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.PictureAsset)
+          {
+            if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
+              flag = false;
+          }
+          if (flag)
+          {
+            CreateResource createResource = new CreateResource();
+            createResource = keyValuePair.Value[index];
+            list.Add(createResource);
+          }
+        }
+        createResourceListMap[keyValuePair.Key] = list;
+      }
+      return createResourceListMap;
+    }
+
+    internal static Dictionary<int, List<CreateResource>> FilterResource_SelectWithFavorite(
+      Dictionary<int, List<CreateResource>> res)
+    {
+      Dictionary<int, List<CreateResource>> createResourceListMap = new Dictionary<int, List<CreateResource>>();
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
+      {
+        int count = keyValuePair.Value.Count;
+        List<CreateResource> list = new List<CreateResource>();
+        for (int index = 0; index < count; ++index)
+        {
+          // Only a FavoriteStatus of exactly 16 counts here, while the other filters treat any
+          // nonzero value as favorite. Keys with no favorites still get an empty list.
+          if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 16)
+          {
+            CreateResource createResource = new CreateResource();
+            createResource = keyValuePair.Value[index];
+            list.Add(createResource);
+          }
+        }
+        createResourceListMap[keyValuePair.Key] = list;
+      }
+      return createResourceListMap;
+    }
+
+    internal static int ComparisonCreateResource(CreateResource x, CreateResource y)
+    {
+      int num;
+      // Dates before 1900 sort after every real date and count as equal to each other. Real dates
+      // sort oldest first.
+      if (x.Record.DateTaken.Year < 1900 && y.Record.DateTaken.Year < 1900)
+        num = 0;
+      else if (x.Record.DateTaken.Year < 1900)
+        num = 1;
+      else if (y.Record.DateTaken.Year < 1900)
+        num = -1;
+      else
+      {
+        DateTime dateTaken1 = y.Record.DateTaken;
+        num = DateTime.Compare(x.Record.DateTaken, dateTaken1);
+      }
+      return num;
+    }
+
+    internal static Dictionary<int, List<CreateResource>> FilterResource_SortByDateTaken(
+      Dictionary<int, List<CreateResource>> res)
+    {
+      Dictionary<int, List<CreateResource>> createResourceListMap = new Dictionary<int, List<CreateResource>>();
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
+      {
+        // Sorts the caller's lists in place. The returned map shares those same list instances.
+        // List.Sort is not stable, so items with equal dates can change order.
+        keyValuePair.Value.Sort(ComparisonCreateResource);
+        createResourceListMap[keyValuePair.Key] = keyValuePair.Value;
+      }
+      return createResourceListMap;
+    }
+
+    internal static int FilterResource_GetCount(Dictionary<int, List<CreateResource>> inList)
+    {
+      int num1 = 0;
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in inList)
+      {
+        int count = keyValuePair.Value.Count;
+        num1 += count;
+      }
+      return num1;
+    }
+
+    /// <summary>
+    /// Narrows the candidates step by step and stops at the first step that leaves one item or
+    /// none. It then falls back to the last set that still had more than one. Every result is
+    /// indexed as [faceID][0], so res must hold a non-empty list under faceID or an exception is
+    /// thrown.
+    /// </summary>
+    internal static CreateResource FilterResource_GetOneCreateResourceSameDate(
+      Dictionary<int, List<CreateResource>> res,
+      int faceID,
+      int folderID)
+    {
+      Dictionary<int, List<CreateResource>> inList1 = FilterResource_RemovePhotosWithOutFace(res, folderID);
+      CreateResource createResource = new CreateResource();
+      if (FilterResource_GetCount(inList1) > 1)
+      {
+        Dictionary<int, List<CreateResource>> inList2 = FilterResource_RemoveVideosWithOutFace(inList1, folderID);
+        if (FilterResource_GetCount(inList2) > 1)
+        {
+          // Non-favorite pictures are removed here. If at least one item remains, the first one
+          // under faceID is taken.
+          Dictionary<int, List<CreateResource>> inList3 = FilterResource_RemovePhotosWithFace(inList2);
+          if (FilterResource_GetCount(inList3) >= 1)
+            createResource = inList3[faceID][0];
+          else
+            createResource = inList2[faceID][0];
+        }
+        else
+          createResource = FilterResource_GetCount(inList2) != 1 ? inList1[faceID][0] : inList2[faceID][0];
+      }
+      else
+        createResource = FilterResource_GetCount(inList1) != 1 ? res[faceID][0] : inList1[faceID][0];
+      return createResource;
+    }
+
+    /// <summary>
+    /// Favorites (FavoriteStatus 16) win when there are any. A single favorite is returned
+    /// directly, and several favorites go through the same narrowing as a normal set.
+    /// </summary>
+    internal static CreateResource FilterResource_GetOneCreateResourceSameDateWithFavorite(
+      Dictionary<int, List<CreateResource>> res,
+      int faceID,
+      int folderID)
+    {
+      CreateResource createResource = new CreateResource();
+      Dictionary<int, List<CreateResource>> inList = FilterResource_SelectWithFavorite(res);
+      if (FilterResource_GetCount(inList) > 1)
+      {
+        createResource = FilterResource_GetOneCreateResourceSameDate(inList, faceID, folderID);
+      }
+      else if (FilterResource_GetCount(inList) == 1)
+      {
+        createResource = inList[faceID][0];
+      }
+      else
+      {
+        createResource = FilterResource_GetOneCreateResourceSameDate(res, faceID, folderID);
+      }
+      return createResource;
+    }
+
+    internal static Dictionary<int, List<CreateResource>> FilterResource_SelectOneADay(
+      Dictionary<int, List<CreateResource>> res,
+      int folderID)
+    {
+      Dictionary<int, List<CreateResource>> createResourceListMap1 = new Dictionary<int, List<CreateResource>>();
+      Dictionary<int, List<CreateResource>> createResourceListMap2 = new Dictionary<int, List<CreateResource>>();
+      string str = (string) null;
+      // Days are found by comparing each item with the one before it, so the input lists must
+      // already be sorted by date, for example by FilterResource_SortByDateTaken. Otherwise the
+      // same day can produce more than one pick.
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
+      {
+        int count = keyValuePair.Value.Count;
+        str = (string) null;
+        List<CreateResource> list1 = new List<CreateResource>();
+        List<CreateResource> list2 = new List<CreateResource>();
+        for (int index = 0; index < count; ++index)
+        {
+          CreateResource createResource1 = new CreateResource();
+          createResource1 = keyValuePair.Value[index];
+          string format;
+          if (createResource1.Record.DateTaken.Year >= 1900)
+          {
+            DateTime dateTaken1 = createResource1.Record.DateTaken;
+            DateTime dateTaken2 = createResource1.Record.DateTaken;
+            DateTime dateTaken3 = createResource1.Record.DateTaken;
+            // The day key is "year/month/day" without padding, for example "2015/3/7". It is only
+            // compared for equality, never sorted.
+            format = string.Format("{0}/{1}/{2}", (object) dateTaken3.Year, (object) dateTaken2.Month, (object) dateTaken1.Day);
+          }
+          else
+            format = "No Date Taken";
+          if (str == null)
+            str = format;
+          if (format == str)
+          {
+            list1.Add(createResource1);
+          }
+          else
+          {
+            createResourceListMap1[keyValuePair.Key] = list1;
+            // createResourceListMap1 keeps the entries of earlier keys. Those lists were cleared
+            // at the end of their own pass, so they add nothing to the counts made by the
+            // selection.
+            CreateResource sameDateWithFavorite = FilterResource_GetOneCreateResourceSameDateWithFavorite(createResourceListMap1, keyValuePair.Key, folderID);
+            list2.Add(sameDateWithFavorite);
+            // Clear empties the same list instance that the map entry points to. The pick must
+            // therefore be made before this line.
+            list1.Clear();
+            list1.Add(createResource1);
+            str = format;
+          }
+        }
+        // Picks the item for the last day of the key. An empty input list adds nothing and leaves
+        // an empty result list.
+        if (list1.Count > 0)
+        {
+          createResourceListMap1[keyValuePair.Key] = list1;
+          CreateResource sameDateWithFavorite = FilterResource_GetOneCreateResourceSameDateWithFavorite(createResourceListMap1, keyValuePair.Key, folderID);
+          list2.Add(sameDateWithFavorite);
+          list1.Clear();
+        }
+        createResourceListMap2[keyValuePair.Key] = list2;
+      }
+      return createResourceListMap2;
+    }
+
+    /// <summary>
+    /// Same total as FilterResource_GetCount. An empty map gives 0.
+    /// </summary>
+    internal static int GetResourceCount(Dictionary<int, List<CreateResource>> res)
+    {
+      int num1 = 0;
+      foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
+      {
+        int num2 = num1;
+        int count = keyValuePair.Value.Count;
+        num1 = num2 + count;
+      }
+      return num1;
+    }
+}

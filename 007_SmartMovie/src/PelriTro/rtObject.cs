@@ -1,0 +1,131 @@
+using System;
+
+using System.Collections.Generic;
+
+
+namespace PelriTro
+{
+    unsafe public partial class rtObject : INotifyingRTObjectWrapper, IDisposable
+    {
+        protected readonly RtObjectHandle _pObj;
+        private int _threadId;
+
+        /// <summary>
+        /// Interface wrappers keyed by type and held weakly. Collected ones are pruned on each
+        /// ObjectChanged.
+        /// </summary>
+        private Dictionary<Type, WeakReference> _pInterfaces;
+        private List<WeakReference> _pClients;
+        private ExplicitWeakEvent<RTObjectWrapperEventArgs> _changedEvent;
+        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                // The finally block releases the native handle even if managed cleanup throws.
+                try
+                {
+                    this.FinalDisposeManaged();
+                }
+                finally
+                {
+                    ((IDisposable)this._pObj).Dispose();
+                }
+            }
+            else
+            {
+                // The finalizer path leaves _pObj alone; only explicit disposal releases it.
+                this.FinalDisposeUnmanaged();
+            }
+        }
+        private void FinalDisposeManaged()
+        {
+            this.FinalDisposeUnmanaged();
+        }
+        private void FinalDisposeUnmanaged()
+        {
+        }
+        public virtual ExplicitWeakEvent<RTObjectWrapperEventArgs> Changed
+        {
+            get
+            {
+                return this._changedEvent;
+            }
+        }
+        /// <summary>
+        /// The base accepts every object; derived wrappers can narrow this.
+        /// </summary>
+        public virtual bool IsAssignable(vfcore.NativeObject* pObj)
+        {
+            return true;
+        }
+        public virtual void SetObject(vfcore.NativeObject* pObj)
+        {
+            this._pObj.op_Assign(pObj);
+        }
+        public virtual void ObjectChanged(vfcore.NativeObject* pObj, eObjectChangeType ctype, List<Object> customChangeInfos)
+        {
+            // Dead keys are collected first and removed afterwards, because removing from a
+            // dictionary while enumerating its Keys throws.
+            List<Type> invalidInterfaces = new List<Type>();
+            List<IRTObjectWrapper> data = new List<IRTObjectWrapper>();
+            // The handle is updated before anyone is notified, so wrappers and listeners see the
+            // new object.
+            this._pObj.op_Assign(pObj);
+
+            IRTObjectWrapper result = null;
+            foreach (Type key in _pInterfaces.Keys)
+            {
+                result = (IRTObjectWrapper)_pInterfaces[key].Target;
+
+                if(result == null)
+                {
+                    invalidInterfaces.Add(key);
+                }
+                else
+                {
+                    data.Add(result);
+                }
+            }
+
+            foreach (Type invalidKey in invalidInterfaces)
+            {
+                _pInterfaces.Remove(invalidKey);
+            }
+
+            // Live interface wrappers are updated before the Changed event, whose arguments carry
+            // the same list.
+            foreach (IRTObjectWrapper interfaceWrapper in data)
+            {
+                interfaceWrapper.ObjectChanged(pObj, ctype, customChangeInfos);
+            }
+
+            this._changedEvent.Raise(this, new RTObjectWrapperEventArgs(ctype, (IRTObjectWrapper)this, data));
+        }
+
+        public T As<T>() where T : IRTObjectWrapper
+        {
+            return this.As<T>(false);
+        }
+
+        public bool IsKindOf(_GUID* classId)
+        {
+            // KeepAlive keeps this wrapper, and with it _pObj, reachable until the native call
+            // returns.
+            bool res = Module1.IsObjectKindOf(Module1.GetCrtObject(RtObjectHandle.op_MemberSelection(_pObj)), classId);
+            System.GC.KeepAlive(this);
+            return res;
+        }
+
+        protected virtual bool FinishConstruction(rtObject rtObject)
+        {
+            return true;
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+    }
+}

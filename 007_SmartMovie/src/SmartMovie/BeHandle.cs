@@ -1,0 +1,87 @@
+using System;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using vfcore;
+
+namespace SmartMovie {
+/// <summary>
+/// Owns one native RtObjectRef pointer, registered with DisposableInstanceTracker for as long as it
+/// is alive.
+/// </summary>
+public class BeHandle : CDisposableInstance, IDisposable {
+	private unsafe RtObjectRef* _t;
+
+	public unsafe BeHandle() {
+		DisposableInstanceTracker.AddInstance(this);
+		_t = Module1.aso();
+		// Keeps this instance reachable until the native allocation has been stored in _t.
+		GC.KeepAlive(this);
+	}
+
+	private void DestroyHandle() {
+		ReleaseHandle();
+	}
+
+	private unsafe void ReleaseHandle() {
+		DisposableInstanceTracker.RemoveInstance(this);
+		// The field is cleared before the native release, so a repeated Dispose finds null and
+		// skips asp.
+		RtObjectRef* t = _t;
+		_t = null;
+		if (t != null) Module1.asp(t);
+		GC.KeepAlive(this);
+	}
+
+	[SpecialName]
+	public unsafe BeHandle op_Assign(RtObjectRef* pT) {
+		Module1.asn(GetPointer(), pT);
+		GC.KeepAlive(this);
+		BeHandle result = this;
+		return result;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe implicit operator bool(BeHandle Other) {
+		int result;
+		if (Other._t != null && Module1.ccm((CPRTObject*)Other._t)) {
+			result = 1;
+		} else {
+			result = 0;
+		}
+		return result != 0;
+	}
+
+	public unsafe RtObjectRef* GetPointer() {
+		RtObjectRef* result = GetPointerCore();
+		return result;
+	}
+
+	protected unsafe RtObjectRef* GetPointerCore() {
+		RtObjectRef* result = _t;
+		return result;
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+		if (disposing) {
+			DestroyHandle();
+		} else {
+			ReleaseHandle();
+		}
+	}
+
+	public void Dispose() {
+		Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+
+	[SpecialName]
+	public static unsafe RtObjectRef* op_MemberSelection(BeHandle Other) {
+		RtObjectRef* result = Other.GetPointer();
+		return result;
+	}
+}
+
+}

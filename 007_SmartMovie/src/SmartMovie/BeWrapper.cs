@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using vfcore;
+
+namespace SmartMovie {
+
+public partial class BeWrapper : IRTObjectWrapper, IDisposable {
+	/// <summary>
+	/// Readonly, so the handle is never replaced; assigning a new native object goes through it
+	/// instead.
+	/// </summary>
+	protected readonly BeHandle _pInterface;
+	protected int _threadId;
+
+	public virtual unsafe void SetObject(NativeObject* pObj) {
+		_SetObject(pObj);
+	}
+
+	public virtual unsafe void ObjectChanged(NativeObject* pObj, eObjectChangeType ctype, List<object> customChangeInfos) {
+		_SetObject(pObj);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public bool IsValid() {
+		int num;
+		// Uses BeHandle's bool conversion, which is false once the handle is disposed or empty.
+		if (_pInterface) {
+			num = 1;
+		} else {
+			num = 0;
+		}
+		bool result = num != 0;
+		return result;
+	}
+
+	public void ReleaseManaged() {
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+		// The finally block releases the handle even if ReleaseManaged throws.
+		if (disposing) {
+			try {
+				ReleaseManaged();
+			}
+			finally {
+				_pInterface.Dispose();
+			}
+		}
+	}
+
+	public void Dispose() {
+		Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+}
+
+}

@@ -1,0 +1,65 @@
+using System;
+using System.CodeDom;
+using System.Runtime.InteropServices;
+
+namespace SmartMovie {
+  public unsafe class ConvertTypes {
+
+    unsafe public static MTime To_MTime(vfcore.mtime *t) {
+      if (Module1.cdz(t)) {
+        MTime value = new MTime(Module1.cdy(t));
+        return value;
+      }
+      else {
+        // Returned whenever the check on the native value fails, instead of a converted time.
+        return MTime.Unassigned;
+      }
+    }
+
+    unsafe public static void GuidToGUID(Guid g, _GUID *guid) {
+      byte[] bytes = g.ToByteArray();
+      var dest = (System.IntPtr)guid;
+      // Guid.ToByteArray uses the native GUID field layout on little-endian platforms. guid must
+      // point to at least 16 writable bytes.
+      Marshal.Copy(bytes, 0, dest, 16);
+    }
+
+    unsafe public static ushort* StringToBSTR(string str) {
+      ushort* dest;
+      // The caller owns the BSTR and must free it with SysFreeString. A null string yields a null
+      // pointer.
+      dest = (ushort*)Marshal.StringToBSTR(str).ToPointer();
+      return dest;
+    }
+
+    unsafe public static string BSTRToString(ushort** @string) {
+      // Reads only up to the first null character and does not free the BSTR. *@string must not be
+      // null.
+      string result = new string((char*)*@string);
+      return result;
+    }
+
+    public static eSourceCategory Convert(SourceCategories sourceCategories) {
+
+      eSourceCategory categoryCombination = 0x00;
+      // Only bits 0x1, 0x2 and 0x4 are mapped, and any other bits are dropped. For example, 0x5
+      // maps to eyeo | atrendigital.
+      if (((uint)sourceCategories & 0x0001) == 1) {
+        categoryCombination |= eSourceCategory.SourceCategory_eyeo;
+      }
+      if (((uint)sourceCategories & 0x0002) == 2) {
+        categoryCombination |= eSourceCategory.SourceCategory_ashfall;
+      }
+      if (((uint)sourceCategories & 0x0004) == 4) {
+        categoryCombination |= eSourceCategory.SourceCategory_atrendigital;
+      }
+      return categoryCombination;
+    }
+
+    private ConvertTypes() {
+    }
+  }
+
+  class GuidConverter {
+  }
+}

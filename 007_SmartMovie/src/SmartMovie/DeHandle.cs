@@ -1,0 +1,85 @@
+using System;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using vfcore;
+
+namespace SmartMovie {
+/// <summary>
+/// Owns one native DeObjectHandle pointer, registered with DisposableInstanceTracker while alive.
+/// </summary>
+public class DeHandle : CDisposableInstance, IDisposable {
+	private unsafe DeObjectHandle* _t;
+
+	public unsafe DeHandle() {
+		DisposableInstanceTracker.AddInstance(this);
+		_t = Module1.ast();
+		// Keeps this instance reachable until the native allocation has been stored in _t.
+		GC.KeepAlive(this);
+	}
+
+	private void DestroyHandle() {
+		ReleaseHandle();
+	}
+
+	private unsafe void ReleaseHandle() {
+		DisposableInstanceTracker.RemoveInstance(this);
+		// The pointer is taken and the field nulled first, so a second release does nothing.
+		DeObjectHandle* t = _t;
+		_t = null;
+		if (t != null) Module1.asu(t);
+		GC.KeepAlive(this);
+	}
+
+	[SpecialName]
+	public unsafe DeHandle op_Assign(DeObjectHandle* pT) {
+		Module1.ass(GetPointer(), pT);
+		GC.KeepAlive(this);
+		DeHandle result = this;
+		return result;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe implicit operator bool(DeHandle Other) {
+		int result;
+		if (Other._t != null && Module1.ccm((CPRTObject*)Other._t)) {
+			result = 1;
+		} else {
+			result = 0;
+		}
+		return result != 0;
+	}
+
+	public unsafe DeObjectHandle* GetPointer() {
+		DeObjectHandle* result = GetPointerCore();
+		return result;
+	}
+
+	protected unsafe DeObjectHandle* GetPointerCore() {
+		DeObjectHandle* result = _t;
+		return result;
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+		if (disposing) {
+			DestroyHandle();
+		} else {
+			ReleaseHandle();
+		}
+	}
+
+	public void Dispose() {
+		Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+
+	[SpecialName]
+	public static unsafe DeObjectHandle* op_MemberSelection(DeHandle Other) {
+		DeObjectHandle* result = Other.GetPointer();
+		return result;
+	}
+}
+
+}

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
+using vfcore;
+
+namespace SmartMovie {
+
+public partial class DeWrapper : IRTObjectWrapper, IDisposable {
+	/// <summary>
+	/// Readonly; the wrapped native object changes through the handle, not by replacing it.
+	/// </summary>
+	protected readonly DeHandle _pInterface;
+	protected int _threadId;
+
+	public virtual unsafe void SetObject(NativeObject* pObj) {
+		_SetObject(pObj);
+	}
+
+	public virtual unsafe void ObjectChanged(NativeObject* pObj, eObjectChangeType ctype, List<object> customChangeInfos) {
+		_SetObject(pObj);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public bool IsValid() {
+		int num;
+		// Uses DeHandle's bool conversion, false once disposed.
+		if (_pInterface) {
+			num = 1;
+		} else {
+			num = 0;
+		}
+		bool result = num != 0;
+		return result;
+	}
+
+	public void ReleaseManaged() {
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+		// The finally block disposes the handle even if ReleaseManaged throws.
+		if (disposing) {
+			try {
+				ReleaseManaged();
+			}
+			finally {
+				_pInterface.Dispose();
+			}
+		}
+	}
+
+	public void Dispose() {
+		Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+}
+
+}

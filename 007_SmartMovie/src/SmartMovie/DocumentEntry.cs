@@ -1,0 +1,14 @@
+namespace SmartMovie
+{
+	internal struct DocumentEntry
+	{
+		public global::bc _document;
+
+		/// <summary>
+		/// Marks whether the document entry is a temporary one.
+		/// </summary>
+		public bool _isTemp;
+
+		public NotificationManager _notificationManager;
+	}
+}

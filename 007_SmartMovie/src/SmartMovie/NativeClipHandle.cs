@@ -1,0 +1,94 @@
+using System;
+
+namespace SmartMovie
+{
+	/// <summary>
+	/// Owns a native clip object pointer.
+	/// </summary>
+	public class NativeClipHandle : CDisposableInstance, IDisposable
+	{
+		/// <summary>
+		/// Owned native pointer. It is null once released.
+		/// </summary>
+		private unsafe vfcore.CqObjectHandle* _t;
+
+		public unsafe NativeClipHandle()
+		{
+			DisposableInstanceTracker.AddInstance(this);
+			// Registered with the tracker before the native allocation, so the tracker also knows
+			// about an instance whose allocation fails.
+			_t = Module1.asg();
+			// Keeps this object reachable until the native call has returned.
+			GC.KeepAlive(this);
+		}
+
+		~NativeClipHandle()
+		{
+			Dispose(false);
+		}
+
+		private void OnDispose()
+		{
+			ReleasePointer();
+		}
+
+		private unsafe void ReleasePointer()
+		{
+			DisposableInstanceTracker.RemoveInstance(this);
+			// The field is cleared before the native release, so a second Dispose or the finalizer
+			// sees null and does not release twice.
+			vfcore.CqObjectHandle* pointer = _t;
+			_t = null;
+			if (pointer != null) {
+				Module1.ash(pointer);
+			}
+			GC.KeepAlive(this);
+		}
+
+		public unsafe NativeClipHandle op_Assign(vfcore.CqObjectHandle* pT)
+		{
+			// The pointer is assigned through the native call rather than by replacing _t, so the
+			// handle keeps the same owned pointer.
+			Module1.asc(GetPointer(), pT);
+			GC.KeepAlive(this);
+			return this;
+		}
+
+		public static unsafe implicit operator bool(NativeClipHandle Other)
+		{
+			// Throws NullReferenceException when Other is null. False once the handle has been
+			// released or the native check fails.
+			if (Other._t != null && Module1.ccm((vfcore.CPRTObject*)Other._t)) {
+				return true;
+			}
+			return false;
+		}
+
+		public unsafe vfcore.CqObjectHandle* GetPointer()
+		{
+			return GetPointerInternal();
+		}
+
+		protected unsafe vfcore.CqObjectHandle* GetPointerInternal()
+		{
+			return _t;
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			// Both paths release the pointer. The finalizer path skips nothing, because no managed
+			// state is touched beyond the tracker.
+			if (disposing) {
+				OnDispose();
+			} else {
+				ReleasePointer();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

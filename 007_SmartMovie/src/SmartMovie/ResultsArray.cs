@@ -1,0 +1,116 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace SmartMovie
+{
+
+    internal partial class ResultsArray : IDisposable
+    {
+        private DbRecordSortKey _level1Key;
+
+        private DbRecordSortKey _level2Key;
+
+        private DbRecordSortOrder _level1Order;
+
+        private DbRecordSortOrder _level2Order;
+
+        unsafe private vfcore.CPUIntArray* _array;
+
+        private void DisposeManaged()
+        {
+            this.cmp();
+        }
+
+        /// <summary>
+        /// The raw pointer is only usable while this wrapper is reachable and not disposed.
+        /// </summary>
+        unsafe public vfcore.CPUIntArray* GetArray()
+        {
+            vfcore.CPUIntArray* array = this._array;
+            return array;
+        }
+
+        unsafe public void CopyFrom(vfcore.CPUIntArray* srcArray)
+        {
+            global::Module1.clg(this._array, srcArray);
+            // Keeps this object reachable until the native call returns, so cleanup through
+            // Dispose(false) cannot run while _array is in use.
+            GC.KeepAlive(this);
+        }
+
+        unsafe public void CopyFrom(ResultsArray srcArray)
+        {
+            global::Module1.clg(this._array, srcArray._array);
+            GC.KeepAlive(this);
+        }
+
+        unsafe public void Clear()
+        {
+            global::Module1.clk((vfcore.CPMemory*)this._array);
+            GC.KeepAlive(this);
+        }
+
+        unsafe public void Delete(int index)
+        {
+            // A negative index is reinterpreted as a large unsigned value, not rejected here.
+            global::Module1.cli((vfcore.CPDynArray*)this._array, (uint)index);
+            GC.KeepAlive(this);
+        }
+
+        unsafe public void Insert(int index, uint recordId)
+        {
+            global::Module1.clh(this._array, (uint)index, recordId);
+            GC.KeepAlive(this);
+        }
+
+        unsafe public void Add(uint recordId)
+        {
+            global::Module1.cfh(this._array, recordId);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Only records the keys and orders. No sorting happens here.
+        /// </summary>
+        public void SetSortParameters(DbRecordSortKey level1Key, DbRecordSortOrder level1Order, DbRecordSortKey level2Key, DbRecordSortOrder level2Order)
+        {
+            this._level1Key = level1Key;
+            this._level2Key = level2Key;
+            this._level1Order = level1Order;
+            this._level2Order = level2Order;
+        }
+
+        unsafe public uint Count
+        {
+            get
+            {
+                // Read from the native array on every access, never cached.
+                uint num = global::Module1.cff((vfcore.CPDynArray*)this._array);
+                GC.KeepAlive(this);
+                uint result = num;
+                return result;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            // Both paths end in cmp: explicit disposal goes through DisposeManaged, and
+            // finalization calls it directly.
+            if (disposing)
+            {
+                this.DisposeManaged();
+                return;
+            }
+            this.cmp();
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+
+
+using SmartMovieAPI;
+
+namespace SmartMovie
+{
+	/// <summary>
+	/// Summary description for SequenceClipSelectCommand.
+	/// </summary>
+	[Serializable]
+	class SequenceClipSelectCommand : BaseSequenceCommand, ISequenceClipSelectCommand
+	{
+		
+		protected uint _trackIndex;
+		protected List<uint> _clipIndexs;
+
+		public SequenceClipSelectCommand ()
+		{
+			_clipIndexs = new List<uint>();
+		}
+
+		
+		
+		public override string Description
+		{
+			get
+			{
+				string str = "SequenceClipSelectCommand";
+				return str;
+			}
+		}
+
+
+		public override string Name
+		{
+			get
+			{
+				string str = "SequenceClipSelectCommand";
+				return str;
+			}
+		}
+
+		/// <summary>
+		/// Write-only; it defaults to zero, the first track, if never set.
+		/// </summary>
+		public virtual uint TrackIndex
+		{
+			set
+			{
+				_trackIndex = value;
+			}
+		}
+
+
+
+		/// <summary>
+		/// Replaces the list instead of copying into it, so the caller's list object becomes the
+		/// command's.
+		/// </summary>
+		public virtual List<uint> ClipIndexs
+		{
+			set
+			{
+				_clipIndexs = value;
+			}
+		}
+
+		/// <summary>
+		/// Always reports ready; an empty index list still passes.
+		/// </summary>
+		public override bool IsInitialized
+		{
+			get
+			{
+				bool flag=true;
+				return flag;
+			}
+		}
+	}
+}

@@ -1,0 +1,67 @@
+using System;
+
+
+using SmartMovieAPI;
+namespace SmartMovie
+{
+	/// <summary>
+	/// Summary description for SequenceSetAspecRatioCommand.
+	/// </summary>
+	[Serializable]
+	class SequenceSetAspectRatioCommand : BaseSequenceCommand, ISequenceSetAspectRatioCommand
+	{
+		
+		
+		/// <summary>
+		/// Without a call to the setter this keeps the enum's default value.
+		/// </summary>
+		protected AspectType _aspect;
+		
+
+		public SequenceSetAspectRatioCommand ()
+		{
+		}
+
+		
+		
+		public override string Description
+		{
+			get
+			{
+				string str = "SequenceSetAspectRatioCommand";
+				return str;
+			}
+		}
+		public override string Name
+		{
+			get
+			{
+				string str = "SequenceSetAspectRatioCommand";
+				return str;
+			}
+		}
+		
+		/// <summary>
+		/// Write-only; the value is read back only through the protected field.
+		/// </summary>
+		public virtual AspectType Aspect
+		{
+			set
+			{
+				_aspect = value;
+			}
+		}
+		
+		/// <summary>
+		/// Always reports ready, since any aspect value is accepted.
+		/// </summary>
+		public override bool IsInitialized
+		{
+			get
+			{
+				bool flag=true;
+				return flag;
+			}
+		}
+	}
+}

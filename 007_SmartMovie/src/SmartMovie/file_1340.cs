@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using vfcore;
+
+namespace SmartMovie {
+public partial class rtiTrack : DeWrapper {
+	/// <summary>
+	/// Per-track cache of entries keyed by uint; any change notification empties it.
+	/// </summary>
+	private readonly Dictionary<uint, BaseSourceCacheEntry> _cache_GetEntry = new Dictionary<uint, BaseSourceCacheEntry>();
+
+	public unsafe rtiTrack(NativeObject* pObj) : base(pObj) {
+	}
+
+	public rtiTrack() {
+	}
+
+	public override unsafe void ObjectChanged(NativeObject* pObj, eObjectChangeType ctype, List<object> customChangeInfos) {
+		CheckState();
+		// The cache is cleared before the base rebinds the object, so no stale entry survives a
+		// change.
+		_cache_GetEntry.Clear();
+		base.ObjectChanged(pObj, ctype, customChangeInfos);
+	}
+}
+
+/// <summary>
+/// Read-only track snapshot; clip getters do not call CheckState and assume _rtiTrack is non-null.
+/// </summary>
+internal class CITrack : CProxyObjectSnapshot, ITrack {
+	private rtiTrack _rtiTrack;
+
+	public CITrack(CObjectSnapshot master) : base(master) {
+		bool flag = false;
+		try {
+			_rtiTrack = MasterObject().As<rtiTrack>();
+			flag = true;
+		}
+		finally {
+			if (!flag) {
+				Dispose(true);
+			}
+		}
+	}
+
+	protected override void OnNGObjectChanged() {
+		// An invalid track drops the wrapper and invalidates the snapshot before the base handler
+		// runs.
+		if (!_rtiTrack.IsValid()) {
+			_rtiTrack = null;
+			Invalidate();
+		}
+		base.OnNGObjectChanged();
+	}
+
+	protected override void OnNGObjectDeleted() {
+		_rtiTrack = null;
+	}
+
+	public virtual uint GetClipCount() {
+		uint result = _rtiTrack.GetNItems();
+		return result;
+	}
+
+	public virtual MTime GetRecIn(uint clipIndex) {
+		BaseSourceTrackEntry tGetEntryResult = null;
+		tGetEntryResult = null;
+		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		MTime result;
+		// A missing entry yields a time of 0.0 instead of throwing; GetDuration does the same.
+		if (tGetEntryResult == null) {
+			result = (MTime)0.0;
+		} else {
+			result = tGetEntryResult.tRecIn;
+		}
+		return result;
+	}
+
+	public virtual MTime GetDuration(uint clipIndex) {
+		BaseSourceTrackEntry tGetEntryResult = null;
+		tGetEntryResult = null;
+		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		MTime result;
+		if (tGetEntryResult == null) {
+			result = (MTime)0.0;
+		} else {
+			result = tGetEntryResult.tDuration;
+		}
+		return result;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public virtual bool IsSelected(uint clipIndex) {
+		BaseSourceTrackEntry tGetEntryResult = null;
+		tGetEntryResult = null;
+		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		bool result;
+		// A missing entry is reported as not selected.
+		if (tGetEntryResult == null) {
+			result = false;
+		} else {
+			bool bSelected = tGetEntryResult.bSelected;
+			result = bSelected;
+		}
+		return result;
+	}
+
+	public virtual ID GetSrcClipId(uint clipIndex) {
+		NGID cGetClipIdResult = null;
+		cGetClipIdResult = null;
+		// Passes this snapshot's _ObjectId together with the clip index.
+		cGetClipIdResult = _rtiTrack.GetClipId(_ObjectId, clipIndex);
+		ID result = cGetClipIdResult;
+		return result;
+	}
+
+	public virtual MTime GetMarkIn(uint clipIndex) {
+		MTime result = _rtiTrack.GetMarkIn(clipIndex);
+		return result;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public virtual bool Trim_GetSelection(ref uint uIn, ref TrimType trimTypeIn, ref uint uOut, ref TrimType trimTypeOut) {
+		bool result;
+		eTrimType nativeTrimTypeIn = default(eTrimType);
+		eTrimType nativeTrimTypeOut = default(eTrimType);
+		if (_rtiTrack.Trim_GetSelection(ref uIn, ref nativeTrimTypeIn, ref uOut, ref nativeTrimTypeOut)) {
+			trimTypeIn = ConvertTypes.ConvertTrimType(nativeTrimTypeIn);
+			trimTypeOut = ConvertTypes.ConvertTrimType(nativeTrimTypeOut);
+			result = true;
+		} else {
+			result = false;
+		}
+		return result;
+	}
+}
+
+}

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+
+namespace SmartMovie {
+/// <summary>
+/// Creates one new Player per call; the caller owns the returned instance.
+/// </summary>
+internal class CPlayerController : IPlayerController {
+	public virtual IPlayer CreatePlayer(string filePath) {
+		Player player = null;
+		player = new Player();
+		player.SetFile(filePath);
+		IPlayer result = player;
+		return result;
+	}
+
+	public virtual IPlayer CreatePlayer(uint docID) {
+		Player player = null;
+		player = new Player();
+		player.SetDocument(docID);
+		IPlayer result = player;
+		return result;
+	}
+
+	public virtual string Description {
+		get {
+			string result = "Player Controller";
+			return result;
+		}
+	}
+}
+
+public class CDocumentChangedEventArgs : DocumentChangedEventArgs {
+	private List<ObjectChangedInfo> _changes;
+	private uint _documentVersion;
+	private DocumentChangeType _changeType;
+
+	public CDocumentChangedEventArgs(uint version, DocumentChangeType changeType, List<ObjectChangedInfo> changes) {
+		// The changes are copied, so later edits to the caller's list do not reach this event.
+		_changes = new List<ObjectChangedInfo>();
+		_changes.InsertRange(0, changes);
+		_changeType = changeType;
+		_documentVersion = version;
+	}
+
+	public override IList<ObjectChangedInfo> ChangedObjectIds {
+		get {
+			// Returns a read-only view over the copy, so handlers cannot alter it.
+			IList<ObjectChangedInfo> result = _changes.AsReadOnly();
+			return result;
+		}
+	}
+
+	public override uint DocumentVersion {
+		get {
+			uint result = _documentVersion;
+			return result;
+		}
+	}
+}
+
+}
