@@ -22,7 +22,8 @@ namespace SmartMovie
         Rookie = 1,
         Normal = 2,
         Expert = 3,
-        Scripting = 4
+        Scripting = 4,
+        Debug = 5
     }
 
     public enum MvRanking
@@ -34,7 +35,12 @@ namespace SmartMovie
         PartialMatch = 1,
         GoodMatch = 2,
         PerfectMatch = 3,
-        ScriptingMatch = 4
+        ScriptingMatch = 4,
+        MaxRanking = ScriptingMatch,
+        /// <summary>
+        /// Offered only to a view hint at the Debug level.
+        /// </summary>
+        DebugOnly = 5
     }
 
     public enum ObjectType

@@ -230,7 +230,7 @@ namespace SmartMovie
                                 RegInfo     ri = new RegInfo();
                                 ri.dllName  = fi.Name;
                                 ri.xReg     = Activator.CreateInstance(type) as ExtenderRegistration;
-                                ri.xReg.GetDependencies(ref ri.depends, ref ri.publish);
+                                ri.xReg.GetDependencies(out ri.depends, out ri.publish);
                                 _regInfo.Add(ri);
                             }
                         }

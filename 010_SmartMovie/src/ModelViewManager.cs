@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Documents;
-using SmartMovie.Utils;
+using SmartMovie;
 
 namespace SmartMovie
 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Markup;
 using System.Xml;
+using PelriTro;
 
 namespace SmartMovie
 {

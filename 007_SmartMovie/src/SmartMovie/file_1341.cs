@@ -13,6 +13,13 @@ public class CMTimeFactory : IMTimeFactory {
 	private IMTimeImplementation _pinfinityImp;
 	private IMTimeImplementation _minfinityImp;
 
+	/// <summary>
+	/// Publishes the factory, so MTime computes through it.
+	/// </summary>
+	public static void Register() {
+		PublicInterface.Publish<IMTimeFactory>(Instance());
+	}
+
 	public static void Unregister() {
 	}
 
@@ -81,6 +88,20 @@ public class CMTimeImplementation_Double : IMTimeImplementation, ISerializable {
 	private static CMTimeImplementation_Double _pinfinity;
 	private static CMTimeImplementation_Double _minfinity;
 
+	/// <summary>
+	/// Unassigned is NaN, and the infinities are the double ones.
+	/// </summary>
+	static CMTimeImplementation_Double() {
+		_zero = new CMTimeImplementation_Double(0.0);
+		_unassigned = new CMTimeImplementation_Double();
+		_pinfinity = new CMTimeImplementation_Double(double.PositiveInfinity);
+		_minfinity = new CMTimeImplementation_Double(double.NegativeInfinity);
+	}
+
+	public CMTimeImplementation_Double() {
+		_mtimeValue = double.NaN;
+	}
+
 	protected CMTimeImplementation_Double(SerializationInfo info, StreamingContext context) {
 		if (info == null) {
 			throw new ArgumentNullException("info");
@@ -121,6 +142,121 @@ public class CMTimeImplementation_Double : IMTimeImplementation, ISerializable {
 	/// Does nothing for the double representation.
 	/// </summary>
 	public virtual void PositiveSign() {
+	}
+
+	private static double Value(IMTimeImplementation other) {
+		return ((CMTimeImplementation_Double)other)._mtimeValue;
+	}
+
+	/// <summary>
+	/// Unassigned equals unassigned, as double.Equals treats NaN.
+	/// </summary>
+	public virtual bool IsEqualTo(IMTimeImplementation other) {
+		return _mtimeValue.Equals(Value(other));
+	}
+
+	public virtual bool IsGreater(IMTimeImplementation other) {
+		return _mtimeValue > Value(other);
+	}
+
+	public virtual bool IsGreaterEqual(IMTimeImplementation other) {
+		return _mtimeValue >= Value(other);
+	}
+
+	public virtual bool IsSmaller(IMTimeImplementation other) {
+		return _mtimeValue < Value(other);
+	}
+
+	public virtual bool IsSmallerEqual(IMTimeImplementation other) {
+		return _mtimeValue <= Value(other);
+	}
+
+	public virtual void Add(IMTimeImplementation other) {
+		_mtimeValue += Value(other);
+	}
+
+	public virtual void NegativeSign() {
+		_mtimeValue = -_mtimeValue;
+	}
+
+	public virtual void Subtract(IMTimeImplementation other) {
+		_mtimeValue -= Value(other);
+	}
+
+	public virtual void Multiply(IMTimeImplementation other) {
+		_mtimeValue *= Value(other);
+	}
+
+	public virtual void Divide(IMTimeImplementation other) {
+		_mtimeValue /= Value(other);
+	}
+
+	public virtual void Increment() {
+		_mtimeValue++;
+	}
+
+	public virtual void Decrement() {
+		_mtimeValue--;
+	}
+
+	public virtual bool OperatorBool() {
+		return IsAssigned() && _mtimeValue != 0.0;
+	}
+
+	public virtual int Compare(IMTimeImplementation other) {
+		return _mtimeValue.CompareTo(Value(other));
+	}
+
+	public virtual int Crc() {
+		return _mtimeValue.GetHashCode();
+	}
+
+	public virtual IMTimeImplementation Truncated(double frameLength) {
+		return ((CMTimeImplementation_Double)Clone()).Trunc(frameLength);
+	}
+
+	/// <summary>
+	/// Cuts this time down to a whole number of frames; an unassigned or infinite time stays.
+	/// </summary>
+	public virtual IMTimeImplementation Trunc(double frameLength) {
+		if (IsAssigned() && !IsInfinity()) {
+			_mtimeValue = Math.Floor(_mtimeValue / frameLength) * frameLength;
+		}
+		return this;
+	}
+
+	public virtual long FrameAligned(double frameLength) {
+		return (long)Math.Round(_mtimeValue / frameLength);
+	}
+
+	public virtual IMTimeImplementation Aligned(double frameLength) {
+		return ((CMTimeImplementation_Double)Clone()).Align(frameLength);
+	}
+
+	/// <summary>
+	/// Moves this time to the nearest frame boundary; an unassigned or infinite time stays.
+	/// </summary>
+	public virtual IMTimeImplementation Align(double frameLength) {
+		if (IsAssigned() && !IsInfinity()) {
+			_mtimeValue = FrameAligned(frameLength) * frameLength;
+		}
+		return this;
+	}
+
+	public virtual bool IsInfinity() {
+		return double.IsInfinity(_mtimeValue);
+	}
+
+	public virtual bool IsMInfinity() {
+		return double.IsNegativeInfinity(_mtimeValue);
+	}
+
+	public virtual bool IsPInfinity() {
+		return double.IsPositiveInfinity(_mtimeValue);
+	}
+
+	public virtual bool IsAssigned() {
+		return !double.IsNaN(_mtimeValue);
 	}
 
 	public static IMTimeImplementation Zero() {
