@@ -32,6 +32,7 @@ namespace Capture
         {
             _virtualDeviceIndex = 0;
             _screenCaptures = new List<ScreenCaptureInfo>();
+            _InitPropertyMap();
         }
 
         public static void Init()
