@@ -7,8 +7,8 @@ namespace SmartMovie
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             // Only SmartMovieEditor models claim this view; all others get no ranking.
-            if (model is SmartMovieEditor) return MvRanking.Most; 
-            else return MvRanking.None;
+            if (model is SmartMovieEditor) return MvRanking.PerfectMatch; 
+            else return MvRanking.MisMatch;
         }
 
    

@@ -48,9 +48,9 @@ namespace SmartMovie
         {
             if (model is LibraryFolderEditorModel)
             {
-                return MvRanking.Second;
+                return MvRanking.PartialMatch;
             }
-            return MvRanking.None;
+            return MvRanking.MisMatch;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace SmartMovie
         {
             depending = dependon;
             publishing = publish;
-            return Error.None;
+            return Error.NoError;
         }
 
         public override ExtenderRegistration.Error Init()
@@ -29,12 +29,12 @@ namespace SmartMovie
             ModelViewManager.RegisterView(new LibraryFolderEditorViewFactory());
 
             FaceSelectorItemControl.StartThread();
-            return Error.None;
+            return Error.NoError;
         }
 
         public override ExtenderRegistration.Error PostInit()
         {
-            return Error.None;
+            return Error.NoError;
         }
 
         public override ExtenderRegistration.Error ShutDown()

@@ -16,8 +16,8 @@ namespace SmartMovie
             // ranks None.
             LibraryModel viewModel = model as LibraryModel;
             if (viewModel != null)
-                return MvRanking.Normal;
-            return MvRanking.None;
+                return MvRanking.GoodMatch;
+            return MvRanking.MisMatch;
         }
 
         public IView Create(IModel model, MvViewHint hint)

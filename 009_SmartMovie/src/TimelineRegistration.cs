@@ -15,7 +15,7 @@ namespace SmartMovie
         {
             depending = dependon;
             publishing = publish;
-            return ExtenderRegistration.Error.ok;
+            return ExtenderRegistration.Error.NoError;
         }
 
         #region Module Plug-in Support
@@ -34,12 +34,12 @@ namespace SmartMovie
             register.Register(new BasicClipControlFactory());
             PublicInterface.Publish<IClipControlRegister>(register);
             BasicClipControl.RegisterThread();
-            return ExtenderRegistration.Error.ok;
+            return ExtenderRegistration.Error.NoError;
         }
 
         public override Error PostInit()
         {
-            return Error.ok;
+            return Error.NoError;
         }
 
         public override Error ShutDown()

@@ -15,10 +15,10 @@ namespace SmartMovie
 
             if (timelineModel != null)
             {
-                return MvRanking.RankStrong;
+                return MvRanking.PerfectMatch;
             }
 
-            return MvRanking.RankNotRecommended;
+            return MvRanking.MisMatch;
         }
 
         public IView Create(IModel model, MvViewHint hint)
