@@ -63,7 +63,10 @@ namespace SmartMovie
     {
         public double MarkInPos { get; set; }
         public double MarkOutPos { get; set; }
-        public object Tag { get; set; }
+        /// <summary>
+        /// The MarkInPos the range had before a border on the timeline moved it.
+        /// </summary>
+        public double Tag { get; set; }
     }
 
     /// <summary>

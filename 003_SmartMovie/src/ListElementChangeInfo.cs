@@ -11,6 +11,10 @@ namespace SmartMovie
         /// Both Moved and Modified at the same time.
         /// </summary>
         MovedModified,
+        /// <summary>
+        /// The whole list was replaced.
+        /// </summary>
+        Reset,
     }
 
     public struct UInt32Vector

@@ -38,5 +38,5 @@ namespace SmartMovie
     public delegate void CreateCommandEventHandler(IModeSetting modeSetting);
     public delegate void GenerateFaceGroupEventHander(bool isSetFaceIDs);
     public delegate bool DrawBorderEventHandler(CutClipPos cutClipPos, List<CutClipPos> deletePosList);
-    public delegate void DrawMarkInIconEventHandler(double pos);
+    public delegate bool DrawMarkInIconEventHandler(double pos);
 }

@@ -7,5 +7,7 @@ namespace SmartMovie
         /// Marks a background track.
         /// </summary>
         TrackType_BG = 0x0001,
+        TrackType_CP = 0x0002,
+        TrackType_Reference = 0x0003,
     }
 }

@@ -68,6 +68,7 @@ namespace SmartMovie
             _skipToEndCommand = new ModelCommand(ExecuteSkipToEnd, null);
             _pauseCommand = new ModelCommand(ExecutePause, null);
             _seekCommand = new ModelCommand(ExecuteSeek, null);
+            UIDispatcher = Dispatcher.CurrentDispatcher;
 
             ISettings si = PublicInterface.Get<ISettings>();
             if (si != null)
@@ -115,7 +116,7 @@ namespace SmartMovie
 
             // Pausing through the toggle also ends cut-range playback, so StatusChanged will not
             // step on to the next range.
-            if (Status == PlayerStatus.Playing)
+            if (Status == PlayerStatus.PS_Play)
             {
                 IsPlay = false;
                 _isPlayCutClip = false;
@@ -307,7 +308,7 @@ namespace SmartMovie
             {
                 ITrack track = seq.GetTrack(trackIndex);
                 // Audio tracks are skipped so that the range and type come from a visual clip.
-                if (track == null || track.GetTrackType() == TrackType.AudioTrack)
+                if (track == null || track.GetTrackType() == TrackType.TrackType_BG)
                     continue;
 
                 uint clipNum = track.GetClipCount();
@@ -438,7 +439,7 @@ namespace SmartMovie
                 if (seq != null)
                 {
                     VideoFormat format = new VideoFormat();
-                    seq.GetVideoFormat(new MTime(0), ref format);
+                    seq.GetVideoFormat(new MTime(0), out format);
                     // Only an exact 16:9 ratio chooses WideScreen; every other ratio falls back to
                     // Standard. The setter also saves the choice to settings.
                     AspectType = VideoFormatPresets.GetAspectRatio(format) == 16.0 / 9 ? AspectType.WideScreen : AspectType.Standard;
@@ -575,10 +576,10 @@ namespace SmartMovie
         {
             UIDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate()
             {
-                IsPlay = Status == PlayerStatus.Playing;
+                IsPlay = Status == PlayerStatus.PS_Play;
             });
 
-            if (Status == PlayerStatus.Finished || Status == PlayerStatus.Stopped)
+            if (Status == PlayerStatus.PS_Stop)
             {
                 // When a cut range finishes, playback moves on to the next range. DoPlayCutClip
                 // stops once the index passes the end of the list.
@@ -720,7 +721,7 @@ namespace SmartMovie
                             ISequence seq = docTmp?.As<ISequence>();
                             VideoFormat format = new VideoFormat();
 
-                            if (seq != null && seq.GetVideoFormat((MTime)0.0, ref format))
+                            if (seq != null && seq.GetVideoFormat((MTime)0.0, out format))
                                 return (double)format.FrameLength;
                         }
                         return 0.04;
@@ -786,7 +787,7 @@ namespace SmartMovie
 
                     // A loop change pauses playback; it takes effect on the next Play, which
                     // passes _loopState.
-                    if (Status == PlayerStatus.Playing)
+                    if (Status == PlayerStatus.PS_Play)
                     {
                         Player.Pause();
                     }
@@ -889,10 +890,10 @@ namespace SmartMovie
 
         public bool IsPickPhotoBtnEnable
         {
-            // The pick button is reported enabled only while the current clip's asset type is 1.
+            // The pick button is reported enabled only while the current clip is a picture.
             // With no clip found, _curClipType stays at its uint.MaxValue start value, so the
             // button is off.
-            get { return _isPickPhotoBtnEnable && _curClipType == 1;}
+            get { return _isPickPhotoBtnEnable && _curClipType == DbAssetManager.PictureAsset;}
             set
             {
                 if (_isPickPhotoBtnEnable != value)
@@ -1040,7 +1041,7 @@ namespace SmartMovie
                 {
                     return _player.Status;
                 }
-                return PlayerStatus.Unkown;
+                return PlayerStatus.PS_None;
             }
         }
 
@@ -1186,7 +1187,7 @@ namespace SmartMovie
                 if (!IsMarkInSet)
                 {
                     IsMarkInBtnEnable = true;
-                    if (_curClipType == 1 && !flag1)
+                    if (_curClipType == DbAssetManager.PictureAsset && !flag1)
                     {
                         IsPickPhotoBtnEnable = true;
                     }
@@ -1276,7 +1277,7 @@ namespace SmartMovie
                     IsMarkInBtnEnable = true;
                     IsMarkOutBtnEnable = false;
                     IsMarkInSet = false;
-                    if (_curClipType == 1)
+                    if (_curClipType == DbAssetManager.PictureAsset)
                     {
                         IsPickPhotoBtnEnable = true;
                     }
@@ -1309,7 +1310,7 @@ namespace SmartMovie
                 {
                     Player.Play((MTime)inTime, (MTime)outTime);
                 }
-                else if (Status != PlayerStatus.Playing)
+                else if (Status != PlayerStatus.PS_Play)
                 {
                     Player.Play((MTime)_position, (MTime)outTime);
                 }
@@ -1367,7 +1368,7 @@ namespace SmartMovie
 
         public string PlayPauseToolTip
         {
-            get { return Status == PlayerStatus.Playing ? StringTranslator.GetString("ToolTip.Pause") : StringTranslator.GetString("ToolTip.Play"); }
+            get { return Status == PlayerStatus.PS_Play ? StringTranslator.GetString("ToolTip.Pause") : StringTranslator.GetString("ToolTip.Play"); }
         }
 
         public AspectType AspectType

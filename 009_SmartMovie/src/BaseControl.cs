@@ -1,4 +1,3 @@
-using SmartMovieApi;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -10,9 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using SmartMovieApi;
-using SmartMovieControlUtil;
-using SmartMovieUtils;
 
 namespace SmartMovie
 {
@@ -233,7 +230,7 @@ namespace SmartMovie
         IThumbnailLoader loader = PublicInterface.Get<IThumbnailLoader>();
         double markin = (double)track.GetMarkIn(ClipIndex);
         EntityID recID = assetQuery.GetRecordID(record.Guid);
-        ThumbnailQueryStruct query = new ThumbnailQueryStruct(recID, markin, ThumbnailColorSpace.rgb8);
+        ThumbnailQueryStruct query = new ThumbnailQueryStruct(recID, markin, ThumbnailColorSpace.BGR);
         // A null sample leaves whatever thumbnail was shown before.
         ISample sample = loader.GetRecordThumb(query);
         byte[] data;
@@ -443,15 +440,15 @@ namespace SmartMovie
     {
       switch (clip.ObjectType)
       {
-        case ObjectType.audio:
+        case ObjectType.Audio_Clip:
           {
             return _clipTypeAudioBrush;
           }
-        case ObjectType.timeline:
+        case ObjectType.Sequence:
           {
             return _clipSequenceBrush;
           }
-        case ObjectType.still:
+        case ObjectType.Still:
           {
             return _clipStillBrush;
           }

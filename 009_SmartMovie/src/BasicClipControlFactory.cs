@@ -1,23 +1,9 @@
-using CSharpUtilities;
-using SmartMovie.Api;
-using SmartMotion;
-using SmartMovie.Timeline;
-using SmartMovie.MMVisualization;
-using SmartMoviePluginShared;
-using SmartMovieSchemas;
-using SmartMovieUtils;
-using SmartMovieUtils.Memory;
-using EventAggregator;
 using System;
 using System.Media;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using UtilityLocalization;
-using FileAccessControl;
-using MMUtilities;
-using SmartMovie.Plugins;
 
 namespace SmartMovie
 {
@@ -26,18 +12,18 @@ namespace SmartMovie
         #region IClipControlFactory Members
 
         /// <summary>
-        /// Ranks Second for "TimelineView" and None for any other id, including null, since the
+        /// Ranks GoodMatch for "TimelineView" and MisMatch for any other id, including null, since the
         /// comparison is a plain string equality.
         /// </summary>
-        public MultiMedia.MvRanking GetRanking(string viewId)
+        public MvRanking GetRanking(string viewId)
         {
             if (viewId == "TimelineView")
             {
-                return MultiMedia.MvRanking.Second;
+                return MvRanking.GoodMatch;
             }
             else
             {
-                return MultiMedia.MvRanking.None;
+                return MvRanking.MisMatch;
             }
         }
 

@@ -1,4 +1,3 @@
-using SmartMovie.Utility;
 using System.Collections.Generic;
 
 namespace SmartMovie

@@ -6,7 +6,7 @@ namespace SmartMovie
     public partial class ClipMenuContext
     {
         /// <summary>
-        /// Builds the context menu declared in XAML, whose only entry is DeleteMenuItem.
+        /// Builds the context menu declared in XAML: DeleteMenuItem and the delete-all entry.
         /// </summary>
         public ClipMenuContext()
         {

@@ -1,6 +1,3 @@
-using SmartMovie.Utility;
-using SmartMovieControlUtil;
-using SmartMovieUtils;
 using System;
 using System.Collections.Generic;
 using System.Windows;

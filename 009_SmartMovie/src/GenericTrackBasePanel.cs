@@ -2,13 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using SmartMovieSchemas;
-using SmartMoviePluginShared;
-using MultiMedia;
-using SmartMovieUtils;
-using UtilityLocalization;
 using System.Timers;
-using SmartMoviePlayback;
 
 namespace SmartMovie
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using SmartMovie.InterfaceWpf;
 using System.Linq;
 
 namespace SmartMovie
@@ -540,7 +539,7 @@ namespace SmartMovie
         {
             base.OnRender(dc);
 
-            if ((RenderLogic & RenderLogic.RenderClips) > 0)
+            if ((RenderLogic & GenericPanelRenderLogic.RenderClips) > 0)
             {
                 // Panels under 2 px are not drawn at all, not even the no-clips content.
                 if (this.ActualWidth < 2 || this.ActualHeight < 2 || Track == null || !Track.Valid)

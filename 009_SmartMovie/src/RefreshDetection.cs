@@ -42,7 +42,7 @@ namespace SmartMovie
                                 // A pure property set is ignored unless it carries child list
                                 // changes and the caller asked to follow child elements; && binds
                                 // tighter than ||.
-                                if (changeInfo.ChangeType != ListElementChangeType.SetElementProperties || changeInfo.ChildListChanges != null && listenToChildElements)
+                                if (changeInfo.ChangeType != ListElementChangeType.Modified || changeInfo.ChildListChanges != null && listenToChildElements)
                                 {
                                     if (trackEntryId == changeInfo.ElementId)
                                     {
@@ -93,7 +93,7 @@ namespace SmartMovie
                 {
                     foreach (ListElementChangeInfo changeInfo in sChangeInfo.Changes)
                     {
-                        if (changeInfo.ChangeType != ListElementChangeType.SetElementProperties || changeInfo.ChildListChanges != null)
+                        if (changeInfo.ChangeType != ListElementChangeType.Modified || changeInfo.ChildListChanges != null)
                         {
                             if (changeInfo.ElementId == trackEntryId)
                             {
@@ -101,9 +101,9 @@ namespace SmartMovie
                                 {
                                     foreach (var ch in changeInfo.ChildListChanges)
                                     {
-                                        // Removes have no new index to map to, and MoveElement
+                                        // Removes have no new index to map to, and Moved
                                         // entries are left out here as well.
-                                        if (ch.ChangeType != ListElementChangeType.Remove && ch.ChangeType != ListElementChangeType.MoveElement)
+                                        if (ch.ChangeType != ListElementChangeType.Removed && ch.ChangeType != ListElementChangeType.Moved)
                                         {
                                             indices.Add(new KeyValuePair<uint, uint>(ch.OldIndex, ch.NewIndex));
 

@@ -6,8 +6,6 @@ namespace SmartMovie {
 	using System.Linq;
 	using System.Windows;
 	using System.Windows.Threading;
-	using SmartMovieApi;
-	using SmartMovieUtils;
 
 
 	#region Model
@@ -54,10 +52,10 @@ namespace SmartMovie {
 			return this.DoEditAction(action, actionType, null);
 		}
 		public IEditActionResult DoEditAction(EditActions action) {
-			return this.DoEditAction(action, EditActionType.Do, null);
+			return this.DoEditAction(action, EditActionType.doIt, null);
 		}
 		public IEditActionResult DoEditAction(EditActions action, EditActionParameterBase parameter) {
-			return this.DoEditAction(action, EditActionType.Do, parameter);
+			return this.DoEditAction(action, EditActionType.doIt, parameter);
 		}
 		/// <summary>
 		/// A null result from OnEditAction is replaced with the error result, so callers can always
@@ -74,14 +72,14 @@ namespace SmartMovie {
 			return EditActionResultBase.ErrorResult;
 		}
 		/// <summary>
-		/// Only a failed Do is followed up: the same action is re-sent as DoError, then the
-		/// result's processor handles the error. A failed DoError or other action type is returned
+		/// Only a failed doIt is followed up: the same action is re-sent as cancel, then the
+		/// result's processor handles the error. A failed cancel or other action type is returned
 		/// as is.
 		/// </summary>
 		public IEditActionResult DoEditActionHandleErrors(EditActions action, EditActionType actionType, EditActionParameterBase parameter) {
 			IEditActionResult result = this.DoEditAction(action, actionType, parameter);
-			if (result.CanDo == false && actionType == EditActionType.Do) {
-				DoEditAction(action, EditActionType.DoError, parameter);
+			if (result.CanDo == false && actionType == EditActionType.doIt) {
+				DoEditAction(action, EditActionType.cancel, parameter);
 				result.GetProcessor().ProcessError();
 			}
 			return result;
@@ -247,7 +245,7 @@ namespace SmartMovie {
 			}
 
 			switch (info.ChangeType) {
-				case ObjectChangeType.AttributeValue:
+				case ObjectChangeType.Modified:
 					// The refresh is queued rather than run now, so it happens after the current
 					// batch ends.
 					if (this.UpdateGetVideoFormat()) {
@@ -327,17 +325,16 @@ namespace SmartMovie {
 
 		protected virtual bool OnTrackChange(ListElementChangeInfo changeInfo) {
 			switch (changeInfo.ChangeType) {
-				case ListElementChangeType.Insert:
+				case ListElementChangeType.Added:
 				// An insert or move only re-sizes the time range when it carries child list
 				// changes; it is not reported as a track structure change.
-				case ListElementChangeType.Move: {
+				case ListElementChangeType.Moved: {
 						if (changeInfo.ChildListChanges != null) {
 							this.UpdateSequenceStartEnd();
 						}
 						break;
 					}
-				case ListElementChangeType.Append:
-				case ListElementChangeType.Remove:
+				case ListElementChangeType.Removed:
 				case ListElementChangeType.Reset: {
 						return true;
 					}
@@ -555,7 +552,7 @@ namespace SmartMovie {
 				}
 			}
 			else {
-				if (this.TimeRangeScrollState != global::SmartMovie.ScrollState.preview) {
+				if (this.TimeRangeScrollState != global::SmartMovie.ScrollState.Scrolling) {
 					if (_scrubberTime > this.VisibleStartTime + this.VisibleTimespan) {
 						VisibleStartTime = _scrubberTime - this.VisibleTimespan / 2;
 					}
@@ -674,7 +671,7 @@ namespace SmartMovie {
 			uint trackCount = this.Sequence.GetTrackCount();
 			for (uint i = 0; i < trackCount; i++) {
 				ITrack track = this.Sequence.GetTrack(i);
-				if (track != null && track.GetTrackType() != TrackType.Reference) {
+				if (track != null && track.GetTrackType() != TrackType.TrackType_Reference) {
                     trackIndex = i;
                     return true;
 				}

@@ -89,9 +89,9 @@ namespace SmartMovie
         {
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
-            // Invoke does nothing here; only test (simulate) and the real run go on to build the
+            // Cancel does nothing here; only simulate and the real run go on to build the
             // command.
-            if (actionType == EditActionType.invoke)
+            if (actionType == EditActionType.cancel)
             {
                 return result;
             }
@@ -110,7 +110,7 @@ namespace SmartMovie
             deleteCommand.TrackIndex = trackIndex;
             deleteCommand.ClipIndexs = clipIndex;
             deleteCommand.SetSequence(this.GetSequence());
-            result.CanDo = this.ExecuteCommand(deleteCommand, actionType == EditActionType.test);
+            result.CanDo = this.ExecuteCommand(deleteCommand, actionType == EditActionType.simulateIt);
             if (result.CanDo)
             {
                 // The border listeners are told only after a real or simulated delete succeeds.
@@ -125,7 +125,7 @@ namespace SmartMovie
             // Starts as success so the command is executed at the end; only missing data turns it
             // into an error.
             IEditActionResult result = EditActionResultBase.SuccessResult;
-            if (actionType == EditActionType.invoke)
+            if (actionType == EditActionType.cancel)
             {
                 return result;
             }
@@ -204,7 +204,7 @@ namespace SmartMovie
 
 
 
-            AspectType aspect = AspectType.SixteenToNine;
+            AspectType aspect = AspectType.WideScreen;
 
             ISettings setting = PublicInterface.Get<ISettings>();
             if (setting != null)
@@ -221,15 +221,15 @@ namespace SmartMovie
             insertCommand.Position = pos;
             insertCommand.TrackIndex = param.ToTrackIndex;
             insertCommand.Aspect = aspect;
-            insertCommand.Simulate = actionType == EditActionType.test;
+            insertCommand.Simulate = actionType == EditActionType.simulateIt;
 
             if (result.CanDo)
             {
-                result.CanDo = this.ExecuteCommand(insertCommand,actionType == EditActionType.test);
+                result.CanDo = this.ExecuteCommand(insertCommand,actionType == EditActionType.simulateIt);
             }
 
             // Scrubbing ends only on the real insert, not during a drag preview.
-            if (actionType != EditActionType.test)
+            if (actionType != EditActionType.simulateIt)
             {
                 this.IsScrubbing = false;
 
@@ -243,7 +243,7 @@ namespace SmartMovie
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
             EditActionParameterTrackClipIndex param = parameter as EditActionParameterTrackClipIndex;
-            if (param == null || actionType == EditActionType.invoke)
+            if (param == null || actionType == EditActionType.cancel)
             {
                 return result;
             }
@@ -252,7 +252,7 @@ namespace SmartMovie
             selCommand.TrackIndex = param.TrackIndex;
             selCommand.ClipIndexs = param.ClipIndexs;
             selCommand.SetSequence(this.GetSequence());
-            result.CanDo = this.ExecuteCommand(selCommand, actionType == EditActionType.test);
+            result.CanDo = this.ExecuteCommand(selCommand, actionType == EditActionType.simulateIt);
 
             return result;
         }
@@ -260,7 +260,7 @@ namespace SmartMovie
         private IEditActionResult DoEditAction_ClipSelectionClear(EditActionType actionType, EditActionParameterBase parameter)
         {
             IEditActionResult result = EditActionResultBase.ErrorResult;
-            if (actionType == EditActionType.invoke)
+            if (actionType == EditActionType.cancel)
             {
                 return result;
             }
@@ -268,17 +268,17 @@ namespace SmartMovie
             ISequenceClipSelectionClearCommand clearCommand = CreateCommand<ISequenceClipSelectionClearCommand>();
             clearCommand.SetSequence(this.GetSequence());
 
-            result.CanDo = this.ExecuteCommand(clearCommand, actionType == EditActionType.test);
+            result.CanDo = this.ExecuteCommand(clearCommand, actionType == EditActionType.simulateIt);
 
             return result;
         }
 
         private IEditActionResult DoEditAction_clipAdjust(EditActionType actionType, EditActionParameterBase parameter)
         {
-            // Invoke ends any trim in progress by returning the mode to normal.
-            if (actionType == EditActionType.invoke)
+            // Cancel ends any trim in progress by returning the mode to normal.
+            if (actionType == EditActionType.cancel)
             {
-                TimelineEditModes = TimelineEditModes.normal;
+                TimelineEditModes = TimelineEditModes.none;
 
                 return EditActionResultBase.SuccessResult;
             }
@@ -296,20 +296,20 @@ namespace SmartMovie
             adjustCommand.Shift = shift;
             adjustCommand.IsClipIn = param.IsClipIn;
             adjustCommand.SetSequence(this.GetSequence());
-            result.CanDo = this.ExecuteCommand(adjustCommand, actionType == EditActionType.test);
+            result.CanDo = this.ExecuteCommand(adjustCommand, actionType == EditActionType.simulateIt);
 
             // While testing (dragging), the mode stays trimming so the view shows trim feedback;
             // the real run resets it.
-            TimelineEditModes = (actionType == EditActionType.test) ? TimelineEditModes.trimming : TimelineEditModes.normal;
+            TimelineEditModes = (actionType == EditActionType.simulateIt) ? TimelineEditModes.clipAdjusting : TimelineEditModes.none;
 
             return result;
         }
 
         private IEditActionResult DoEditAction_clipMove(EditActionType actionType, EditActionParameterBase parameter)
         {
-            if (actionType == EditActionType.invoke)
+            if (actionType == EditActionType.cancel)
             {
-                TimelineEditModes = TimelineEditModes.normal;
+                TimelineEditModes = TimelineEditModes.none;
 
                 return EditActionResultBase.SuccessResult;
             }
@@ -324,10 +324,10 @@ namespace SmartMovie
             moveCommand.TrackIndex = param.TrackIndex;
             moveCommand.Position = position;
             moveCommand.SetSequence(GetSequence());
-            result.CanDo = this.ExecuteCommand(moveCommand, actionType == EditActionType.test);
+            result.CanDo = this.ExecuteCommand(moveCommand, actionType == EditActionType.simulateIt);
 
-            // Same pattern as trimming: selectionMove only while the move is being tested.
-            TimelineEditModes = (actionType == EditActionType.test) ? TimelineEditModes.selectionMove : TimelineEditModes.normal;
+            // Same pattern as trimming: clipMoving only while the move is being simulated.
+            TimelineEditModes = (actionType == EditActionType.simulateIt) ? TimelineEditModes.clipMoving : TimelineEditModes.none;
 
             return result;
         }
@@ -336,7 +336,7 @@ namespace SmartMovie
         {
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
-            if (actionType == EditActionType.invoke)
+            if (actionType == EditActionType.cancel)
             {
                 return result;
             }
@@ -360,7 +360,7 @@ namespace SmartMovie
         private IEditActionResult DoEditAction_SelectAll(EditActionType actionType, EditActionParameterBase parameter)
         {
             IEditActionResult result = EditActionResultBase.ErrorResult;
-            if (actionType == EditActionType.invoke)
+            if (actionType == EditActionType.cancel)
             {
                 return result;
             }
@@ -382,7 +382,7 @@ namespace SmartMovie
                 selCommand.TrackIndex = trackIndex;
                 selCommand.ClipIndexs = clipIndexList;
                 selCommand.SetSequence(this.GetSequence());
-                result.CanDo = this.ExecuteCommand(selCommand, actionType == EditActionType.test);
+                result.CanDo = this.ExecuteCommand(selCommand, actionType == EditActionType.simulateIt);
             }
 
             return result;
@@ -539,7 +539,7 @@ namespace SmartMovie
         }
 
 
-        private TimelineEditModes _timelineEditModes = TimelineEditModes.normal;
+        private TimelineEditModes _timelineEditModes = TimelineEditModes.none;
         public TimelineEditModes TimelineEditModes
         {
             get
@@ -590,7 +590,7 @@ namespace SmartMovie
             for (uint trackIndex = 0; trackIndex < trackCount; trackIndex++)
             {
                 ITrack track = Sequence.GetTrack(trackIndex);
-                if (track != null && track.GetTrackType() != TrackType.CP)
+                if (track != null && track.GetTrackType() != TrackType.TrackType_CP)
                 {
                     uint clipCount = track.GetClipCount();
                     for (uint clipIndex = 0; clipIndex < clipCount; clipIndex++)
@@ -724,7 +724,7 @@ namespace SmartMovie
                 return;
             }
             VideoFormat format = new VideoFormat();
-            if (!sequence.GetVideoFormat(0,ref format))
+            if (!sequence.GetVideoFormat(0,out format))
             {
                 return;
             }
@@ -733,7 +733,7 @@ namespace SmartMovie
             // trigger it.
             double rate = VideoFormatPresets.GetAspectRatio(format);
             bool needSet = false;
-            if (type == AspectType.SixteenToNine && rate != 16.0 / 9.0)
+            if (type == AspectType.WideScreen && rate != 16.0 / 9.0)
             {
                 needSet = true;
             }

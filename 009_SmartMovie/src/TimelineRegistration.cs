@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace SmartMovie
@@ -33,6 +34,8 @@ namespace SmartMovie
             ClipControlRegister register = new ClipControlRegister();
             register.Register(new BasicClipControlFactory());
             PublicInterface.Publish<IClipControlRegister>(register);
+            // BasicClipControl's static constructor, run by RegisterThread, looks up these brushes.
+            Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/SmartMovieLibrary;component/009/TimelineResources.xaml", UriKind.Relative) });
             BasicClipControl.RegisterThread();
             return ExtenderRegistration.Error.NoError;
         }

@@ -1,4 +1,4 @@
-using PelriTro.ResourceDataManager;
+using SmartMovie;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -146,7 +146,7 @@ namespace PelriTro
             IsListenToDragging = false;
             ReceiveDragOver = false;
 
-            DoDragInsert(e, EditActionType.execute);
+            DoDragInsert(e, EditActionType.doIt);
 
             e.Handled = true;
         }
@@ -313,7 +313,7 @@ namespace PelriTro
             case EditStates.clipAdjustWaitForMoveRight:
                 // The first move only simulates and advances the state; capture keeps the trim
                 // following the mouse outside the control.
-                DoClipAdjust(e, EditActionType.simulate);
+                DoClipAdjust(e, EditActionType.simulateIt);
                 _editStateMachine.SwitchToNextState();
                 CaptureMouse();
                 e.Handled = true;
@@ -321,13 +321,13 @@ namespace PelriTro
 
             case EditStates.clipAdjustingLeft:
             case EditStates.clipAdjustingRight:
-                DoClipAdjust(e, EditActionType.simulate);
+                DoClipAdjust(e, EditActionType.simulateIt);
                 e.Handled = true;
                 break;
 
             case EditStates.clipMoving:
                 _isClipMoving = true;
-                DoClipMove(e, EditActionType.simulate);
+                DoClipMove(e, EditActionType.simulateIt);
                 e.Handled = true;
                 break;
             }
@@ -348,7 +348,7 @@ namespace PelriTro
             {
             case EditStates.clipAdjustingLeft:
             case EditStates.clipAdjustingRight:
-                DoClipAdjust(e, EditActionType.execute);
+                DoClipAdjust(e, EditActionType.doIt);
                 e.Handled = true;
                 break;
 
@@ -365,7 +365,7 @@ namespace PelriTro
                 // the press.
                 if (_isClipMoving)
                 {
-                    DoClipMove(e, EditActionType.execute);
+                    DoClipMove(e, EditActionType.doIt);
                     _isClipMoving = false;
                 }
                 e.Handled = true;
@@ -442,7 +442,7 @@ namespace PelriTro
                 // out marks.
                 e.Data.SetData(DragDropFormats.InsertClipHint, "UseLibraryMarkInMarkOut");
 
-                DoDragInsert(e, EditActionType.simulate);
+                DoDragInsert(e, EditActionType.simulateIt);
 
                 e.Handled = true;
             }
@@ -997,7 +997,7 @@ namespace PelriTro
                 {
                     // The count comes from the first track that is not audio; the shift-selection
                     // indexes refer to that track.
-                    if (track.GetTrackType() != TrackType.audio)
+                    if (track.GetTrackType() != TrackType.TrackType_BG)
                     {
                         UInt32 clipCount = (UInt32)track.GetClipCount();
                         return clipCount;
@@ -1720,7 +1720,7 @@ namespace PelriTro
         {
             DoAutoScroll();
             _editStateMachine.MouseToTime = GetMouseTime(e);
-            if (editActionType == EditActionType.execute)
+            if (editActionType == EditActionType.doIt)
             {
                 SetLastSelectClipIndex(_editStateMachine.MouseToTime);
             }
