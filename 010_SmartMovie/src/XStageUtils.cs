@@ -507,7 +507,16 @@ namespace SmartMovie
         public static string GetString(String s)
         {
             string ret;
-            StringTranslator.TryGetString(s, out ret);
+            try
+            {
+                StringTranslator.TryGetString(s, out ret);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                // Without the WPF assemblies (as under Mono) there is no application to look the
+                // key up in, so the key stands for itself, as when Application.Current is null.
+                ret = s;
+            }
             return (ret);
         }
 
