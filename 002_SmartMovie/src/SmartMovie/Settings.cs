@@ -920,7 +920,7 @@ namespace SmartMovie
                     {
                         // The root element must be a SettingsDictionary. Any other root makes the
                         // cast throw, and the catch turns that into null.
-                        data = (SettingsDictionary)XamlReader.Load(fs);
+                        data = LoadSettings(fs);
                     }
                 }
                 catch (Exception e)
@@ -929,6 +929,14 @@ namespace SmartMovie
                 }
             }
             return data;
+        }
+
+        /// <summary>
+        /// Kept apart from ReadSettings, so only a file that exists needs the WPF XAML reader.
+        /// </summary>
+        private static SettingsDictionary LoadSettings(Stream stream)
+        {
+            return (SettingsDictionary)XamlReader.Load(stream);
         }
         #endregion
         //---------------------------------------------------------------------
