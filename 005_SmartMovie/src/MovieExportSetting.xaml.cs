@@ -4,8 +4,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using Ixmezo.NE.SmartMovieApi;
-using Ixmezo.NE.SmartMovie.SmartMovieUtils;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 
@@ -253,7 +251,7 @@ namespace SmartMovie
         {
             get
             {
-                return _aspectType == AspectType.SOURCE_16_9;
+                return _aspectType == AspectType.WideScreen;
             }
         }
         private void Close_Click(object sender, RoutedEventArgs e)
@@ -300,7 +298,7 @@ namespace SmartMovie
         private string GetSavedFileName()
         {
             WinForms.SaveFileDialog saveFileHandler = new WinForms.SaveFileDialog();
-            saveFileHandler.Title = StringTranslator.GetString("SmarMovieEditor.SaveAs.Title");
+            saveFileHandler.Title = StringTranslator.GetString("SmartMovieEditor.SaveAs.Title");
             StringBuilder filterBuilder = new StringBuilder(1024);
             saveFileHandler.FileName = StringTranslator.GetString("SmartMovieEditor.Export");
             filterBuilder.AppendFormat(" ({0})|{1}", "*.mp4", "*.mp4");
@@ -553,9 +551,9 @@ namespace SmartMovie
             }
             
             // Video megabits per second times seconds divided by 8, plus audio kilobits per second
-            // times seconds divided by 1024. Example: 60 s at 4K High gives 40*60/8 = 300 plus
-            // 320*60/1024 = 18.75, shown as 318.75MB.
-            double estimatedFileSize = videoBitrateMb * durationSeconds / 8 + audioBitrateKb * durationSeconds / 1024;
+            // times seconds divided by 1024 and by 8. Example: 60 s at 4K High gives 40*60/8 = 300
+            // plus 320*60/1024/8 = 2.34, shown as 302.34MB.
+            double estimatedFileSize = videoBitrateMb * durationSeconds / 8 + audioBitrateKb * durationSeconds / 1024 / 8;
             EstimatedFileSize = string.Format("{0}: {1}MB", StringTranslator.GetString("SmartMovieEditor.EstimatedFileSize"), Math.Round(estimatedFileSize, 2));
         }
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Point = System.Windows.Point;
 using Microsoft.Win32;
-using SmartMovieControlUtil;
 using System.Windows.Markup.Localizer;
 
 

@@ -1,4 +1,4 @@
-using SmartMovieApi;
+using SmartMovie;
 
 namespace SmartMovie
 {
@@ -7,8 +7,8 @@ namespace SmartMovie
     internal class TempModeSetting : IModeSetting
     {
         /// <summary>
-        /// Copies every mode choice from other except AspectType and CurrentFolder. Later edits
-        /// change only this copy, so other stays as it was.
+        /// Copies every mode choice from other except AspectType. Later edits change only this
+        /// copy, so other stays as it was.
         /// </summary>
         public TempModeSetting(IModeSetting other)
         {
@@ -35,6 +35,7 @@ namespace SmartMovie
             }
 
             IsSelectOneFilePerDay = other.IsSelectOneFilePerDay;
+            CurrentFolder = other.CurrentFolder;
         }
 
         public CreateModeEnum CreateMode { get; set; }
@@ -63,9 +64,6 @@ namespace SmartMovie
 
         public AspectType AspectType { get; set; }
 
-        /// <summary>
-        /// Never set by the constructor, so it starts at 0 on every new copy.
-        /// </summary>
         public int CurrentFolder { get; set; }
 
     }
