@@ -4,6 +4,7 @@ namespace SmartMovie
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
     using System.Threading;
+    using System.Windows;
 
     public partial class FileCenterAssetDb : IAssetDb, IAssetDbQuery, IDisposable
     {
@@ -18,6 +19,15 @@ namespace SmartMovie
         private List<EventHandler<AssetDbChangedEventArgs>> _eventHandlers;
 
         private unsafe AssetDbNotificationWrapper* _notificationWrapper;
+
+        /// <summary>
+        /// The notification wrapper is how the database reports its changes as AssetDbChanged.
+        /// </summary>
+        public unsafe FileCenterAssetDb()
+        {
+            this._eventHandlerLock = new object();
+            this._notificationWrapper = NativeMethods.NewNotificationWrapper(this);
+        }
 
         /// <summary>
         /// The finalizer only frees the native notification wrapper, which is the same work
@@ -207,7 +217,8 @@ namespace SmartMovie
         }
 
         /// <summary>
-        /// TagID 0 clears every record thumbnail. For any other tag, only records whose single Tag
+        /// TagID 0 (the "all" folder) and uint.MaxValue (no folder) stand for the whole library and
+        /// clear every record thumbnail. For any other tag, only records whose single Tag
         /// property is this tag lose their thumbnails. Records that also carry other tags keep
         /// theirs.
         /// </summary>
@@ -215,7 +226,7 @@ namespace SmartMovie
         {
             List<uint> recordIds = null;
             string queryExpression = null;
-            if (TagID == 0)
+            if (TagID == 0 || TagID == uint.MaxValue)
             {
                 ThumbnailLoader.DeleteAllRecordThumbs();
             }
@@ -251,14 +262,15 @@ namespace SmartMovie
             GC.KeepAlive(this);
         }
 
-        public virtual bool FindRecord(DbRecordKeyPattern pattern, ref uint recordId)
+        public virtual bool FindRecord(DbRecordKeyPattern pattern, out uint recordId)
         {
             DbFileRecordKeyPattern dbFilePattern = null;
             dbFilePattern = (pattern as DbFileRecordKeyPattern);
             bool result;
+            recordId = 0;
             if (dbFilePattern != null)
             {
-                result = this.FindFileRecord(dbFilePattern, ref recordId);
+                result = this.FindFileRecord(dbFilePattern, out recordId);
             }
             else
             {
@@ -380,8 +392,272 @@ namespace SmartMovie
             this.raise_AssetDbChanged(this, e);
         }
 
+        /// <summary>
+        /// Null keys, the only ones there are, keep the order the query gave.
+        /// </summary>
         private void SortInPlace(ResultsArray recordIds, DbRecordSortKey level1SortKey, DbRecordSortOrder level1SortOrder, DbRecordSortKey level2SortKey, DbRecordSortOrder level2SortOrder)
         {
+            recordIds.SetSortParameters(level1SortKey, level1SortOrder, level2SortKey, level2SortOrder);
+        }
+
+        /// <summary>
+        /// Null when the query fails.
+        /// </summary>
+        private unsafe List<uint> Query(string queryExpression, DbRecordSortKey level1SortKey, DbRecordSortOrder level1SortOrder, DbRecordSortKey level2SortKey, DbRecordSortOrder level2SortOrder)
+        {
+            using (ResultsArray recordIds = new ResultsArray())
+            {
+                if (!NativeMethods.Query(queryExpression, recordIds.GetArray()))
+                {
+                    return null;
+                }
+                this.SortInPlace(recordIds, level1SortKey, level1SortOrder, level2SortKey, level2SortOrder);
+                List<uint> ids = new List<uint>();
+                for (int i = 0; i < recordIds.Count; i++)
+                {
+                    ids.Add(recordIds[i]);
+                }
+                return ids;
+            }
+        }
+
+        private static List<uint> Ids(List<object[]> rows)
+        {
+            return rows?.ConvertAll(row => (uint)Convert.ToInt64(row[0]));
+        }
+
+        /// <summary>
+        /// The first column of the first row as text; null when there is none.
+        /// </summary>
+        private static string Text(List<object[]> rows)
+        {
+            return rows != null && rows.Count > 0 ? Convert.ToString(rows[0][0]) : null;
+        }
+
+        /// <summary>
+        /// Records taken from the earlier of the two dates up to, not including, the later one.
+        /// </summary>
+        public virtual List<uint> QueryByDate(DateTime ft, DateTime st)
+        {
+            return Ids(NativeMethods.Select("SELECT RecordID FROM MainRecords WHERE DateTaken >= @p0 AND DateTaken < @p1;", Math.Min(ft.Ticks, st.Ticks), Math.Max(ft.Ticks, st.Ticks)));
+        }
+
+        public virtual string QueryString(string queryExpression)
+        {
+            return Text(NativeMethods.Select(queryExpression));
+        }
+
+        public virtual string GetTagName(uint tagID)
+        {
+            return Text(NativeMethods.Select("SELECT TagName FROM TagsTable WHERE TagID=@p0;", tagID));
+        }
+
+        /// <summary>
+        /// The earliest date taken of the records that the query eventStr finds; false when it
+        /// finds none.
+        /// </summary>
+        public virtual bool GetFirstEventDate(string eventStr, out DateTime time)
+        {
+            time = DateTime.MaxValue;
+            foreach (uint recordId in this.Query(eventStr) ?? new List<uint>())
+            {
+                DbFileRecord record = this.GetDbObject(recordId) as DbFileRecord;
+                if (record != null && record.DateTaken < time)
+                {
+                    time = record.DateTaken;
+                }
+            }
+            return time != DateTime.MaxValue;
+        }
+
+        /// <summary>
+        /// A record without a Guid gets a new one; the record then carries the id it is stored
+        /// under.
+        /// </summary>
+        private bool AddFileRecord(DbFileRecord record)
+        {
+            if (record.Guid == Guid.Empty)
+            {
+                record.Guid = Guid.NewGuid();
+            }
+            if (!this.WriteFileRecord("INSERT INTO MainRecords(Guid, FullPath, DisplayName, DateTaken, FrameLength, Options) VALUES(@p0, @p1, @p2, @p3, @p4, @p5);", record, true))
+            {
+                return false;
+            }
+            record.Id = this.GetRecordID(record.Guid);
+            return true;
+        }
+
+        private const string UpdateMainRecordSql = "UPDATE MainRecords SET FullPath=@p1, DisplayName=@p2, DateTaken=@p3, FrameLength=@p4, Options=@p5 WHERE Guid=@p0;";
+
+        public virtual bool UpdateMainRecord(DbRecord record)
+        {
+            return this.WriteFileRecord(UpdateMainRecordSql, record as DbFileRecord, false);
+        }
+
+        public virtual bool UpdateRecord(DbRecord record)
+        {
+            return this.WriteFileRecord(UpdateMainRecordSql, record as DbFileRecord, true);
+        }
+
+        /// <summary>
+        /// Runs sql over the record's MainRecords values (@p0 Guid to @p5 Options, favourites in
+        /// bit 16) and, with properties, rewrites its DataType and Duration rows. Paths are kept
+        /// with forward slashes, times in ticks. Only file records are stored.
+        /// </summary>
+        private bool WriteFileRecord(string sql, DbFileRecord record, bool properties)
+        {
+            if (record == null)
+            {
+                return false;
+            }
+            if (properties)
+            {
+                sql += "DELETE FROM RecordPropertys WHERE PropertyName IN ('DataType', 'Duration') AND RecordID=(SELECT RecordID FROM MainRecords WHERE Guid=@p0);" +
+                    "INSERT INTO RecordPropertys SELECT RecordID, 'DataType', @p6, NULL FROM MainRecords WHERE Guid=@p0;" +
+                    "INSERT INTO RecordPropertys SELECT RecordID, 'Duration', @p7, NULL FROM MainRecords WHERE Guid=@p0 AND @p7 IS NOT NULL;";
+            }
+            object frameLength = record.FrameLength.IsAssigned ? (object)record.FrameLength.Seconds : null;
+            object duration = record.Duration.IsAssigned ? (object)(long)Math.Round(record.Duration.Seconds * TimeSpan.TicksPerSecond) : null;
+            return NativeMethods.Execute(sql, record.Guid.ToString(), record.FullPath?.Replace('\\', '/'), record.DisplayName, record.DateTaken.Ticks, frameLength, record.FavoriteStatus, record.AssetType, duration) != null;
+        }
+
+        private bool FindFileRecord(DbFileRecordKeyPattern pattern, out uint recordId)
+        {
+            List<uint> ids = Ids(NativeMethods.Select("SELECT RecordID FROM MainRecords WHERE FullPath=@p0 COLLATE NOCASE;", pattern.FullPath?.Replace('\\', '/')));
+            recordId = ids != null && ids.Count > 0 ? ids[0] : 0u;
+            return recordId != 0;
+        }
+
+        /// <summary>
+        /// Null when no record has the id. Faces come keyed by folder: the detected ones from
+        /// RecordLabel and, for folder 0, RecordTags; those added by hand from AdditionFace rows.
+        /// </summary>
+        private DbRecord RetrieveRecord(uint recordID)
+        {
+            List<object[]> rows = NativeMethods.Select("SELECT Guid, FullPath, DisplayName, DateTaken, FrameLength, Options FROM MainRecords WHERE RecordID=@p0;", recordID);
+            if (rows == null || rows.Count == 0)
+            {
+                return null;
+            }
+            object[] main = rows[0];
+            DbFileRecord record = new DbFileRecord();
+            record.Id = recordID;
+            record.Guid = new Guid((string)main[0]);
+            record.FullPath = main[1] as string;
+            record.DisplayName = main[2] as string;
+            record.DateTaken = new DateTime((long)main[3]);
+            record.FrameLength = main[4] is double ? new MTime((double)main[4]) : MTime.Unassigned;
+            record.FavoriteStatus = (uint)(long)main[5];
+            record.Duration = MTime.Unassigned;
+            rows = NativeMethods.Select("SELECT PropertyName, PropertyValue, PropertyValue2 FROM RecordPropertys WHERE RecordID=@p0 UNION SELECT 'Face', Label, FolderID FROM RecordLabel WHERE RecordID=@p0 UNION SELECT 'Face', Label, 0 FROM RecordTags WHERE RecordID=@p0;", recordID);
+            foreach (object[] row in rows)
+            {
+                long value = Convert.ToInt64(row[1]);
+                switch ((string)row[0])
+                {
+                    case "DataType":
+                        record.AssetType = (uint)value;
+                        break;
+                    case "Duration":
+                        record.Duration = new MTime(value / (double)TimeSpan.TicksPerSecond);
+                        break;
+                    case "Face":
+                        AddFace(record.FaceIDs, row[2], value);
+                        break;
+                    case "AdditionFace":
+                        AddFace(record.AdditionFaceIDs, row[2], value);
+                        break;
+                }
+            }
+            record.MarkClean();
+            return record;
+        }
+
+        private static void AddFace(Dictionary<int, List<int>> faces, object folderID, long faceID)
+        {
+            int folder = Convert.ToInt32(folderID);
+            if (!faces.ContainsKey(folder))
+            {
+                faces[folder] = new List<int>();
+            }
+            faces[folder].Add((int)faceID);
+        }
+
+        /// <summary>
+        /// The records leave the folder tagID, and those in no other folder are deleted; folder 0
+        /// and uint.MaxValue stand for the whole library.
+        /// </summary>
+        public virtual bool DeleteRecords(uint[] recordIDs, uint tagID)
+        {
+            ThumbnailLoader.DeleteRecordThumbs(recordIDs);
+            bool result = NativeMethods.DeleteRecords(recordIDs, tagID);
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        public virtual bool RelinkRecord(uint recordID, string file)
+        {
+            return NativeMethods.Execute("UPDATE MainRecords SET FullPath=@p1 WHERE RecordID=@p0;", recordID, file.Replace('\\', '/')) != null;
+        }
+
+        public virtual bool UpdateRecordFaceName(uint faceID, string faceName, int tagID)
+        {
+            return NativeMethods.Execute("UPDATE LabelInfo SET LabelName=@p0 WHERE LabelID=@p1 AND TagID=@p2;", faceName, faceID, tagID) != null;
+        }
+
+        /// <summary>
+        /// A new face group of the folder holding the records.
+        /// </summary>
+        public virtual uint CreateFaceGroup(uint[] recordIDs, int folderID)
+        {
+            uint faceId = this.CreateNewFaceGroup(folderID);
+            this.SetAdditionFace(recordIDs, (int)faceId, folderID);
+            return faceId;
+        }
+
+        public virtual uint CreateNewFaceGroup(int folderID)
+        {
+            uint result = NativeMethods.CreateNewFaceGroup(folderID);
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        /// <summary>
+        /// Adds the records by hand to the face group; a record already in it is not added twice.
+        /// </summary>
+        public virtual void SetAdditionFace(uint[] recordIDs, int faceId, int folderID)
+        {
+            List<object> values = new List<object> { faceId, folderID };
+            NativeMethods.Execute(string.Format("INSERT INTO RecordPropertys SELECT RecordID, 'AdditionFace', @p0, @p1 FROM MainRecords WHERE RecordID IN ({0}) AND RecordID NOT IN (SELECT RecordID FROM RecordPropertys WHERE PropertyName='AdditionFace' AND PropertyValue=@p0 AND PropertyValue2=@p1);", NativeMethods.IdList(recordIDs, values)), values.ToArray());
+        }
+
+        public virtual void MoveToFaceGroup(uint[] recordIDs, int from, int to, int folderID)
+        {
+            NativeMethods.MoveToFaceGroup(recordIDs, from, to, folderID);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// The face group goes once no record is left in it.
+        /// </summary>
+        public virtual void RemoveFromFaceGroup(uint[] recordIDs, int from, int folderID)
+        {
+            NativeMethods.RemoveFromFaceGroup(recordIDs, from, folderID);
+            GC.KeepAlive(this);
+        }
+
+        public virtual bool FindFaceInfo(Guid id, int faceID, int folderID, out int frame, out Rect rec, out int second)
+        {
+            frame = 0;
+            rec = Rect.Empty;
+            second = 0;
+            return NativeMethods.FindFaceInfo(id, faceID, folderID);
+        }
+
+        public virtual int GetMostCentralImg(uint[] recordIDs, int faceID, int folderID)
+        {
+            return NativeMethods.GetMostCentralImg(recordIDs, faceID, folderID);
         }
 
         /// <summary>

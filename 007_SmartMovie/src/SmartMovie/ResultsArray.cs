@@ -4,6 +4,15 @@ using System.Runtime.InteropServices;
 
 namespace SmartMovie
 {
+    internal enum DbRecordSortKey
+    {
+        Null,
+    }
+
+    internal enum DbRecordSortOrder
+    {
+        Null,
+    }
 
     internal partial class ResultsArray : IDisposable
     {
@@ -16,6 +25,38 @@ namespace SmartMovie
         private DbRecordSortOrder _level2Order;
 
         unsafe private vfcore.CPUIntArray* _array;
+
+        unsafe public ResultsArray()
+        {
+            this._array = global::Module1.NewUIntArray();
+        }
+
+        ~ResultsArray()
+        {
+            this.Dispose(false);
+        }
+
+        /// <summary>
+        /// Frees the native array; a second call finds it gone.
+        /// </summary>
+        unsafe private void cmp()
+        {
+            if (this._array != null)
+            {
+                global::Module1.DeleteUIntArray(this._array);
+                this._array = null;
+            }
+        }
+
+        unsafe public uint this[int index]
+        {
+            get
+            {
+                uint result = global::Module1.GetUIntArrayItem(this._array, (uint)index);
+                GC.KeepAlive(this);
+                return result;
+            }
+        }
 
         private void DisposeManaged()
         {
