@@ -27,7 +27,7 @@ namespace SmartMovie
         /// RecordTags (folder 0) and RecordLabel, faces added by hand in 'AdditionFace' rows.
         /// </summary>
         private const string Schema =
-            "CREATE TABLE IF NOT EXISTS MainRecords(RecordID INTEGER PRIMARY KEY, Guid TEXT, FullPath TEXT, DisplayName TEXT, DateTaken INTEGER, FrameLength REAL, Options INTEGER);" +
+            "CREATE TABLE IF NOT EXISTS MainRecords(RecordID INTEGER PRIMARY KEY AUTOINCREMENT, Guid TEXT, FullPath TEXT, DisplayName TEXT, DateTaken INTEGER, FrameLength REAL, Options INTEGER);" +
             "CREATE TABLE IF NOT EXISTS RecordPropertys(RecordID INTEGER, PropertyName TEXT, PropertyValue TEXT, PropertyValue2 TEXT);" +
             "CREATE TABLE IF NOT EXISTS TagsTable(TagID INTEGER PRIMARY KEY, TagName TEXT, TagType INTEGER);" +
             "CREATE TABLE IF NOT EXISTS LabelInfo(LabelID INTEGER, TagID INTEGER, LabelName TEXT);" +
