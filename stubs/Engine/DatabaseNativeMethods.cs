@@ -227,9 +227,9 @@ namespace SmartMovie
             }
         }
 
-        public static uint GetRecordId(Guid recordGuid)
+        public static uint GetRecordId(_GUID recordGuid)
         {
-            List<object[]> rows = Select("SELECT RecordID FROM MainRecords WHERE Guid=@p0;", recordGuid.ToString());
+            List<object[]> rows = Select("SELECT RecordID FROM MainRecords WHERE Guid=@p0;", (*(Guid*)&recordGuid).ToString());
             return rows != null && rows.Count > 0 ? (uint)(long)rows[0][0] : 0u;
         }
 
