@@ -75,5 +75,10 @@ namespace SmartMovie
         PS_Pause,
         PS_Stop,
         PS_Seek,
+        /// <summary>
+        /// Playing reached the end of the media.
+        /// </summary>
+        PS_Finish,
+        PS_Loading,
     }
 }

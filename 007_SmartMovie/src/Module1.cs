@@ -2,6 +2,7 @@ using vfcore;
 using SmartMovie;
 using std;
 using SmartPlayer;
+using PelriTro;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -154,19 +155,19 @@ internal partial class Module1
       EPlayerStatus playerStatus;
       switch (*type)
       {
-        case PlayerStatus.Loading:
+        case PlayerStatus.PS_Loading:
           playerStatus = EPlayerStatus.PLAYER_LOADING;
           break;
-        case PlayerStatus.Ready:
+        case PlayerStatus.PS_Stop:
           playerStatus = EPlayerStatus.PLAYER_READY;
           break;
-        case PlayerStatus.Playing:
+        case PlayerStatus.PS_Play:
           playerStatus = EPlayerStatus.PLAYER_PLAYING;
           break;
-        case PlayerStatus.PlayFinish:
+        case PlayerStatus.PS_Finish:
           playerStatus = EPlayerStatus.PLAYER_PLAY_FINISH;
           break;
-        case PlayerStatus.Closed:
+        case PlayerStatus.PS_None:
           playerStatus = EPlayerStatus.PLAYER_CLOSED;
           break;
         default:

@@ -115,7 +115,7 @@ namespace SmartMovie
 
             // Pausing through the toggle also ends cut-range playback, so StatusChanged will not
             // step on to the next range.
-            if (Status == PlayerStatus.Playing)
+            if (Status == PlayerStatus.PS_Play)
             {
                 IsPlay = false;
                 _isPlayCutClip = false;
@@ -575,10 +575,10 @@ namespace SmartMovie
         {
             UIDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate()
             {
-                IsPlay = Status == PlayerStatus.Playing;
+                IsPlay = Status == PlayerStatus.PS_Play;
             });
 
-            if (Status == PlayerStatus.Finished || Status == PlayerStatus.Stopped)
+            if (Status == PlayerStatus.PS_Finish || Status == PlayerStatus.PS_Stop)
             {
                 // When a cut range finishes, playback moves on to the next range. DoPlayCutClip
                 // stops once the index passes the end of the list.
@@ -786,7 +786,7 @@ namespace SmartMovie
 
                     // A loop change pauses playback; it takes effect on the next Play, which
                     // passes _loopState.
-                    if (Status == PlayerStatus.Playing)
+                    if (Status == PlayerStatus.PS_Play)
                     {
                         Player.Pause();
                     }
@@ -1040,7 +1040,7 @@ namespace SmartMovie
                 {
                     return _player.Status;
                 }
-                return PlayerStatus.Unkown;
+                return PlayerStatus.PS_None;
             }
         }
 
@@ -1309,7 +1309,7 @@ namespace SmartMovie
                 {
                     Player.Play((MTime)inTime, (MTime)outTime);
                 }
-                else if (Status != PlayerStatus.Playing)
+                else if (Status != PlayerStatus.PS_Play)
                 {
                     Player.Play((MTime)_position, (MTime)outTime);
                 }
@@ -1367,7 +1367,7 @@ namespace SmartMovie
 
         public string PlayPauseToolTip
         {
-            get { return Status == PlayerStatus.Playing ? StringTranslator.GetString("ToolTip.Pause") : StringTranslator.GetString("ToolTip.Play"); }
+            get { return Status == PlayerStatus.PS_Play ? StringTranslator.GetString("ToolTip.Pause") : StringTranslator.GetString("ToolTip.Play"); }
         }
 
         public AspectType AspectType

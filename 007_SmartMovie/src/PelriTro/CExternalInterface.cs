@@ -2,6 +2,7 @@ using System;
 
 using System.Threading;
 using System.Collections.Generic;
+using SmartMovie;
 
 namespace PelriTro
 {
@@ -78,12 +79,25 @@ namespace PelriTro
             return _threadId;
         }
 
-        protected virtual bool Valid
+        public virtual bool Valid
         {
             get
             {
                 return !_invalid;
             }
+        }
+
+        /// <summary>
+        /// Throws once this interface is no longer valid, so nothing reads past the life of its
+        /// backing; true otherwise.
+        /// </summary>
+        protected virtual bool CheckState()
+        {
+            if (!Valid)
+            {
+                throw new ObjectDisposedException(GetType().Name);
+            }
+            return true;
         }
 
         // the part of Dispose() that only executes during explicitly triggered disposal of resources

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using System.Threading;
+using SmartMovie;
 
 namespace PelriTro
 {
@@ -136,7 +137,7 @@ namespace PelriTro
                     inst = entry._document;
                     // A view is built only while the handle still resolves to an engine document.
                     // Otherwise the result is null, the same as for an unknown id.
-                    if (inst != null && Module1.ResolveNgDocumentAlt(inst.Obj()) != null)
+                    if (inst != null && Module1.ResolveNgDocument(inst.Obj()) != null)
                     {
                         CVersionedDocument doc = new CVersionedDocument(inst);
                         // The result is ignored, so the new view is returned even when an instance
@@ -158,6 +159,104 @@ namespace PelriTro
             }
         }
 
+
+        /// <summary>
+        /// Registers a document the engine made: its handle, its notification manager and its
+        /// entry, and frees the memory object it came in. Returns the document id.
+        /// </summary>
+        private uint OpenDocument(ObjectMemoryHandle* document, bool isTemp)
+        {
+            DocumentEntry entry;
+            entry._document = new DocumentHandle(document);
+            entry._isTemp = isTemp;
+            entry._notificationManager = new NotificationManager(entry._document);
+            Module1.FreeObjectMemory(document, 1U);
+            uint docId = entry._notificationManager.GetDocumentId();
+            lock (this)
+            {
+                _openDocs.Add(docId, entry);
+            }
+            return docId;
+        }
+
+        public virtual uint NewSequenceDocument(uint trackCount, VideoFormat videoFormat, AudioFormat audioFormat, string tempName)
+        {
+            return OpenDocument(Module1.NewSequenceDocument(tempName, trackCount, videoFormat, audioFormat), true);
+        }
+
+        /// <summary>
+        /// A new document holding the parts of the given one inside the cut ranges; 0 when that
+        /// document is not open.
+        /// </summary>
+        public virtual uint NewCutDocument(string tempName, uint documentID, List<CutClipPos> cutClipPos)
+        {
+            DocumentHandle source = GetDocumentObject(documentID);
+            if (source == null)
+            {
+                return 0;
+            }
+            return OpenDocument(Module1.NewCutDocument(tempName, Module1.ResolveNgDocument(source.Obj()), cutClipPos), true);
+        }
+
+        /// <summary>
+        /// Writes the document to the file; from then on it is temporary as isTemporary says.
+        /// </summary>
+        public virtual bool SaveDocument(uint documentId, string filePath, bool isTemporary)
+        {
+            lock (this)
+            {
+                DocumentEntry entry;
+                if (!_openDocs.TryGetValue(documentId, out entry) || !Module1.ResolveNgDocument(entry._document.Obj())->Object.Save(filePath, false))
+                {
+                    return false;
+                }
+                entry._isTemp = isTemporary;
+                _openDocs[documentId] = entry;
+                return true;
+            }
+        }
+
+        public virtual bool SaveDocument_VSP(uint documentId, string filePath)
+        {
+            DocumentHandle document = GetDocumentObject(documentId);
+            return document != null && Module1.ResolveNgDocument(document.Obj())->Object.Save(filePath, true);
+        }
+
+        /// <summary>
+        /// Invalidates every view of the document, stops its notifications and releases it.
+        /// </summary>
+        public virtual bool CloseDocument(uint documentId)
+        {
+            lock (this)
+            {
+                DocumentEntry entry;
+                if (!_openDocs.TryGetValue(documentId, out entry))
+                {
+                    return false;
+                }
+                _openDocs.Remove(documentId);
+                List<DocumentKey> keys = new List<DocumentKey>();
+                foreach (KeyValuePair<DocumentKey, List<WeakReference>> instances in _documentInstances)
+                {
+                    if (instances.Key.docId == (int)documentId)
+                    {
+                        keys.Add(instances.Key);
+                        foreach (WeakReference weak in instances.Value)
+                        {
+                            IDocumentInstance item = (IDocumentInstance)weak.Target;
+                            if (item != null)
+                            {
+                                item.Invalidate();
+                            }
+                        }
+                    }
+                }
+                keys.ForEach(key => _documentInstances.Remove(key));
+                entry._notificationManager.Dispose();
+                entry._document.Dispose();
+                return true;
+            }
+        }
 
         public static DocumentManager Instance()
         {

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 
 
 using System.Runtime.Serialization;
 using System.Security.Permissions;
+using SmartMovie;
 
 namespace PelriTro
 {
@@ -145,6 +147,69 @@ namespace PelriTro
             }
             // Two distinct instances are equal when the document id and the path contents match.
             return _docId == other._docId && ObjPathEquals(_pObjPath, other._pObjPath);
+        }
+
+        public override int GetHashCode()
+        {
+            int hash = (int)_docId;
+            for (int i = 0; i < Module1.GetObjPathLength(_pObjPath); i++)
+            {
+                hash = hash * 31 + (int)Module1.GetObjPathElement(_pObjPath, i);
+            }
+            return hash;
+        }
+
+        /// <summary>
+        /// The native path of this id, owned by it.
+        /// </summary>
+        public CObjPath* ObjPath
+        {
+            get
+            {
+                return _pObjPath;
+            }
+        }
+
+        private static bool ObjPathEquals(CObjPath* a, CObjPath* b)
+        {
+            int length = Module1.GetObjPathLength(a);
+            if (length != Module1.GetObjPathLength(b))
+            {
+                return false;
+            }
+            for (int i = 0; i < length; i++)
+            {
+                if (Module1.GetObjPathElement(a, i) != Module1.GetObjPathElement(b, i))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Stores the document id and the path's ids.
+        /// </summary>
+        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            uint[] path = new uint[Module1.GetObjPathLength(_pObjPath)];
+            for (int i = 0; i < path.Length; i++)
+            {
+                path[i] = Module1.GetObjPathElement(_pObjPath, i);
+            }
+            info.AddValue("DocId", _docId);
+            info.AddValue("ObjPath", path);
+        }
+
+        protected NGID(SerializationInfo info, StreamingContext context)
+        {
+            Init();
+            _docId = info.GetUInt32("DocId");
+            uint[] path = (uint[])info.GetValue("ObjPath", typeof(uint[]));
+            fixed (uint* ids = new List<uint>(path) { 0 }.ToArray())
+            {
+                Module1.AppendObjPath(_pObjPath, ids);
+            }
         }
 
         public virtual uint GetDocID()

@@ -1,6 +1,8 @@
 using System;
 
 using System.Collections.Generic;
+using System.Threading;
+using SmartMovie;
 
 
 namespace PelriTro
@@ -17,6 +19,57 @@ namespace PelriTro
         private Dictionary<Type, WeakReference> _pInterfaces;
         private List<WeakReference> _pClients;
         private ExplicitWeakEvent<RTObjectWrapperEventArgs> _changedEvent;
+
+        /// <summary>
+        /// Takes its own reference to the native object; null leaves the wrapper empty.
+        /// </summary>
+        public rtObject(vfcore.NativeObject* pObj)
+        {
+            _pObj = new RtObjectHandle();
+            _pObj.op_Assign(pObj);
+            _threadId = Thread.CurrentThread.ManagedThreadId;
+            _pInterfaces = new Dictionary<Type, WeakReference>();
+            _pClients = new List<WeakReference>();
+            _changedEvent = new ExplicitWeakEvent<RTObjectWrapperEventArgs>(true);
+        }
+
+        protected rtObject()
+            : this(null)
+        {
+        }
+
+        /// <summary>
+        /// Returns the live wrapper of type T over this object, or binds a new one. When the
+        /// object lacks T's interface, test gives back null where otherwise the cast throws.
+        /// </summary>
+        public T As<T>(bool test) where T : IRTObjectWrapper
+        {
+            WeakReference existing;
+            if (_pInterfaces.TryGetValue(typeof(T), out existing) && existing.Target != null)
+            {
+                return (T)existing.Target;
+            }
+            T wrapper = Activator.CreateInstance<T>();
+            vfcore.NativeObject* pObj = RtObjectHandle.op_MemberSelection(_pObj);
+            if (!wrapper.IsAssignable(pObj))
+            {
+                (wrapper as IDisposable)?.Dispose();
+                if (test)
+                {
+                    return default(T);
+                }
+                throw new InvalidCastException(GetType().Name + " is no " + typeof(T).Name);
+            }
+            wrapper.SetObject(pObj);
+            rtObject copy = wrapper as rtObject;
+            if (copy != null)
+            {
+                FinishConstruction(copy);
+            }
+            _pInterfaces[typeof(T)] = new WeakReference(wrapper);
+            System.GC.KeepAlive(this);
+            return wrapper;
+        }
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using SmartMovie;
-using SmartMovieApi;
+using PelriTro;
 using vfcore;
 
 namespace SmartMovie
@@ -48,6 +48,44 @@ namespace SmartMovie
         public override void Do()
         {
             DoCmd(false);
+        }
+
+        /// <summary>
+        /// Edits the target sequence inside an edit of its document: a simulation, or a failed
+        /// edit, leaves the sequence as it was; a real one moves the document version on.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected unsafe bool DoCmd(bool simulate)
+        {
+            DocumentManager manager = DocumentManager.Instance();
+            DocumentHandle document = (!IsInitialized || TargetObjectId == null || manager == null) ? null : manager.GetDocumentObject(TargetObjectId.DocId);
+            if (document == null || !document)
+            {
+                return false;
+            }
+            EngineDocument engineDocument = Module1.ResolveNgDocument(document.Obj())->Object;
+            using (RtObjectHandle target = new RtObjectHandle())
+            using (BeHandle sequence = new BeHandle())
+            {
+                Module1.FindObject(Module1.ResolveNgDocument(document.Obj()), TargetObjectId.ObjPath, target.GetHandle());
+                sequence.op_Assign((RtObjectRef*)target.GetHandle());
+                if (!sequence)
+                {
+                    return false;
+                }
+                engineDocument.BeginEdit(simulate);
+                bool done = false;
+                try
+                {
+                    _initialVersion = (int)engineDocument.Version;
+                    done = OnDoEditSequence(sequence.GetPointer());
+                }
+                finally
+                {
+                    _finalVersion = (int)engineDocument.EndEdit(done && !simulate);
+                }
+                return done;
+            }
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Threading;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 using vfcore;
@@ -13,6 +14,31 @@ public partial class BeWrapper : IRTObjectWrapper, IDisposable {
 	/// </summary>
 	protected readonly BeHandle _pInterface;
 	protected int _threadId;
+
+	public BeWrapper() {
+		_pInterface = new BeHandle();
+		_threadId = Thread.CurrentThread.ManagedThreadId;
+	}
+
+	public unsafe BeWrapper(NativeObject* pObj) : this() {
+		_SetObject(pObj);
+	}
+
+	private unsafe void _SetObject(NativeObject* pObj) {
+		_pInterface.op_Assign((RtObjectRef*)pObj);
+		GC.KeepAlive(this);
+	}
+
+	/// <summary>
+	/// True when the object has the sequence interface.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	public virtual unsafe bool IsAssignable(NativeObject* pObj) {
+		using (BeHandle test = new BeHandle()) {
+			test.op_Assign((RtObjectRef*)pObj);
+			return test;
+		}
+	}
 
 	public virtual unsafe void SetObject(NativeObject* pObj) {
 		_SetObject(pObj);

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using vfcore;
 
-using SmartMovieApi;
+using SmartMovie;
 
 namespace SmartMovie
 {

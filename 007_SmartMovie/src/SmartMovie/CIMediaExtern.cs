@@ -76,10 +76,10 @@ internal class CIMediaExtern : CProxyObjectSnapshot, IMediaExtern {
 	}
 
 	/// <summary>
-	/// Always returns null for every category, stream and index.
+	/// Null when the media has no such category or stream.
 	/// </summary>
 	private IMediaObject _GetMediaObject(SourceCategories category, uint stream, uint index) {
-		IMediaObject result = null;
+		IMediaObject result = _rtiExternalMedia.GetMediaObject(category, stream, index);
 		return result;
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using PelriTro;
 
 namespace SmartMovie
 {
@@ -101,6 +102,48 @@ namespace SmartMovie
 			}
 
 			return false; // Nope not supported.
+		}
+
+		/// <summary>
+		/// Returns this object as T: itself, an interface created earlier and still alive, or one
+		/// a registered factory creates now; default(T) when T is not supported.
+		/// </summary>
+		public override T As<T>()
+		{
+			CheckState();
+			if (this is T) {
+				return (T)(object)this;
+			}
+			Object custom = OnCustomCast(typeof(T));
+			if (custom != null) {
+				return (T)custom;
+			}
+			WeakListenerByKeyInvoker<Type, CObjectChangedArgs>.IWeakListener existingInterface = null;
+			if (_activeInterfaces.TryGetKeyHandler(typeof(T), ref existingInterface) == true) {
+				return (T)existingInterface;
+			}
+			return CanCreateInterface<T>() ? CreateInterface<T>() : default(T);
+		}
+
+		public override ObjectType ObjectType
+		{
+			get
+			{
+				return _pNGObject.ObjectType;
+			}
+		}
+
+		/// <summary>
+		/// The master object changed: this snapshot and the interfaces created from it hear of it.
+		/// </summary>
+		public void OnWeakEvent(object sender, RTObjectWrapperEventArgs args)
+		{
+			if (args.ChangeType == eObjectChangeType.ObjectChange_Deleted) {
+				OnNGObjectDeleted();
+			} else {
+				OnNGObjectChanged();
+			}
+			_activeInterfaces.InvokeAll(new CObjectChangedArgs(args.ChangeType));
 		}
 
 		/// <summary>

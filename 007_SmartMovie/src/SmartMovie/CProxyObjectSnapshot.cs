@@ -1,4 +1,5 @@
 using System;
+using PelriTro;
 
 namespace SmartMovie
 {
@@ -226,6 +227,26 @@ namespace SmartMovie
 		protected override Boolean CheckState()
 		{
 			return base.CheckState();
+		}
+
+		public override ObjectType ObjectType
+		{
+			get
+			{
+				return _masterSnapshot.ObjectType;
+			}
+		}
+
+		/// <summary>
+		/// The master object changed or was deleted.
+		/// </summary>
+		public void OnWeakNotification(CObjectChangedArgs args)
+		{
+			if (args.ObjectChangeType == eObjectChangeType.ObjectChange_Deleted) {
+				OnNGObjectDeleted();
+			} else {
+				OnNGObjectChanged();
+			}
 		}
 
 		protected virtual NGID _ObjectId

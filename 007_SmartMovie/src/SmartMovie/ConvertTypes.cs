@@ -56,10 +56,61 @@ namespace SmartMovie {
       return categoryCombination;
     }
 
+    public static TrimType ConvertTrimType(eTrimType trimType) {
+      switch (trimType) {
+        case eTrimType.TrimType_Rec:
+          return TrimType.Rec;
+        case eTrimType.TrimType_RecLimit:
+          return TrimType.RecLimit;
+        default:
+          return TrimType.None;
+      }
+    }
+
+    public static ObjectChangeType Convert(eObjectChangeType changeType) {
+      switch (changeType) {
+        case eObjectChangeType.ObjectChange_Added:
+          return ObjectChangeType.Added;
+        case eObjectChangeType.ObjectChange_Deleted:
+          return ObjectChangeType.Deleted;
+        case eObjectChangeType.ObjectChange_Modified:
+          return ObjectChangeType.Modified;
+        case eObjectChangeType.ObjectChange_DependentModified:
+          return ObjectChangeType.DependentModified;
+        default:
+          return ObjectChangeType.None;
+      }
+    }
+
+    /// <summary>
+    /// A player back at ready after a range counts as stopped; a closed one has no status.
+    /// </summary>
+    public static PlayerStatus ConvertPlayerType(SmartPlayer.EPlayerStatus status) {
+      switch (status) {
+        case SmartPlayer.EPlayerStatus.PLAYER_LOADING:
+          return PlayerStatus.PS_Loading;
+        case SmartPlayer.EPlayerStatus.PLAYER_READY:
+          return PlayerStatus.PS_Stop;
+        case SmartPlayer.EPlayerStatus.PLAYER_PLAYING:
+          return PlayerStatus.PS_Play;
+        case SmartPlayer.EPlayerStatus.PLAYER_PAUSED:
+          return PlayerStatus.PS_Pause;
+        case SmartPlayer.EPlayerStatus.PLAYER_PLAY_FINISH:
+          return PlayerStatus.PS_Finish;
+        default:
+          return PlayerStatus.PS_None;
+      }
+    }
+
     private ConvertTypes() {
     }
   }
 
   class GuidConverter {
+    public static unsafe _GUID GuidToGUID(Guid g) {
+      _GUID guid;
+      ConvertTypes.GuidToGUID(g, &guid);
+      return guid;
+    }
   }
 }

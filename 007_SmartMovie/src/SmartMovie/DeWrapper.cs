@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Threading;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 using vfcore;
@@ -12,6 +13,31 @@ public partial class DeWrapper : IRTObjectWrapper, IDisposable {
 	/// </summary>
 	protected readonly DeHandle _pInterface;
 	protected int _threadId;
+
+	public DeWrapper() {
+		_pInterface = new DeHandle();
+		_threadId = Thread.CurrentThread.ManagedThreadId;
+	}
+
+	public unsafe DeWrapper(NativeObject* pObj) : this() {
+		_SetObject(pObj);
+	}
+
+	private unsafe void _SetObject(NativeObject* pObj) {
+		_pInterface.op_Assign((DeObjectHandle*)pObj);
+		GC.KeepAlive(this);
+	}
+
+	/// <summary>
+	/// True when the object has the track interface.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	public virtual unsafe bool IsAssignable(NativeObject* pObj) {
+		using (DeHandle test = new DeHandle()) {
+			test.op_Assign((DeObjectHandle*)pObj);
+			return test;
+		}
+	}
 
 	public virtual unsafe void SetObject(NativeObject* pObj) {
 		_SetObject(pObj);
@@ -32,6 +58,15 @@ public partial class DeWrapper : IRTObjectWrapper, IDisposable {
 		}
 		bool result = num != 0;
 		return result;
+	}
+
+	/// <summary>
+	/// Throws once the wrapper no longer holds a track.
+	/// </summary>
+	protected void CheckState() {
+		if (!IsValid()) {
+			throw new ObjectDisposedException(GetType().Name);
+		}
 	}
 
 	public void ReleaseManaged() {

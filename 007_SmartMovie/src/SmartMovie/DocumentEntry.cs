@@ -2,7 +2,7 @@ namespace SmartMovie
 {
 	internal struct DocumentEntry
 	{
-		public global::bc _document;
+		public DocumentHandle _document;
 
 		/// <summary>
 		/// Marks whether the document entry is a temporary one.

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using SmartMovie;
 using vfcore;
-using SmartMovieApi;
+using PelriTro;
 using System.Runtime.InteropServices;
 
 namespace SmartMovie
@@ -19,6 +19,90 @@ namespace SmartMovie
         }
 
         unsafe ExporterWrapper* _iExporter;
+
+        /// <summary>
+        /// Starts rendering the setting's document to its file; a worker renders and reports the
+        /// progress until done. Without that document open the export stays at STATUS_INIT.
+        /// </summary>
+        public virtual unsafe void Export(ExportSetting setting)
+        {
+            DocumentHandle document = DocumentManager.Instance().GetDocumentObject(setting.DocID);
+            if (document == null)
+            {
+                return;
+            }
+            lock (_lock)
+            {
+                _iExporter = Module1.CreateExporter(Module1.ResolveNgDocument(document.Obj()), setting);
+            }
+            SetStatus(ExportStatus.STATUS_EXPORTING, 0.0);
+            _closeEvent = new ManualResetEvent(false);
+            _refreshThread = new Thread(RefreshThreadProc);
+            _refreshThread.Name = "Exporter";
+            _refreshThread.IsBackground = true;
+            _refreshThread.Start();
+        }
+
+        /// <summary>
+        /// Renders 25 frames every 10 ms and reports the progress, until done, stopped or closed.
+        /// </summary>
+        private unsafe void RefreshThreadProc()
+        {
+            while (!_closeEvent.WaitOne(10))
+            {
+                double progress;
+                lock (_lock)
+                {
+                    if (_iExporter == null)
+                    {
+                        return;
+                    }
+                    progress = _iExporter->Object.Render(25);
+                }
+                SetStatus(progress >= 100.0 ? ExportStatus.STATUS_DONE : ExportStatus.STATUS_EXPORTING, progress);
+                if (progress >= 100.0)
+                {
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ends a running export early; the file keeps the frames written so far.
+        /// </summary>
+        public virtual unsafe void Stop()
+        {
+            if (_closeEvent == null)
+            {
+                return;
+            }
+            _closeEvent.Set();
+            if (_refreshThread != Thread.CurrentThread)
+            {
+                _refreshThread.Join();
+            }
+            lock (_lock)
+            {
+                if (_eStatus != ExportStatus.STATUS_EXPORTING || _iExporter == null)
+                {
+                    return;
+                }
+                _iExporter->Object.Stop();
+            }
+            SetStatus(ExportStatus.STATUS_STOPPED, _exportingInfo.Progress);
+        }
+
+        private void SetStatus(ExportStatus status, double progress)
+        {
+            bool changed = status != _eStatus || progress != _exportingInfo.Progress;
+            _eStatus = status;
+            _exportingInfo.Status = status;
+            _exportingInfo.Progress = progress;
+            if (changed)
+            {
+                raise_StatusChanged(this, EventArgs.Empty);
+            }
+        }
 
         public virtual unsafe void Close()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace SmartMovie
 {
@@ -13,6 +14,35 @@ namespace SmartMovie
 		/// </summary>
 		protected readonly NativeMediaHandle _pInterface;
 		protected int _threadId;
+
+		public MediaObjectWrapper()
+		{
+			_pInterface = new NativeMediaHandle();
+			_threadId = Thread.CurrentThread.ManagedThreadId;
+		}
+
+		public unsafe MediaObjectWrapper(vfcore.NativeObject* pObj)
+			: this()
+		{
+			_SetObject(pObj);
+		}
+
+		private unsafe void _SetObject(vfcore.NativeObject* pObj)
+		{
+			_pInterface.op_Assign((vfcore.CuObjectHandle*)pObj);
+			GC.KeepAlive(this);
+		}
+
+		/// <summary>
+		/// True when the object has the external media interface.
+		/// </summary>
+		public virtual unsafe bool IsAssignable(vfcore.NativeObject* pObj)
+		{
+			using (NativeMediaHandle test = new NativeMediaHandle()) {
+				test.op_Assign((vfcore.CuObjectHandle*)pObj);
+				return test;
+			}
+		}
 
 		public virtual unsafe void SetObject(vfcore.NativeObject* pObj)
 		{

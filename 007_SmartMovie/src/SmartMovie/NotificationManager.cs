@@ -4,6 +4,7 @@ namespace SmartMovie
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
     using System.Threading;
+    using PelriTro;
     using vfcore;
 
     public partial class NotificationManager : IObjectChangedCallback, IDisposable
@@ -31,6 +32,91 @@ namespace SmartMovie
         private static ManualResetEvent _cancelEvent = new ManualResetEvent(false);
 
         private static Thread _notifyThread;
+
+        /// <summary>
+        /// Takes its own handle of the document, asks the document for its state notifications
+        /// and registers under the document id.
+        /// </summary>
+        public unsafe NotificationManager(DocumentHandle document)
+        {
+            this._clients = new List<INotificationClient>();
+            this._documentChangesBuffer = new List<DocumentChangeEntry>();
+            this._changeList = new List<ObjectChangedInfo>();
+            this._cpDocument = new DocumentHandle(document.Obj());
+            this._uStateRegID = Module1.ResolveNgDocument(this._cpDocument.Obj())->Object.Advise();
+            lock (NotificationManager._notificationManagers)
+            {
+                NotificationManager._notificationManagers[this.GetDocumentId()] = new WeakReference(this);
+            }
+        }
+
+        public unsafe uint GetDocumentId()
+        {
+            return Module1.ResolveNgDocument(this._cpDocument.Obj())->Object.Id;
+        }
+
+        /// <summary>
+        /// Each wake-up drains the queued changes of every live manager, until the cancel event.
+        /// </summary>
+        private static void NotifyClientThreadProc()
+        {
+            WaitHandle[] events = new WaitHandle[] { NotificationManager._cancelEvent, NotificationManager._notifyEvent };
+            while (WaitHandle.WaitAny(events) != 0)
+            {
+                List<NotificationManager> managers = new List<NotificationManager>();
+                lock (NotificationManager._notificationManagers)
+                {
+                    foreach (WeakReference weakRefManager in NotificationManager._notificationManagers.Values)
+                    {
+                        NotificationManager manager = weakRefManager.Target as NotificationManager;
+                        if (manager != null)
+                        {
+                            managers.Add(manager);
+                        }
+                    }
+                }
+                foreach (NotificationManager manager in managers)
+                {
+                    while (manager.NotifyClients())
+                    {
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The document lists the objects of the change through ObjectChangedCallback, then every
+        /// client gets the list with the change's version and reason.
+        /// </summary>
+        private unsafe void NotifyClients(INotificationClient[] clients, ref DocumentChangeEntry change)
+        {
+            this._changeList = new List<ObjectChangedInfo>();
+            Module1.EnumObjectChanges((CPNGObject*)change.RootObject.GetHandle(), this);
+            change.RootObject.Dispose();
+            foreach (INotificationClient client in clients)
+            {
+                client.NotifyChanged(change.Version, (DocumentChangeType)change.Reason, this._changeList);
+            }
+        }
+
+        /// <summary>
+        /// Stops the state notifications and leaves the registry.
+        /// </summary>
+        private unsafe void DestroyManager()
+        {
+            lock (this._documentChangesBuffer)
+            {
+                if (this._uStateRegID != uint.MaxValue && (bool)this._cpDocument)
+                {
+                    Module1.ResolveNgDocument(this._cpDocument.Obj())->Object.Unadvise(this._uStateRegID);
+                }
+                this._uStateRegID = uint.MaxValue;
+            }
+            lock (NotificationManager._notificationManagers)
+            {
+                NotificationManager._notificationManagers.Remove(this.GetDocumentId());
+            }
+        }
 
         /// <summary>
         /// Returns null when the id is unknown or its manager has been collected.

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
+using PelriTro;
 
 namespace SmartMovie
 {
@@ -79,6 +80,63 @@ namespace SmartMovie
             // Copies width * height * 3 bytes, so _data must be at least that long.
             Marshal.Copy(ptr, _data, 0, _width * _height * 3);
             GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Reads the native sample into the buffer, growing the buffer and the managed copy to
+        /// its size.
+        /// </summary>
+        unsafe private void RedSample(DyObjectHandle* piRS)
+        {
+            EngineSample sample = piRS->Object;
+            _width = sample.Width;
+            _height = sample.Height;
+            _frame = sample.Frame;
+            int size = _width * _height * 3;
+            if (_buf == null || _size != size)
+            {
+                if (_buf != null) std.impl.delete_array.delete_array__((void*)_buf);
+                _buf = (sbyte*)std.impl.new_array.new_array__(size);
+                _size = size;
+            }
+            if (_data == null || _data.Length != size)
+            {
+                _data = new byte[size];
+            }
+            Marshal.Copy(sample.Rgb, 0, new IntPtr(_buf), size);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Scales the frame down, taking the nearest pixel, so that neither side is over maxSize
+        /// (0 sets no limit). True when the frame was scaled or reNew asks for a new managed copy.
+        /// </summary>
+        unsafe private bool ResizeBuf(int maxSize, bool reNew)
+        {
+            int larger = Math.Max(_width, _height);
+            if (maxSize <= 0 || larger <= maxSize)
+            {
+                if (reNew) _data = new byte[_width * _height * 3];
+                return reNew;
+            }
+            int width = Math.Max(1, _width * maxSize / larger);
+            int height = Math.Max(1, _height * maxSize / larger);
+            sbyte* buf = (sbyte*)std.impl.new_array.new_array__(width * height * 3);
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width * 3; x++)
+                {
+                    buf[(y * width * 3) + x] = _buf[((y * _height / height) * _width * 3) + ((x / 3) * _width / width * 3) + (x % 3)];
+                }
+            }
+            std.impl.delete_array.delete_array__((void*)_buf);
+            _buf = buf;
+            _width = width;
+            _height = height;
+            _size = width * height * 3;
+            _data = new byte[_size];
+            GC.KeepAlive(this);
+            return true;
         }
 
         public void Resize(int maxSize)
@@ -212,10 +270,10 @@ namespace SmartMovie
             }
             if (_status != status)
             {
-                // In loop mode, a change from Playing to Closing rewinds to zero and plays again.
-                // The early return leaves _status at Playing, so no StatusChanged is raised for
+                // In loop mode, a change from playing to finished rewinds to zero and plays again.
+                // The early return leaves _status at playing, so no StatusChanged is raised for
                 // the wrap.
-                if (_loopPlay && (status == PlayerStatus.Closing) && (_status == PlayerStatus.Playing))
+                if (_loopPlay && (status == PlayerStatus.PS_Finish) && (_status == PlayerStatus.PS_Play))
                 {
                     MTime mTime = (MTime)0.0;
                     sip.play.PlayeeBasic.SetCurPos_(_playee, mTime);
@@ -259,12 +317,154 @@ namespace SmartMovie
         uint _docID = 0xFFFFFFFF;
         string _fliePath = null;
         unsafe private Playee* _playee = null;
-        PlayerStatus _status = PlayerStatus.Closed;
+        PlayerStatus _status = PlayerStatus.PS_None;
         private PlayerAdditionContentParameter _pacp;
 
         private void _cleanup()
         {
             _cleanup1();
+        }
+
+        public Player()
+        {
+            _refreshThread = new Thread(RefreshThreadProc);
+            _refreshThread.Name = "Player";
+            _refreshThread.IsBackground = true;
+            _refreshThread.Start();
+        }
+
+        public virtual PlayerStatus Status
+        {
+            get { return _status; }
+        }
+
+        /// <summary>
+        /// The document changed, so the worker shows the current frame again.
+        /// </summary>
+        private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
+        {
+            _docChanged = true;
+        }
+
+        /// <summary>
+        /// Every 20 ms until Release: opens the document or file asked for, acts on the requests
+        /// (volume, seek, pause, play of the whole or of a range), then refreshes the status and,
+        /// when the frame or the document changed, the current sample.
+        /// </summary>
+        unsafe private void RefreshThreadProc()
+        {
+            while (!_closeEvent.WaitOne(20))
+            {
+                if (_newDoc || _newFile)
+                {
+                    OpenPlayee();
+                }
+                if (_playee == null)
+                {
+                    continue;
+                }
+                if (_needSetVolume)
+                {
+                    _needSetVolume = false;
+                    sip.play.PlayeeBasic.SetVolume_(_playee, _volumeValue);
+                }
+                if (_needSeek)
+                {
+                    _needSeek = false;
+                    sip.play.PlayeeBasic.SetCurPos_(_playee, _needSeekPos);
+                }
+                if (_needPause)
+                {
+                    _needPause = false;
+                    sip.play.PlayeeBasic.Pause_(_playee);
+                }
+                if (_needPlay)
+                {
+                    _needPlay = false;
+                    if (_needSeekToStartPlayPos)
+                    {
+                        _needSeekToStartPlayPos = false;
+                        sip.play.PlayeeBasic.SetCurPos_(_playee, _playStartPos);
+                        sip.play.PlayeeBasic.SetEndPos_(_playee, _playEndPos);
+                    }
+                    else
+                    {
+                        _isPlayCutClip = false;
+                        sip.play.PlayeeBasic.SetEndPos_(_playee, MTime.Unassigned);
+                    }
+                    if (_needSeekToStart)
+                    {
+                        _needSeekToStart = false;
+                        sip.play.PlayeeBasic.SetCurPos_(_playee, (MTime)0.0);
+                    }
+                    sip.play.PlayeeBasic.Play_(_playee);
+                }
+                RefreshStatus();
+                RefreshSample();
+            }
+            if (_playee != null)
+            {
+                sip.play.PlayeeBasic.Close_(_playee);
+                RefreshStatus();
+                ReleasePlayee();
+            }
+        }
+
+        unsafe private void ReleasePlayee()
+        {
+            Module1.ReleaseEvObject((EvObjectHandle*)_playee);
+            Module1.delete(_playee, 8UL);
+            _playee = null;
+        }
+
+        /// <summary>
+        /// Closes the playee open now and opens the file, or else the document, asked for at the
+        /// largest size set; the document's changes then reach OnDocumentChanged.
+        /// </summary>
+        unsafe private void OpenPlayee()
+        {
+            if (_playee != null)
+            {
+                sip.play.PlayeeBasic.Close_(_playee);
+                ReleasePlayee();
+            }
+            if (_doc != null)
+            {
+                _doc.Changed -= OnDocumentChanged;
+                _doc = null;
+            }
+            _isFilePlayer = _newFile;
+            _newFile = false;
+            _newDoc = false;
+            _docChanged = true;
+            if (_isFilePlayer)
+            {
+                _playee = sip.play.PlayeeBasic.OpenFile_(_fliePath, (int)_maxWidth, (int)_maxHeight);
+                return;
+            }
+            DocumentHandle document = DocumentManager.Instance().GetDocumentObject(_docID);
+            if (document != null)
+            {
+                _playee = sip.play.PlayeeBasic.Open_(Module1.ResolveNgDocument(document.Obj()), (int)_maxWidth, (int)_maxHeight);
+                _doc = DocumentManager.Instance().GetDocument(_docID);
+                _doc.Changed += OnDocumentChanged;
+            }
+        }
+
+        unsafe private void RefreshSample()
+        {
+            DyObjectHandle* sample = Module1.NewHandle<DyObjectHandle>();
+            sip.play.PlayeeBasic.GetSample_(_playee, sample);
+            if (_curSample == null || _docChanged || sample->Object.Frame != _curSample.Frame)
+            {
+                _docChanged = false;
+                NGSample current = _curSample ?? new NGSample();
+                current.SetSample(sample, _pacp, (int)Math.Max(_maxWidth, _maxHeight));
+                _curSample = current;
+                raise_CurSampleChanged(this, EventArgs.Empty);
+            }
+            Module1.ResetDyObject(sample);
+            Module1.delete(sample, 8UL);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using SmartMovie;
-using SmartMovieApi;
 using vfcore;
 
 namespace SmartMovie

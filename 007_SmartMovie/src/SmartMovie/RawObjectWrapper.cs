@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace SmartMovie
 {
@@ -13,6 +14,35 @@ namespace SmartMovie
 		/// </summary>
 		protected readonly NativeClipHandle _pInterface;
 		protected int _threadId;
+
+		public RawObjectWrapper()
+		{
+			_pInterface = new NativeClipHandle();
+			_threadId = Thread.CurrentThread.ManagedThreadId;
+		}
+
+		public unsafe RawObjectWrapper(vfcore.NativeObject* pObj)
+			: this()
+		{
+			_SetObject(pObj);
+		}
+
+		private unsafe void _SetObject(vfcore.NativeObject* pObj)
+		{
+			_pInterface.op_Assign((vfcore.CqObjectHandle*)pObj);
+			GC.KeepAlive(this);
+		}
+
+		/// <summary>
+		/// True when the object has the raw clip interface.
+		/// </summary>
+		public virtual unsafe bool IsAssignable(vfcore.NativeObject* pObj)
+		{
+			using (NativeClipHandle test = new NativeClipHandle()) {
+				test.op_Assign((vfcore.CqObjectHandle*)pObj);
+				return test;
+			}
+		}
 
 		public virtual unsafe void SetObject(vfcore.NativeObject* pObj)
 		{

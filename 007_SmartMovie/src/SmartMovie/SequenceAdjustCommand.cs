@@ -2,7 +2,7 @@ using System;
 
 
 
-using SmartMovieAPI;
+using SmartMovie;
 
 namespace SmartMovie
 {
@@ -80,6 +80,11 @@ namespace SmartMovie
 			{
 				_isClipIn = value;
 			}
+		}
+
+		public override unsafe bool OnDoEditSequence(RtObjectRef* iSequence)
+		{
+			return iSequence->Object.Trim(_trackIndex, _clipIndex, _shift, _isClipIn);
 		}
 	
 

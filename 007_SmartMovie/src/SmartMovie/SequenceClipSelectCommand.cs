@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 
-using SmartMovieAPI;
+using SmartMovie;
 
 namespace SmartMovie
 {
@@ -65,6 +65,14 @@ namespace SmartMovie
 			{
 				_clipIndexs = value;
 			}
+		}
+
+		/// <summary>
+		/// Selects exactly the listed clips of the track, so an empty list clears the selection.
+		/// </summary>
+		public override unsafe bool OnDoEditSequence(RtObjectRef* iSequence)
+		{
+			return iSequence->Object.Select(_trackIndex, _clipIndexs);
 		}
 
 		/// <summary>

@@ -1,7 +1,7 @@
 using System;
 
 
-using SmartMovieAPI;
+using SmartMovie;
 
 namespace SmartMovie
 {
@@ -21,7 +21,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceClipSelectCommand";
+				string str = "SequenceClipSelectionClearCommand";
 				return str;
 			}
 		}
@@ -31,9 +31,15 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceClipSelectCommand";
+				string str = "SequenceClipSelectionClearCommand";
 				return str;
 			}
+		}
+
+		public override unsafe bool OnDoEditSequence(RtObjectRef* iSequence)
+		{
+			iSequence->Object.ClearSelection();
+			return true;
 		}
 		
 	

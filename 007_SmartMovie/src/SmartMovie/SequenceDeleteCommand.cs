@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 
 
-using SmartMovieAPI;
+using SmartMovie;
 
 namespace SmartMovie
 {
@@ -66,6 +66,14 @@ namespace SmartMovie
 				_clipIndexs = value;
 			}
 		}
+		/// <summary>
+		/// Refuses an empty list or an index past the track's clips.
+		/// </summary>
+		public override unsafe bool OnDoEditSequence(RtObjectRef* iSequence)
+		{
+			return iSequence->Object.Delete(_trackIndex, _clipIndexs);
+		}
+
 		/// <summary>
 		/// Always reports ready, even with an empty clip list.
 		/// </summary>

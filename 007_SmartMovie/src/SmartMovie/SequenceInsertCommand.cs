@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 
-using SmartMovieAPI;
+using SmartMovie;
 namespace SmartMovie
 {
 	/// <summary>
@@ -71,6 +71,59 @@ namespace SmartMovie
 			{
 				_aspect = value;
 			}
+		}
+
+		public virtual MTime Position
+		{
+			set
+			{
+				_position = value;
+			}
+		}
+
+		public virtual uint TrackIndex
+		{
+			set
+			{
+				_trackIndex = value;
+			}
+		}
+
+		/// <summary>
+		/// Queues one record to insert; false for none.
+		/// </summary>
+		public virtual bool AddInsertInfo(RecordInsertInfo info)
+		{
+			if (info == null)
+			{
+				return false;
+			}
+			_insertInfos.Add(info);
+			return true;
+		}
+
+		/// <summary>
+		/// Puts a clip of each record at the position, noting the aspect it was inserted for. A
+		/// record the asset database knows gives the clip its file, its kind and, for video and
+		/// music, the length of its media; a still or an unknown record has no limit.
+		/// </summary>
+		public override unsafe bool OnDoEditSequence(RtObjectRef* iSequence)
+		{
+			EngineSequence sequence = iSequence->Object;
+			IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+			List<EngineClip> clips = new List<EngineClip>();
+			foreach (RecordInsertInfo info in _insertInfos)
+			{
+				DbFileRecord record = query == null ? null : query.GetDbObject(info.RecordGuid) as DbFileRecord;
+				uint assetType = record == null ? DbAssetManager.InValid : record.AssetType;
+				eSourceCategory categories = assetType == DbAssetManager.PictureAsset ? eSourceCategory.SourceCategory_eyeo
+					: assetType == DbAssetManager.MusicAsset ? eSourceCategory.SourceCategory_ashfall : eSourceCategory.SourceCategory_eyeo | eSourceCategory.SourceCategory_ashfall;
+				double mediaLength = assetType == DbAssetManager.VideoAsset || assetType == DbAssetManager.MusicAsset ? (double)record.Duration : double.PositiveInfinity;
+				EngineClip clip = new EngineClip(sequence, info.RecordGuid, record == null ? null : record.FullPath, categories, mediaLength, info.MarkIn.IsAssigned ? (double)info.MarkIn : 0.0, info.Duration);
+				clip.Metadata["Aspect"] = _aspect.ToString();
+				clips.Add(clip);
+			}
+			return sequence.Insert(_trackIndex, _insertNewTrack, _newTrackName, _position, clips);
 		}
 		/// <summary>
 		/// Ready only once at least one insert payload has been added; an empty list leaves the

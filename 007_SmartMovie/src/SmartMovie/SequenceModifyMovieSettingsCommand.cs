@@ -1,4 +1,4 @@
-using SmartMovieAPI;
+using SmartMovie;
 using System;
 
 namespace SmartMovie
@@ -44,6 +44,24 @@ namespace SmartMovie
 				return flag;
 			}
 		}
+		/// <summary>
+		/// Gives the sequence the settings' aspect and keeps every setting as its metadata, under
+		/// the setting's name; refuses without settings.
+		/// </summary>
+		public override unsafe bool OnDoEditSequence(RtObjectRef* iSequence)
+		{
+			if (_modeSettings == null)
+			{
+				return false;
+			}
+			iSequence->Object.SetAspect(_modeSettings.AspectType);
+			foreach (System.Reflection.PropertyInfo setting in typeof(IModeSetting).GetProperties())
+			{
+				iSequence->Object.Metadata[setting.Name] = System.Convert.ToString(setting.GetValue(_modeSettings, null));
+			}
+			return true;
+		}
+
 		/// <summary>
 		/// Write-only; it stores the reference as given, without copying.
 		/// </summary>

@@ -1,5 +1,5 @@
 using System;
-using SmartMovieAPI;
+using SmartMovie;
 namespace SmartMovie
 {
 	/// <summary>
@@ -9,10 +9,6 @@ namespace SmartMovie
 	class SequenceMoveSelectedCommand : BaseSequenceCommand, ISequenceMoveSelectedCommand
 	{
 		
-		/// <summary>
-		/// Neither field has a setter here, so both keep their defaults unless set from within the
-		/// class hierarchy.
-		/// </summary>
 		protected uint _trackIndex;
 		protected MTime _position;
 
@@ -35,6 +31,30 @@ namespace SmartMovie
 			}
 		}
 		
+		public virtual uint TrackIndex
+		{
+			set
+			{
+				_trackIndex = value;
+			}
+		}
+
+		public virtual MTime Position
+		{
+			set
+			{
+				_position = value;
+			}
+		}
+
+		/// <summary>
+		/// Refuses when nothing is selected.
+		/// </summary>
+		public override unsafe bool OnDoEditSequence(RtObjectRef* iSequence)
+		{
+			return iSequence->Object.MoveSelected(_trackIndex, _position);
+		}
+
 		/// <summary>
 		/// Always reports ready, whatever the track and position hold.
 		/// </summary>

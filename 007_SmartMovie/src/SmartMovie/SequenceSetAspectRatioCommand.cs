@@ -1,7 +1,7 @@
 using System;
 
 
-using SmartMovieAPI;
+using SmartMovie;
 namespace SmartMovie
 {
 	/// <summary>
@@ -52,6 +52,12 @@ namespace SmartMovie
 			}
 		}
 		
+		public override unsafe bool OnDoEditSequence(RtObjectRef* iSequence)
+		{
+			iSequence->Object.SetAspect(_aspect);
+			return true;
+		}
+
 		/// <summary>
 		/// Always reports ready, since any aspect value is accepted.
 		/// </summary>

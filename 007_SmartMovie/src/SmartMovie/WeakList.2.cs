@@ -15,6 +15,9 @@ namespace SmartMovie
 		private partial class WeakListEnumerator : 
 			IEnumerator<TItem> 
 		{
+			private WeakList<TItem> _list;
+			private int _index;
+
 			public TItem generic_Current 
 			{
 				get 

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using PelriTro;
 using vfcore;
 
 namespace SmartMovie {
@@ -10,6 +11,47 @@ public class rtiNGSequence : BeWrapper {
 	}
 
 	public rtiNGSequence() {
+	}
+
+	private unsafe EngineSequence Sequence {
+		get {
+			return BeHandle.op_MemberSelection(_pInterface)->Object;
+		}
+	}
+
+	public uint Track_GetNTracks() {
+		return Sequence.Track_GetNTracks();
+	}
+
+	/// <summary>
+	/// The id of the track at the index, or 0 when there is none.
+	/// </summary>
+	public uint Track_GetEntryId(uint trackIndex) {
+		return Sequence.Track_GetEntryId(trackIndex);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public bool GetRange(uint trackIndex, MTime startTime, MTime endTime, out uint startClipIndex, out uint endClipIndex) {
+		return Sequence.GetRange(trackIndex, startTime, endTime, out startClipIndex, out endClipIndex);
+	}
+
+	/// <summary>
+	/// The sequence has one format, so the position does not matter.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	public bool GetVideoFormat(MTime position, out VideoFormat videoformat) {
+		videoformat = Sequence.GetVideoFormat();
+		return videoformat != null;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public bool IsTrackCollapse(uint trackIndex) {
+		return Sequence.IsTrackCollapse(trackIndex);
+	}
+
+	public unsafe MTime GetDuration() {
+		mtime duration = new mtime(Sequence.GetDuration());
+		return ConvertTypes.To_MTime(&duration);
 	}
 }
 
@@ -52,20 +94,41 @@ internal class CISequence : CProxyObjectSnapshot, ISequence {
 		return result;
 	}
 
+	/// <summary>
+	/// A child of this sequence's id, or the invalid id when there is no such track.
+	/// </summary>
+	public virtual unsafe ID GetTrackId(uint trackIndex) {
+		CObjID entryId = new CObjID(_rtiNGSequence.Track_GetEntryId(trackIndex));
+		return entryId.Id == 0 ? NGID.InvalidId : _ObjectId.CreateChildId(&entryId);
+	}
+
+	/// <summary>
+	/// Null when there is no such track.
+	/// </summary>
+	public virtual ITrack GetTrack(uint trackIndex) {
+		ID trackId = GetTrackId(trackIndex);
+		IObjectSnapshot track = trackId.IsInvalid() ? null : GetDocument().GetObject(trackId);
+		return track == null ? null : track.As<ITrack>();
+	}
+
+	public virtual MTime GetDuration() {
+		return _rtiNGSequence.GetDuration();
+	}
+
 	public virtual uint GetTrackEntryId(uint trackIndex) {
 		uint result = _rtiNGSequence.Track_GetEntryId(trackIndex);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public virtual bool GetRange(uint trackIndex, MTime startTime, MTime endTime, ref uint startClipIndex, ref uint endClipIndex) {
-		bool result = _rtiNGSequence.GetRange(trackIndex, startTime, endTime, ref startClipIndex, ref endClipIndex);
+	public virtual bool GetRange(uint trackIndex, MTime startTime, MTime endTime, out uint startClipIndex, out uint endClipIndex) {
+		bool result = _rtiNGSequence.GetRange(trackIndex, startTime, endTime, out startClipIndex, out endClipIndex);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public virtual bool GetVideoFormat(MTime position, ref VideoFormat videoformat) {
-		bool result = _rtiNGSequence.GetVideoFormat(position, ref videoformat);
+	public virtual bool GetVideoFormat(MTime position, out VideoFormat videoformat) {
+		bool result = _rtiNGSequence.GetVideoFormat(position, out videoformat);
 		return result;
 	}
 

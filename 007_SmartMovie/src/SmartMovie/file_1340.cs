@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using PelriTro;
 using vfcore;
 
 namespace SmartMovie {
@@ -21,6 +22,68 @@ public partial class rtiTrack : DeWrapper {
 		// change.
 		_cache_GetEntry.Clear();
 		base.ObjectChanged(pObj, ctype, customChangeInfos);
+	}
+
+	private unsafe EngineTrack Track {
+		get {
+			return DeHandle.op_MemberSelection(_pInterface)->Object;
+		}
+	}
+
+	public uint GetNItems() {
+		return Track.GetNItems();
+	}
+
+	/// <summary>
+	/// Null when there is no clip at the index.
+	/// </summary>
+	public unsafe BaseSourceTrackEntry GetEntry(uint index) {
+		BaseSourceCacheEntry cached;
+		if (!_cache_GetEntry.TryGetValue(index, out cached)) {
+			mtime recIn, markIn, duration;
+			bool selected;
+			uint clipId;
+			cached = new BaseSourceCacheEntry();
+			if (Track.GetEntry(index, out recIn, out markIn, out duration, out selected, out clipId)) {
+				BaseSourceTrackEntry entry = new BaseSourceTrackEntry();
+				entry.tRecIn = ConvertTypes.To_MTime(&recIn);
+				entry.tMarkIn = ConvertTypes.To_MTime(&markIn);
+				entry.tDuration = ConvertTypes.To_MTime(&duration);
+				entry.tRecOut = entry.tRecIn + entry.tDuration;
+				entry.tMarkOut = entry.tMarkIn + entry.tDuration;
+				entry.bSelected = selected;
+				entry.ObjId_Clip = clipId;
+				cached.TrackEntry = entry;
+			}
+			_cache_GetEntry[index] = cached;
+		}
+		return cached.TrackEntry;
+	}
+
+	/// <summary>
+	/// The id of the clip at the index as a child of the track's id, or null.
+	/// </summary>
+	public unsafe NGID GetClipId(NGID trackId, uint index) {
+		BaseSourceTrackEntry entry = GetEntry(index);
+		if (entry == null) {
+			return null;
+		}
+		CObjID clipId = new CObjID(entry.ObjId_Clip);
+		return trackId.CreateChildId(&clipId);
+	}
+
+	public MTime GetMarkIn(uint index) {
+		BaseSourceTrackEntry entry = GetEntry(index);
+		return entry == null ? MTime.Unassigned : entry.tMarkIn;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public bool Trim_GetSelection(out uint uIn, out eTrimType trimTypeIn, out uint uOut, out eTrimType trimTypeOut) {
+		return Track.Trim_GetSelection(out uIn, out trimTypeIn, out uOut, out trimTypeOut);
+	}
+
+	public TrackType GetTrackType() {
+		return Track.TrackType;
 	}
 }
 
@@ -114,21 +177,36 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 		return result;
 	}
 
+	public virtual TrackType GetTrackType() {
+		return _rtiTrack.GetTrackType();
+	}
+
+	/// <summary>
+	/// Null when there is no clip at the index.
+	/// </summary>
+	public virtual IClip GetClip(uint clipIndex) {
+		NGID clipId = _rtiTrack.GetClipId(_ObjectId, clipIndex);
+		IObjectSnapshot clip = clipId == null ? null : GetDocument().GetObject(clipId);
+		return clip == null ? null : clip.As<IClip>();
+	}
+
 	public virtual MTime GetMarkIn(uint clipIndex) {
 		MTime result = _rtiTrack.GetMarkIn(clipIndex);
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public virtual bool Trim_GetSelection(ref uint uIn, ref TrimType trimTypeIn, ref uint uOut, ref TrimType trimTypeOut) {
+	public virtual bool Trim_GetSelection(out uint uIn, out TrimType trimTypeIn, out uint uOut, out TrimType trimTypeOut) {
 		bool result;
 		eTrimType nativeTrimTypeIn = default(eTrimType);
 		eTrimType nativeTrimTypeOut = default(eTrimType);
-		if (_rtiTrack.Trim_GetSelection(ref uIn, ref nativeTrimTypeIn, ref uOut, ref nativeTrimTypeOut)) {
+		if (_rtiTrack.Trim_GetSelection(out uIn, out nativeTrimTypeIn, out uOut, out nativeTrimTypeOut)) {
 			trimTypeIn = ConvertTypes.ConvertTrimType(nativeTrimTypeIn);
 			trimTypeOut = ConvertTypes.ConvertTrimType(nativeTrimTypeOut);
 			result = true;
 		} else {
+			trimTypeIn = TrimType.None;
+			trimTypeOut = TrimType.None;
 			result = false;
 		}
 		return result;

@@ -56,6 +56,12 @@ public class CDocumentChangedEventArgs : DocumentChangedEventArgs {
 			return result;
 		}
 	}
+
+	public override DocumentChangeType ChangeType {
+		get {
+			return _changeType;
+		}
+	}
 }
 
 }

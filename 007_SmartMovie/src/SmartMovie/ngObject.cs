@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
-using SmartMovieApi;
+using PelriTro;
 using vfcore;
 
 namespace SmartMovie
@@ -12,6 +12,62 @@ namespace SmartMovie
     {
         protected ngObject()
         { }
+
+        /// <summary>
+        /// The document object with the given id, its values read from the native object.
+        /// </summary>
+        public unsafe ngObject(NGID id, NativeObject* pObj)
+            : base(pObj)
+        {
+            _id = id;
+            ExtractValues(pObj);
+        }
+
+        private string _name;
+        private string _uniqueName;
+        private ObjectType _objectType;
+        private Dictionary<string, string> _metadata = new Dictionary<string, string>();
+
+        public string Name
+        {
+            get { return _name; }
+        }
+
+        public string UniqueName
+        {
+            get { return _uniqueName; }
+        }
+
+        public ObjectType ObjectType
+        {
+            get { return _objectType; }
+        }
+
+        /// <summary>
+        /// An empty string when the object has no such tag.
+        /// </summary>
+        public string GetMetadata(string tagName)
+        {
+            string value;
+            return _metadata.TryGetValue(tagName, out value) ? value : string.Empty;
+        }
+
+        /// <summary>
+        /// An empty native object (a deleted one) leaves the last values in place.
+        /// </summary>
+        protected unsafe void ExtractValues(NativeObject* pObj)
+        {
+            EngineObject native = pObj == null ? null : pObj->Object;
+            if (native == null)
+            {
+                return;
+            }
+            _name = native.Name;
+            _uniqueName = native.UniqueName;
+            _objectType = native.Type;
+            _objectVersion = new ChangeCount(native.Version);
+            _metadata = new Dictionary<string, string>(native.Metadata);
+        }
 
         public ChangeCount Version
         {

@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using SmartMovieApi;
+using SmartMovie;
 
 namespace vfcore
 {
