@@ -138,6 +138,8 @@ namespace SmartMovie.Tests
             Assert.True(Documents.SaveDocument_VSP(docId, path));
             Assert.StartsWith("VSP temp", File.ReadAllText(path));
             Assert.False(Documents.SaveDocument(docId, Path.Combine(path, "no", "file"), false));
+            ITrack cut = Sequence(Documents.NewCutDocument("cut", docId, new List<CutClipPos> { new CutClipPos { MarkInPos = 0.25, MarkOutPos = 0.75 } })).GetTrack(0);
+            Assert.Equal(new[] { 0.5, 0.25 }, new double[] { cut.GetDuration(0), cut.GetMarkIn(0) });
 
             Assert.True(Documents.CloseDocument(docId));
             Assert.False(document.IsValid);

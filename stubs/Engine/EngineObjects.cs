@@ -485,7 +485,11 @@ internal class EngineTrack : EngineObject
 
     internal bool GetEntry(uint index, out mtime recIn, out mtime markIn, out mtime duration, out bool selected, out uint clipId)
     {
-        EngineClip clip = index < Clips.Count ? Clips[(int)index] : null;
+        EngineClip clip;
+        lock (Document)
+        {
+            clip = index < Clips.Count ? Clips[(int)index] : null;
+        }
         recIn = new mtime(clip?.RecIn ?? double.NaN);
         markIn = new mtime(clip?.MarkIn ?? double.NaN);
         duration = new mtime(clip?.Duration ?? double.NaN);

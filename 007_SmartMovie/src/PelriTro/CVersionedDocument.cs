@@ -5,9 +5,9 @@ using SmartMovie;
 namespace PelriTro
 {
     /// <summary>
-    /// One view of an open document at a version. It hears of every change through the document's
-    /// notification manager (Changed, on the notification thread) and moves to the latest version
-    /// on Refresh, which also updates the objects it handed out.
+    /// One view of an open document at a version. While Changed has handlers it hears of every
+    /// change through the document's notification manager (Changed is raised on the notification
+    /// thread); Refresh moves it to the latest version and updates the objects it handed out.
     /// </summary>
     unsafe public class CVersionedDocument : IDocument, IDocumentInstance, INotificationClient
     {
@@ -25,7 +25,39 @@ namespace PelriTro
         /// </summary>
         private readonly Dictionary<NGID, WeakReference> _objects = new Dictionary<NGID, WeakReference>();
 
-        public event EventHandler<DocumentChangedEventArgs> Changed;
+        private EventHandler<DocumentChangedEventArgs> _changed;
+
+        /// <summary>
+        /// The first handler registers this view with the notification manager, the last one
+        /// removed unregisters it, so views nobody listens to are not kept.
+        /// </summary>
+        public event EventHandler<DocumentChangedEventArgs> Changed
+        {
+            add
+            {
+                lock (_objects)
+                {
+                    NotificationManager manager = NotificationManager.ManagerByDocId(_documentId);
+                    if (_changed == null && manager != null && !_invalid)
+                    {
+                        manager.RegisterClient(this);
+                    }
+                    _changed += value;
+                }
+            }
+            remove
+            {
+                lock (_objects)
+                {
+                    _changed -= value;
+                    NotificationManager manager = NotificationManager.ManagerByDocId(_documentId);
+                    if (_changed == null && manager != null)
+                    {
+                        manager.UnregisterClient(this);
+                    }
+                }
+            }
+        }
 
         public CVersionedDocument(DocumentHandle document)
         {
@@ -33,7 +65,6 @@ namespace PelriTro
             _documentId = NativeDocument->Object.Id;
             _instanceId = (uint)System.Threading.Interlocked.Increment(ref _lastInstanceId);
             _version = _latestVersion = NativeDocument->Object.Version;
-            NotificationManager.ManagerByDocId(_documentId).RegisterClient(this);
         }
 
         private CNGDocument* NativeDocument
@@ -158,7 +189,7 @@ namespace PelriTro
                 _latestVersion = version;
                 _pendingChanges.AddRange(changeList);
             }
-            EventHandler<DocumentChangedEventArgs> handler = Changed;
+            EventHandler<DocumentChangedEventArgs> handler = _changed;
             if (handler != null)
             {
                 handler(this, new CDocumentChangedEventArgs(version, type, changeList));

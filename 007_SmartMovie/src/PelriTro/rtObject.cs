@@ -70,6 +70,7 @@ namespace PelriTro
             System.GC.KeepAlive(this);
             return wrapper;
         }
+
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {
