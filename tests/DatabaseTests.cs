@@ -21,15 +21,19 @@ namespace SmartMovie.Tests
 
         public DatabaseTests()
         {
-            EngineServices.Start();
+            if (PublicInterface.Get<IAssetDb>() == null)
+            {
+                ExtenderManager manager = new ExtenderManager { Folder = AppDomain.CurrentDomain.BaseDirectory, Pattern = "SmartMovieLibrary.dll" };
+                Assert.Equal(ExtenderManager.Result.Ok, manager.Initialize(true));
+            }
             _db = PublicInterface.Get<IAssetDb>();
             _query = PublicInterface.Get<IAssetDbQuery>();
             if (Environment.GetEnvironmentVariable("HIGHLIGHTREEL_DATA") != _folder)
             {
                 Environment.SetEnvironmentVariable("HIGHLIGHTREEL_DATA", _folder);
                 _db.ShutDown();
-                _db.StartUp();
             }
+            _db.StartUp();
             // The "all" folder, id 0, as TagEditorModel makes it first.
             _db.CreateTag("All", TagType.Folder);
         }
