@@ -579,7 +579,7 @@ namespace SmartMovie
                 IsPlay = Status == PlayerStatus.PS_Play;
             });
 
-            if (Status == PlayerStatus.PS_Stop)
+            if (Status == PlayerStatus.PS_Finish || Status == PlayerStatus.PS_Stop)
             {
                 // When a cut range finishes, playback moves on to the next range. DoPlayCutClip
                 // stops once the index passes the end of the list.
