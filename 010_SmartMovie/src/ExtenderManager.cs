@@ -220,12 +220,22 @@ namespace SmartMovie
                         Assembly    tgtAssembly = Assembly.Load(Path.GetFileNameWithoutExtension(fi.Name));
                         Type        iExtReg = typeof(ExtenderRegistration);
                         
-                        Type[]      typesInAssembly = tgtAssembly.GetTypes();
+                        Type[]      typesInAssembly;
+                        try
+                        {
+                            typesInAssembly = tgtAssembly.GetTypes();
+                        }
+                        catch (ReflectionTypeLoadException ex)
+                        {
+                            // Without the WPF assemblies (as under Mono) the types built on WPF
+                            // cannot load; the registrations among the others still can.
+                            typesInAssembly = ex.Types;
+                        }
                         foreach (Type type in typesInAssembly)
                         {
                             // One assembly may hold several registration types, and each one
                             // becomes its own entry.
-                            if (iExtReg.IsAssignableFrom(type))
+                            if (type != null && iExtReg.IsAssignableFrom(type))
                             {
                                 RegInfo     ri = new RegInfo();
                                 ri.dllName  = fi.Name;
