@@ -122,7 +122,7 @@ namespace SmartMovie.Tests
             Assert.NotEqual(Guid.Empty, track.GetClip(1).As<IMediaExtern>().MediaGuid);
             uint first, last;
             Assert.True(sequence.GetRange(0, 2.5, 4, out first, out last));
-            Assert.Equal(new[] { 0u, 1u }, new[] { first, last });
+            Assert.Equal(new[] { 0u, 2u }, new[] { first, last });
         }
 
         [Fact]

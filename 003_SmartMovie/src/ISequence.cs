@@ -8,8 +8,9 @@ namespace SmartMovie
         uint GetTrackEntryId(uint TrackIndex);
         ID GetTrackId(uint TrackIndex);
         /// <summary>
-        /// Finds the indexes of the first and last clips on the track that fall in the given time
-        /// span; the bool result reports whether any were found.
+        /// Finds the clips on the track that fall in the given time span, as the index range from
+        /// startClipIndex up to but not including endClipIndex; the bool result reports whether
+        /// any were found.
         /// </summary>
         bool GetRange(uint trackIndex, MTime startTime, MTime endTime, out uint startClipIndex, out uint endClipIndex);
         MTime GetDuration();

@@ -313,22 +313,19 @@ internal class EngineSequence : EngineObject
 
     internal VideoFormat GetVideoFormat() => Clone(Format);
 
-    /// <summary>The first and last clips of the track that overlap the span.</summary>
+    /// <summary>
+    /// The clips of the track that overlap the span, as the half-open index range the timeline
+    /// reads; with none, both indexes are where a clip at the start would go.
+    /// </summary>
     internal bool GetRange(uint trackIndex, double start, double end, out uint startClip, out uint endClip)
     {
-        startClip = endClip = 0;
         lock (Document)
         {
             List<EngineClip> clips = trackIndex < Tracks.Count ? Tracks[(int)trackIndex].Clips : new List<EngineClip>();
             int first = clips.FindIndex(clip => clip.RecIn + clip.Duration > start);
-            int last = clips.FindLastIndex(clip => clip.RecIn < end);
-            if (first < 0 || last < first)
-            {
-                return false;
-            }
-            startClip = (uint)first;
-            endClip = (uint)last;
-            return true;
+            startClip = (uint)(first < 0 ? clips.Count : first);
+            endClip = (uint)Math.Max(startClip, clips.FindLastIndex(clip => clip.RecIn < end) + 1);
+            return endClip > startClip;
         }
     }
 
@@ -461,7 +458,8 @@ internal class EngineTrack : EngineObject
 
     internal double End => Clips.Count == 0 ? 0 : Clips[Clips.Count - 1].RecIn + Clips[Clips.Count - 1].Duration;
 
-    internal override object[] SaveState() => new object[] { new List<EngineClip>(Clips), Collapsed, TrimSelection };
+    /// <summary>The entries are in the state too: a clip's change changes the track's entries.</summary>
+    internal override object[] SaveState() => new object[] { new List<EngineClip>(Clips), Collapsed, TrimSelection, Clips.Select(clip => Tuple.Create(clip.RecIn, clip.MarkIn, clip.Duration, clip.Selected)).ToList() };
 
     internal override void RestoreState(object[] state)
     {
