@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace SmartMovie
 {
@@ -159,6 +161,20 @@ namespace SmartMovie
             {
                 _element.QueryContinueDrag -= onQuery;
             }
+        }
+    }
+
+    /// <summary>
+    /// The picture of a dragged element, shown as its drag feedback; translucent unless isOpaque.
+    /// </summary>
+    public class DragFeedbackControl : Border
+    {
+        public DragFeedbackControl(UIElement element, bool isOpaque)
+        {
+            Width = element.RenderSize.Width;
+            Height = element.RenderSize.Height;
+            Background = new VisualBrush(element);
+            Opacity = isOpaque ? 1 : 0.6;
         }
     }
 }

@@ -4,10 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
-using CD.Utils;
-
-using SmartMovieApi;
-
 namespace SmartMovie
 {
     /// <summary>

@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using CD.SmartMovie.Library.UserControls.CustomUI;
-
 namespace SmartMovie
 {
     public partial class FaceMessageBox : CustomWindowBase, INotifyPropertyChanged

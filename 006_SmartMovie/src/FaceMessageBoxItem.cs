@@ -2,8 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 
-using SmartMovieApi;
-
 namespace SmartMovie
 {
     /// <summary>
@@ -145,7 +143,7 @@ namespace SmartMovie
             Image = image;
 
             string faceName = null;
-            var db = PublicInterface.Get<CD.MediaDb.IAssetDbQuery>();
+            var db = PublicInterface.Get<IAssetDbQuery>();
             if (db != null)
             {
                 // The label is matched by face ID against LabelID and by folderID against TagID.

@@ -5,13 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using CD.SmartMovie.Library.UserControls.CustomUI;
-using CD.SmartMovie.Library.Utils;
-
-using SmartMovie.UserControls.CustomUI;
-
-using SmartMovieApi;
-
 namespace SmartMovie
 {
     /// <summary>

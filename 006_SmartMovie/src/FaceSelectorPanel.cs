@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using SmartMovie.AsyncAction;
 
 namespace SmartMovie
 {

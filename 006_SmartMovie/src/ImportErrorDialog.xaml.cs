@@ -4,9 +4,6 @@ using System.Collections.Generic;
 
 namespace SmartMovie
 {
-    using SmartMovie.AsyncAction;
-    using SmartMovie.Common;
-
     public partial class ImportErrorDialog : CustomWindowBase
     {
         private ObservableCollection<string>  _stringList = new ObservableCollection<string>();

@@ -1,7 +1,6 @@
 namespace SmartMovie {
     using System.Windows;
     using System.Windows.Controls;
-    using SmartMovieControlUtils;
 
     public partial class LibraryBar : UserControl {
 
@@ -59,23 +58,38 @@ namespace SmartMovie {
             // default and changes nothing.
             switch (btn.Name) {
                 case "groupByYear":
-                    libraryView.LibraryModel.GroupType = GroupByEnum.ByYear;
+                    libraryView.LibraryModel.GroupType = GroupByEnum.Year;
                     break;
                 case "groupByMonth":
-                    libraryView.LibraryModel.GroupType = GroupByEnum.ByMonth;
+                    libraryView.LibraryModel.GroupType = GroupByEnum.Month;
                     break;
                 case "groupByDay":
-                    libraryView.LibraryModel.GroupType = GroupByEnum.ByDay;
+                    libraryView.LibraryModel.GroupType = GroupByEnum.Day;
                     break;
                 case "groupByFace":
-                    libraryView.LibraryModel.GroupType = GroupByEnum.ByFace;
+                    libraryView.LibraryModel.GroupType = GroupByEnum.Face;
                     break;
                 case "groupByNone":
-                    libraryView.LibraryModel.GroupType = GroupByEnum.ByNone;
+                    libraryView.LibraryModel.GroupType = GroupByEnum.None;
+                    break;
+                case "groupByType":
+                    libraryView.LibraryModel.GroupType = GroupByEnum.FileType;
                     break;
                 default:
                     break;
             }
+        }
+
+        /// <summary>
+        /// Choosing the sort already in use turns its direction around.
+        /// </summary>
+        private void SortByButton_Click(object sender, RoutedEventArgs e) {
+            var btn = sender as StateButton;
+            var libraryView = DataContext as LibraryView;
+            if (btn == null || libraryView == null) {
+                return;
+            }
+            libraryView.LibraryModel.SortType = btn.Name == "sortByName" ? SortByEnum.Name : SortByEnum.Duration;
         }
 
         private void ShowIsSelected(object sender, RoutedEventArgs e) {

@@ -1,5 +1,4 @@
 namespace SmartMovie {
-    using SmartMovieControlUtils;
     using System.Collections.Generic;
     using System.Windows.Forms;
     using System.ComponentModel;
@@ -195,11 +194,11 @@ namespace SmartMovie {
             }
             IAssetDbQuery assetQuery = PublicInterface.Get<IAssetDbQuery>();
             string strQuery = string.Empty;
-            string direction = _settings.SortDirection == SortDirection.Ascending ? "ASC" : "DESC";
-            if (_settings.SortType == SortByEnum.ByName) {
+            string direction = _settings.SortDirection == SortDirection.Order ? "ASC" : "DESC";
+            if (_settings.SortType == SortByEnum.Name) {
                 strQuery = string.Format("select recordid from MainRecords where RecordID in ({0}) ORDER by DisplayName {1};", recordids, direction);
             }
-            else if (_settings.SortType == SortByEnum.ByLength) {
+            else if (_settings.SortType == SortByEnum.Duration) {
                 // The join keeps only records that have a Duration property, so sorting by length
                 // can return fewer ids than the group held.
                 strQuery = string.Format("select a.recordid from MainRecords a, RecordPropertys b where a.RecordID in ({0}) and a.RecordID=b.RecordID and b.PropertyName='Duration' ORDER by CAST(b.PropertyValue AS INTEGER) {1};", recordids, direction);
@@ -208,20 +207,10 @@ namespace SmartMovie {
             if (result == null) {
                 return;
             }
-            // Existing LibraryItem objects are reused and only their RecordID is swapped. Other
-            // per-item flags stay with the position, not the record.
-            for (var i = 0; i < result.Count; i++) {
-                if (_dbItems.Count > i) {
-                    _dbItems[i].RecordID = result[i];
-                }
-                else {
-                    _dbItems.Add(new LibraryItem() { RecordID = result[i] });
-                }
-            }
-            // Drops trailing items that the query did not return.
-            while (_dbItems.Count > result.Count) {
-                _dbItems.RemoveAt(result.Count);
-            }
+            // The items move with their records, so their flags stay with them. Items the query did
+            // not return are dropped.
+            List<LibraryItem> items = _dbItems;
+            _dbItems = result.ConvertAll(id => items.Find(item => item.RecordID == id)).FindAll(item => item != null);
             this.RefreshItems();
         }
         

@@ -54,6 +54,15 @@ namespace SmartMovie
             }
         }
 
+        private void ExpandButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is LibraryGroup libraryGroup)
+            {
+                // Both expand buttons open a closed group and close an open one.
+                libraryGroup.ExpandState = libraryGroup.ExpandState == 0 ? 1 : 0;
+            }
+        }
+
         private void ExpandAll_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             if (DataContext is LibraryGroup libraryGroup)

@@ -1,4 +1,3 @@
-using SmartMovieControl.Common;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;

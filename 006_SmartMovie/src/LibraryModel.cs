@@ -1,5 +1,3 @@
-using SmartMovieApi;
-using SmartMovieUtils;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -18,9 +16,9 @@ namespace SmartMovie
             log.OutputLog("\t new LibraryModel start");
             log.StartWatch();
             _folderModel = new LibraryFolderEditorModel();
-            _folderModel.TagType = TagType.Face;
+            _folderModel.TagType = TagType.Folder;
             _folderModel.PropertyChanged += new PropertyChangedEventHandler(_folderModel_PropertyChanged);
-            _folderModel.PreDeleteTagEvent += new TagEditorModel.PreDeleteTagEventHandler(_folderModel_PreDeleteTagEvent);
+            _folderModel.PreDeleteTagEvent += new Tag.PreDeleteTagEventHandler(_folderModel_PreDeleteTagEvent);
             AddNestedModel(_folderModel);
 
             // The dispatcher is captured here, so the model must be created on the UI thread for
@@ -49,6 +47,13 @@ namespace SmartMovie
                 // Reading the ratio goes through the setter, which also writes the value back to
                 // settings.
                 ItemDisplayRatio = settings.ReadSettingDouble("Library", "ItemsRatio", ItemDisplayRatioDefine.DisplayRatio);
+                // The grouping, sort and filters come back as they were saved.
+                _groupType = (GroupByEnum)settings.ReadSettingInt("Library", "GroupByIndex", (int)_groupType);
+                _sortType = (SortByEnum)settings.ReadSettingInt("Library", "SortByIndex", (int)_sortType);
+                _sortDirection = (SortDirection)settings.ReadSettingInt("Library", "SortDirection", (int)_sortDirection);
+                _videoButtonState = settings.ReadSettingBool("Library", "VideoFilter", _videoButtonState);
+                _photoButtonState = settings.ReadSettingBool("Library", "PhotoFilter", _photoButtonState);
+                _favoriteButtonState = settings.ReadSettingBool("Library", "FavoriteFilter", _favoriteButtonState);
             }
             log.OutputLog("\t new LibraryModel done: {0}ms", log.TotalElapsedTime);
         }
@@ -140,7 +145,7 @@ namespace SmartMovie
                 IAssetDb dba = PublicInterface.Get<IAssetDb>();
                 // When the handler blocks nothing, DeleteAllRecords removes the folder's records
                 // in one call instead of passing the ID list.
-                if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(results, out filterResult))
+                if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(results, ref filterResult))
                 {
                     dba.DeleteAllRecords((uint)FolderID);
                     TryRefreshDbItems();
@@ -237,7 +242,7 @@ namespace SmartMovie
                 List<LibraryGroup> groups = GetGroups(true);
                 foreach (var group in groups)
                 {
-                    int faceID = GroupType == GroupByEnum.FaceInPhoto ? group.FaceID : -1;
+                    int faceID = GroupType == GroupByEnum.Face ? group.FaceID : -1;
                     foreach (var item in group.DBItems)
                     {
                         if (!result.ContainsKey(faceID))
@@ -454,7 +459,7 @@ namespace SmartMovie
                 else
                 {
 
-                    SortDirection = SortDirection == SortDirection.Ascending ? SortDirection.Descending : SortDirection.Ascending;
+                    SortDirection = SortDirection == SortDirection.Order ? SortDirection.ReverseOrder : SortDirection.Order;
                 }
             }
         }
@@ -616,7 +621,7 @@ namespace SmartMovie
                             groupKey = record.DateTaken.Year.ToString();
                         }
                         break;
-                    case GroupByEnum.YearAndMonth:
+                    case GroupByEnum.Month:
                         isDateTakenGroup = true;
                         if (record.DateTaken.Year < 1900)
                         {
@@ -627,7 +632,7 @@ namespace SmartMovie
                             groupKey = string.Format("{0}/{1}", record.DateTaken.Year, record.DateTaken.Month);
                         }
                         break;
-                    case GroupByEnum.YearAndMonthAndDay:
+                    case GroupByEnum.Day:
                         isDateTakenGroup = true;
                         if (record.DateTaken.Year < 1900)
                         {
@@ -638,7 +643,7 @@ namespace SmartMovie
                             groupKey = string.Format("{0}/{1}/{2}", record.DateTaken.Year, record.DateTaken.Month, record.DateTaken.Day);
                         }
                         break;
-                    case GroupByEnum.PhotosAndVideos:
+                    case GroupByEnum.FileType:
                         if (record.AssetType == DbAssetManager.PictureAsset)
                         {
                             groupKey = StringTranslator.GetString("Library.LibraryGroup.Picture");
@@ -648,14 +653,14 @@ namespace SmartMovie
                             groupKey = StringTranslator.GetString("Library.LibraryGroup.Video");
                         }
                         break;
-                    case GroupByEnum.All:
+                    case GroupByEnum.None:
                         groupKey = StringTranslator.GetString("Library.LibraryGroup.All");
                         break;
                     // In face mode a record can land in several face groups, one for each face ID.
                     // Face IDs -1 and -2 are dropped before grouping. A record left with no face
                     // goes to "Others" with FaceID -1. The shared date-group code below is skipped
                     // through the continue statements.
-                    case GroupByEnum.FaceInPhoto:
+                    case GroupByEnum.Face:
                         {
                             if (record.FaceIDs == null)
                             {
@@ -794,7 +799,7 @@ namespace SmartMovie
 
             // Adds an empty group for every label of this tag that has no records yet, so
             // user-created faces stay visible. uint.MaxValue labels are skipped.
-            if (GroupType == GroupByEnum.FaceInPhoto)
+            if (GroupType == GroupByEnum.Face)
             {
                 List<uint> addFaceList = new List<uint>();
                 sqlStr = string.Format("select LabelID from LabelInfo where TagID = {0};", FolderID);
@@ -826,7 +831,7 @@ namespace SmartMovie
 
             // "Others" is taken out of the list here and added back only at the end, after
             // sorting, so it always comes after the face groups.
-            if (GroupType == GroupByEnum.FaceInPhoto)
+            if (GroupType == GroupByEnum.Face)
             {
                 groupKey = "Others";
                 LibraryGroup othersGroup = items.FirstOrDefault(item => item.GroupKey == groupKey);
@@ -930,13 +935,13 @@ namespace SmartMovie
             }
 
             // Items in every group are ordered by taken date, with undated records last. In face
-            // mode a cover image is then moved to the front below.
+            // mode a cover image is then moved to the front below; other groupings re-sort them.
             foreach (LibraryGroup group in items)
             {
                 group.DBItems.Sort(SortByDateTaken);
             }
 
-            if (GroupType == GroupByEnum.FaceInPhoto)
+            if (GroupType == GroupByEnum.Face)
             {
                 int index = 0;
                 IAssetDb db1 = PublicInterface.Get<IAssetDb>();
@@ -981,8 +986,9 @@ namespace SmartMovie
             }
             else
             {
-                // Non-face groupings are ordered by Comparison.
+                // Non-face groupings are ordered by Comparison, their items by SortType.
                 items.Sort(Comparison);
+                items.ForEach(group => group.Sort());
             }
 
             foreach (LibraryGroup group in items)
@@ -1198,19 +1204,13 @@ namespace SmartMovie
             return DateTime.Compare(r1.DateTaken, r2.DateTaken);
         }
 
+        /// <summary>
+        /// Deletes the records the items report selected through AddPreviewRecordIDList; the
+        /// shown items are not always the objects in Groups.
+        /// </summary>
         public void DeleteSelectedFiles()
         {
-            List<uint> recordIDs = new List<uint>();
-            foreach (LibraryGroup group in Groups)
-            {
-                foreach (LibraryItem item in group.DBItems)
-                {
-                    if (item.IsSelected)
-                    {
-                        recordIDs.Add(item.RecordID);
-                    }
-                }
-            }
+            List<uint> recordIDs = new List<uint>(_previewRecordIDList);
 
             if (recordIDs.Count == 0)
             {
@@ -1241,7 +1241,7 @@ namespace SmartMovie
 
             List<uint> filterFiles = new List<uint>();
             IAssetDb db = PublicInterface.Get<IAssetDb>();
-            if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(files, out filterFiles))
+            if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(files, ref filterFiles))
             {
                 if (db.DeleteRecords(recordIDs, (uint)FolderID))
                 {
@@ -1421,7 +1421,7 @@ namespace SmartMovie
         private List<LibraryGroup> _groups = new List<LibraryGroup>();
         private List<uint> _filterResult = new List<uint>();
 
-        private GroupByEnum _groupType = GroupByEnum.YearAndMonth;
+        private GroupByEnum _groupType = GroupByEnum.Month;
         private ModelCommand _deleteCommand;
         private ModelCommand _deleteAllCommand;
         private ModelCommand _addToNewGroupCommand;
@@ -1431,7 +1431,7 @@ namespace SmartMovie
         private List<uint> _previewRecordIDList = new List<uint>();
         private Dispatcher _uiDispatcher;
 
-        private SortByEnum _sortType = SortByEnum.Ascending;
+        private SortByEnum _sortType = SortByEnum.Name;
         private LibraryFolderEditorModel _folderModel;
 
         private bool _isDBLoaded = false;
@@ -1454,7 +1454,7 @@ namespace SmartMovie
         private bool _isFaceAnalyzing = false;
         private bool _curItemChecked = false;
         private uint _curItemRecordID = uint.MaxValue;
-        private SortDirection _sortDirection = SortDirection.Ascending;
+        private SortDirection _sortDirection = SortDirection.Order;
         #endregion
 
         #region IPlayerDisplay
@@ -1514,6 +1514,7 @@ namespace SmartMovie
                 Thread.Sleep(10);
             }
 
+            OnPropertyChanged("SaveLibrarySettings");
             return base.Shutdown();
         }
 
@@ -1525,7 +1526,7 @@ namespace SmartMovie
         {
             get
             {
-                if (GroupType != GroupByEnum.FaceInPhoto || SelectedFile == null)
+                if (GroupType != GroupByEnum.Face || SelectedFile == null)
                 {
                     return null;
                 }
@@ -1605,7 +1606,7 @@ namespace SmartMovie
                 {
                     _isSelectedButtonState = value;
                     OnPropertyChanged("IsSelectedButtonState");
-                    OnPropertyChanged("UsedButtonToolTip");
+                    OnPropertyChanged("SelectedButtonToolTip");
                     TryRefreshDbItems();
                 }
             }

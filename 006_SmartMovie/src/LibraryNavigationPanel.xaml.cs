@@ -2,7 +2,6 @@ namespace SmartMovie {
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using SmartMovieControlUtils;
     using System;
     using System.Windows.Threading;
     using System.ComponentModel;
@@ -132,7 +131,7 @@ namespace SmartMovie {
             string folderName = w.ShowWindow();
             if(!string.IsNullOrEmpty(folderName)) {
                 IAssetDb asset = PublicInterface.Get<IAssetDb>();
-                int tagId = asset.CreateTag(folderName, TagType.FolderTag);
+                int tagId = asset.CreateTag(folderName, TagType.Folder);
                 var libraryView = this.DataContext as LibraryView;
                 if (libraryView != null && libraryView.LibraryModel != null) {
                     libraryView.LibraryModel.FolderModel.RefreshTags();

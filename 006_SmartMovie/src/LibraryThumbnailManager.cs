@@ -119,7 +119,7 @@ namespace SmartMovie
             ThumbnailQueryStruct queryStruct = new ThumbnailQueryStruct();
             queryStruct.FaceID = (int)-1;
             queryStruct.MarkIn = 0;
-            queryStruct.ColorSpace = ThumbnailColorSpace.Preview;
+            queryStruct.ColorSpace = ThumbnailColorSpace.BGR;
 
             bool isRendered = false;
 

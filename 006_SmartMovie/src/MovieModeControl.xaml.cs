@@ -14,7 +14,7 @@ namespace SmartMovie
     /// <summary>
     /// Interaction logic for MovieModeControl.xaml
     /// </summary>
-    public partial class MovieModeControl : UserControl, INotifyPropertyChanged
+    public partial class MovieModeControl : UserControl, INotifyPropertyChanged, IModeSetting
     {
         public static readonly DependencyProperty IsFitToBeatProperty =
             DependencyProperty.Register("IsFitToBeat", typeof(Boolean), 
@@ -739,6 +739,28 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             }
             return recordList;
 
+        }
+
+        /// <summary>
+        /// The movie is made from the selected face groups when the library groups by face.
+        /// </summary>
+        public bool IsSelectedFaces
+        {
+            get
+            {
+                LibraryView ViewModel = (this.DataContext as LibraryView);
+                return ViewModel != null && ViewModel.LibraryModel.GroupType == GroupByEnum.Face;
+            }
+        }
+
+        public bool IsBGMusicEnable
+        {
+            get { return IsBgMusicEnable; }
+        }
+
+        public int CurrentFolder
+        {
+            get { return (int)(this.DataContext as LibraryView).LibraryModel.FolderID; }
         }
 
         public ObservableCollection<BackgroundMusicItem> MusicList

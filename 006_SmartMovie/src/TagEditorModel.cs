@@ -27,7 +27,7 @@ namespace SmartMovie
 
         protected ObservableCollection<Tag> _tags = new ObservableCollection<Tag>();
 
-        public event PreDeleteTagEventHandler PreDeleteTagEvent;
+        public event Tag.PreDeleteTagEventHandler PreDeleteTagEvent;
 
         /// <summary>
         /// The thread starts before _uiDispatcher is set, but it blocks in WaitForWindowShown
@@ -229,15 +229,16 @@ namespace SmartMovie
                 if (queryResult == null || queryResult.Count != 1 || queryResult[0] == 0)
                 {
                     string name = StringTranslator.GetString("Library.LibraryInitialFolder.All");
-                    assetDB.CreateTag(name, TagType.TagGeneral);
+                    assetDB.CreateTag(name, TagType.Folder);
                 }
 
                 IStartInfo start = PublicInterface.Get<IStartInfo>();
                 if (start.HasStartInfo)
                 {
                     // A folder named in the start info is created up front, and CheckSelectFirst
-                    // selects it later.
-                    int id = assetDB.CreateTag(start.FolderName, TagType.TagGeneral);
+                    // selects it later. The script's media are imported into it.
+                    int id = assetDB.CreateTag(start.FolderName, TagType.Folder);
+                    PublicInterface.Get<IImportManager>().ImportFiles(start.Assets, (uint)id);
                 }
                 this.RefreshTags();
              }
@@ -346,7 +347,7 @@ namespace SmartMovie
             {
                 _initial = true;
                 var assetDB = PublicInterface.Get<IAssetDb>();
-                var tagID = assetDB.CreateTag(start.FolderName, TagType.TagGeneral);
+                var tagID = assetDB.CreateTag(start.FolderName, TagType.Folder);
                 if (this.RefreshTagSelected((uint)tagID))
                 {
                     return;

@@ -294,7 +294,7 @@ namespace SmartMovie
             // the face crop by face and folder ID.
             if (faceID == -1)
             {
-                sample = thumnailApi.GetRecordThumb(new ThumbnailQueryStruct(recordID, ThumbnailColorSpace.Bgr24));
+                sample = thumnailApi.GetRecordThumb(new ThumbnailQueryStruct(recordID, ThumbnailColorSpace.BGR));
             }
             else
             {
