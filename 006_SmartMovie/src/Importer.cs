@@ -3,8 +3,9 @@ namespace SmartMovie
     class Importer
     {
         /// <summary>
-        /// Null files are ignored. The import starts before the progress window opens. The main
-        /// window stays disabled until something re-enables it, such as the import error dialog.
+        /// Null files are ignored. The progress window listens before the import starts, so it
+        /// sees the last report however soon that comes. The main window stays disabled until
+        /// something re-enables it, such as the import error dialog.
         /// </summary>
         public void ImporterFiles(string[] files, uint tagID)
         {
@@ -13,9 +14,9 @@ namespace SmartMovie
                 return;
             }
             IImportManager importerManager = PublicInterface.Get<IImportManager>();
+            ProgressBarControl progressBarControl = new ProgressBarControl();
             importerManager.ImportFiles(files, tagID);
 
-            ProgressBarControl progressBarControl = new ProgressBarControl();
             progressBarControl.TotalCount = files.Length;
             progressBarControl.SetHead(StringTranslator.GetString("Library.ProgressBarControl.Importing"));
             progressBarControl.CanMaximize = false;
