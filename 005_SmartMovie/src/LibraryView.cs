@@ -162,9 +162,13 @@ namespace SmartMovie
         {
             get
             {
-                if (LibraryModel == null || LibraryModel.GroupType != GroupByEnum.Face)
+                if (LibraryModel == null)
                 {
-                    return LibraryModel == null ? null : LibraryModel.Groups;
+                    return new List<LibraryGroup>();
+                }
+                if (LibraryModel.GroupType != GroupByEnum.Face)
+                {
+                    return LibraryModel.Groups;
                 }
                 return LibraryModel.Groups.FindAll(group => group.FaceID == _selectGroupFaceID && !(group is LibraryFaceCreateGroup));
             }
