@@ -220,12 +220,23 @@ namespace SmartMovie
                         Assembly    tgtAssembly = Assembly.Load(Path.GetFileNameWithoutExtension(fi.Name));
                         Type        iExtReg = typeof(ExtenderRegistration);
                         
-                        Type[]      typesInAssembly = tgtAssembly.GetTypes();
+                        Type[]      typesInAssembly;
+                        try
+                        {
+                            typesInAssembly = tgtAssembly.GetTypes();
+                        }
+                        catch (ReflectionTypeLoadException ex)
+                        {
+                            // Where the WPF assemblies are missing, as under Mono, the types
+                            // built on them are nulls; they hold no registration.
+                            typesInAssembly = ex.Types;
+                        }
                         foreach (Type type in typesInAssembly)
                         {
                             // One assembly may hold several registration types, and each one
-                            // becomes its own entry.
-                            if (iExtReg.IsAssignableFrom(type))
+                            // becomes its own entry. IsSubclassOf looks at the bases only, so a
+                            // type whose members cannot be loaded is passed over.
+                            if (type != null && type.IsSubclassOf(iExtReg))
                             {
                                 RegInfo     ri = new RegInfo();
                                 ri.dllName  = fi.Name;
