@@ -235,7 +235,7 @@ namespace SmartMovie
                         {
                             // One assembly may hold several registration types, and each one
                             // becomes its own entry. IsSubclassOf looks at the bases only, so a
-                            // type whose members cannot be loaded is passed over.
+                            // type whose members cannot be loaded does not stop the search.
                             if (type != null && type.IsSubclassOf(iExtReg))
                             {
                                 RegInfo     ri = new RegInfo();
