@@ -1,5 +1,5 @@
 // Stands in for Module1's native functions of the engine behind folder 007 (the database's are in
-// DatabaseNatives.cs). Every handle is an 8-byte slot from the native heap that holds a GCHandle
+// Database*.cs). Every handle is an 8-byte slot from the native heap that holds a GCHandle
 // of an engine object (EngineObjects.cs) or is zero: allocating gives an empty slot, assigning
 // copies the reference (a typed assign such as asn, the sequence interface, stays empty when the
 // object does not have that interface), releasing and resetting empty the slot, and the short

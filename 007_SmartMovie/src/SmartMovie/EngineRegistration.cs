@@ -12,7 +12,8 @@ namespace SmartMovie
     internal class EngineRegistration : ExtenderRegistration
     {
         private static string[] dependon = new string[] { };
-        private static string[] publish = new string[] { "IDocumentManager", "IPlayerController", "IExporterController", "IMTimeFactory" };
+        private static string[] publish = new string[] { "IDocumentManager", "IPlayerController", "IExporterController", "IMTimeFactory",
+            "IAssetDb", "IAssetDbQuery", "IImportManager", "IThumbnailLoader", "IDbAssetSupport" };
 
         public override Error GetDependencies(out string[] depending, out string[] publishing)
         {
@@ -33,6 +34,13 @@ namespace SmartMovie
             PublicInterface.Publish<IDocumentManager>(DocumentManager.Instance());
             PublicInterface.Publish<IPlayerController>(new CPlayerController());
             PublicInterface.Publish<IExporterController>(new CExporterController());
+            FileCenterAssetDb assetDb = new FileCenterAssetDb();
+            assetDb.StartUp();
+            PublicInterface.Publish<IAssetDb>(assetDb);
+            PublicInterface.Publish<IAssetDbQuery>(assetDb);
+            PublicInterface.Publish<IImportManager>(new ImportManager());
+            PublicInterface.Publish<IThumbnailLoader>(new ThumbnailLoader());
+            PublicInterface.Publish<IDbAssetSupport>(new DbAssetSupport());
 
             ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
             foreach (Type command in new Type[] { typeof(SequenceInsertCommand), typeof(SequenceDeleteCommand), typeof(SequenceAdjustCommand),
@@ -60,6 +68,7 @@ namespace SmartMovie
             CExternalInterface.Shutdown();
             DisposableInstanceTracker.DisposeAll();
             NotificationManager.ShutdownNotify();
+            PublicInterface.Get<IAssetDb>().ShutDown();
             return base.ShutDown();
         }
 
