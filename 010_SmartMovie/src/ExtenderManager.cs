@@ -227,15 +227,16 @@ namespace SmartMovie
                         }
                         catch (ReflectionTypeLoadException ex)
                         {
-                            // Without the WPF assemblies (as under Mono) the types built on WPF
-                            // cannot load; the registrations among the others still can.
+                            // Where the WPF assemblies are missing, as under Mono, the types
+                            // built on them are nulls; they hold no registration.
                             typesInAssembly = ex.Types;
                         }
                         foreach (Type type in typesInAssembly)
                         {
                             // One assembly may hold several registration types, and each one
-                            // becomes its own entry.
-                            if (type != null && iExtReg.IsAssignableFrom(type))
+                            // becomes its own entry. IsSubclassOf looks at the bases only, so a
+                            // type whose members cannot be loaded does not stop the search.
+                            if (type != null && type.IsSubclassOf(iExtReg))
                             {
                                 RegInfo     ri = new RegInfo();
                                 ri.dllName  = fi.Name;
