@@ -116,7 +116,7 @@ namespace SmartMovie
             DataObject data = new DataObject();
             DataObjectHelper.SetDataNonSerialized(data, DragDropFormats.DbRIDList, new Dictionary<int, List<uint>> { { group.FaceID, records } });
             e.DataObject = data;
-            e.AllowedEffects = DragDropEffects.Copy;
+            e.AllowedEffects = DragDropEffects.Copy | DragDropEffects.Move;
             e.DragFeedback = new DragFeedbackControl(this, false);
         }
     }
