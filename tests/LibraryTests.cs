@@ -119,8 +119,9 @@ namespace SmartMovie.Tests
         public void FoldersAreListedCreatedRenamedAndDeleted()
         {
             Start(("a.jpg", Day));
-            // The "all" folder TagEditorModel makes is in the list it reads.
-            Assert.True(_model.FolderModel.RefreshTagSelected(0));
+            // The "all" folder TagEditorModel makes is in the list it reads, once its thread has
+            // loaded the list.
+            Wait(() => _model.FolderModel.RefreshTagSelected(0));
             Assert.True(_model.FolderModel.SelectedTag.IsAll);
 
             // LibraryNavigationPanel's new folder, then TagSelectCheckBox's rename.
