@@ -33,10 +33,11 @@ namespace SmartMovie.Tests
         private static readonly DateTime Day = new DateTime(2020, 1, 1);
 
         private LibraryModel _model;
+        private SmartMovieEditor _editor;
 
         public LibraryTests()
         {
-            if (PublicInterface.Get<IAssetDb>() == null)
+            if (PublicInterface.Get<IAssetDb>() == null || PublicInterface.Get<SmartMovie.Command.ICommandRegistry>().CreateCommand<ISequenceInsertCommand>() == null)
             {
                 // The engine registration publishes the database, here one in a temp folder.
                 Environment.SetEnvironmentVariable("HIGHLIGHTREEL_DATA", Path.Combine(Path.GetTempPath(), "hr-lib-" + Guid.NewGuid().ToString("N")));
@@ -67,6 +68,15 @@ namespace SmartMovie.Tests
         /// </summary>
         private void Start(params (string Name, DateTime Date)[] files)
         {
+            Start(false, files);
+        }
+
+        /// <summary>
+        /// With editor set, the library is the one the editor model makes, with the timeline and
+        /// the preview beside it, as their registrations publish them.
+        /// </summary>
+        private void Start(bool editor, params (string Name, DateTime Date)[] files)
+        {
             string dir = Path.Combine(Path.GetTempPath(), "hr-lib-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string[] assets = files.Select(file =>
@@ -78,7 +88,18 @@ namespace SmartMovie.Tests
             }).ToArray();
             PublicInterface.Publish<IStartInfo>(new StartInfo { HasStartInfo = true, FolderName = dir, Assets = assets });
             ClassTypeImplementingInterface.Publish<ILibraryModel>(typeof(LibraryModel));
-            _model = (LibraryModel)ClassTypeImplementingInterface.CreateInstance<ILibraryModel>();
+            if (editor)
+            {
+                ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
+                ClassTypeImplementingInterface.Publish<IPreviewModel>(typeof(PreviewModel));
+                _editor = new SmartMovieEditor();
+                _editor.Initialize(new MVCInfo());
+                _model = (LibraryModel)_editor.LibraryModel;
+            }
+            else
+            {
+                _model = (LibraryModel)ClassTypeImplementingInterface.CreateInstance<ILibraryModel>();
+            }
             // The editor's part: it hands the face-group notice on to the desktop.
             _model.GenerateFaceGroupEvent += isSetFaceIDs => { };
             PublicInterface.Get<IDesktop>().SetWindowShown();
@@ -178,5 +199,81 @@ namespace SmartMovie.Tests
             Wait(() => Items().Count == 1);
             Assert.Equal(kept, Items()[0].RecordID);
         }
-    }
+    
+        private class ModeSetting : IModeSetting
+        {
+            public CreateModeEnum CreateMode { get; set; }
+            public AspectType AspectType { get; set; }
+            public bool IsFitToBeat { get; set; }
+            public bool IsEffectsEnable { get; set; }
+            public bool IsTransitionEnable { get; set; }
+            public bool IsDateTagEnable { get; set; }
+            public bool IsTitlesEnable { get; set; }
+            public string BackgroundMusic { get; set; }
+            public uint BackgroundMusicID { get; set; }
+            public int CustomIntervalSecond { get; set; }
+            public bool IsSelectedFaces { get; set; }
+            public bool IsBGMusicEnable { get; set; }
+            public bool IsSelectOneFilePerDay { get; set; }
+            public int CurrentFolder { get; set; }
+        }
+
+        private static ISequence SequenceOf(uint docId)
+        {
+            IDocument document = PublicInterface.Get<IDocumentManager>().GetDocument(docId);
+            return document.GetObject(document.RootObjectId).As<ISequence>();
+        }
+
+        [Fact]
+        public void SmartMovieIsBuiltByTheCreateMode()
+        {
+            Start(("a.jpg", Day), ("b.jpg", Day.AddHours(1)), ("c.jpg", Day.AddDays(1)));
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            List<DbFileRecord> records = Items().Select(item => (DbFileRecord)query.GetDbObject(item.RecordID)).ToList();
+            // The same record in two face groups makes one clip.
+            Dictionary<int, List<DbFileRecord>> groups = new Dictionary<int, List<DbFileRecord>> { { 0, records }, { 1, records.Take(1).ToList() } };
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            int progressed = 0;
+            CreateProgressEventHandler count = args => progressed++;
+            CreateProgressEventHandler cancel = args => args.IsCancel = true;
+            documents.CreateFilesProgress += count;
+
+            ISequence full = SequenceOf(documents.NewSmartMovieSequenceDocument("full", groups, new ModeSetting { CreateMode = CreateModeEnum.MODE_FULL_LENGTH }, null, new AudioFormat()));
+            Assert.Equal(3u, full.GetTrack(0).GetClipCount());
+            Assert.Equal(6.0, (double)full.GetDuration(), 3);
+            Assert.Equal(3, progressed);
+
+            ISequence custom = SequenceOf(documents.NewSmartMovieSequenceDocument("custom", groups, new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 5 }, null, new AudioFormat()));
+            Assert.Equal(15.0, (double)custom.GetDuration(), 3);
+
+            ISequence oneADay = SequenceOf(documents.NewSmartMovieSequenceDocument("day", groups, new ModeSetting { CreateMode = CreateModeEnum.MODE_MANUAL, IsSelectOneFilePerDay = true }, null, new AudioFormat()));
+            Assert.Equal(2u, oneADay.GetTrack(0).GetClipCount());
+
+            documents.CreateFilesProgress += cancel;
+            ISequence cancelled = SequenceOf(documents.NewSmartMovieSequenceDocument("cancel", groups, new ModeSetting(), null, new AudioFormat()));
+            documents.CreateFilesProgress -= cancel;
+            documents.CreateFilesProgress -= count;
+            Assert.Equal(1u, cancelled.GetTrack(0).GetClipCount());
+        }
+
+        [Fact]
+        public void EditorGivesTheNewMovieToTimelineAndPreviewAndKeepsItsRecords()
+        {
+            Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)));
+            List<uint> ids = Items().Select(item => item.RecordID).ToList();
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids } };
+            _model.ExcuteCreateCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_FULL_LENGTH });
+
+            Assert.Equal(2u, ((TimelineModel)_editor.TimelineModel).Sequence.GetTrack(0).GetClipCount());
+            Assert.Equal(_editor.Document.DocumentId, _editor.PreviewModel.Document.DocumentId);
+            Assert.Equal(ids.OrderBy(id => id), ((TimelineModel)_editor.TimelineModel).UsedInTLList.OrderBy(id => id));
+
+            // The library's delete, as it asks before deleting: the record on the timeline stays.
+            PreDeleteDBItemsEventHandler preDelete = (PreDeleteDBItemsEventHandler)typeof(LibraryModel)
+                .GetField("PreDeleteDBItemsEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_model);
+            List<uint> kept = new List<uint>();
+            Assert.False(preDelete(new List<uint> { ids[0], uint.MaxValue - 1 }, ref kept));
+            Assert.Equal(new[] { ids[0] }, kept);
+        }
+}
 }

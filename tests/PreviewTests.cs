@@ -97,7 +97,7 @@ namespace SmartMovie.Tests
             List<CutClipPos> borders = new List<CutClipPos>();
             _model.DrawBorderEvent += (pos, deleted) => { borders.Add(pos); return true; };
             _model.DrawMarkInIconEvent += pos => true;
-            _model.CurCreateMode = CreateModeEnum.CreateCut;
+            _model.CurCreateMode = CreateModeEnum.MODE_MANUAL;
             _model.Document = NewDocument(AddRecord(DbAssetManager.VideoAsset, 0.4), AddRecord(DbAssetManager.PictureAsset, 0.2));
 
             _model.Position = 0.1;

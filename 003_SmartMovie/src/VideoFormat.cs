@@ -71,7 +71,9 @@ namespace SmartMovie
     {
         MODE_FULL_LENGTH,
         MODE_CUSTOM,
+        /// <summary>
+        /// The ranges of the movie are marked by hand in the preview (its cut mode).
+        /// </summary>
         MODE_MANUAL,
-        CreateCut,
     }
 }

@@ -301,6 +301,12 @@ namespace SmartMovie
             saveFileHandler.Title = StringTranslator.GetString("SmartMovieEditor.SaveAs.Title");
             StringBuilder filterBuilder = new StringBuilder(1024);
             saveFileHandler.FileName = StringTranslator.GetString("SmartMovieEditor.Export");
+            // A project script names the file to export to.
+            IStartInfo startInfo = PublicInterface.Get<IStartInfo>();
+            if (startInfo != null && startInfo.HasStartInfo && !string.IsNullOrEmpty(startInfo.OutFile))
+            {
+                saveFileHandler.FileName = startInfo.OutFile;
+            }
             filterBuilder.AppendFormat(" ({0})|{1}", "*.mp4", "*.mp4");
             saveFileHandler.Filter = filterBuilder.ToString();
             saveFileHandler.FilterIndex = 0;

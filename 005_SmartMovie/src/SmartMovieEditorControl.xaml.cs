@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -66,6 +67,50 @@ namespace SmartMovie
                 // Only ever set to true here; nothing shown resets it.
                 OpenFromVSP = true;
             }
+        }
+
+        /// <summary>
+        /// Exports the movie: the settings dialog for the editor's document, an exporter run with
+        /// its settings while the progress dialog shows (its cancel stops the export), then the
+        /// result dialog.
+        /// </summary>
+        private void Export_Click(object sender, RoutedEventArgs e)
+        {
+            IView view = DataContext as IView;
+            SmartMovieEditor editor = view == null ? null : view.Model as SmartMovieEditor;
+            if (editor == null || editor.Document == null)
+            {
+                return;
+            }
+            MovieExportSetting settingDialog = new MovieExportSetting(editor.Document.DocumentId, false, editor.PreviewModel.AspectType);
+            if (settingDialog.ShowDialog() != true)
+            {
+                return;
+            }
+            IExporter exporter = PublicInterface.Get<IExporterController>().CreateExporter();
+            MovieExportProgressBar progressDialog = new MovieExportProgressBar();
+            progressDialog.Closed += (s, args) =>
+            {
+                if (progressDialog.IsCancel)
+                {
+                    exporter.Stop();
+                }
+            };
+            exporter.StatusChanged += (s, args) => Dispatcher.BeginInvoke(new Action(() =>
+            {
+                ExportingInfo info = exporter.GetExportingInfo();
+                progressDialog.ProgressValue = info.Progress;
+                if ((info.Status == ExportStatus.STATUS_DONE || info.Status == ExportStatus.STATUS_STOPPED) && progressDialog.IsVisible)
+                {
+                    progressDialog.CloseProgressDialog();
+                    MovieExportResult resultDialog = new MovieExportResult();
+                    resultDialog.FilePath = settingDialog.ExportSetting.FilePath;
+                    resultDialog.ExportResult = info.Status == ExportStatus.STATUS_DONE;
+                    resultDialog.ShowDialog();
+                }
+            }));
+            exporter.Export(settingDialog.ExportSetting);
+            progressDialog.ShowProgressDialog();
         }
 
         private void pgrid_SizeChanged(object sender, SizeChangedEventArgs e)

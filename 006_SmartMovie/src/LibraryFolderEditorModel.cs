@@ -31,8 +31,8 @@ namespace SmartMovie
         {
             // Sorting works on a copy so the caller's added list keeps its order.
             List<Tag> sortedAddedTags = new List<Tag>(addedTags);
-            // ソートを行う
-            sortedAddedTags.Sort((a, b) => { return (a.IsSortEnable && b.IsSortEnable) ? string.Compare(a.Label, b.Label, true) : -1; });
+            // ソートを行う: tags that are not sorted, such as the "all" folder, come first.
+            sortedAddedTags.Sort((a, b) => { return (a.IsSortEnable && b.IsSortEnable) ? string.Compare(a.Label, b.Label, true) : a.IsSortEnable.CompareTo(b.IsSortEnable); });
             // 削除タグ情報をツリーから削除する
             foreach (Tag tag in removedTags)
             {

@@ -1057,8 +1057,8 @@ namespace SmartMovie
                 return;
             }
 
-            //锁住"_isNotify"
-            while (_isNotify)
+            //锁住"_isNotify"; a shutdown waiting on the UI thread for this thread ends the wait
+            while (_isNotify && !_shutdown)
             {
                 Thread.Sleep(100);
             }

@@ -991,7 +991,7 @@ namespace SmartMovie
 
         public bool IsCutBtnVis
         {
-            get { return CurCreateMode == CreateModeEnum.CreateCut; }
+            get { return CurCreateMode == CreateModeEnum.MODE_MANUAL; }
         }
 
         public double SystemVolume
@@ -1143,7 +1143,7 @@ namespace SmartMovie
 
         private void CalBtnState(double position)
         {
-            if (CurCreateMode == CreateModeEnum.CreateCut)
+            if (CurCreateMode == CreateModeEnum.MODE_MANUAL)
             {
                 // The clip bounds are looked up again only when none are cached (both zero) or the
                 // position has left the cached clip [in, out).
@@ -1293,7 +1293,7 @@ namespace SmartMovie
 
         public void DoPlayCutClip()
         {
-            if (CurCreateMode != CreateModeEnum.CreateCut)
+            if (CurCreateMode != CreateModeEnum.MODE_MANUAL)
                 return;
 
             int count = CutClipPosList.Count;
@@ -1328,7 +1328,7 @@ namespace SmartMovie
 
         public void RefreshCutClipListAndIndex()
         {
-            if (CurCreateMode == CreateModeEnum.CreateCut)
+            if (CurCreateMode == CreateModeEnum.MODE_MANUAL)
             {
                 CutClipPosList.Clear();
                 _curCutClipIndex = 0;

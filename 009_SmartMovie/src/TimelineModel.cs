@@ -575,6 +575,41 @@ namespace SmartMovie
         #region Event
 
         /// <summary>
+        /// The library ids of the records that clips on non-CP tracks use, once per clip; empty
+        /// without a sequence.
+        /// </summary>
+        public List<uint> UsedInTLList
+        {
+            get
+            {
+                List<uint> list = new List<uint>();
+                if (Sequence == null)
+                {
+                    return list;
+                }
+                IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+                uint trackCount = Sequence.GetTrackCount();
+                for (uint trackIndex = 0; trackIndex < trackCount; trackIndex++)
+                {
+                    ITrack track = Sequence.GetTrack(trackIndex);
+                    if (track != null && track.GetTrackType() != TrackType.TrackType_CP)
+                    {
+                        uint clipCount = track.GetClipCount();
+                        for (uint clipIndex = 0; clipIndex < clipCount; clipIndex++)
+                        {
+                            IClip clip = track.GetClip(clipIndex);
+                            if (clip != null)
+                            {
+                                list.Add(query.GetRecordID(SequenceHelper.GetClipMediaGuid(clip)));
+                            }
+                        }
+                    }
+                }
+                return list;
+            }
+        }
+
+        /// <summary>
         /// Returns true when none of the library ids to delete are used by clips on non-CP tracks;
         /// otherwise intersectList holds the ids in use.
         /// </summary>
@@ -585,27 +620,7 @@ namespace SmartMovie
                 return true;
             }
 
-            List<uint> list = new List<uint>();
-            uint trackCount = Sequence.GetTrackCount();
-            for (uint trackIndex = 0; trackIndex < trackCount; trackIndex++)
-            {
-                ITrack track = Sequence.GetTrack(trackIndex);
-                if (track != null && track.GetTrackType() != TrackType.TrackType_CP)
-                {
-                    uint clipCount = track.GetClipCount();
-                    for (uint clipIndex = 0; clipIndex < clipCount; clipIndex++)
-                    {
-                        IClip clip = track.GetClip(clipIndex);
-                        if (clip != null)
-                        {
-                            Guid guid = SequenceHelper.GetClipMediaGuid(clip);
-                            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
-                            uint id = query.GetRecordID(guid);
-                            list.Add(id);
-                        }
-                    }
-                }
-            }
+            List<uint> list = UsedInTLList;
 
             // Intersect also removes duplicates, so a library item used by several clips appears
             // once.

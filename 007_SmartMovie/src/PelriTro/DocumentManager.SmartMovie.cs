@@ -1,18 +1,93 @@
 using System;
 using System.Collections.Generic;
 using SmartMovie;
+using SmartMovie.Command;
 
 namespace PelriTro
 {
     unsafe public partial class DocumentManager
     {
         /// <summary>
-        /// Building a sequence from records and mode settings comes with the smart-movie creation
-        /// (the editor); until then it is not supported.
+        /// Builds a one-track sequence from the records by the mode settings: the selection steps
+        /// of Module1 (only records with faces in the current folder when faces are chosen, no
+        /// near-duplicate videos, date order, one a day when asked), then a clip of each record
+        /// once, in group and date order. A clip runs the whole video and a picture two seconds;
+        /// in the custom mode each runs CustomIntervalSecond (a video no longer than itself). CreateFilesProgress reports each clip, and
+        /// a listener's cancel ends the build with the clips made so far.
         /// </summary>
         public virtual uint NewSmartMovieSequenceDocument(string tempName, Dictionary<int, List<DbFileRecord>> dbFileRecordList, IModeSetting settings, VideoFormat videoFormat, AudioFormat audioFormat)
         {
-            throw new NotSupportedException("Smart-movie sequences are not built yet.");
+            Dictionary<int, List<CreateResource>> resources = Module1.FilterResource_DbFileRecordToResource(dbFileRecordList);
+            if (settings.IsSelectedFaces)
+            {
+                resources = Module1.FilterResource_RemovePhotosWithOutFace(resources, settings.CurrentFolder);
+                resources = Module1.FilterResource_RemoveVideosWithOutFace(resources, settings.CurrentFolder);
+            }
+            resources = Module1.FilterResource_SimilarityDetection_VIDEO(resources);
+            resources = Module1.FilterResource_SortByDateTaken(resources);
+            if (settings.IsSelectOneFilePerDay)
+            {
+                resources = Module1.FilterResource_SelectOneADay(resources, settings.CurrentFolder);
+            }
+
+            List<CreateResource> clips = new List<CreateResource>();
+            HashSet<Guid> added = new HashSet<Guid>();
+            foreach (KeyValuePair<int, List<CreateResource>> group in resources)
+            {
+                foreach (CreateResource resource in group.Value)
+                {
+                    if (added.Add(resource.Record.Guid))
+                    {
+                        clips.Add(ClipOf(resource, settings));
+                    }
+                }
+            }
+
+            uint docId = NewSequenceDocument(1, videoFormat, audioFormat, tempName);
+            IDocument document = GetDocument(docId);
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+            ISequenceSetAspectRatioCommand aspectCommand = registry.CreateCommand<ISequenceSetAspectRatioCommand>();
+            aspectCommand.Aspect = settings.AspectType;
+            if (aspectCommand.SetSequence(document.RootObjectId) && aspectCommand.CanDo())
+            {
+                aspectCommand.Do();
+            }
+
+            MTime position = new MTime(0);
+            for (int i = 0; i < clips.Count; i++)
+            {
+                ISequenceInsertCommand insertCommand = registry.CreateCommand<ISequenceInsertCommand>();
+                insertCommand.SetSequence(document.RootObjectId);
+                insertCommand.TrackIndex = 0;
+                insertCommand.Position = position;
+                insertCommand.Aspect = settings.AspectType;
+                insertCommand.AddInsertInfo(new RecordInsertInfo(clips[i].Record.Guid, new MTime(clips[i].MarkIn), new MTime((clips[i].MarkOut - clips[i].MarkIn) / clips[i].Speed)));
+                // A record the engine cannot place, such as a video of unknown length, is left out.
+                if (insertCommand.CanDo())
+                {
+                    insertCommand.Do();
+                    position = position + new MTime((clips[i].MarkOut - clips[i].MarkIn) / clips[i].Speed);
+                }
+                if (!Module1.NotifyCreateProgress(null, i + 1, clips.Count))
+                {
+                    break;
+                }
+            }
+            return docId;
+        }
+
+        private static CreateResource ClipOf(CreateResource resource, IModeSetting settings)
+        {
+            bool picture = resource.Record.AssetType == DbAssetManager.PictureAsset;
+            double length = picture ? 2.0 : (double)resource.Record.Duration;
+            if (settings.CreateMode == CreateModeEnum.MODE_CUSTOM)
+            {
+                length = picture ? settings.CustomIntervalSecond : Math.Min(length, settings.CustomIntervalSecond);
+            }
+            resource.MarkIn = 0.0;
+            resource.MarkOut = length;
+            resource.Speed = 1.0;
+            return resource;
         }
     }
 }
