@@ -8,6 +8,13 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
 namespace SmartMovie.Tests
 {
     /// <summary>
@@ -97,6 +104,18 @@ namespace SmartMovie.Tests
 
     public class TestModel : Model
     {
+    }
+
+    internal static class TestData
+    {
+        /// <summary>
+        /// The media database of every test run lives in a temporary folder.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseTemporaryFolder()
+        {
+            Environment.SetEnvironmentVariable("HIGHLIGHTREEL_DATA", Path.Combine(Path.GetTempPath(), "hr-test-" + Guid.NewGuid().ToString("N")));
+        }
     }
 
     public class FrameworkTests
