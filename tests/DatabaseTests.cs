@@ -116,6 +116,14 @@ namespace SmartMovie.Tests
             Assert.False(loader.TryCreateThumbCache(new ThumbnailQueryStruct(picture.Id, ThumbnailColorSpace.BGR)));
             Assert.Null(loader.GetRecordThumb(new ThumbnailQueryStruct(uint.MaxValue, ThumbnailColorSpace.BGR)));
 
+            // A video's length comes from its container: here the headers of an AVI of 75 frames
+            // of 40 ms.
+            string avi = Path.Combine(Path.GetDirectoryName(files[0]), "clip.avi");
+            File.WriteAllBytes(avi, Convert.FromBase64String("UklGRswAAABBVkkgTElTVMAAAABoZHJsYXZpaDgAAABAnAAAAAAAAAAAAAAAAAAASwAAAAAAAAABAAAAAAAAABAAAAAQAAAAAAAAAAAAAAAAAAAAAAAAAExJU1R0AAAAc3RybHN0cmg4AAAAdmlkc0RJQiAAAAAAAAAAAAAAAAABAAAAGQAAAAAAAABLAAAAAAAAAP////8AAAAAAAAAABAAEABzdHJmKAAAACgAAAAQAAAAEAAAAAEAGAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA="));
+            uint aviID;
+            Import(new[] { avi }, out aviID);
+            Assert.Equal(3.0, (double)((DbFileRecord)_query.GetDbObject(InFolder(aviID)[0])).Duration, 3);
+
             // The same file goes into a second folder without a second record.
             uint otherID;
             Assert.Empty(Import(new[] { files[0] }, out otherID).Last().ErrorList);

@@ -1,5 +1,6 @@
 namespace SmartMovie
 {
+    using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
@@ -91,10 +92,37 @@ namespace SmartMovie
             if (File.Exists(file) && !PublicInterface.Get<IAssetDbQuery>().FindRecord(new DbFileRecordKeyPattern { FullPath = file }, out recordId))
             {
                 DbFileRecord record = new DbFileRecord { FullPath = file, DisplayName = Path.GetFileName(file), DateTaken = File.GetLastWriteTime(file), AssetType = assetType };
+                if (assetType != DbAssetManager.PictureAsset)
+                {
+                    record.Duration = MediaDuration(file);
+                }
                 PublicInterface.Get<IAssetDb>().AddRecord(record);
                 recordId = record.Id;
             }
             return recordId;
+        }
+
+        /// <summary>
+        /// The length of a video or music file as its container gives it (read by TagLibSharp);
+        /// unassigned when the file gives none.
+        /// </summary>
+        private static MTime MediaDuration(string file)
+        {
+            try
+            {
+                using (TagLib.File media = TagLib.File.Create(file))
+                {
+                    if (media.Properties != null && media.Properties.Duration > TimeSpan.Zero)
+                    {
+                        return media.Properties.Duration.TotalSeconds;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // The file is not a container TagLibSharp can read.
+            }
+            return MTime.Unassigned;
         }
 
         /// <summary>
