@@ -21,11 +21,7 @@ namespace SmartMovie.Tests
 
         public DatabaseTests()
         {
-            if (PublicInterface.Get<IAssetDb>() == null)
-            {
-                ExtenderManager manager = new ExtenderManager { Folder = AppDomain.CurrentDomain.BaseDirectory, Pattern = "SmartMovieLibrary.dll" };
-                Assert.Equal(ExtenderManager.Result.Ok, manager.Initialize(true));
-            }
+            TestEngine.Start();
             _db = PublicInterface.Get<IAssetDb>();
             _query = PublicInterface.Get<IAssetDbQuery>();
             if (Environment.GetEnvironmentVariable("HIGHLIGHTREEL_DATA") != _folder)

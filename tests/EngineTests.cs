@@ -22,28 +22,9 @@ namespace SmartMovie.Tests
 
         private static ICommandRegistry Start()
         {
-            ExtenderManager manager = new ExtenderManager { Folder = AppDomain.CurrentDomain.BaseDirectory, Pattern = "SmartMovieLibrary.dll" };
-            Assert.Equal(ExtenderManager.Result.Ok, manager.Initialize(true));
+            TestEngine.Start();
             Assert.NotNull(PublicInterface.Get<IMTimeFactory>());
             return PublicInterface.Get<ICommandRegistry>();
-        }
-
-        private class Mode : IModeSetting
-        {
-            public CreateModeEnum CreateMode => CreateModeEnum.MODE_CUSTOM;
-            public AspectType AspectType => AspectType.Standard;
-            public bool IsFitToBeat => true;
-            public bool IsEffectsEnable => false;
-            public bool IsTransitionEnable => false;
-            public bool IsDateTagEnable => false;
-            public bool IsTitlesEnable => false;
-            public string BackgroundMusic => "song.mp3";
-            public uint BackgroundMusicID => 7;
-            public int CustomIntervalSecond => 3;
-            public bool IsSelectedFaces => false;
-            public bool IsBGMusicEnable => true;
-            public bool IsSelectOneFilePerDay => false;
-            public int CurrentFolder => 1;
         }
 
         private static ISequence Sequence(uint docId)
@@ -201,7 +182,7 @@ namespace SmartMovie.Tests
             VideoFormat format;
             Assert.True(Sequence(docId).GetVideoFormat(0, out format));
             Assert.Equal(new int?[] { 480, 853 }, new[] { format.PixelX, format.PixelY });
-            Assert.True(Run<ISequenceModifyMovieSettings>(docId, c => c.ModeSettings = new Mode()));
+            Assert.True(Run<ISequenceModifyMovieSettings>(docId, c => c.ModeSettings = new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, AspectType = AspectType.Standard, IsFitToBeat = true, BackgroundMusic = "song.mp3", BackgroundMusicID = 7, CustomIntervalSecond = 3, IsBGMusicEnable = true, CurrentFolder = 1 }));
             Assert.Equal("song.mp3", ((CObjectSnapshot)Sequence(docId)).GetMetadata("BackgroundMusic"));
             Assert.True(Sequence(docId).GetVideoFormat(0, out format));
             Assert.Equal(new int?[] { 640, 480 }, new[] { format.PixelX, format.PixelY });

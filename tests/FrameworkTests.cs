@@ -122,31 +122,46 @@ namespace SmartMovie.Tests
     {
         internal static List<string> InitOrder = new List<string>();
 
-        private static ExtenderManager StartManager()
+        /// <summary>
+        /// Runs the test on an ExtenderManager over this assembly's registrations, and then puts
+        /// back the services it replaced, so the engine that other tests started keeps its own.
+        /// </summary>
+        private static void WithManager(Action<ExtenderManager> test)
         {
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+            IThreadManager threads = PublicInterface.Get<IThreadManager>();
             ExtenderManager manager = new ExtenderManager();
             manager.Folder = Path.GetDirectoryName(typeof(FrameworkTests).Assembly.Location);
             manager.Pattern = "SmartMovieTests.dll";
             Assert.Equal(ExtenderManager.Result.Ok, manager.Initialize(false));
-            return manager;
+            try
+            {
+                test(manager);
+            }
+            finally
+            {
+                manager.Shutdown();
+                PublicInterface.Publish(registry);
+                PublicInterface.Publish(threads);
+            }
         }
 
         [Fact]
         public void ExtenderManagerInitsInDependencyOrderAndRetriesIgnored()
         {
             InitOrder.Clear();
-            ExtenderManager manager = StartManager();
-            Assert.True(InitOrder.IndexOf("Early") < InitOrder.IndexOf("Later"));
-            Assert.Equal(2, InitOrder.FindAll(s => s == "Retry").Count);
-            manager.Shutdown();
+            WithManager(manager =>
+            {
+                Assert.True(InitOrder.IndexOf("Early") < InitOrder.IndexOf("Later"));
+                Assert.Equal(2, InitOrder.FindAll(s => s == "Retry").Count);
+            });
             Assert.Equal("Later down", InitOrder[InitOrder.Count - 1]);
         }
 
         [Fact]
         public void CommandSequenceRunsRegisteredCommands()
         {
-            ExtenderManager manager = StartManager();
-            try
+            WithManager(manager =>
             {
                 ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
                 Assert.True(registry.RegisterCommandClass(typeof(CountCommand)));
@@ -169,18 +184,13 @@ namespace SmartMovie.Tests
                 SpinWait.SpinUntil(() => called != null, 5000);
                 Assert.Equal("state", called);
                 Assert.Equal(2, command.DoneCount);
-            }
-            finally
-            {
-                manager.Shutdown();
-            }
+            });
         }
 
         [Fact]
         public void ThreadManagerRunsRegisteredProc()
         {
-            ExtenderManager manager = StartManager();
-            try
+            WithManager(manager =>
             {
                 IThreadManager threads = PublicInterface.Get<IThreadManager>();
                 int calls = 0;
@@ -192,11 +202,7 @@ namespace SmartMovie.Tests
                 int created = 0;
                 threads.Create(() => Interlocked.Increment(ref created) < 3, 1);
                 Assert.True(SpinWait.SpinUntil(() => created == 3, 5000));
-            }
-            finally
-            {
-                manager.Shutdown();
-            }
+            });
         }
 
         [Fact]

@@ -37,13 +37,7 @@ namespace SmartMovie.Tests
 
         public LibraryTests()
         {
-            if (PublicInterface.Get<IAssetDb>() == null || PublicInterface.Get<SmartMovie.Command.ICommandRegistry>().CreateCommand<ISequenceInsertCommand>() == null)
-            {
-                // The engine registration publishes the database, here one in a temp folder.
-                Environment.SetEnvironmentVariable("HIGHLIGHTREEL_DATA", Path.Combine(Path.GetTempPath(), "hr-lib-" + Guid.NewGuid().ToString("N")));
-                ExtenderManager manager = new ExtenderManager { Folder = AppDomain.CurrentDomain.BaseDirectory, Pattern = "SmartMovieLibrary.dll" };
-                Assert.Equal(ExtenderManager.Result.Ok, manager.Initialize(true));
-            }
+            TestEngine.Start();
             PublicInterface.Publish<IDesktop>(new ShownDesktop());
             string folder = Path.Combine(Path.GetTempPath(), "hr-lib-" + Guid.NewGuid().ToString("N"));
             PublicInterface.Publish<ISettings>(new Settings(Path.Combine(folder, "user.xml"), Path.Combine(folder, "all.xml")));
@@ -200,24 +194,6 @@ namespace SmartMovie.Tests
             Assert.Equal(kept, Items()[0].RecordID);
         }
     
-        private class ModeSetting : IModeSetting
-        {
-            public CreateModeEnum CreateMode { get; set; }
-            public AspectType AspectType { get; set; }
-            public bool IsFitToBeat { get; set; }
-            public bool IsEffectsEnable { get; set; }
-            public bool IsTransitionEnable { get; set; }
-            public bool IsDateTagEnable { get; set; }
-            public bool IsTitlesEnable { get; set; }
-            public string BackgroundMusic { get; set; }
-            public uint BackgroundMusicID { get; set; }
-            public int CustomIntervalSecond { get; set; }
-            public bool IsSelectedFaces { get; set; }
-            public bool IsBGMusicEnable { get; set; }
-            public bool IsSelectOneFilePerDay { get; set; }
-            public int CurrentFolder { get; set; }
-        }
-
         private static ISequence SequenceOf(uint docId)
         {
             IDocument document = PublicInterface.Get<IDocumentManager>().GetDocument(docId);

@@ -16,11 +16,7 @@ namespace SmartMovie.Tests
 
         public PreviewTests()
         {
-            if (PublicInterface.Get<ICommandRegistry>()?.CreateCommand<ISequenceInsertCommand>() == null)
-            {
-                ExtenderManager manager = new ExtenderManager { Folder = AppDomain.CurrentDomain.BaseDirectory, Pattern = "SmartMovieLibrary.dll" };
-                Assert.Equal(ExtenderManager.Result.Ok, manager.Initialize(true));
-            }
+            TestEngine.Start();
             _model = new PreviewModel();
         }
 

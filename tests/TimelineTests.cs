@@ -23,13 +23,7 @@ namespace SmartMovie.Tests
 
         public TimelineTests()
         {
-            // Starts the engine when no test did, or when a framework test published a command
-            // registry of its own.
-            if (PublicInterface.Get<ICommandRegistry>()?.CreateCommand<ISequenceInsertCommand>() == null)
-            {
-                ExtenderManager manager = new ExtenderManager { Folder = AppDomain.CurrentDomain.BaseDirectory, Pattern = "SmartMovieLibrary.dll" };
-                Assert.Equal(ExtenderManager.Result.Ok, manager.Initialize(true));
-            }
+            TestEngine.Start();
             _documents = PublicInterface.Get<IDocumentManager>();
             _model = new TimelineModel();
             _docId = _documents.NewSequenceDocument(2, null, new AudioFormat { Channels = 2, SampleRate = 48000 }, "timeline");
