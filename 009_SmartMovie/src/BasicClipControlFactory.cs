@@ -12,14 +12,14 @@ namespace SmartMovie
         #region IClipControlFactory Members
 
         /// <summary>
-        /// Ranks GoodMatch for "TimelineView" and MisMatch for any other id, including null, since the
+        /// Ranks PartialMatch for "TimelineView" and MisMatch for any other id, including null, since the
         /// comparison is a plain string equality.
         /// </summary>
         public MvRanking GetRanking(string viewId)
         {
             if (viewId == "TimelineView")
             {
-                return MvRanking.GoodMatch;
+                return MvRanking.PartialMatch;
             }
             else
             {
