@@ -230,6 +230,14 @@ namespace SmartMovie.Tests
             documents.CreateFilesProgress -= cancel;
             documents.CreateFilesProgress -= count;
             Assert.Equal(1u, cancelled.GetTrack(0).GetClipCount());
+
+            // A video that starts where a kept one of 60 s ends (its date is when it ended) is a
+            // near-duplicate and is left out.
+            IAssetDb db = PublicInterface.Get<IAssetDb>();
+            List<DbFileRecord> videos = new[] { Day, Day.AddSeconds(60) }.Select(date => new DbFileRecord { FullPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4"), AssetType = DbAssetManager.VideoAsset, Duration = 60, DateTaken = date }).ToList();
+            videos.ForEach(video => Assert.True(db.AddRecord(video)));
+            ISequence similar = SequenceOf(documents.NewSmartMovieSequenceDocument("similar", new Dictionary<int, List<DbFileRecord>> { { 0, videos } }, new ModeSetting(), null, new AudioFormat()));
+            Assert.Equal(1u, similar.GetTrack(0).GetClipCount());
         }
 
         [Fact]

@@ -253,11 +253,11 @@ internal partial class Module1
               {
                 DateTime dateTaken1 = createResource.Record.DateTaken;
                 // A video counts as a near-duplicate when its date taken, shifted back by its
-                // duration, is within 20 seconds of an already kept video's date, or the reverse.
-                // The duration is used as a TimeSpan tick count.
-                if (Math.Abs((dateTime - new TimeSpan((long) numDuration) - dateTaken1).TotalSeconds) >= 20.0)
+                // duration in seconds, is within 20 seconds of an already kept video's date, or the
+                // reverse.
+                if (Math.Abs((dateTime - TimeSpan.FromSeconds(numDuration) - dateTaken1).TotalSeconds) >= 20.0)
                 {
-                  if (Math.Abs((createResource.Record.DateTaken - new TimeSpan((long) numDuration) - dateTime).TotalSeconds) >= 20.0)
+                  if (Math.Abs((createResource.Record.DateTaken - TimeSpan.FromSeconds(numDuration) - dateTime).TotalSeconds) >= 20.0)
                     continue;
                 }
                 flag = false;

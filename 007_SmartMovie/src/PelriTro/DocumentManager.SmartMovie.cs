@@ -18,6 +18,11 @@ namespace PelriTro
         public virtual uint NewSmartMovieSequenceDocument(string tempName, Dictionary<int, List<DbFileRecord>> dbFileRecordList, IModeSetting settings, VideoFormat videoFormat, AudioFormat audioFormat)
         {
             Dictionary<int, List<CreateResource>> resources = Module1.FilterResource_DbFileRecordToResource(dbFileRecordList);
+            // A record gone from the library, or a video of unknown length, cannot be placed.
+            foreach (List<CreateResource> group in resources.Values)
+            {
+                group.RemoveAll(resource => resource.Record == null || (resource.Record.AssetType != DbAssetManager.PictureAsset && !resource.Record.Duration.IsAssigned));
+            }
             if (settings.IsSelectedFaces)
             {
                 resources = Module1.FilterResource_RemovePhotosWithOutFace(resources, settings.CurrentFolder);
@@ -62,7 +67,7 @@ namespace PelriTro
                 insertCommand.Position = position;
                 insertCommand.Aspect = settings.AspectType;
                 insertCommand.AddInsertInfo(new RecordInsertInfo(clips[i].Record.Guid, new MTime(clips[i].MarkIn), new MTime((clips[i].MarkOut - clips[i].MarkIn) / clips[i].Speed)));
-                // A record the engine cannot place, such as a video of unknown length, is left out.
+                // A record the engine refuses is left out.
                 if (insertCommand.CanDo())
                 {
                     insertCommand.Do();
