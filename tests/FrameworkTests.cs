@@ -269,5 +269,15 @@ namespace SmartMovie.Tests
             Assert.True(VideoFormatPresets.IsHighDefinition(hd));
             Assert.False(VideoFormatPresets.IsUltraHighDefinition(hd));
         }
+
+        [Fact]
+        public void ZoomKeepsTheRightEdgeAtTheAnchor()
+        {
+            ZoomCalculator zoom = new ZoomCalculator(0, 100);
+            zoom.PrepareZoom(30, 20, 50);
+            Assert.True(zoom.ZoomByFactor(2, out double start, out double span));
+            Assert.Equal(10, start);
+            Assert.Equal(40, span);
+        }
     }
 }

@@ -236,9 +236,7 @@ namespace SmartMovie
             {
                 // keep right
                 zoomedViewSpan = this.PreViewSpan * factor;
-                // The keep-right branch moves the start back by twice the growth in span, not
-                // once.
-                zoomedViewStart = this.PreViewStartValue - (zoomedViewSpan - this.PreViewSpan) * 2.0;
+                zoomedViewStart = this.PreViewStartValue - (zoomedViewSpan - this.PreViewSpan);
             }
             else
             {
