@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Windows.Threading;
 using Xunit;
@@ -31,6 +32,11 @@ namespace SmartMovie.Tests
     public class LibraryTests : IDisposable
     {
         private static readonly DateTime Day = new DateTime(2020, 1, 1);
+
+        /// <summary>
+        /// What a file named *.avi holds: the headers of an AVI of 250 frames of 40 ms (10 s).
+        /// </summary>
+        private const string TenSecondAvi = "UklGRswAAABBVkkgTElTVMAAAABoZHJsYXZpaDgAAABAnAAAAAAAAAAAAAAAAAAA+gAAAAAAAAABAAAAAAAAABAAAAAQAAAAAAAAAAAAAAAAAAAAAAAAAExJU1R0AAAAc3RybHN0cmg4AAAAdmlkc0RJQiAAAAAAAAAAAAAAAAABAAAAGQAAAAAAAAD6AAAAAAAAAP////8AAAAAAAAAABAAEABzdHJmKAAAACgAAAAQAAAAEAAAAAEAGAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA=";
 
         private LibraryModel _model;
         private SmartMovieEditor _editor;
@@ -76,7 +82,7 @@ namespace SmartMovie.Tests
             string[] assets = files.Select(file =>
             {
                 string path = Path.Combine(dir, file.Name);
-                File.WriteAllText(path, file.Name);
+                File.WriteAllBytes(path, file.Name.EndsWith(".avi") ? Convert.FromBase64String(TenSecondAvi) : Encoding.UTF8.GetBytes(file.Name));
                 File.SetLastWriteTime(path, file.Date);
                 return path;
             }).ToArray();
@@ -155,6 +161,7 @@ namespace SmartMovie.Tests
             db.DeleteTagRecords(id);
             tag.RaisePropertyChanged("RefreshTags");
             Assert.False(_model.FolderModel.RefreshTagSelected(id));
+
         }
 
         [Fact]
@@ -180,6 +187,17 @@ namespace SmartMovie.Tests
             _model.VideoButtonState = false;
             Wait(() => Items().Count == 1);
             Assert.Equal(DbAssetManager.PictureAsset, PublicInterface.Get<IAssetDbQuery>().GetDbObject(Items()[0].RecordID).AssetType);
+        }
+
+        [Fact]
+        public void SortByLengthListsEveryItem()
+        {
+            // The photo and the video of unknown length have no length to sort by: they come first.
+            Start(("a.avi", Day), ("b.jpg", Day), ("c.mp4", Day));
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            _model.SortType = SortByEnum.Duration;
+            Wait(() => ((DbFileRecord)query.GetDbObject(Items().Last().RecordID)).DisplayName == "a.avi");
+            Assert.Equal(3, Items().Count);
         }
 
         [Fact]

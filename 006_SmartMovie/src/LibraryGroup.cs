@@ -199,8 +199,8 @@ namespace SmartMovie {
                 strQuery = string.Format("select recordid from MainRecords where RecordID in ({0}) ORDER by DisplayName {1};", recordids, direction);
             }
             else if (_settings.SortType == SortByEnum.Duration) {
-                // The join keeps only records that have a Duration property, so sorting by length
-                // can return fewer ids than the group held.
+                // The join reads each record's Duration property, which every record has (without
+                // a value where the length is unknown).
                 strQuery = string.Format("select a.recordid from MainRecords a, RecordPropertys b where a.RecordID in ({0}) and a.RecordID=b.RecordID and b.PropertyName='Duration' ORDER by CAST(b.PropertyValue AS INTEGER) {1};", recordids, direction);
             }
             var result = assetQuery.Query(strQuery);

@@ -502,8 +502,10 @@ namespace SmartMovie
 
         /// <summary>
         /// Runs sql over the record's MainRecords values (@p0 Guid to @p5 Options, favourites in
-        /// bit 16) and, with properties, rewrites its DataType and Duration rows. Paths are kept
-        /// with forward slashes, times in ticks. Only file records are stored.
+        /// bit 16) and, with properties, rewrites its DataType and Duration rows; a record of no
+        /// known length (a picture, or media whose length can't be read) gets a Duration row
+        /// without a value, so the library's sort by length lists it. Paths are kept with forward
+        /// slashes, times in ticks. Only file records are stored.
         /// </summary>
         private bool WriteFileRecord(string sql, DbFileRecord record, bool properties)
         {
@@ -515,7 +517,7 @@ namespace SmartMovie
             {
                 sql += "DELETE FROM RecordPropertys WHERE PropertyName IN ('DataType', 'Duration') AND RecordID=(SELECT RecordID FROM MainRecords WHERE Guid=@p0);" +
                     "INSERT INTO RecordPropertys SELECT RecordID, 'DataType', @p6, NULL FROM MainRecords WHERE Guid=@p0;" +
-                    "INSERT INTO RecordPropertys SELECT RecordID, 'Duration', @p7, NULL FROM MainRecords WHERE Guid=@p0 AND @p7 IS NOT NULL;";
+                    "INSERT INTO RecordPropertys SELECT RecordID, 'Duration', @p7, NULL FROM MainRecords WHERE Guid=@p0;";
             }
             object frameLength = record.FrameLength.IsAssigned ? (object)record.FrameLength.Seconds : null;
             object duration = record.Duration.IsAssigned ? (object)(long)Math.Round(record.Duration.Seconds * TimeSpan.TicksPerSecond) : null;
@@ -553,6 +555,11 @@ namespace SmartMovie
             rows = NativeMethods.Select("SELECT PropertyName, PropertyValue, PropertyValue2 FROM RecordPropertys WHERE RecordID=@p0 UNION SELECT 'Face', Label, FolderID FROM RecordLabel WHERE RecordID=@p0 UNION SELECT 'Face', Label, 0 FROM RecordTags WHERE RecordID=@p0;", recordID);
             foreach (object[] row in rows)
             {
+                // A Duration row without a value leaves the length unassigned.
+                if (row[1] is DBNull)
+                {
+                    continue;
+                }
                 long value = Convert.ToInt64(row[1]);
                 switch ((string)row[0])
                 {
