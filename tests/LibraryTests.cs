@@ -156,12 +156,20 @@ namespace SmartMovie.Tests
             db.UpdateTagName(name + "!", id);
             tag.Refresh();
             Assert.Equal(name + "!", tag.Label);
+            // The folder tree that LibraryFolder shows lists a folder once, under its label.
+            Func<int> listed = () => _model.FolderModel.TagTree.Children.Cast<Tag>().Count(node => node.Label == name + "!");
+            Assert.Equal(1, listed());
 
             // Tag's delete once its message box is answered.
             db.DeleteTagRecords(id);
             tag.RaisePropertyChanged("RefreshTags");
             Assert.False(_model.FolderModel.RefreshTagSelected(id));
+            Assert.Equal(0, listed());
 
+            // The name again makes a new folder, under a new id, listed once.
+            uint again = (uint)db.CreateTag(name + "!", TagType.Folder);
+            _model.FolderModel.RefreshTags();
+            Assert.Equal(1, listed());
         }
 
         [Fact]

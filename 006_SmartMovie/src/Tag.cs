@@ -41,7 +41,8 @@ namespace SmartMovie
 
         /// <summary>
         /// Tag 0 shows the translated "all" text instead of a stored name; Label and ShortLabel
-        /// always get the same text.
+        /// always get the same text, and the node's name in the folder tree follows it, so a
+        /// renamed folder is found there under its new name.
         /// </summary>
         public void Refresh()
         {
@@ -58,6 +59,7 @@ namespace SmartMovie
 
             Label = tagName;
             ShortLabel = tagName;
+            FullPath = tagName;
         }
 
         public uint TagID
