@@ -169,6 +169,7 @@ namespace SmartMovie.Tests
             // The name again makes a new folder, under a new id, listed once.
             uint again = (uint)db.CreateTag(name + "!", TagType.Folder);
             _model.FolderModel.RefreshTags();
+            Assert.NotEqual(id, again);
             Assert.Equal(1, listed());
         }
 

@@ -29,7 +29,7 @@ namespace SmartMovie
         private const string Schema =
             "CREATE TABLE IF NOT EXISTS MainRecords(RecordID INTEGER PRIMARY KEY AUTOINCREMENT, Guid TEXT, FullPath TEXT, DisplayName TEXT, DateTaken INTEGER, FrameLength REAL, Options INTEGER);" +
             "CREATE TABLE IF NOT EXISTS RecordPropertys(RecordID INTEGER, PropertyName TEXT, PropertyValue TEXT, PropertyValue2 TEXT);" +
-            "CREATE TABLE IF NOT EXISTS TagsTable(TagID INTEGER PRIMARY KEY, TagName TEXT, TagType INTEGER);" +
+            "CREATE TABLE IF NOT EXISTS TagsTable(TagID INTEGER PRIMARY KEY AUTOINCREMENT, TagName TEXT, TagType INTEGER);" +
             "CREATE TABLE IF NOT EXISTS LabelInfo(LabelID INTEGER, TagID INTEGER, LabelName TEXT);" +
             "CREATE TABLE IF NOT EXISTS RecordTags(RecordID INTEGER, Label INTEGER);" +
             "CREATE TABLE IF NOT EXISTS RecordLabel(RecordID INTEGER, Label INTEGER, FolderID INTEGER);";
@@ -278,11 +278,12 @@ namespace SmartMovie
 
         /// <summary>
         /// A name already given to a folder returns that folder's id, so creating a folder twice
-        /// gives one folder. The first folder gets id 0. -1 on failure.
+        /// gives one folder. The first folder gets id 0; like record ids, folder ids are not handed
+        /// out again (sqlite_sequence keeps the highest ever given). -1 on failure.
         /// </summary>
         public static int CreateTag(ushort* tagName, int tagType)
         {
-            List<object[]> rows = Execute("INSERT INTO TagsTable SELECT (SELECT IFNULL(MAX(TagID) + 1, 0) FROM TagsTable), @p0, @p1 WHERE NOT EXISTS (SELECT 1 FROM TagsTable WHERE TagName=@p0);" +
+            List<object[]> rows = Execute("INSERT INTO TagsTable SELECT (SELECT IFNULL(MAX(seq) + 1, 0) FROM sqlite_sequence WHERE name='TagsTable'), @p0, @p1 WHERE NOT EXISTS (SELECT 1 FROM TagsTable WHERE TagName=@p0);" +
                 "SELECT TagID FROM TagsTable WHERE TagName=@p0;", new string((char*)tagName), tagType);
             return rows != null && rows.Count > 0 ? (int)(long)rows[0][0] : -1;
         }
