@@ -80,6 +80,23 @@ public class CaptureTests
     }
 
     [Fact]
+    public void SecondRecordingReplacesTheStoppedOneOnItsDevice()
+    {
+        var folder = NewFolder();
+        CaptureManager.SetVideoStoreFolder(folder);
+        CaptureManager.Connect(Camera);
+        CaptureManager.StartRecord(Camera, "", 0, "one.avi", 0);
+        CaptureManager.StopRecord(Camera, 1000);
+        CaptureManager.StartRecord(Camera, "", 2000, "two.avi", 0);
+        CaptureManager.StartRecord(Camera, "", 2500, "three.avi", 0);
+        CaptureManager.StopRecord(Camera, 5000);
+        var file = Path.Combine(folder, "two.avi");
+        Assert.Contains("duration 3000", File.ReadAllText(file));
+        Assert.False(File.Exists(Path.Combine(folder, "three.avi")));
+        Assert.Equal(new[] { file }, CaptureManager.StopAllRecord(6000, false));
+    }
+
+    [Fact]
     public void RecordIntoMissingFolderReportsAnError()
     {
         var errors = new List<int>();

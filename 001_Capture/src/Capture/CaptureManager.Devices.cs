@@ -271,17 +271,27 @@ namespace Capture
         #region recording
         /// <summary>
         /// Records into fileName under the video store folder. The recorder is kept under the
-        /// video ID, or under the audio ID when only the microphone is connected; a device that
-        /// still has a recorder is not started again.
+        /// video ID, or under the audio ID when only the microphone is connected; a device whose
+        /// recorder still runs is not started again, a stopped one is released and replaced.
         /// </summary>
         internal unsafe void _StartRecord(string videoID, string audioID, ulong dTime, string fileName, int encoderType)
         {
             var camera = _GetCamera(videoID);
             var microphone = _GetMicrophone(audioID);
             string key = camera != null ? videoID : audioID;
-            if ((camera == null && microphone == null) || _recorders.ContainsKey(key))
+            IntPtr previous;
+            if (camera == null && microphone == null)
             {
                 return;
+            }
+            if (_recorders.TryGetValue(key, out previous))
+            {
+                if (!((RecordManager*)previous.ToPointer())->Stopped)
+                {
+                    return;
+                }
+                _recorders.Remove(key);
+                Module1.ReleaseRecord((RecordManager*)previous.ToPointer());
             }
             var recorder = Module1.StartRecord(camera, microphone, Path.Combine(_videoStoreFolder ?? "", fileName), dTime, encoderType);
             if (recorder != null)
