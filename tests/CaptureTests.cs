@@ -126,6 +126,25 @@ public class CaptureTests
     }
 
     [Fact]
+    public void FormatSetAsPropertyIsTheCamerasFormat()
+    {
+        var folder = NewFolder();
+        CaptureManager.SetVideoStoreFolder(folder);
+        CaptureManager.Connect(Camera);
+        CaptureManager.CreateCamera(Camera, new CameraSetupInfo { Width = 640, Height = 480, FrameRate = 30 });
+        object frameRate = null;
+        CaptureManager.GetProperty(Camera, PropertyID.FrameRate, ref frameRate);
+        Assert.Equal(30.0, frameRate);
+        CaptureManager.SetProperty(Camera, PropertyID.FrameRate, 15, false);
+        CaptureManager.SetProperty(Camera, PropertyID.Codec, 1, false);
+        Assert.True(CaptureManager.IsUseCompressedStream(Camera));
+        CaptureManager.StartRecord(Camera, "", 0, "a.avi", 0);
+        CaptureManager.StopRecord(Camera, 1000);
+        CaptureManager.StopAllRecord(1000, false);
+        Assert.Contains("video 640x480 15 fps", File.ReadAllText(Path.Combine(folder, "a.avi")));
+    }
+
+    [Fact]
     public void ScreenCapturesKeepTheirIdsAndReportChanges()
     {
         var changes = new List<DeviceInfo>();

@@ -27,20 +27,53 @@ namespace Capture
         public int SkinTone;
         fixed int _values[31];
 
+        /// <summary>The native indices (CaptureManager's property map) of the format's parts.</summary>
+        const int ResolutionIndex = 22;
+        const int FrameRateIndex = 23;
+        const int CodecIndex = 28;
+
         /// <summary>
-        /// In auto mode the device sets the value itself, so the given one is not kept.
+        /// In auto mode the device sets the value itself, so the given one is not kept. Resolution,
+        /// frame rate and codec are the format itself; a resolution is given as EnumerateResolution
+        /// lists it ("640x480").
         /// </summary>
-        public void SetProperty(int index, int value, bool auto)
+        public void SetProperty(int index, object value, bool auto)
         {
             if (!auto)
             {
-                _values[index] = value;
+                switch (index)
+                {
+                    case ResolutionIndex:
+                        var size = value.ToString().Split('x');
+                        Width = int.Parse(size[0]);
+                        Height = int.Parse(size[1]);
+                        break;
+                    case FrameRateIndex:
+                        FrameRate = Convert.ToDouble(value);
+                        break;
+                    case CodecIndex:
+                        Codec = Convert.ToInt32(value);
+                        break;
+                    default:
+                        _values[index] = Convert.ToInt32(value);
+                        break;
+                }
             }
         }
 
-        public int GetProperty(int index)
+        public object GetProperty(int index)
         {
-            return _values[index];
+            switch (index)
+            {
+                case ResolutionIndex:
+                    return Width + "x" + Height;
+                case FrameRateIndex:
+                    return FrameRate;
+                case CodecIndex:
+                    return Codec;
+                default:
+                    return _values[index];
+            }
         }
 
         public FrameData GetFrame()

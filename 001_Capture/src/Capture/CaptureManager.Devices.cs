@@ -335,7 +335,7 @@ namespace Capture
             var microphone = _GetMicrophone(deviceID);
             if (camera != null)
             {
-                camera->SetProperty(_PropertyMap[key], Convert.ToInt32(value), bAuto);
+                camera->SetProperty(_PropertyMap[key], value, bAuto);
             }
             else if (microphone != null && key == PropertyID.Volume)
             {
