@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Capture;
 using Xunit;
 
@@ -142,6 +143,22 @@ public class CaptureTests
         CaptureManager.StopRecord(Camera, 1000);
         CaptureManager.StopAllRecord(1000, false);
         Assert.Contains("video 640x480 15 fps", File.ReadAllText(Path.Combine(folder, "a.avi")));
+    }
+
+    [Fact]
+    public void OcrReportsEachPassWhileDetectingThenCanceled()
+    {
+        var reports = new List<OcrInfo>();
+        var passed = new ManualResetEventSlim();
+        OcrFinishedEventHandle handler = info => { lock (reports) { reports.Add(info); } passed.Set(); };
+        CaptureManager.OcrFinishedEvent += handler;
+        CaptureManager.Connect(Camera);
+        CaptureManager.DoOcrDetect(Camera, true);
+        Assert.True(passed.Wait(10000));
+        CaptureManager.DoOcrDetect(Camera, false);
+        CaptureManager.OcrFinishedEvent -= handler;
+        Assert.Equal(OCRStatus.Failed, reports[0].eStatus);
+        Assert.Equal(OCRStatus.Canceled, reports.Last().eStatus);
     }
 
     [Fact]

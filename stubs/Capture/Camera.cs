@@ -1,8 +1,12 @@
 // Stand-in for the native capture objects that CaptureManager keeps per connected device: Camera
 // (a camera or the "Cyrofen Screen Capture" filter: its format, preview windows, run state,
-// control values and effect settings) and Microphone (volume and input level). They capture
-// nothing: a frame is black, and the microphone hears a full-scale input at its volume.
+// control values and effect settings), its text detection (OcrDetector) and Microphone (volume and
+// input level). They capture nothing: a frame is black, and the microphone hears a full-scale
+// input at its volume.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
 
 namespace Capture
 {
@@ -15,7 +19,6 @@ namespace Capture
         public int Previews;
         public bool Running;
         public bool Paused;
-        public bool OcrDetect;
         public bool Mirrored;
         public bool Sticker;
         public int VideoLatency;
@@ -79,6 +82,73 @@ namespace Capture
         public FrameData GetFrame()
         {
             return new FrameData { Width = Width, Height = Height, Data = new byte[Width * Height * 4] };
+        }
+    }
+
+    /// <summary>
+    /// Text detection on one camera while it is on: every Interval ms a pass takes the camera's
+    /// frame and reports through CaptureManager.OnOcrFinished its time (ms since detection began)
+    /// and latency (ms from taking the frame to the result). A black frame holds no text, so every
+    /// pass has failed. Switching detection off reports a canceled one, after the last pass.
+    /// </summary>
+    internal sealed unsafe class OcrDetector
+    {
+        const int Interval = 100;
+        static readonly Dictionary<IntPtr, OcrDetector> _detectors = new Dictionary<IntPtr, OcrDetector>();
+        readonly Camera* _camera;
+        readonly Stopwatch _clock = Stopwatch.StartNew();
+        readonly Timer _timer;
+        bool _on = true;
+
+        OcrDetector(Camera* camera)
+        {
+            _camera = camera;
+            _timer = new Timer(Pass, null, 0, Interval);
+        }
+
+        /// <summary>
+        /// Switching on a camera that detects, or off one that doesn't, changes nothing.
+        /// </summary>
+        public static void Switch(Camera* camera, bool detect)
+        {
+            OcrDetector detector;
+            lock (_detectors)
+            {
+                if (_detectors.TryGetValue((IntPtr)camera, out detector) == detect)
+                {
+                    return;
+                }
+                if (detect)
+                {
+                    _detectors[(IntPtr)camera] = new OcrDetector(camera);
+                    return;
+                }
+                _detectors.Remove((IntPtr)camera);
+            }
+            detector.Stop();
+        }
+
+        void Pass(object state)
+        {
+            lock (this)
+            {
+                if (_on)
+                {
+                    double time = _clock.Elapsed.TotalMilliseconds;
+                    _camera->GetFrame();
+                    CaptureManager.OnOcrFinished(new OcrInfo(time, _clock.Elapsed.TotalMilliseconds - time));
+                }
+            }
+        }
+
+        void Stop()
+        {
+            lock (this)
+            {
+                _on = false;
+            }
+            _timer.Dispose();
+            CaptureManager.OnOcrFinished(new OcrInfo());
         }
     }
 

@@ -261,6 +261,8 @@ namespace Capture
 
         private unsafe void _Release(string deviceID)
         {
+            // Text detection ends before the camera it reads is freed.
+            _DoOcrDetect(deviceID, false);
             Module1.day(_GetCamera(deviceID));
             Module1.day(_GetMicrophone(deviceID));
             _cameras.Remove(deviceID);
@@ -429,7 +431,7 @@ namespace Capture
             var camera = _GetCamera(deviceID);
             if (camera != null)
             {
-                camera->OcrDetect = detect;
+                OcrDetector.Switch(camera, detect);
             }
         }
 

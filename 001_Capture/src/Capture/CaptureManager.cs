@@ -184,6 +184,14 @@ namespace Capture
                 AudioEndPointChangeEvent(stateMask);
             }
         }
+
+        public static void OnOcrFinished(OcrInfo info)
+        {
+            if (OcrFinishedEvent != null)
+            {
+                OcrFinishedEvent(info);
+            }
+        }
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool IsUseCompressedStream(string deviceID)
         {
