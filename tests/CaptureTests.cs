@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Capture;
 using Xunit;
 
@@ -80,6 +81,23 @@ public class CaptureTests
     }
 
     [Fact]
+    public void SecondRecordingReplacesTheStoppedOneOnItsDevice()
+    {
+        var folder = NewFolder();
+        CaptureManager.SetVideoStoreFolder(folder);
+        CaptureManager.Connect(Camera);
+        CaptureManager.StartRecord(Camera, "", 0, "one.avi", 0);
+        CaptureManager.StopRecord(Camera, 1000);
+        CaptureManager.StartRecord(Camera, "", 2000, "two.avi", 0);
+        CaptureManager.StartRecord(Camera, "", 2500, "three.avi", 0);
+        CaptureManager.StopRecord(Camera, 5000);
+        var file = Path.Combine(folder, "two.avi");
+        Assert.Contains("duration 3000", File.ReadAllText(file));
+        Assert.False(File.Exists(Path.Combine(folder, "three.avi")));
+        Assert.Equal(new[] { file }, CaptureManager.StopAllRecord(6000, false));
+    }
+
+    [Fact]
     public void RecordIntoMissingFolderReportsAnError()
     {
         var errors = new List<int>();
@@ -106,6 +124,41 @@ public class CaptureTests
         Assert.Equal(40, brightness);
         Assert.Equal(10, CaptureManager.GetVolume(Microphone));
         Assert.Equal(-20, CaptureManager.GetAudioLevel(Microphone, 5).left);
+    }
+
+    [Fact]
+    public void FormatSetAsPropertyIsTheCamerasFormat()
+    {
+        var folder = NewFolder();
+        CaptureManager.SetVideoStoreFolder(folder);
+        CaptureManager.Connect(Camera);
+        CaptureManager.CreateCamera(Camera, new CameraSetupInfo { Width = 640, Height = 480, FrameRate = 30 });
+        object frameRate = null;
+        CaptureManager.GetProperty(Camera, PropertyID.FrameRate, ref frameRate);
+        Assert.Equal(30.0, frameRate);
+        CaptureManager.SetProperty(Camera, PropertyID.FrameRate, 15, false);
+        CaptureManager.SetProperty(Camera, PropertyID.Codec, 1, false);
+        Assert.True(CaptureManager.IsUseCompressedStream(Camera));
+        CaptureManager.StartRecord(Camera, "", 0, "a.avi", 0);
+        CaptureManager.StopRecord(Camera, 1000);
+        CaptureManager.StopAllRecord(1000, false);
+        Assert.Contains("video 640x480 15 fps", File.ReadAllText(Path.Combine(folder, "a.avi")));
+    }
+
+    [Fact]
+    public void OcrReportsEachPassWhileDetectingThenCanceled()
+    {
+        var reports = new List<OcrInfo>();
+        var passed = new ManualResetEventSlim();
+        OcrFinishedEventHandle handler = info => { lock (reports) { reports.Add(info); } passed.Set(); };
+        CaptureManager.OcrFinishedEvent += handler;
+        CaptureManager.Connect(Camera);
+        CaptureManager.DoOcrDetect(Camera, true);
+        Assert.True(passed.Wait(10000));
+        CaptureManager.DoOcrDetect(Camera, false);
+        CaptureManager.OcrFinishedEvent -= handler;
+        Assert.Equal(OCRStatus.Failed, reports[0].eStatus);
+        Assert.Equal(OCRStatus.Canceled, reports.Last().eStatus);
     }
 
     [Fact]

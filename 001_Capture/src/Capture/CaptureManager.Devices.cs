@@ -261,6 +261,8 @@ namespace Capture
 
         private unsafe void _Release(string deviceID)
         {
+            // Text detection ends before the camera it reads is freed.
+            _DoOcrDetect(deviceID, false);
             Module1.day(_GetCamera(deviceID));
             Module1.day(_GetMicrophone(deviceID));
             _cameras.Remove(deviceID);
@@ -271,17 +273,27 @@ namespace Capture
         #region recording
         /// <summary>
         /// Records into fileName under the video store folder. The recorder is kept under the
-        /// video ID, or under the audio ID when only the microphone is connected; a device that
-        /// still has a recorder is not started again.
+        /// video ID, or under the audio ID when only the microphone is connected; a device whose
+        /// recorder still runs is not started again, a stopped one is released and replaced.
         /// </summary>
         internal unsafe void _StartRecord(string videoID, string audioID, ulong dTime, string fileName, int encoderType)
         {
             var camera = _GetCamera(videoID);
             var microphone = _GetMicrophone(audioID);
             string key = camera != null ? videoID : audioID;
-            if ((camera == null && microphone == null) || _recorders.ContainsKey(key))
+            IntPtr previous;
+            if (camera == null && microphone == null)
             {
                 return;
+            }
+            if (_recorders.TryGetValue(key, out previous))
+            {
+                if (!((RecordManager*)previous.ToPointer())->Stopped)
+                {
+                    return;
+                }
+                _recorders.Remove(key);
+                Module1.ReleaseRecord((RecordManager*)previous.ToPointer());
             }
             var recorder = Module1.StartRecord(camera, microphone, Path.Combine(_videoStoreFolder ?? "", fileName), dTime, encoderType);
             if (recorder != null)
@@ -325,7 +337,7 @@ namespace Capture
             var microphone = _GetMicrophone(deviceID);
             if (camera != null)
             {
-                camera->SetProperty(_PropertyMap[key], Convert.ToInt32(value), bAuto);
+                camera->SetProperty(_PropertyMap[key], value, bAuto);
             }
             else if (microphone != null && key == PropertyID.Volume)
             {
@@ -419,7 +431,7 @@ namespace Capture
             var camera = _GetCamera(deviceID);
             if (camera != null)
             {
-                camera->OcrDetect = detect;
+                OcrDetector.Switch(camera, detect);
             }
         }
 
