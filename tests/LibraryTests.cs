@@ -259,5 +259,26 @@ namespace SmartMovie.Tests
             Assert.False(preDelete(new List<uint> { ids[0], uint.MaxValue - 1 }, ref kept));
             Assert.Equal(new[] { ids[0] }, kept);
         }
+
+        [Fact]
+        public void LibraryKnowsTheRecordsTheNewMovieUses()
+        {
+            Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)), ("c.jpg", Day.AddDays(2)));
+            List<uint> ids = Items().Select(item => item.RecordID).OrderBy(id => id).ToList();
+            _model.IsUsedButtonState = true;
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids.Take(2).ToList() } };
+            _model.ExcuteCreateCommand(new ModeSetting());
+            Assert.Equal(ids.Take(2), _model.UsedInTLList.OrderBy(id => id));
+
+            // The used filter hides them; the folder's delete, once its message box is answered,
+            // keeps them.
+            Wait(() => Items().Count == 1);
+            Assert.Equal(ids[2], Items()[0].RecordID);
+            Tag.PreDeleteTagEventHandler preDelete = (Tag.PreDeleteTagEventHandler)typeof(Tag)
+                .GetField("PreDeleteTagEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_model.FolderModel.SelectedTag);
+            List<uint> kept = new List<uint>();
+            Assert.False(preDelete(ids, ref kept));
+            Assert.Equal(ids.Take(2), kept.OrderBy(id => id));
+        }
 }
 }

@@ -179,7 +179,9 @@ namespace SmartMovie
                     LibraryModel.ClearSelected();
                     break;
                 case "UsedInTLList":
+                    // The library's used filter shows the new list.
                     LibraryModel.UsedInTLList = ((TimelineModel)TimelineModel).UsedInTLList;
+                    LibraryModel.RefreshUsedList();
                     break;
             }
         }

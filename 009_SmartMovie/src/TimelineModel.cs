@@ -442,6 +442,9 @@ namespace SmartMovie
                 }
             }
             OnPropertyChanged("Document");
+            // The records the movie shown uses change with it, whether or not its own change
+            // notices reach this model.
+            RefreshUsedList();
 
         }
 
