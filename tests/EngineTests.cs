@@ -181,11 +181,11 @@ namespace SmartMovie.Tests
             Assert.True(Run<ISequenceSetAspectRatioCommand>(docId, c => c.Aspect = AspectType.NineToSixteen));
             VideoFormat format;
             Assert.True(Sequence(docId).GetVideoFormat(0, out format));
-            Assert.Equal(new int?[] { 480, 853 }, new[] { format.PixelX, format.PixelY });
+            Assert.Equal(VideoFormatPresets.INVERT_WIDESCREEN_ASPECT_RATIO, VideoFormatPresets.GetAspectRatio(format));
             Assert.True(Run<ISequenceModifyMovieSettings>(docId, c => c.ModeSettings = new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, AspectType = AspectType.Standard, IsFitToBeat = true, BackgroundMusic = "song.mp3", BackgroundMusicID = 7, CustomIntervalSecond = 3, IsBGMusicEnable = true, CurrentFolder = 1 }));
             Assert.Equal("song.mp3", ((CObjectSnapshot)Sequence(docId)).GetMetadata("BackgroundMusic"));
             Assert.True(Sequence(docId).GetVideoFormat(0, out format));
-            Assert.Equal(new int?[] { 640, 480 }, new[] { format.PixelX, format.PixelY });
+            Assert.Equal(new int?[] { 720, 480 }, new[] { format.PixelX, format.PixelY });
         }
 
         [Fact]

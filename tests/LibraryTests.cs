@@ -280,5 +280,20 @@ namespace SmartMovie.Tests
             Assert.False(preDelete(ids, ref kept));
             Assert.Equal(ids.Take(2), kept.OrderBy(id => id));
         }
+
+        [Fact]
+        public void FourThreeMovieReadsBackAsFourThree()
+        {
+            Start(true, ("a.jpg", Day));
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, new List<uint> { Items()[0].RecordID } } };
+            // The preview's aspect choice, which the next movie takes.
+            ((PreviewModel)_editor.PreviewModel).AspectType = AspectType.Standard;
+            _model.ExcuteCreateCommand(new ModeSetting());
+
+            VideoFormat format;
+            Assert.True(((TimelineModel)_editor.TimelineModel).Sequence.GetVideoFormat(0, out format));
+            Assert.Equal(VideoFormatPresets.STANDARD_ASPECT_RATIO, VideoFormatPresets.GetAspectRatio(format));
+            Assert.Equal(AspectType.Standard, _editor.PreviewModel.AspectType);
+        }
 }
 }

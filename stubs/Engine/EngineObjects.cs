@@ -419,14 +419,29 @@ internal class EngineSequence : EngineObject
         return true;
     }
 
-    /// <summary>Keeps the short side of the frame and sets square pixels in the given aspect.</summary>
+    /// <summary>
+    /// Gives the frame the aspect in a form VideoFormatPresets reads back as that aspect: 4:3 as
+    /// the SD frame with SD pixels (720x480 at a fractional NTSC rate, else 720x576), 16:9 and
+    /// 9:16 with square pixels, the short side kept in whole ninths.
+    /// </summary>
     internal void SetAspect(AspectType aspect)
     {
         VideoFormat format = Clone(Format);
-        int side = Math.Min(format.PixelX ?? 1080, format.PixelY ?? 1080);
-        format.PixelX = aspect == AspectType.NineToSixteen ? side : aspect == AspectType.Standard ? side * 4 / 3 : side * 16 / 9;
-        format.PixelY = aspect == AspectType.NineToSixteen ? side * 16 / 9 : side;
-        format.PixelAspect = 1.0;
+        if (aspect == AspectType.Standard)
+        {
+            double rate = 1.0 / (double)format.FrameLength;
+            bool ntsc = Math.Abs(rate - Math.Round(rate)) > 0.01;
+            format.PixelX = 720;
+            format.PixelY = ntsc ? 480 : 576;
+            format.PixelAspect = ntsc ? VideoFormatPresets.PR_NTSC : VideoFormatPresets.PR_PAL;
+        }
+        else
+        {
+            int ninth = Math.Min(format.PixelX ?? 1080, format.PixelY ?? 1080) / 9;
+            format.PixelX = aspect == AspectType.NineToSixteen ? ninth * 9 : ninth * 16;
+            format.PixelY = aspect == AspectType.NineToSixteen ? ninth * 16 : ninth * 9;
+            format.PixelAspect = 1.0;
+        }
         Format = format;
     }
 
