@@ -295,5 +295,27 @@ namespace SmartMovie.Tests
             Assert.Equal(VideoFormatPresets.STANDARD_ASPECT_RATIO, VideoFormatPresets.GetAspectRatio(format));
             Assert.Equal(AspectType.Standard, _editor.PreviewModel.AspectType);
         }
+
+        [Fact]
+        public void MovieCarriesItsMusicOnTheBackgroundTrackAndTheRendererChoices()
+        {
+            Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)));
+            DbFileRecord music = new DbFileRecord { FullPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp3"), AssetType = DbAssetManager.MusicAsset, Duration = 30 };
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(music));
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, Items().Select(item => item.RecordID).ToList() } };
+            _model.ExcuteCreateCommand(new ModeSetting { IsBGMusicEnable = true, BackgroundMusicID = music.Id, IsTransitionEnable = true });
+
+            // Cut to the two pictures' four seconds.
+            ITrack track = ((TimelineModel)_editor.TimelineModel).Sequence.GetTrack(1);
+            Assert.Equal(TrackType.TrackType_BG, track.GetTrackType());
+            Assert.Equal(music.Guid, track.GetClip(0).As<IMediaExtern>().MediaGuid);
+            Assert.Equal(4.0, (double)track.GetDuration(0), 3);
+
+            IExporter exporter = PublicInterface.Get<IExporterController>().CreateExporter();
+            ExportSetting setting = new ExportSetting { DocID = _editor.Document.DocumentId, FilePath = Path.GetTempFileName() };
+            exporter.Export(setting);
+            Wait(() => exporter.GetExportingInfo().Status == ExportStatus.STATUS_DONE);
+            Assert.EndsWith("on: IsTransitionEnable", File.ReadLines(setting.FilePath).First());
+        }
 }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SmartMovie.Command;
 
 namespace SmartMovie
@@ -8,5 +9,9 @@ namespace SmartMovie
         /// The create-mode settings to apply to the sequence.
         /// </summary>
         IModeSetting ModeSettings { set; }
+        /// <summary>
+        /// The library's records, by group, that the movie is made again of by the settings.
+        /// </summary>
+        Dictionary<int, List<DbFileRecord>> Records { set; }
     }
 }

@@ -241,14 +241,19 @@ internal class EngineDocument
         }
     }
 
-    /// <summary>A new document holding, track by track, the parts of this one inside the ranges.</summary>
+    /// <summary>
+    /// A new document holding, track by track, the parts of this one inside the ranges; the
+    /// sequence's settings and the kinds of its tracks stay.
+    /// </summary>
     internal EngineDocument Cut(string name, IEnumerable<CutClipPos> ranges)
     {
         lock (this)
         {
             EngineDocument cut = new EngineDocument(name, (uint)Sequence.Tracks.Count, Sequence.Format, Sequence.Audio);
+            cut.Sequence.Metadata = new Dictionary<string, string>(Sequence.Metadata);
             for (int t = 0; t < Sequence.Tracks.Count; t++)
             {
+                cut.Sequence.Tracks[t].TrackType = Sequence.Tracks[t].TrackType;
                 foreach (CutClipPos range in ranges)
                 {
                     foreach (EngineClip clip in Sequence.Tracks[t].Clips)

@@ -1,8 +1,9 @@
 // Stands in for the native renderer behind folder 007's Exporter. It writes the output file as
-// text: a header with the container, video and audio settings and the frame count, then one line
-// per rendered frame giving its time and, per track, the media shown (or "-"). Render writes the
-// next frames and gives the progress in percent; the file is closed when the last frame is
-// written or on Stop. Nothing is encoded.
+// text: a header with the container, video and audio settings, the frame count and the movie-mode
+// choices of the renderer's work that the sequence has on (its metadata), then one line per
+// rendered frame giving its time and, per track, the media shown (or "-"). Render writes the next
+// frames and gives the progress in percent; the file is closed when the last frame is written or
+// on Stop. Nothing is encoded.
 using System;
 using System.IO;
 using System.Linq;
@@ -10,6 +11,8 @@ using SmartMovie;
 
 internal class EngineExporter
 {
+    /// <summary>The movie-mode choices that are the renderer's work, by the names the sequence keeps them under.</summary>
+    private static readonly string[] RendererSettings = { "IsFitToBeat", "IsTransitionEnable", "IsEffectsEnable", "IsDateTagEnable", "IsTitlesEnable" };
     private readonly EngineDocument _document;
     private readonly double _frameLength;
     private readonly int _frameCount;
@@ -23,9 +26,11 @@ internal class EngineExporter
         _frameLength = 1.0 / frameRate;
         _frameCount = (int)Math.Ceiling(document.Sequence.GetDuration() * frameRate);
         _writer = new StreamWriter(setting.FilePath);
-        _writer.WriteLine("{0} {1} {2}x{3} {4} fps {5} bps, {6} {7} Hz {8} ch {9} bps, {10} frames", setting.ContainerType, setting.VideoSetting.VideoType,
+        string value;
+        string settingsOn = string.Join(" ", RendererSettings.Where(name => document.Sequence.Metadata.TryGetValue(name, out value) && value == bool.TrueString).DefaultIfEmpty("-"));
+        _writer.WriteLine("{0} {1} {2}x{3} {4} fps {5} bps, {6} {7} Hz {8} ch {9} bps, {10} frames, on: {11}", setting.ContainerType, setting.VideoSetting.VideoType,
             setting.VideoSetting.FrameWidth, setting.VideoSetting.FrameHeight, frameRate, setting.VideoSetting.Bitrate, setting.AudioSetting.AudioType,
-            setting.AudioSetting.SampleRate, setting.AudioSetting.Channels, setting.AudioSetting.Bitrate, _frameCount);
+            setting.AudioSetting.SampleRate, setting.AudioSetting.Channels, setting.AudioSetting.Bitrate, _frameCount, settingsOn);
     }
 
     /// <summary>Writes up to the given number of frames and returns the progress, 0 to 100.</summary>

@@ -8,14 +8,32 @@ namespace PelriTro
     unsafe public partial class DocumentManager
     {
         /// <summary>
-        /// Builds a one-track sequence from the records by the mode settings: the selection steps
-        /// of Module1 (only records with faces in the current folder when faces are chosen, no
-        /// near-duplicate videos, date order, one a day when asked), then a clip of each record
-        /// once, in group and date order. A clip runs the whole video and a picture two seconds;
-        /// in the custom mode each runs CustomIntervalSecond (a video no longer than itself). CreateFilesProgress reports each clip, and
-        /// a listener's cancel ends the build with the clips made so far.
+        /// A new one-track sequence document that the modify-settings command makes the movie of
+        /// the records in, by the mode settings.
         /// </summary>
         public virtual uint NewSmartMovieSequenceDocument(string tempName, Dictionary<int, List<DbFileRecord>> dbFileRecordList, IModeSetting settings, VideoFormat videoFormat, AudioFormat audioFormat)
+        {
+            uint docId = NewSequenceDocument(1, videoFormat, audioFormat, tempName);
+            ISequenceModifyMovieSettings command = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceModifyMovieSettings>();
+            command.ModeSettings = settings;
+            command.Records = dbFileRecordList;
+            if (command.SetSequence(GetDocument(docId).RootObjectId) && command.CanDo())
+            {
+                command.Do();
+            }
+            return docId;
+        }
+
+        /// <summary>
+        /// The clips of a smart movie of the records by the mode settings: the selection steps of
+        /// Module1 (only records with faces in the current folder when faces are chosen, no
+        /// near-duplicate videos, date order, one a day when asked), then a clip of each record
+        /// once, in group and date order. A clip runs the whole video and a picture two seconds;
+        /// in the custom mode each runs CustomIntervalSecond (a video no longer than itself).
+        /// CreateFilesProgress reports each clip, and a listener's cancel ends the list with the
+        /// clips made so far.
+        /// </summary>
+        internal static List<CreateResource> SmartMovieClips(Dictionary<int, List<DbFileRecord>> dbFileRecordList, IModeSetting settings)
         {
             Dictionary<int, List<CreateResource>> resources = Module1.FilterResource_DbFileRecordToResource(dbFileRecordList);
             // A record gone from the library, or a video of unknown length, cannot be placed.
@@ -47,38 +65,17 @@ namespace PelriTro
                     }
                 }
             }
-
-            uint docId = NewSequenceDocument(1, videoFormat, audioFormat, tempName);
-            IDocument document = GetDocument(docId);
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            ISequenceSetAspectRatioCommand aspectCommand = registry.CreateCommand<ISequenceSetAspectRatioCommand>();
-            aspectCommand.Aspect = settings.AspectType;
-            if (aspectCommand.SetSequence(document.RootObjectId) && aspectCommand.CanDo())
-            {
-                aspectCommand.Do();
-            }
-
-            MTime position = new MTime(0);
+            // The engine refuses a clip of no length.
+            clips.RemoveAll(clip => !(clip.MarkOut > clip.MarkIn));
+            int count = clips.Count;
             for (int i = 0; i < clips.Count; i++)
             {
-                ISequenceInsertCommand insertCommand = registry.CreateCommand<ISequenceInsertCommand>();
-                insertCommand.SetSequence(document.RootObjectId);
-                insertCommand.TrackIndex = 0;
-                insertCommand.Position = position;
-                insertCommand.Aspect = settings.AspectType;
-                insertCommand.AddInsertInfo(new RecordInsertInfo(clips[i].Record.Guid, new MTime(clips[i].MarkIn), new MTime((clips[i].MarkOut - clips[i].MarkIn) / clips[i].Speed)));
-                // A record the engine refuses is left out.
-                if (insertCommand.CanDo())
+                if (!Module1.NotifyCreateProgress(null, i + 1, count))
                 {
-                    insertCommand.Do();
-                    position = position + new MTime((clips[i].MarkOut - clips[i].MarkIn) / clips[i].Speed);
-                }
-                if (!Module1.NotifyCreateProgress(null, i + 1, clips.Count))
-                {
-                    break;
+                    clips.RemoveRange(i + 1, clips.Count - i - 1);
                 }
             }
-            return docId;
+            return clips;
         }
 
         private static CreateResource ClipOf(CreateResource resource, IModeSetting settings)
