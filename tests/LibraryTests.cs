@@ -297,6 +297,31 @@ namespace SmartMovie.Tests
         }
 
         [Fact]
+        public void ModifyMakesTheMovieShownAgainOrCutsItInTheManualMode()
+        {
+            Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)));
+            List<uint> ids = Items().Select(item => item.RecordID).OrderBy(id => id).ToList();
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids.Take(1).ToList() } };
+            _model.ExcuteCreateCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 3 });
+            uint docId = _editor.Document.DocumentId;
+            TimelineModel timeline = (TimelineModel)_editor.TimelineModel;
+
+            // What LibraryView's Create button runs once the library knows what the movie uses.
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids } };
+            _model.ExcuteModifyCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 1 });
+            Wait(() => timeline.Sequence.GetTrack(0).GetClipCount() == 2 && _model.UsedInTLList.Count == 2);
+            Assert.Equal(docId, _editor.Document.DocumentId);
+            Assert.Equal(2.0, (double)timeline.Sequence.GetDuration(), 3);
+
+            // The manual mode, as its radio button sets it, and a range marked in the preview.
+            _model.RefreshCreateMode(CreateModeEnum.MODE_MANUAL);
+            _editor.PreviewModel.CutClipPosList.Add(new CutClipPos { MarkInPos = 0.5, MarkOutPos = 1.5 });
+            _model.ExcuteModifyCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_MANUAL });
+            Assert.NotEqual(docId, _editor.Document.DocumentId);
+            Assert.Equal(1.0, (double)timeline.Sequence.GetDuration(), 3);
+        }
+
+        [Fact]
         public void MovieCarriesItsMusicOnTheBackgroundTrackAndTheRendererChoices()
         {
             Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)));

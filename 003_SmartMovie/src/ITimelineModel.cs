@@ -32,7 +32,10 @@ namespace SmartMovie
         void ClearBorder();
         void DoDrawMarkInICon(double pos);
         VideoFormat VideoFormat { get; set; }
-        void DoModifyMovieSettings(IModeSetting mode);
+        /// <summary>
+        /// Makes the movie shown again from the library's records by the mode settings.
+        /// </summary>
+        void DoModifyMovieSettings(IModeSetting mode, Dictionary<int, List<DbFileRecord>> records);
         event DrawBorderEventHandler TimelineDrawBorderEvent;
         event RefreshCutClipListEventHandler RefreshCutClipListEvent;
         event RefreshBorderWhenDeleteClipEventHandler RefreshBorderWhenDeleteClipEvent;

@@ -7,8 +7,8 @@ namespace SmartMovie
     /// <summary>
     /// The editor model: the library, timeline and preview models nested in one, and the joins
     /// between them. Creating a movie from the library's selection gives a smart-movie sequence
-    /// document to the timeline and the preview; in the manual mode a movie already shown is cut
-    /// to the ranges marked in the preview instead.
+    /// document to the timeline and the preview, and modifying makes the movie shown again; in the
+    /// manual mode either cuts a movie already shown to the ranges marked in the preview instead.
     /// </summary>
     public class SmartMovieEditor : Model
     {
@@ -24,7 +24,7 @@ namespace SmartMovie
             AddNestedModel(PreviewModel);
 
             LibraryModel.CreateCommandEvent += OnCreateCommand;
-            LibraryModel.ModifyCommandEvent += modeSetting => TimelineModel.DoModifyMovieSettings(new TempModeSetting(modeSetting));
+            LibraryModel.ModifyCommandEvent += OnModifyCommand;
             LibraryModel.RefreshCreateModeEvent += OnRefreshCreateMode;
             LibraryModel.PreDeleteDBItemsEvent += TimelineModel.PreDeleteDBItems;
             LibraryModel.GenerateFaceGroupEvent += isSetFaceIDs => PublicInterface.Get<IDesktop>().GenerateFaceGroupDocument(isSetFaceIDs);
@@ -66,22 +66,53 @@ namespace SmartMovie
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             string name = "SmartMovie " + DateTime.Now.ToString("yyyyMMddHHmmss");
             uint docId;
-            if (modeSetting.CreateMode == CreateModeEnum.MODE_MANUAL && _document != null && PreviewModel.CutClipPosList.Count > 0)
+            if (IsCut(modeSetting))
             {
                 docId = documents.NewCutDocument(name, _document.DocumentId, new List<CutClipPos>(PreviewModel.CutClipPosList));
             }
             else
             {
-                IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
-                Dictionary<int, List<DbFileRecord>> records = new Dictionary<int, List<DbFileRecord>>();
-                foreach (KeyValuePair<int, List<uint>> group in LibraryModel.SelectedFilesInGroups)
-                {
-                    records[group.Key] = group.Value.ConvertAll(id => query.GetDbObject(id) as DbFileRecord).FindAll(record => record != null);
-                }
-                docId = documents.NewSmartMovieSequenceDocument(name, records, modeSetting, NewVideoFormat(), new AudioFormat { Channels = 2, SampleRate = 44100 });
+                docId = documents.NewSmartMovieSequenceDocument(name, SelectedRecords(), modeSetting, NewVideoFormat(), new AudioFormat { Channels = 2, SampleRate = 44100 });
             }
             Document = documents.GetDocument(docId);
             PreviewModel.IsReCreate = true;
+        }
+
+        /// <summary>
+        /// The movie shown is made again from the library's selection and the choices of this
+        /// moment, or cut as on creation.
+        /// </summary>
+        private void OnModifyCommand(IModeSetting modeChoices)
+        {
+            if (IsCut(modeChoices))
+            {
+                OnCreateCommand(modeChoices);
+                return;
+            }
+            TimelineModel.DoModifyMovieSettings(new TempModeSetting(modeChoices), SelectedRecords());
+            PreviewModel.IsReCreate = true;
+        }
+
+        /// <summary>
+        /// In the manual mode a movie shown is cut to the ranges marked in the preview.
+        /// </summary>
+        private bool IsCut(IModeSetting modeSetting)
+        {
+            return modeSetting.CreateMode == CreateModeEnum.MODE_MANUAL && _document != null && PreviewModel.CutClipPosList.Count > 0;
+        }
+
+        /// <summary>
+        /// The records selected in the library, by group; ids of no file record are left out.
+        /// </summary>
+        private Dictionary<int, List<DbFileRecord>> SelectedRecords()
+        {
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            Dictionary<int, List<DbFileRecord>> records = new Dictionary<int, List<DbFileRecord>>();
+            foreach (KeyValuePair<int, List<uint>> group in LibraryModel.SelectedFilesInGroups)
+            {
+                records[group.Key] = group.Value.ConvertAll(id => query.GetDbObject(id) as DbFileRecord).FindAll(record => record != null);
+            }
+            return records;
         }
 
         /// <summary>
@@ -179,9 +210,11 @@ namespace SmartMovie
                     LibraryModel.ClearSelected();
                     break;
                 case "UsedInTLList":
-                    // The library's used filter shows the new list.
+                    // The library's used filter shows the new list, and with nothing used the
+                    // Create button is on again.
                     LibraryModel.UsedInTLList = ((TimelineModel)TimelineModel).UsedInTLList;
                     LibraryModel.RefreshUsedList();
+                    LibraryModel.UpdateCreateButton();
                     break;
             }
         }

@@ -660,10 +660,11 @@ namespace SmartMovie
             return clipCount > 0;
         }
 
-        public void DoModifyMovieSettings(IModeSetting mode)
+        public void DoModifyMovieSettings(IModeSetting mode, Dictionary<int, List<DbFileRecord>> records)
         {
             ISequenceModifyMovieSettings command = CreateCommand<ISequenceModifyMovieSettings>(); ;
             command.ModeSettings = mode;
+            command.Records = records;
             command.SetSequence(GetSequence());
 
             ExecuteCommand(command, false);
