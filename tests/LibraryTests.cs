@@ -286,5 +286,88 @@ namespace SmartMovie.Tests
             Assert.False(preDelete(new List<uint> { ids[0], uint.MaxValue - 1 }, ref kept));
             Assert.Equal(new[] { ids[0] }, kept);
         }
+
+        [Fact]
+        public void LibraryKnowsTheRecordsTheNewMovieUses()
+        {
+            Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)), ("c.jpg", Day.AddDays(2)));
+            List<uint> ids = Items().Select(item => item.RecordID).OrderBy(id => id).ToList();
+            _model.IsUsedButtonState = true;
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids.Take(2).ToList() } };
+            _model.ExcuteCreateCommand(new ModeSetting());
+            Assert.Equal(ids.Take(2), _model.UsedInTLList.OrderBy(id => id));
+
+            // The used filter hides them; the folder's delete, once its message box is answered,
+            // keeps them.
+            Wait(() => Items().Count == 1);
+            Assert.Equal(ids[2], Items()[0].RecordID);
+            Tag.PreDeleteTagEventHandler preDelete = (Tag.PreDeleteTagEventHandler)typeof(Tag)
+                .GetField("PreDeleteTagEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_model.FolderModel.SelectedTag);
+            List<uint> kept = new List<uint>();
+            Assert.False(preDelete(ids, ref kept));
+            Assert.Equal(ids.Take(2), kept.OrderBy(id => id));
+        }
+
+        [Fact]
+        public void FourThreeMovieReadsBackAsFourThree()
+        {
+            Start(true, ("a.jpg", Day));
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, new List<uint> { Items()[0].RecordID } } };
+            // The preview's aspect choice, which the next movie takes.
+            ((PreviewModel)_editor.PreviewModel).AspectType = AspectType.Standard;
+            _model.ExcuteCreateCommand(new ModeSetting());
+
+            VideoFormat format;
+            Assert.True(((TimelineModel)_editor.TimelineModel).Sequence.GetVideoFormat(0, out format));
+            Assert.Equal(VideoFormatPresets.STANDARD_ASPECT_RATIO, VideoFormatPresets.GetAspectRatio(format));
+            Assert.Equal(AspectType.Standard, _editor.PreviewModel.AspectType);
+        }
+
+        [Fact]
+        public void ModifyMakesTheMovieShownAgainOrCutsItInTheManualMode()
+        {
+            Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)));
+            List<uint> ids = Items().Select(item => item.RecordID).OrderBy(id => id).ToList();
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids.Take(1).ToList() } };
+            _model.ExcuteCreateCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 3 });
+            uint docId = _editor.Document.DocumentId;
+            TimelineModel timeline = (TimelineModel)_editor.TimelineModel;
+
+            // What LibraryView's Create button runs once the library knows what the movie uses.
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids } };
+            _model.ExcuteModifyCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 1 });
+            Wait(() => timeline.Sequence.GetTrack(0).GetClipCount() == 2 && _model.UsedInTLList.Count == 2);
+            Assert.Equal(docId, _editor.Document.DocumentId);
+            Assert.Equal(2.0, (double)timeline.Sequence.GetDuration(), 3);
+
+            // The manual mode, as its radio button sets it, and a range marked in the preview.
+            _model.RefreshCreateMode(CreateModeEnum.MODE_MANUAL);
+            _editor.PreviewModel.CutClipPosList.Add(new CutClipPos { MarkInPos = 0.5, MarkOutPos = 1.5 });
+            _model.ExcuteModifyCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_MANUAL });
+            Assert.NotEqual(docId, _editor.Document.DocumentId);
+            Assert.Equal(1.0, (double)timeline.Sequence.GetDuration(), 3);
+        }
+
+        [Fact]
+        public void MovieCarriesItsMusicOnTheBackgroundTrackAndTheRendererChoices()
+        {
+            Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)));
+            DbFileRecord music = new DbFileRecord { FullPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp3"), AssetType = DbAssetManager.MusicAsset, Duration = 30 };
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(music));
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, Items().Select(item => item.RecordID).ToList() } };
+            _model.ExcuteCreateCommand(new ModeSetting { IsBGMusicEnable = true, BackgroundMusicID = music.Id, IsTransitionEnable = true });
+
+            // Cut to the two pictures' four seconds.
+            ITrack track = ((TimelineModel)_editor.TimelineModel).Sequence.GetTrack(1);
+            Assert.Equal(TrackType.TrackType_BG, track.GetTrackType());
+            Assert.Equal(music.Guid, track.GetClip(0).As<IMediaExtern>().MediaGuid);
+            Assert.Equal(4.0, (double)track.GetDuration(0), 3);
+
+            IExporter exporter = PublicInterface.Get<IExporterController>().CreateExporter();
+            ExportSetting setting = new ExportSetting { DocID = _editor.Document.DocumentId, FilePath = Path.GetTempFileName() };
+            exporter.Export(setting);
+            Wait(() => exporter.GetExportingInfo().Status == ExportStatus.STATUS_DONE);
+            Assert.EndsWith("on: IsTransitionEnable", File.ReadLines(setting.FilePath).First());
+        }
 }
 }

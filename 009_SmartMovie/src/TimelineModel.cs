@@ -442,6 +442,9 @@ namespace SmartMovie
                 }
             }
             OnPropertyChanged("Document");
+            // The records the movie shown uses change with it, whether or not its own change
+            // notices reach this model.
+            RefreshUsedList();
 
         }
 
@@ -657,10 +660,11 @@ namespace SmartMovie
             return clipCount > 0;
         }
 
-        public void DoModifyMovieSettings(IModeSetting mode)
+        public void DoModifyMovieSettings(IModeSetting mode, Dictionary<int, List<DbFileRecord>> records)
         {
             ISequenceModifyMovieSettings command = CreateCommand<ISequenceModifyMovieSettings>(); ;
             command.ModeSettings = mode;
+            command.Records = records;
             command.SetSequence(GetSequence());
 
             ExecuteCommand(command, false);
