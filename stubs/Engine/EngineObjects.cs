@@ -427,7 +427,7 @@ internal class EngineSequence : EngineObject
     /// <summary>
     /// Gives the frame the aspect in a form VideoFormatPresets reads back as that aspect: 4:3 as
     /// the SD frame with SD pixels (720x480 at a fractional NTSC rate, else 720x576), 16:9 and
-    /// 9:16 with square pixels, the short side kept in whole ninths.
+    /// 9:16 with square pixels on the short side (in whole ninths for 9:16, which is read exactly).
     /// </summary>
     internal void SetAspect(AspectType aspect)
     {
@@ -442,9 +442,9 @@ internal class EngineSequence : EngineObject
         }
         else
         {
-            int ninth = Math.Min(format.PixelX ?? 1080, format.PixelY ?? 1080) / 9;
-            format.PixelX = aspect == AspectType.NineToSixteen ? ninth * 9 : ninth * 16;
-            format.PixelY = aspect == AspectType.NineToSixteen ? ninth * 16 : ninth * 9;
+            int side = Math.Min(format.PixelX ?? 1080, format.PixelY ?? 1080);
+            format.PixelX = aspect == AspectType.NineToSixteen ? side / 9 * 9 : side * 16 / 9;
+            format.PixelY = aspect == AspectType.NineToSixteen ? side / 9 * 16 : side;
             format.PixelAspect = 1.0;
         }
         Format = format;
