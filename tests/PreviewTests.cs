@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using SmartMovie.Command;
 using Xunit;
 
@@ -8,16 +10,36 @@ namespace SmartMovie.Tests
 {
     /// <summary>
     /// The preview through PreviewModel on the engine stand-in's player, which plays in real time.
-    /// PlayCommand cannot run here: it reads the Shift key through WPF's Keyboard.
+    /// PlayCommand cannot run here: it reads the Shift key through WPF's Keyboard, so a plain play
+    /// calls the method it calls.
     /// </summary>
-    public class PreviewTests
+    public class PreviewTests : IDisposable
     {
         private readonly PreviewModel _model;
+        private SmartMovieEditor _editor;
 
         public PreviewTests()
         {
             TestEngine.Start();
             _model = new PreviewModel();
+        }
+
+        /// <summary>
+        /// The editor's library ends its threads only when the editor is shut down.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_editor != null)
+            {
+                Thread shutdown = new Thread(() => _editor.Shutdown());
+                shutdown.Start();
+                TimelineTests.WaitFor(() => !shutdown.IsAlive);
+            }
+        }
+
+        private static void Play(PreviewModel model)
+        {
+            typeof(PreviewModel).GetMethod("Play", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(model, null);
         }
 
         private static DbFileRecord AddRecord(uint assetType, double duration)
@@ -85,6 +107,33 @@ namespace SmartMovie.Tests
             _model.SetFile(null, null);
             Assert.Null(_model.Player);
             Assert.Contains("ClearPreviewImage", changes);
+        }
+
+        [Fact]
+        public void PositionAndScrubberFollowPlayingAndPlayAtTheEndStartsAgain()
+        {
+            PublicInterface.Publish<IStartInfo>(new StartInfo());
+            PublicInterface.Publish<IDesktop>(new ShownDesktop());
+            ClassTypeImplementingInterface.Publish<ILibraryModel>(typeof(LibraryModel));
+            ClassTypeImplementingInterface.Publish<ITimelineModel>(typeof(TimelineModel));
+            ClassTypeImplementingInterface.Publish<IPreviewModel>(typeof(PreviewModel));
+            _editor = new SmartMovieEditor();
+            _editor.Initialize(new MVCInfo());
+            PublicInterface.Get<IDesktop>().SetWindowShown();
+            PreviewModel preview = (PreviewModel)_editor.PreviewModel;
+            // As the editor shows a new movie: in the timeline and the preview.
+            IDocument document = NewDocument(AddRecord(DbAssetManager.PictureAsset, 0.5), AddRecord(DbAssetManager.PictureAsset, 0.5), AddRecord(DbAssetManager.VideoAsset, 0.5));
+            _editor.TimelineModel.SetDocument(document);
+            preview.Document = document;
+
+            Play(preview);
+            TimelineTests.WaitFor(() => preview.Position > 0 && _editor.TimelineModel.ScrubberTime == preview.Position);
+            TimelineTests.WaitFor(() => preview.Status == PlayerStatus.PS_Finish && preview.Position >= 1.5 - preview.FrameLength);
+
+            double least = preview.Position;
+            preview.PropertyChanged += (sender, args) => least = Math.Min(least, preview.Position);
+            Play(preview);
+            TimelineTests.WaitFor(() => least < 0.5);
         }
 
         [Fact]

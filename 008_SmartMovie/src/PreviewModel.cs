@@ -606,7 +606,8 @@ namespace SmartMovie
 
         /// <summary>
         /// The frame bytes are copied into a buffer that is reused and only grows. IMGData may be
-        /// longer than the current frame, so readers must size by IMGWidth and IMGHeight.
+        /// longer than the current frame, so readers must size by IMGWidth and IMGHeight. A sample
+        /// that asks for it moves the position to its frame while IsModifyPositionBySample is set.
         /// </summary>
         private void OnCurSampleChanged(object sender, EventArgs e)
         {
@@ -628,6 +629,15 @@ namespace SmartMovie
 
             UIDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate()
             {
+                if (IsModifyPositionBySample && IMGNeedSeek)
+                {
+                    double position = IMGFrame * FrameLength;
+                    if (IsFilePlayer)
+                    {
+                        FilePlayerPosition = position;
+                    }
+                    SetPosition(position, false);
+                }
                 OnPropertyChanged("CurSample");
             });
         }

@@ -27,8 +27,7 @@ namespace SmartMovie
         }
 
         /// <summary>
-        /// Shows each new sample, 3 bytes a pixel, and moves the position to its frame while the
-        /// model lets samples do that.
+        /// Shows each new sample, 3 bytes a pixel.
         /// </summary>
         public override void OnModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -39,15 +38,6 @@ namespace SmartMovie
             {
                 _control.sampleImage.Source = BitmapSource.Create(model.IMGWidth, model.IMGHeight, 96.0, 96.0,
                     PixelFormats.Bgr24, null, model.IMGData, model.IMGWidth * 3);
-                if (model.IsModifyPositionBySample && model.IMGNeedSeek)
-                {
-                    double position = model.IMGFrame * model.FrameLength;
-                    if (model.IsFilePlayer)
-                    {
-                        model.FilePlayerPosition = position;
-                    }
-                    model.SetPosition(position, false);
-                }
             }
             else if (e.PropertyName == "ClearPreviewImage")
             {

@@ -399,8 +399,9 @@ namespace SmartMovie
                     }
                     sip.play.PlayeeBasic.Play_(_playee);
                 }
+                bool playing = _status == PlayerStatus.PS_Play;
                 RefreshStatus();
-                RefreshSample();
+                RefreshSample(playing || _status == PlayerStatus.PS_Play);
             }
             if (_playee != null)
             {
@@ -451,7 +452,11 @@ namespace SmartMovie
             }
         }
 
-        unsafe private void RefreshSample()
+        /// <summary>
+        /// A sample played to, up to the one where playing stopped, asks for the position to
+        /// follow it; a sample shown after a seek or an edit while not playing does not.
+        /// </summary>
+        unsafe private void RefreshSample(bool played)
         {
             DyObjectHandle* sample = Module1.NewHandle<DyObjectHandle>();
             sip.play.PlayeeBasic.GetSample_(_playee, sample);
@@ -460,6 +465,7 @@ namespace SmartMovie
                 _docChanged = false;
                 NGSample current = _curSample ?? new NGSample();
                 current.SetSample(sample, _pacp, (int)Math.Max(_maxWidth, _maxHeight));
+                current.SetNeedSetPosition(played);
                 _curSample = current;
                 raise_CurSampleChanged(this, EventArgs.Empty);
             }
