@@ -101,6 +101,7 @@ namespace SmartMovie.Tests
             _model.Position = 0.3;
             Assert.Equal(0.3, _model.FilePlayerPosition);
             TimelineTests.WaitFor(() => _model.IMGFrame > 0);
+            Assert.InRange(0.3 - _model.IMGFrame * _model.FrameLength, 0, _model.FrameLength);
 
             List<string> changes = new List<string>();
             _model.PropertyChanged += (sender, args) => changes.Add(args.PropertyName);

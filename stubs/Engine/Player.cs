@@ -2,8 +2,8 @@
 // playee it drives): a clock that moves the position while playing, from the play start at one
 // second per second, up to the end of the document's sequence (PLAYER_PLAY_FINISH) or of the range
 // given by SetEndPos_ (back to PLAYER_READY). A sample is a black RGB frame of the playee's size,
-// numbered by the frame at the position. A file is as long as its record in the published asset
-// database says (zero when it has none). Nothing is decoded.
+// numbered by the frame at the position. A file is as long, and its frames as long, as its record in
+// the published asset database says (zero, and 25 fps, when it has none). Nothing is decoded.
 using System;
 using SmartMovie;
 using SmartPlayer;
@@ -45,12 +45,19 @@ internal class EnginePlayee
         VideoFormat format = document != null ? document.Sequence.GetVideoFormat() : VideoFormatPresets.Presets[0].VideoFormat;
         Width = width > 0 ? width : format.PixelX ?? 0;
         Height = height > 0 ? height : format.PixelY ?? 0;
-        FrameLength = format.FrameLength;
+        // A file's frames are counted at its record's frame length, as the preview counts them
+        // (25 fps when the record gives none).
+        FrameLength = document != null ? (double)format.FrameLength : VideoFormatPresets.Speed_25;
         IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
         uint recordId;
         if (filePath != null && query != null && query.FindRecord(new DbFileRecordKeyPattern { FullPath = filePath }, out recordId))
         {
-            _fileDuration = (query.GetDbObject(recordId) as DbFileRecord)?.Duration ?? 0.0;
+            DbFileRecord record = query.GetDbObject(recordId) as DbFileRecord;
+            _fileDuration = record?.Duration ?? 0.0;
+            if (record != null && record.FrameLength.IsAssigned)
+            {
+                FrameLength = record.FrameLength;
+            }
         }
     }
 
