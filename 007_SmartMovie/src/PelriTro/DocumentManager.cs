@@ -269,14 +269,15 @@ namespace PelriTro
 
         public static void Shutdown()
         {
-            // The flag is set before disposal, so an Instance() call made while closing documents
-            // cannot create a fresh manager.
+            // The flag is set and the instance cleared before disposal, so an Instance() call made
+            // while closing documents gets null rather than a fresh manager or the one closing.
             _shutDown = true;
-            if (_instance != null)
-            {
-                _instance.Dispose();
-            }
+            DocumentManager instance = _instance;
             _instance = null;
+            if (instance != null)
+            {
+                instance.Dispose();
+            }
         }
 
         public virtual string Description

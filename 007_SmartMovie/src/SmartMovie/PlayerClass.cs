@@ -420,7 +420,8 @@ namespace SmartMovie
 
         /// <summary>
         /// Closes the playee open now and opens the file, or else the document, asked for at the
-        /// largest size set; the document's changes then reach OnDocumentChanged.
+        /// largest size set; the document's changes then reach OnDocumentChanged. Once the engine
+        /// is shutting down there is no document to open.
         /// </summary>
         unsafe private void OpenPlayee()
         {
@@ -443,11 +444,12 @@ namespace SmartMovie
                 _playee = sip.play.PlayeeBasic.OpenFile_(_fliePath, (int)_maxWidth, (int)_maxHeight);
                 return;
             }
-            DocumentHandle document = DocumentManager.Instance().GetDocumentObject(_docID);
-            if (document != null)
+            DocumentManager manager = DocumentManager.Instance();
+            DocumentHandle document = manager == null ? null : manager.GetDocumentObject(_docID);
+            _doc = document == null ? null : manager.GetDocument(_docID);
+            if (_doc != null)
             {
                 _playee = sip.play.PlayeeBasic.Open_(Module1.ResolveNgDocument(document.Obj()), (int)_maxWidth, (int)_maxHeight);
-                _doc = DocumentManager.Instance().GetDocument(_docID);
                 _doc.Changed += OnDocumentChanged;
             }
         }
