@@ -89,6 +89,11 @@ namespace SmartMovie
             set
             {
                 base.Model = value;
+                // The control, whose DataContext this view is from its start, reads the
+                // pass-through properties again from the new model.
+                OnPropertyChanged("TrackStructure");
+                OnPropertyChanged("VisibleStartTime");
+                OnPropertyChanged("VisibleTimespan");
 
                 // The control gets the model first so its bindings below resolve against the same
                 // TimelineModel.
