@@ -399,8 +399,9 @@ namespace SmartMovie
                     }
                     sip.play.PlayeeBasic.Play_(_playee);
                 }
+                bool playing = _status == PlayerStatus.PS_Play;
                 RefreshStatus();
-                RefreshSample();
+                RefreshSample(playing || _status == PlayerStatus.PS_Play);
             }
             if (_playee != null)
             {
@@ -419,7 +420,8 @@ namespace SmartMovie
 
         /// <summary>
         /// Closes the playee open now and opens the file, or else the document, asked for at the
-        /// largest size set; the document's changes then reach OnDocumentChanged.
+        /// largest size set; the document's changes then reach OnDocumentChanged. Once the engine
+        /// is shutting down there is no document to open.
         /// </summary>
         unsafe private void OpenPlayee()
         {
@@ -442,16 +444,21 @@ namespace SmartMovie
                 _playee = sip.play.PlayeeBasic.OpenFile_(_fliePath, (int)_maxWidth, (int)_maxHeight);
                 return;
             }
-            DocumentHandle document = DocumentManager.Instance().GetDocumentObject(_docID);
-            if (document != null)
+            DocumentManager manager = DocumentManager.Instance();
+            DocumentHandle document = manager == null ? null : manager.GetDocumentObject(_docID);
+            _doc = document == null ? null : manager.GetDocument(_docID);
+            if (_doc != null)
             {
                 _playee = sip.play.PlayeeBasic.Open_(Module1.ResolveNgDocument(document.Obj()), (int)_maxWidth, (int)_maxHeight);
-                _doc = DocumentManager.Instance().GetDocument(_docID);
                 _doc.Changed += OnDocumentChanged;
             }
         }
 
-        unsafe private void RefreshSample()
+        /// <summary>
+        /// A sample played to, up to the one where playing stopped, asks for the position to
+        /// follow it; a sample shown after a seek or an edit while not playing does not.
+        /// </summary>
+        unsafe private void RefreshSample(bool played)
         {
             DyObjectHandle* sample = Module1.NewHandle<DyObjectHandle>();
             sip.play.PlayeeBasic.GetSample_(_playee, sample);
@@ -460,6 +467,7 @@ namespace SmartMovie
                 _docChanged = false;
                 NGSample current = _curSample ?? new NGSample();
                 current.SetSample(sample, _pacp, (int)Math.Max(_maxWidth, _maxHeight));
+                current.SetNeedSetPosition(played);
                 _curSample = current;
                 raise_CurSampleChanged(this, EventArgs.Empty);
             }
