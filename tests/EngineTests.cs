@@ -33,15 +33,6 @@ namespace SmartMovie.Tests
             return document.GetObject(document.RootObjectId).As<ISequence>();
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-            {
-                Thread.Sleep(10);
-            }
-            Assert.True(condition());
-        }
-
         private bool Run<T>(uint docId, Action<T> set, bool simulate = false) where T : class, ISequenceEditCommand
         {
             T command = Registry.CreateCommand<T>();
@@ -84,7 +75,7 @@ namespace SmartMovie.Tests
 
             Assert.True(Insert(docId, 0, 3, 2));
 
-            WaitFor(() => { lock (changes) return changes.Any(c => c.ChangeType == DocumentChangeType.Undefined); });
+            TimelineTests.WaitFor(() => { lock (changes) return changes.Any(c => c.ChangeType == DocumentChangeType.Undefined); });
             Assert.Equal(new List<DocumentChangeType> { DocumentChangeType.RTSimulateStart, DocumentChangeType.RTSimulating, DocumentChangeType.RTSimulateEnd, DocumentChangeType.Undefined },
                 changes.Select(c => c.ChangeType).ToList());
             DocumentChangedEventArgs change = changes.Last();
@@ -217,24 +208,24 @@ namespace SmartMovie.Tests
             List<PlayerStatus> statuses = new List<PlayerStatus>();
             player.StatusChanged += (sender, args) => { lock (statuses) statuses.Add(player.Status); };
             player.SetMaxWidthHeight(64, 36);
-            WaitFor(() => player.Status == PlayerStatus.PS_Stop && player.GetCurSample() != null);
+            TimelineTests.WaitFor(() => player.Status == PlayerStatus.PS_Stop && player.GetCurSample() != null);
             Assert.Equal(64 * 36 * 3, player.GetCurSample().GetSampleData().Length);
 
             player.Play(false, true);
-            WaitFor(() => player.Status == PlayerStatus.PS_Finish && player.GetCurSample().Frame == frame(0.5));
+            TimelineTests.WaitFor(() => player.Status == PlayerStatus.PS_Finish && player.GetCurSample().Frame == frame(0.5));
             Assert.Equal(new List<PlayerStatus> { PlayerStatus.PS_Stop, PlayerStatus.PS_Play, PlayerStatus.PS_Finish }, statuses);
 
             player.Seek(0.2);
-            WaitFor(() => player.Status == PlayerStatus.PS_Stop && player.GetCurSample().Frame == frame(0.2));
+            TimelineTests.WaitFor(() => player.Status == PlayerStatus.PS_Stop && player.GetCurSample().Frame == frame(0.2));
             player.Play(0.1, 0.3);
-            WaitFor(() => player.Status == PlayerStatus.PS_Play);
-            WaitFor(() => player.Status == PlayerStatus.PS_Stop && player.GetCurSample().Frame == frame(0.3));
+            TimelineTests.WaitFor(() => player.Status == PlayerStatus.PS_Play);
+            TimelineTests.WaitFor(() => player.Status == PlayerStatus.PS_Stop && player.GetCurSample().Frame == frame(0.3));
             player.Play(false, true);
-            WaitFor(() => player.Status == PlayerStatus.PS_Play);
+            TimelineTests.WaitFor(() => player.Status == PlayerStatus.PS_Play);
             player.Pause();
-            WaitFor(() => player.Status == PlayerStatus.PS_Pause);
+            TimelineTests.WaitFor(() => player.Status == PlayerStatus.PS_Pause);
             player.Release();
-            WaitFor(() => player.Status == PlayerStatus.PS_None);
+            TimelineTests.WaitFor(() => player.Status == PlayerStatus.PS_None);
         }
 
         [Fact]
@@ -251,7 +242,7 @@ namespace SmartMovie.Tests
             Assert.Equal(ExportStatus.STATUS_INIT, exporter.GetExportingInfo().Status);
 
             exporter.Export(setting);
-            WaitFor(() => exporter.GetExportingInfo().Status == ExportStatus.STATUS_DONE);
+            TimelineTests.WaitFor(() => exporter.GetExportingInfo().Status == ExportStatus.STATUS_DONE);
             Assert.Equal(100.0, exporter.GetExportingInfo().Progress);
             Assert.True(progress.Count > 2 && progress.SequenceEqual(progress.OrderBy(p => p)));
             Assert.Equal(1 + 60, File.ReadAllLines(setting.FilePath).Length);

@@ -7,7 +7,7 @@ namespace SmartMovie
     /// implementations. A default MTime is unassigned, which differs from zero.
     /// </summary>
     [Serializable]
-    public struct MTime : IComparable<MTime>
+    public struct MTime
     {
         private IMTimeImplementation _implementation;
 
@@ -53,11 +53,6 @@ namespace SmartMovie
         {
             _implementation = Implementation.Aligned(frameLength);
             return this;
-        }
-
-        public int CompareTo(MTime other)
-        {
-            return Implementation.Compare(other.Implementation);
         }
 
         public override bool Equals(object obj)

@@ -70,9 +70,9 @@ namespace SmartMovie
     }
 
     /// <summary>
-    /// Starts a drag from its element once the mouse moves far enough with the left button down,
-    /// or when a child raises RequestBeginDragEvent. CanDrag decides whether to drag and BeginDrag
-    /// supplies the data; QueryContinueDrag reports every running drag.
+    /// Starts a drag from its element once the mouse moves far enough with the left button down.
+    /// CanDrag decides whether to drag and BeginDrag supplies the data; QueryContinueDrag reports
+    /// every running drag.
     /// </summary>
     public class DragManager
     {
@@ -103,7 +103,6 @@ namespace SmartMovie
             _element.PreviewMouseLeftButtonDown += OnMouseDown;
             _element.PreviewMouseMove += OnMouseMove;
             _element.PreviewMouseLeftButtonUp += OnMouseUp;
-            _element.AddHandler(RequestBeginDragEvent, new RoutedEventHandler(OnRequestBeginDrag));
         }
 
         private void OnMouseDown(object sender, MouseButtonEventArgs e)
@@ -114,15 +113,6 @@ namespace SmartMovie
         private void OnMouseUp(object sender, MouseButtonEventArgs e)
         {
             _mouseDownPosition = null;
-        }
-
-        private void OnRequestBeginDrag(object sender, RoutedEventArgs e)
-        {
-            RequestBeginDragEventArgs args = (RequestBeginDragEventArgs)e;
-            if (args.MouseDownEventArgs != null)
-            {
-                _mouseDownPosition = args.MouseDownEventArgs.GetPosition(_element);
-            }
         }
 
         private void OnMouseMove(object sender, MouseEventArgs e)

@@ -108,7 +108,7 @@ namespace SmartMovie
             {
                 return;
             }
-            List<uint> records = group.DBItems.FindAll(i => i.IsSelected).ConvertAll(i => i.RecordID);
+            List<uint> records = ((LibraryItemsPanel)Parent).GetSelectRecords();
             if (!item.IsSelected)
             {
                 records = new List<uint> { item.RecordID };
@@ -117,7 +117,6 @@ namespace SmartMovie
             DataObjectHelper.SetDataNonSerialized(data, DragDropFormats.DbRIDList, new Dictionary<int, List<uint>> { { group.FaceID, records } });
             e.DataObject = data;
             e.AllowedEffects = DragDropEffects.Copy | DragDropEffects.Move;
-            e.DragFeedback = new DragFeedbackControl(this, false);
         }
     }
 }

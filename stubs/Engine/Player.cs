@@ -185,8 +185,6 @@ namespace sip.play
 
         internal static EPlayerStatus GetStatus_(Playee* p) => p->Object.Status;
 
-        internal static MTime GetCurPos_(Playee* p) => p->Object.Position;
-
         internal static void SetCurPos_(Playee* p, MTime position) => p->Object.Position = position;
 
         internal static void SetEndPos_(Playee* p, MTime position) => p->Object.SetEndPosition(position);

@@ -61,11 +61,6 @@ namespace PelriTro
                 throw new InvalidCastException(GetType().Name + " is no " + typeof(T).Name);
             }
             wrapper.SetObject(pObj);
-            rtObject copy = wrapper as rtObject;
-            if (copy != null)
-            {
-                FinishConstruction(copy);
-            }
             _pInterfaces[typeof(T)] = new WeakReference(wrapper);
             System.GC.KeepAlive(this);
             return wrapper;

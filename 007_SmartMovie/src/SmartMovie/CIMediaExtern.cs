@@ -76,10 +76,10 @@ internal class CIMediaExtern : CProxyObjectSnapshot, IMediaExtern {
 	}
 
 	/// <summary>
-	/// Null when the media has no such category or stream.
+	/// Always returns null for every category, stream and index.
 	/// </summary>
 	private IMediaObject _GetMediaObject(SourceCategories category, uint stream, uint index) {
-		IMediaObject result = _rtiExternalMedia.GetMediaObject(category, stream, index);
+		IMediaObject result = null;
 		return result;
 	}
 }

@@ -226,7 +226,7 @@ namespace SmartMovie
         {
             List<uint> recordIds = null;
             string queryExpression = null;
-            if (TagID == 0 || TagID == uint.MaxValue)
+            if (NativeMethods.IsWholeLibrary(TagID))
             {
                 ThumbnailLoader.DeleteAllRecordThumbs();
             }

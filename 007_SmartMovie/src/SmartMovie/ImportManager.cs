@@ -66,13 +66,11 @@ namespace SmartMovie
         /// </summary>
         private void Import(string[] files, uint tagID)
         {
-            IDbAssetSupport support = PublicInterface.Get<IDbAssetSupport>();
             List<string> errors = new List<string>();
             for (int i = 0; i < files.Length && !this._cancel; i++)
             {
                 this.ImportProgress?.Invoke(new ImportProgressEventArgs { RemainFiles = files.Length - i, CurrentFileName = files[i] });
-                string extension = Path.GetExtension(files[i]).ToLower();
-                uint assetType = support.SupportImageFormats.Contains(extension) ? DbAssetManager.PictureAsset : support.SupportVideoFormats.Contains(extension) ? DbAssetManager.VideoAsset : DbAssetManager.InValid;
+                uint assetType = new Media(files[i]).FileAssetType;
                 if (assetType == DbAssetManager.InValid || !this.AddToFolder(this.AddFile(files[i], assetType), tagID))
                 {
                     errors.Add(files[i]);

@@ -3,8 +3,8 @@ namespace SmartMovie
     using System.Collections.Generic;
 
     /// <summary>
-    /// Record thumbnails, made once per record and kept until the record's thumbnails are
-    /// deleted. Decoding is the engine's: its stand-in gives a blank picture of thumbnail size.
+    /// Record thumbnails, the first frame of the record's file as the engine decodes it at
+    /// thumbnail size, made once per record and kept until the record's thumbnails are deleted.
     /// </summary>
     public class ThumbnailLoader : IThumbnailLoader
     {
@@ -52,17 +52,26 @@ namespace SmartMovie
             return sample;
         }
 
-        public bool TryCreateThumbCache(ThumbnailQueryStruct str)
+        public unsafe bool TryCreateThumbCache(ThumbnailQueryStruct str)
         {
             lock (_thumbs)
             {
-                if (_thumbs.ContainsKey(str.RecordID) || PublicInterface.Get<IAssetDbQuery>().GetDbObject(str.RecordID) == null)
+                DbFileRecord record = PublicInterface.Get<IAssetDbQuery>().GetDbObject(str.RecordID) as DbFileRecord;
+                if (_thumbs.ContainsKey(str.RecordID) || record == null)
                 {
                     return false;
                 }
+                Playee* playee = sip.play.PlayeeBasic.OpenFile_(record.FullPath, ThumbWidth, ThumbHeight);
+                DyObjectHandle* frame = Module1.NewHandle<DyObjectHandle>();
+                sip.play.PlayeeBasic.GetSample_(playee, frame);
                 NGSample sample = new NGSample();
-                sample.SetSample(new byte[ThumbWidth * ThumbHeight * 3], ThumbWidth, ThumbHeight);
+                sample.SetSample(frame, null, ThumbWidth);
                 _thumbs[str.RecordID] = sample;
+                Module1.ResetDyObject(frame);
+                Module1.delete(frame, 8UL);
+                sip.play.PlayeeBasic.Close_(playee);
+                Module1.ReleaseEvObject((EvObjectHandle*)playee);
+                Module1.delete(playee, 8UL);
                 return true;
             }
         }
