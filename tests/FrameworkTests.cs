@@ -245,6 +245,12 @@ namespace SmartMovie.Tests
             Assert.Equal(7, settings.ReadSettingInt("Library", "Name", 7));
             Assert.True(settings.IsModified);
             Assert.Throws<ArgumentException>(() => settings.WriteSettingString("Library", "Name", string.Empty));
+
+            List<NotifyDictionaryChangedAction> changes = new List<NotifyDictionaryChangedAction>();
+            settings.SettingsChanged += (sender, e) => changes.Add(e.Action);
+            settings.WriteSettingInt("Library", "GroupBy", 3);
+            Assert.Equal(NotifyDictionaryChangedAction.Replace, Assert.Single(changes));
+            Assert.Equal(3, settings.ReadSettingInt("Library", "GroupBy", 0));
         }
 
         [Fact]

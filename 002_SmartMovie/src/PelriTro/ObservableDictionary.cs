@@ -103,7 +103,7 @@ namespace PelriTro
                     // An existing key passes its old value and then the new one, so listeners can
                     // see both.
                     base[key] = value;
-                    OnDictionaryChanged(this, new NotifyDictionaryChangedEventArgs<TKey, TValue>(NotifyDictionaryChangedAction.Remove, key, oldItem, value));
+                    OnDictionaryChanged(this, new NotifyDictionaryChangedEventArgs<TKey, TValue>(NotifyDictionaryChangedAction.Replace, key, oldItem, value));
                 }
                 // Is an add
                 else

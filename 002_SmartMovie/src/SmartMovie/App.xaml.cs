@@ -108,15 +108,16 @@ namespace SmartMovie
         public void Start()
         {
             IDesktop desktop = PublicInterface.Get<IDesktop>();
+            // Without an IDesktop there is no window to show or run, so Main goes on to shut the
+            // plug-ins down.
             if (desktop != null)
             {
                 desktop.Start();
-            }
-            // Called even when desktop is null, so a missing IDesktop throws here.
-            desktop.SetWindowShown();
-            StartInfo.Log.OutputLog("Window shown, use total time:{0}ms",StartInfo.Log.TotalElapsedTime);
+                desktop.SetWindowShown();
+                StartInfo.Log.OutputLog("Window shown, use total time:{0}ms",StartInfo.Log.TotalElapsedTime);
 
-            Run();
+                Run();
+            }
         }
         /// <summary>
         /// Counts processes with this name; with exactly two, it shows the window of the one that
@@ -239,9 +240,9 @@ namespace SmartMovie
             //-------------------------------------------------
             if (start.HasStartInfo)
             {
-                // A script language overrides the culture InitCulture chose, with no support
-                // check.
-                if (start.Language != 0)
+                // A script language overrides the culture InitCulture chose when it is one of the
+                // supported languages; any other number keeps InitCulture's choice.
+                if (start.Language != 0 && CheckLanguageSupport(start.Language))
                 {
                     Thread.CurrentThread.CurrentUICulture = new CultureInfo(start.Language);
                 }
@@ -278,9 +279,10 @@ namespace SmartMovie
             string vss_ts_setting_lm_key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Cyrofen\Highlight Reel";
             string vss_to_setting_cu_key = @"HKEY_CURRENT_USER\SOFTWARE\Valvoza Systems\Cyrofen VideoStudio Pro\24.0";
 
-            // The default " " is returned when the value is missing, and it fails to parse.
+            // The default " " is returned when the Language value is missing, and it fails to
+            // parse; a missing CustomizeUI value gives null and leaves the Language value to stand.
             object vssLang = Registry.GetValue(vss_ts_setting_lm_key, "Language", " ");
-            object CusLang = Registry.GetValue(vss_to_setting_cu_key, "CustomizeUI", " ");
+            object CusLang = Registry.GetValue(vss_to_setting_cu_key, "CustomizeUI", null);
             int lang = 0;
             bool bParseOK = false;
             if (vssLang != null && vssLang is string)

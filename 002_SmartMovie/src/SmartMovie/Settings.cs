@@ -47,7 +47,7 @@ namespace SmartMovie
 
         //=====================================
         // Events
-        event SettingsChangedEventHandler SettingsChanged;
+        public event SettingsChangedEventHandler SettingsChanged;
         #region Constructor
         //---------------------------------------------------------------------
         //---------------------------------------------------------------------
@@ -112,17 +112,15 @@ namespace SmartMovie
         /// </summary>
         public void Save()
         {
-            // Each scope is written only if it changed. The flag is cleared even if WriteSettings
-            // swallowed an exception, so a failed write is not retried by a later Save.
+            // Each scope is written only if it changed. The flag stays set when WriteSettings
+            // failed, so the scope reads as modified and a later Save tries the write again.
             if (m_UserSettingsModified)
             {
-                WriteSettings(m_UserSettingsPath, m_UserDictionary);
-                m_UserSettingsModified = false;
+                m_UserSettingsModified = !WriteSettings(m_UserSettingsPath, m_UserDictionary);
             }
             if (m_AllUserSettingsModified)
             {
-                WriteSettings(m_AllUserSettingsPath, m_AllUserDictionary);
-                m_AllUserSettingsModified = false;
+                m_AllUserSettingsModified = !WriteSettings(m_AllUserSettingsPath, m_AllUserDictionary);
             }
         }
 
@@ -864,15 +862,16 @@ namespace SmartMovie
         #region Settings File Handling
         //---------------------------------------------------------------------
         /// <summary>
-        ///     Writes settings to the specified file, overwriting any existing content.
+        ///     Writes settings to the specified file, overwriting any existing content; false when
+        ///     the file could not be written.
         /// </summary>
         //---------------------------------------------------------------------
-        private void WriteSettings(String filePath, SettingsDictionary dictionary)
+        private bool WriteSettings(String filePath, SettingsDictionary dictionary)
         {
             try
             {
                 // GetDirectoryName gives an empty string or null for a bare file name or a root
-                // path. CreateDirectory then throws, and the catch below only logs the error.
+                // path. CreateDirectory then throws, and the catch below logs the error.
                 string pathOnly = Path.GetDirectoryName(filePath);
                 if (!Directory.Exists(pathOnly))
                 {
@@ -897,10 +896,12 @@ namespace SmartMovie
             }
             catch (Exception e)
             {
-                // Failures are only logged and never thrown. Callers cannot tell that the file was
-                // not written.
+                // Failures are logged, not thrown; false tells the caller that the file was not
+                // written.
                 SmartMovieTraceLog.TraceLog("WriteSettings", e.ToString());
+                return false;
             }
+            return true;
         }
         //---------------------------------------------------------------------
         /// <summary>
@@ -916,7 +917,7 @@ namespace SmartMovie
             {
                 try
                 {
-                    using (FileStream fs = new FileStream(filePath, FileMode.Open))
+                    using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         // The root element must be a SettingsDictionary. Any other root makes the
                         // cast throw, and the catch turns that into null.
