@@ -144,7 +144,15 @@ namespace SmartMovie.Tests
             _model.DrawBorderEvent += (pos, deleted) => { borders.Add(pos); return true; };
             _model.DrawMarkInIconEvent += pos => true;
             _model.CurCreateMode = CreateModeEnum.MODE_MANUAL;
-            _model.Document = NewDocument(AddRecord(DbAssetManager.VideoAsset, 0.4), AddRecord(DbAssetManager.PictureAsset, 0.2));
+            IDocument document = NewDocument(AddRecord(DbAssetManager.VideoAsset, 0.4), AddRecord(DbAssetManager.PictureAsset, 0.2));
+            // A picture on a second track under both clips: the cut bounds and kind stay the first track's.
+            DbFileRecord under = AddRecord(DbAssetManager.PictureAsset, 0.6);
+            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+            insert.SetSequence(document.RootObjectId);
+            insert.InsertNewTrack = true;
+            insert.AddInsertInfo(new RecordInsertInfo(under.Guid, MTime.Unassigned, under.Duration));
+            Assert.True(ClassTypeImplementingInterface.CreateInstance<ICommandSequence>().Execute(insert));
+            _model.Document = document;
 
             _model.Position = 0.1;
             Assert.False(_model.IsPickPhotoBtnEnable);

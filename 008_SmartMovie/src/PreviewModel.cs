@@ -304,7 +304,7 @@ namespace SmartMovie
                 return false;
 
             var ret = false;
-            for (uint trackIndex = 0; trackIndex < trackNum; trackIndex++)
+            for (uint trackIndex = 0; trackIndex < trackNum && !ret; trackIndex++)
             {
                 ITrack track = seq.GetTrack(trackIndex);
                 // Audio tracks are skipped so that the range and type come from a visual clip.
