@@ -174,6 +174,23 @@ namespace SmartMovie.Tests
         }
 
         [Fact]
+        public void FolderTreeCountsIgnoreARemovedPathItLacks()
+        {
+            // The folder tree as LibraryFolderEditorModel builds it, of Tag nodes.
+            TreeBuilder<Tag> tree = new TreeBuilder<Tag>();
+            tree.AddNode("Trips/2020");
+            tree.RemoveNode("Trips/2021");
+            tree.RemoveNode("Work");
+            Assert.Equal(1, tree.RootNode.TotalCount);
+            Assert.Equal(1, tree.FindNode("Trips")[1].TotalCount);
+
+            // Its last reference gone, the path leaves the tree.
+            tree.RemoveNode("Trips/2020");
+            Assert.Equal(0, tree.RootNode.TotalCount);
+            Assert.Empty(tree.RootNode.Children);
+        }
+
+        [Fact]
         public void ItemsAreGroupedByYearAsSavedThenByMonth()
         {
             PublicInterface.Get<ISettings>().WriteSettingInt("Library", "GroupByIndex", (int)GroupByEnum.Year);

@@ -45,14 +45,14 @@ namespace SmartMovie
         }
 
         /// <summary>
-        /// Unhooks the old root before replacing it, so a discarded tree can no longer raise events
-        /// through this builder. Called by the constructor, so RootNode is never null.
+        /// Unhooks every node of the old tree before replacing it, so a discarded tree can no longer
+        /// raise events through this builder. Called by the constructor, so RootNode is never null.
         /// </summary>
         public void Clear()
         {
             if (_root != null)
             {
-                _root.PropertyChanged -= OnNodePropertyChanged;
+                VisitNodes(node => node.PropertyChanged -= OnNodePropertyChanged);
             }
             _root = new TNode();
             _root.FullPath = "root";
@@ -111,8 +111,7 @@ namespace SmartMovie
         {
             string[] names = fullNodePath.Split(new char[] { separator }, StringSplitOptions.RemoveEmptyEntries);
             // With a node instance, only the last path segment may be created. If any parent
-            // segment is missing, nothing is added, although TotalCount has already been raised on
-            // the nodes walked so far.
+            // segment is missing, nothing is added and the counts stay as they were.
             AddRefPathToTreeRec(names, 0, _root, node, null, false, null, 1); // add node to end
         }
 
@@ -239,6 +238,13 @@ namespace SmartMovie
         /// </summary>
         private void AddRefPathToTreeRec(string[] names, int dirIndex, TNode node, TNode addNode, TNode insertRelativeNode, bool insertBefore, Action<TNode, int> nodeInitAction, int addedRefCount)
         {
+            // Sorted insertion picks its own position, so a relative position cannot be
+            // honoured. This throws before any count is raised or any node is hooked.
+            if (_sorted && insertRelativeNode != null)
+            {   // for sorted node, relative node info is invalid
+                throw new Exception("TreeBuilder::AddRefPathToTreeRec - cannot insert node when sorted option is turned on");
+            }
+
             // increment total count for each node in path
             node.TotalCount += addedRefCount;
 
@@ -263,7 +269,11 @@ namespace SmartMovie
                 // A supplied instance only stands for the last segment. Intermediate segments must
                 // already exist.
                 if (addNode != null && dirIndex < names.Length - 1)
-                {   //it actually means node path does not exist!
+                {   //it actually means node path does not exist! - take back the counts raised on the way
+                    for (TreeNode walked = node; walked != null; walked = walked.Parent)
+                    {
+                        walked.TotalCount -= addedRefCount;
+                    }
                     return;
                 }
                 currNode = addNode != null ? addNode : new TNode();
@@ -278,13 +288,6 @@ namespace SmartMovie
                     nodeInitAction(currNode, dirIndex);
                 }
                 currNode.PropertyChanged += OnNodePropertyChanged;
-
-                // Sorted insertion picks its own position, so a relative position cannot be
-                // honoured. This throws after the node is already hooked to OnNodePropertyChanged.
-                if (_sorted && insertRelativeNode != null)
-                {   // for sorted node, relative node info is invalid
-                    throw new Exception("TreeBuilder::AddRefPathToTreeRec - cannot insert node when sorted option is turned on");
-                }
 
                 if (_sorted)
                 {
@@ -313,8 +316,7 @@ namespace SmartMovie
                     foreach (var item in node.Children)
                     {
                         // Matches by reference, not by name. If the relative node is not a child,
-                        // the new node is never added to Children, yet recursion still continues
-                        // into it.
+                        // the new node is added at the end.
                         if ((object)item == (object)insertRelativeNode)
                         {
                             if (insertBefore)
@@ -338,6 +340,10 @@ namespace SmartMovie
                         }
                         pos++;
                     }
+                    if (!node.Children.Contains(currNode))
+                    {
+                        node.Children.Add(currNode);
+                    }
                 }
                 else
                 {   // add new node at the end
@@ -348,12 +354,13 @@ namespace SmartMovie
         }
 
         /// <summary>
-        /// Walks the matching path first, so counts drop bottom-up. The root's TotalCount drops
-        /// even when the path does not exist, and every matching sibling, not just the first, is
-        /// followed.
+        /// Walks the matching path first, so counts drop bottom-up, and only on a path that exists;
+        /// every matching sibling, not just the first, is followed. Returns whether the path was
+        /// found.
         /// </summary>
-        private void UnrefRemovePathFromTreeRec(string[] names, int dirIndex, TNode node)
+        private bool UnrefRemovePathFromTreeRec(string[] names, int dirIndex, TNode node)
         {
+            bool found = dirIndex == names.Length;
             if (dirIndex < names.Length)
             {
                 foreach (TreeNode c in node.Children)
@@ -361,13 +368,17 @@ namespace SmartMovie
                     var n = (TNode)c;
                     if (string.Compare(n.Name, names[dirIndex], true) == 0)
                     {
-                        UnrefRemovePathFromTreeRec(names, dirIndex + 1, n);
+                        found |= UnrefRemovePathFromTreeRec(names, dirIndex + 1, n);
                     }
                 }
             }
             else
             {
                 node.Count--;
+            }
+            if (!found)
+            {
+                return false;
             }
             node.TotalCount--;
 
@@ -389,6 +400,7 @@ namespace SmartMovie
             {
                 node.Children.Remove(child);
             }
+            return true;
         }
 
         // bubble property changed event up to root

@@ -92,11 +92,19 @@ namespace SmartMovie
                 if (this._children != null)
                 {
                     this._children.CollectionChanged -= OnChildrenCollectionChanged;
+                    foreach (var child in this._children)
+                    {
+                        child.Parent = null;
+                    }
                 }
                 this._children = value;
                 if (this._children != null)
                 {
                     this._children.CollectionChanged += OnChildrenCollectionChanged;
+                    foreach (var child in this._children)
+                    {
+                        child.Parent = this;
+                    }
                 }
                 this.RaisePropertyChanged("Children");
             }
@@ -133,7 +141,7 @@ namespace SmartMovie
                 }
 
                 this.RaisePropertyChanged("Name");
-                this.RaisePropertyChanged("Label");
+                this.RaisePropertyChanged("DisplayName");
                 this.RaisePropertyChanged("FullPath");
                 this.RaisePropertyChanged("Path");
             }
@@ -192,8 +200,8 @@ namespace SmartMovie
 
         private void OnChildrenCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Parent is set from the first new item on Add and cleared from the first old item on
-            // Remove; other actions leave Parent unchanged.
+            // Parent is set from the first new item on Add, cleared from the first old item on
+            // Remove, and both on Replace; other actions leave Parent unchanged.
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -201,6 +209,10 @@ namespace SmartMovie
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     (e.OldItems[0] as TreeNode).Parent = null;
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    (e.OldItems[0] as TreeNode).Parent = null;
+                    (e.NewItems[0] as TreeNode).Parent = this;
                     break;
             }
         }
