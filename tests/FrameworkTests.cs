@@ -229,6 +229,18 @@ namespace SmartMovie.Tests
         }
 
         [Fact]
+        public void SelectionTellsWhenTheCurrentItemStopsBeingActive()
+        {
+            SelectionModel<string> selection = new SelectionModel<string>();
+            selection.SetCurrentItemActivate("a");
+            List<string> changed = new List<string>();
+            selection.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            selection.CurrentItem = "b";
+            Assert.False(selection.IsCurrentItemActive);
+            Assert.Contains("IsCurrentItemActive", changed);
+        }
+
+        [Fact]
         public void SettingsReadBackInBothScopes()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());

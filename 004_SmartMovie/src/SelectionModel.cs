@@ -41,11 +41,16 @@ namespace SmartMovie
                     _hasCurrentItem = value;
                     // Without a current item there is nothing to be active, so the active flag
                     // drops with it.
+                    bool wasActive = _isCurrentItemActive;
                     if (!value)
                     {
                         _isCurrentItemActive = false;
                     }
                     OnPropertyChanged(nameof(HasCurrentItem));
+                    if (wasActive != _isCurrentItemActive)
+                    {
+                        OnPropertyChanged(nameof(IsCurrentItemActive));
+                    }
                 }
             }
         }
@@ -64,8 +69,13 @@ namespace SmartMovie
                     _hasCurrentItem = true;
                     // Any new current item starts inactive until SetCurrentItemActivate is called.
                     // ActiveItem keeps its old value until then.
+                    bool wasActive = _isCurrentItemActive;
                     _isCurrentItemActive = false;
                     OnPropertyChanged(nameof(CurrentItem));
+                    if (wasActive)
+                    {
+                        OnPropertyChanged(nameof(IsCurrentItemActive));
+                    }
                 }
             }
         }
@@ -128,7 +138,8 @@ namespace SmartMovie
         // Don't pay for an enumeration
         public void RemoveItems(int startIndex, int count)
         {
-            if (_hasAnchorItem && SelectedItems.Contains(_anchorItem))
+            int anchorIndex = SelectedItems.IndexOf(_anchorItem);
+            if (_hasAnchorItem && anchorIndex >= startIndex && anchorIndex < startIndex + count)
             {
                 _hasAnchorItem = false;
             }
@@ -141,6 +152,7 @@ namespace SmartMovie
         public void SetSelectedItem(T item)
         {
             SelectedItems.Clear();
+            _hasAnchorItem = false;
             AddItem(item);
         }
 
