@@ -204,6 +204,7 @@ namespace SmartMovie
                 if (key == null)
                     return;
                 string path = key.GetValue(string.Empty) as string; 
+                key.Close();
                 if(string.IsNullOrEmpty(path)||!System.IO.File.Exists(path))
                     return;
 

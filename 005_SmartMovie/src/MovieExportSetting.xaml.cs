@@ -322,8 +322,8 @@ namespace SmartMovie
         /// <summary>
         /// Presets 0 to 3 all use H.264 and the regional default frame rate: 0 is 4K High, 1 is FHD
         /// High, 2 is 4K Medium, and 3 is HD Medium. The orientation follows IsAspect16_9. Any
-        /// other index leaves the settings untouched and only refreshes the resolution and the
-        /// estimate.
+        /// other index leaves the settings untouched and only refreshes the resolution, the frame
+        /// rate and the estimate.
         /// </summary>
         private void UpdateOtherSettingByPresets()
         {
@@ -368,7 +368,11 @@ namespace SmartMovie
                     break;
             }
             _currentMovieResolution = (_movieResolution)_resolutionSelectedIndex;
+            // The frame rate index follows the rate the preset set, so the selector shows it and
+            // picking another rate reaches the setter.
+            _frameRateSelectedIndex = (int)_currentMovieFrameRate;
             NotifyPropertyChanged("ResolutionSelectedIndex");
+            NotifyPropertyChanged("FrameRateSelectedIndex");
             CalcEstimatedFileSize();
         }
 

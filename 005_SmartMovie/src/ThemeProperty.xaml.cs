@@ -34,6 +34,10 @@ namespace SmartMovie
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded fires again after the control is unloaded and shown again; the items are
+            // already there then.
+            if (themeCombo.Items.Count > 0)
+                return;
             // Items are added in enum order; ThemeSelectIndex casts the index straight to
             // EnumTheme, so both lists must keep the same order.
             themeCombo.Items.Add(StringTranslator.GetString("SmartMovieEditor.MediaFilter.Theme.Birthday"));
