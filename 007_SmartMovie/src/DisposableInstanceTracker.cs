@@ -15,10 +15,12 @@ public class CDisposableInstance : IDisposableInstance {
 public class DisposableInstanceTracker
 {
   public static void AddInstance(IDisposableInstance instance) {
-    if (_instanceTracker == null) {
+    // Read once, so DisposeAll detaching the tracker after the check leaves nothing null to lock.
+    SmartMovie.IndexedInstanceTracker<System.WeakReference> tracker = _instanceTracker;
+    if (tracker == null) {
       return;
     }
-    lock (_instanceTracker) {
+    lock (tracker) {
       // Checked again inside the lock because DisposeAll may have detached the tracker after the
       // first check.
       if (_instanceTracker == null) {
@@ -33,10 +35,11 @@ public class DisposableInstanceTracker
   }
 
   public static void RemoveInstance(IDisposableInstance instance) {
-    if (_instanceTracker == null) {
+    SmartMovie.IndexedInstanceTracker<System.WeakReference> tracker = _instanceTracker;
+    if (tracker == null) {
       return;
     }
-    lock (_instanceTracker) {
+    lock (tracker) {
       if (_instanceTracker == null) {
         return;
       }

@@ -260,11 +260,15 @@ namespace PelriTro
 
         public static DocumentManager Instance()
         {
-            if (_instance == null && !_shutDown)
+            // Locked, so two threads asking first still build one manager between them.
+            lock (typeof(DocumentManager))
             {
-                _instance = new DocumentManager();
+                if (_instance == null && !_shutDown)
+                {
+                    _instance = new DocumentManager();
+                }
+                return _instance;
             }
-            return _instance;
         }
 
         public static void Shutdown()

@@ -136,7 +136,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				return MasterObject().Name;
+				return _masterSnapshot.Name;
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				return MasterObject().UniqueName;
+				return _masterSnapshot.UniqueName;
 			}
 		}
 
@@ -159,7 +159,7 @@ namespace SmartMovie
 		/// <returns></returns>
 		public override String GetMetadata(String tagName)
 		{
-			return MasterObject().GetMetadata(tagName);
+			return _masterSnapshot.GetMetadata(tagName);
 		}
 
 		/// <summary>

@@ -23,16 +23,20 @@ namespace SmartMovie
         }
 
         /// <summary>
-        /// Each call allocates a UTF-16 copy on the global heap and keeps its pointer in _ptr for
-        /// Dispose to free. Null text returns a null pointer and allocates nothing.
+        /// The first call allocates a UTF-16 copy on the global heap and keeps its pointer in _ptr
+        /// for Dispose to free; later calls return the same copy. Null text returns a null pointer
+        /// and allocates nothing.
         /// </summary>
         public unsafe ushort* op_Implicit()
         {
             ushort* result;
             if (this._string != null)
             {
-                IntPtr intPtr = Marshal.StringToHGlobalUni(this._string);
-                this._ptr = intPtr;
+                if (this._ptr == IntPtr.Zero)
+                {
+                    IntPtr intPtr = Marshal.StringToHGlobalUni(this._string);
+                    this._ptr = intPtr;
+                }
                 result = (ushort*)((void*)this._ptr);
             }
             else
@@ -51,6 +55,7 @@ namespace SmartMovie
             if (this._string != null)
             {
                 Marshal.FreeHGlobal(this._ptr);
+                this._ptr = IntPtr.Zero;
             }
         }
 

@@ -151,15 +151,15 @@ namespace SmartMovie
 				} else {
 					return;
 				}
-			}
 
-			// This runs after the lock is released, so this dictionary removal is not made under
-			// the lock.
-			existingHandler = (IWeakListener)existingHandlerWeakReference.Target;
-			if (existingHandler == null) {
-				// The delegate and its target are dead, remove it
-				_typeToInterfaceDictionary.Remove(key);
-				return;
+				// Still under the lock, so the dead entry removed is the one just read and not a
+				// listener another thread set meanwhile.
+				existingHandler = (IWeakListener)existingHandlerWeakReference.Target;
+				if (existingHandler == null) {
+					// The delegate and its target are dead, remove it
+					_typeToInterfaceDictionary.Remove(key);
+					return;
+				}
 			}
 
 			// and now we can call it

@@ -88,6 +88,7 @@ namespace msclr.interop {
       // The zero check covers a null source string, for which nothing was allocated.
       if (_ip != IntPtr.Zero) {
         Marshal.FreeHGlobal(_ip);
+        _ip = IntPtr.Zero;
       }
     }
 
@@ -165,6 +166,7 @@ namespace msclr.interop {
     private void Release() {
       if (_ip != IntPtr.Zero) {
         Marshal.FreeBSTR(_ip);
+        _ip = IntPtr.Zero;
       }
     }
 
