@@ -171,6 +171,22 @@ namespace SmartMovie.Tests
             _model.FolderModel.RefreshTags();
             Assert.NotEqual(id, again);
             Assert.Equal(1, listed());
+
+            // Folders made and selected one after another while the counts are being taken are
+            // all counted.
+            List<Tag> made = new List<Tag>();
+            for (int i = 0; i < 40; i++)
+            {
+                uint madeID = (uint)db.CreateTag("Folder " + Guid.NewGuid().ToString("N"), TagType.Folder);
+                _model.FolderModel.RefreshTags();
+                Assert.True(_model.FolderModel.RefreshTagSelected(madeID));
+                made.Add(_model.FolderModel.SelectedTag);
+                Thread.Sleep(i % 10);
+            }
+            Wait(() => made.All(folder => folder.IsInitCountText));
+
+            // A folder list made for a tag type alone starts no counting thread, and shuts down.
+            Assert.True(new TagEditorModel(TagType.Folder).Shutdown());
         }
 
         [Fact]
@@ -187,6 +203,18 @@ namespace SmartMovie.Tests
             _model.GroupType = GroupByEnum.Month;
             Wait(() => _model.Groups.Count == 3);
             Assert.Equal(new[] { "2019/3:1", "2019/7:1", "2021/7:1" }, groups());
+        }
+
+        [Fact]
+        public void FaceGroupingsWholeResultKeepsWhatTheSelectedFilterHides()
+        {
+            Start(("a.jpg", Day), ("b.jpg", Day.AddDays(1)));
+            List<uint> ids = Items().Select(item => item.RecordID).OrderBy(id => id).ToList();
+            _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { -1, ids.Take(1).ToList() } };
+            _model.IsSelectedButtonState = true;
+            _model.GroupType = GroupByEnum.Face;
+            // Pictures with no face are in the group of face -1, the selected one and the other.
+            Assert.Equal(ids, _model.DisplayResult[-1].OrderBy(id => id));
         }
 
         [Fact]

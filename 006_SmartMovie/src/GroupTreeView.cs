@@ -299,8 +299,8 @@ namespace SmartMovie
 
 				var selectArgs = new SelectionAdorner.SelectEventArgs( SelectionAdorner.SelectEvent );
 				// A focus change made from the keyboard has no mouse position, so the item's
-				// centre is sent instead.
-				selectArgs.MousePosition = TranslatePoint( new Point(Width / 2, Height / 2), this );
+				// centre, from its laid-out size, is sent instead.
+				selectArgs.MousePosition = TranslatePoint( new Point(ActualWidth / 2, ActualHeight / 2), this );
 				this.RaiseEvent( selectArgs );
 			}
 		}

@@ -137,8 +137,8 @@ namespace SmartMovie
                 return;
             }
             System.Collections.Generic.List<LibraryGroupControl> availableGroups = new System.Collections.Generic.List<LibraryGroupControl>();
-            // Groups must be set when visible; a null list is not guarded here.
-            foreach (var group in Groups)
+            // No list yet, or one cleared to null, shows no groups.
+            foreach (var group in Groups ?? new List<LibraryGroup>())
             {
                 LibraryGroupControl gc = FindGroupControl(group, true);
                 if (gc == null)

@@ -10,13 +10,22 @@ namespace SmartMovie
             base.OnLoaded(sender, e);
             if(Group != null)
             {
+                Group.PropertyChanged -= OnGroupPropertyChanged;
                 Group.PropertyChanged += OnGroupPropertyChanged;
             }
         }
 
+        /// <summary>
+        /// The handler leaves the old group; the new group gets it now if the panel is loaded,
+        /// else when it loads.
+        /// </summary>
         protected override void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (Group != null)
+            if (e.OldValue is LibraryGroup)
+            {
+                (e.OldValue as LibraryGroup).PropertyChanged -= OnGroupPropertyChanged;
+            }
+            if (Group != null && IsLoaded)
             {
                 Group.PropertyChanged -= OnGroupPropertyChanged;
                 Group.PropertyChanged += OnGroupPropertyChanged;

@@ -712,7 +712,7 @@ namespace SmartMovie
                                 groupIsSelect = IsInSelectedFilesInGroups(result, faceID, RefreshSelectStateWithFaceID);
                                 // With the selected filter on, a record is left out of a face
                                 // group unless it was selected in that same face's group.
-                                if (_isSelectedButtonState && !groupIsSelect)
+                                if (_isSelectedButtonState && !ignoreFilter && !groupIsSelect)
                                 {
                                     continue;
                                 }
@@ -737,7 +737,7 @@ namespace SmartMovie
                             {
                                 groupIsSelect = IsInSelectedFilesInGroups(result, -1, RefreshSelectStateWithFaceID);
 
-                                if (_isSelectedButtonState && !groupIsSelect)
+                                if (_isSelectedButtonState && !ignoreFilter && !groupIsSelect)
                                 {
                                     continue;
                                 }
@@ -965,7 +965,7 @@ namespace SmartMovie
                         {
                             sqlStr = string.Format("select count(*) from recordtags a, RecordPropertys b where a.recordid = {0} and b.recordid = {1} and b.PropertyName='DataType' and b.PropertyValue in ({2})", item.RecordID, item.RecordID, DbAssetManager.PictureAsset);
                             results = db.Query(sqlStr);
-                            if (results != null && results[0] == 1)
+                            if (results != null && results[0] >= 1)
                             {
                                 centralImgItem = item;
                             }

@@ -105,7 +105,8 @@ namespace SmartMovie
 
         /// <summary>
         /// Stops after the first record whose cache it actually builds and resumes the scan on a
-        /// later idle call; only a full pass that builds nothing sets the complete flag.
+        /// later idle call; only a full pass that builds nothing leaves the complete flag set. The
+        /// flag is set before the records are read, so a change during the pass clears it again.
         /// </summary>
         private void TryCreateThumbCache()
         {
@@ -113,6 +114,7 @@ namespace SmartMovie
             {
                 return;
             }
+            _isComplete = true;
             IAssetDbQuery db = PublicInterface.Get<IAssetDbQuery>();
             IThumbnailLoader loader = PublicInterface.Get<IThumbnailLoader>() as IThumbnailLoader;
             var recordIDs = db.Query("select recordid from MainRecords;");
@@ -129,12 +131,10 @@ namespace SmartMovie
                 isRendered = loader.TryCreateThumbCache(queryStruct);
                 if(isRendered)
                 {
+                    _isComplete = false;
                     return;
                 }
             }
-            // Reached only when no record needed a cache, including when the query returns no
-            // records.
-            _isComplete = true;
         }
 
         public void StartThread()

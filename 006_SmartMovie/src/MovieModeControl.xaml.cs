@@ -568,7 +568,7 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             ComboSelectedIndex = iSettings.ReadSettingInt("Library", "FixedDurationIndex",1);
             IsEffectsEnable = iSettings.ReadSettingBool("Library", "EffectCheckBox", false);
             IsTransitionEnable = iSettings.ReadSettingBool("Library", "TransitionCheckBox", true);
-            IsDateTagEnable = iSettings.ReadSettingBool("Library", "IsDateTagEnable", true);
+            IsDateTagEnable = iSettings.ReadSettingBool("Library", "IsDateTagEnable", false);
             IsTitlesEnable = iSettings.ReadSettingBool("Library", "TitleCheckBox", false);
             // Music settings are restored here only if tracks already exist. Otherwise
             // InitMusicList restores them once the asynchronous load finishes.
@@ -677,8 +677,8 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
 
         private void RefreshMusicItemIndex(string[] files)
         {
-            // Positions counted here run over every record from GetMusicRecList, including null
-            // ones.
+            // Positions count only the records InitMusicList lists, those whose file is on disk,
+            // so they match the combo.
             var fileList = GetMusicRecList();
             bool find = true;
             // Each matched file overwrites MusicComboIndex, so with files A and B both found, B
@@ -692,6 +692,10 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
                 int loop = 0;
                 foreach (var fileRecord in fileList)
                 {
+                    if (fileRecord == null || !File.Exists(fileRecord.FullPath))
+                    {
+                        continue;
+                    }
                     if (fileRecord != null)
                     {
                         // Backslashes become forward slashes before a case-insensitive compare

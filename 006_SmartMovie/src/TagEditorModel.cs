@@ -179,7 +179,10 @@ namespace SmartMovie
                         tag.IsSortEnable = false;
                         tag.IsAll = true;
                     }
-                    _tags.Add(tag);
+                    lock (_tags)
+                    {
+                        _tags.Add(tag);
+                    }
                     addedTags.Add(tag);
                 }
             }
@@ -191,7 +194,10 @@ namespace SmartMovie
                 if (!results.Contains(_tags[i].TagID))
                 {
                     removedTags.Add(_tags[i]);
-                    _tags.RemoveAt(i);
+                    lock (_tags)
+                    {
+                        _tags.RemoveAt(i);
+                    }
                 }
                 else
                 {
@@ -258,8 +264,9 @@ namespace SmartMovie
         }
 
         /// <summary>
-        /// Runs on the worker thread and reads _tags there. Only FileCount and IsInitCountText are
-        /// written, and those go back through the dispatcher.
+        /// Runs on the worker thread and reads a copy of _tags there, taken under the lock that
+        /// RefreshTags changes it under. Only FileCount and IsInitCountText are written, and those
+        /// go back through the dispatcher.
         /// </summary>
         public void RefreshFileCount()
         {
@@ -271,11 +278,20 @@ namespace SmartMovie
                 return;
             }
 
-            foreach (Tag tag in _tags)
+            List<Tag> tags;
+            lock (_tags)
+            {
+                tags = _tags.ToList();
+            }
+            // The flag is taken and cleared before counting, so an "all" result queued during
+            // this pass always makes the next pass recount every folder.
+            bool refreshAllFolder = _isNeedRefreshAllFolder;
+            _isNeedRefreshAllFolder = false;
+            foreach (Tag tag in tags)
             {
                 // Recounts the selected folder, any folder never counted, and the "all" folder.
                 // The "all" result sets a flag that makes the next pass recount every folder.
-                if (tag.IsSelected || !tag.IsInitCountText || tag.IsAll || _isNeedRefreshAllFolder)
+                if (tag.IsSelected || !tag.IsInitCountText || tag.IsAll || refreshAllFolder)
                 {
                     fileListTagID = tag.TagID;
 
@@ -297,6 +313,11 @@ namespace SmartMovie
 
                     List<uint> results = new List<uint>();
                     results = query.Query(sql);
+                    // A failed count leaves the folder's count as it was.
+                    if (results == null)
+                    {
+                        continue;
+                    }
 
                     this._uiDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
@@ -310,18 +331,16 @@ namespace SmartMovie
                    ));
                 }
             }
-            // Clearing here can race with the queued "all" callback, so it decides whether the
-            // next pass recounts every folder.
-            _isNeedRefreshAllFolder = false;
         }
 
         /// <summary>
-        /// Blocks until the worker loop sees _shutdown and exits, which is within about 10 ms.
+        /// Blocks until the worker loop sees _shutdown and exits, which is within about 10 ms. A
+        /// model made with the TagType constructor has no worker to wait for.
         /// </summary>
         public override bool Shutdown()
         {
             _shutdown = true;
-            while (_dbQueryThread.IsAlive)
+            while (_dbQueryThread != null && _dbQueryThread.IsAlive)
             {
                 System.Threading.Thread.Sleep(10);
             }

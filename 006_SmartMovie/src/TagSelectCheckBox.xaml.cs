@@ -60,6 +60,29 @@ namespace SmartMovie
 			item.PropertyChanged += new PropertyChangedEventHandler( OnTagPropertyChanged );
 		}
 
+		/// <summary>
+		/// The tag lets go of the item while it is unloaded; Loaded attaches the handler again.
+		/// </summary>
+		private void OnUnloaded( object sender, RoutedEventArgs e )
+		{
+			Tag item = DataContext as Tag;
+			if( item != null )
+				item.PropertyChanged -= new PropertyChangedEventHandler( OnTagPropertyChanged );
+		}
+
+		/// <summary>
+		/// The handler moves from the old tag to the new one while the item is loaded.
+		/// </summary>
+		private void OnDataContextChanged( object sender, DependencyPropertyChangedEventArgs e )
+		{
+			Tag item = e.OldValue as Tag;
+			if( item != null )
+				item.PropertyChanged -= new PropertyChangedEventHandler( OnTagPropertyChanged );
+			item = e.NewValue as Tag;
+			if( item != null && IsLoaded )
+				OnLoaded( sender, null );
+		}
+
 		public override void OnApplyTemplate()
 		{
 			base.OnApplyTemplate();
@@ -67,9 +90,9 @@ namespace SmartMovie
 			textEdit = Template.FindName( "PART_textEdit", this ) as TextBlock;
 			inputTextBox = Template.FindName( "inputTextBox", this ) as TextBox;
 
-			if( textEdit != null )
+			if( inputTextBox != null )
 			{
-				textEdit.KeyDown += new KeyEventHandler( OnTextBoxKeyDown );
+				inputTextBox.KeyDown += new KeyEventHandler( OnTextBoxKeyDown );
 			}
 		}
 

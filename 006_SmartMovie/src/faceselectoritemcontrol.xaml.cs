@@ -54,10 +54,24 @@ namespace SmartMovie
             LibraryGroup input = DataContext as LibraryGroup;
             if (input != null)
             {
+                input.PropertyChanged -= Item_PropertyChanged;
                 input.PropertyChanged += Item_PropertyChanged;
             }
 
             Refresh();
+        }
+
+        /// <summary>
+        /// The group lets go of the control while it is out of the visual tree; Loaded listens
+        /// again.
+        /// </summary>
+        private void ItemsPanelControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            LibraryGroup input = DataContext as LibraryGroup;
+            if (input != null)
+            {
+                input.PropertyChanged -= Item_PropertyChanged;
+            }
         }
 
         internal void OnCanDrag(object sender, CanDragEventArgs e)
