@@ -103,6 +103,9 @@ namespace SmartMovie.Tests
             WaitFor(() => HasDurations(1.0, 3.0));
             Assert.False(_model.DoEditAction(EditActions.clipDelete, new EditActionParameterBase()).CanDo);
 
+            // Simulated, as when a menu asks whether it is available, delete-all closes nothing.
+            Assert.True(_model.DoEditAction(EditActions.ClipDeleteAll, EditActionType.simulateIt, new EditActionParameterBase()).CanDo);
+            Assert.NotNull(_documents.GetDocument(_docId));
             _model.DoEditAction(EditActions.ClipDeleteAll, new EditActionParameterBase());
             Assert.Null(_model.Document);
             Assert.Null(_documents.GetDocument(_docId));
@@ -122,6 +125,12 @@ namespace SmartMovie.Tests
             Select(0);
             Assert.True(_model.DoEditAction(EditActions.clipMove, new EditActionParameterClipMove(5.5, 0)).CanDo);
             WaitFor(() => HasDurations(2.0 - 10 * frame, 3.0, 1.0));
+
+            // The track panel learns from the change list that the moved clip 0 is now clip 2.
+            ListElementChangeInfo[] moves = { new ListElementChangeInfo { ChangeType = ListElementChangeType.Moved, OldIndex = 0, NewIndex = 2 } };
+            ListElementChangeInfo trackChange = new ListElementChangeInfo { ElementId = _model.Sequence.GetTrackEntryId(0), ChangeType = ListElementChangeType.Modified, ChildListChanges = moves };
+            ObjectChangedInfo change = new ObjectChangedInfo { ObjectId = _model.Sequence.ObjectId, CustomChangeInfo = new List<object> { new SequenceChangeInfo { Changes = new[] { trackChange } } } };
+            Assert.Equal(new[] { new KeyValuePair<uint, uint>(0, 2) }, RefreshDetection.GetTrackClipIndexChanges(_model.Sequence, new[] { change }, 0));
         }
 
         [Fact]

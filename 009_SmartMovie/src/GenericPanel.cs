@@ -176,6 +176,8 @@ namespace SmartMovie
 			{
 				OnRemoveRenderInfo(renderInfo);
 			}
+			// OnSingleLoaded and GetRenderInfo create them again with the panel's current state.
+			_renderInfoList.Clear();
 		}
 
 		protected virtual void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -182,8 +182,8 @@ namespace SmartMovie
 
             _changeInfos = changeInfos;
             // The cache is filled before RefreshTrigger, since OnSetContainerProperties hands
-            // _track to every clip.
-            _track = Sequence.GetTrack(TrackStructure.TrackIndex);
+            // _track to every clip; the Track getter leaves it null for an index out of range.
+            _track = Track;
 
             //添加强制刷新的可能性
             bool bForceChange = RefreshDetection.IsTrackInChangedInfos(Sequence, changeInfos, TrackStructure, true);

@@ -487,9 +487,10 @@ namespace SmartMovie
                 double x = GetXFromTime(recIn);
 
                 // Near-zero and negative values are set to 0, so clips that start before the
-                // visible range are drawn from the left edge.
+                // visible range are drawn from the left edge, without the part before it.
                 if (x < 1e-06)
                 {
+                    width += x;
                     x = 0d;
                 }
 

@@ -101,9 +101,8 @@ namespace SmartMovie
                                 {
                                     foreach (var ch in changeInfo.ChildListChanges)
                                     {
-                                        // Removes have no new index to map to, and Moved
-                                        // entries are left out here as well.
-                                        if (ch.ChangeType != ListElementChangeType.Removed && ch.ChangeType != ListElementChangeType.Moved)
+                                        // Removes have no new index to map to.
+                                        if (ch.ChangeType != ListElementChangeType.Removed)
                                         {
                                             indices.Add(new KeyValuePair<uint, uint>(ch.OldIndex, ch.NewIndex));
 

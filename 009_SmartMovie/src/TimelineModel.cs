@@ -336,8 +336,10 @@ namespace SmartMovie
         {
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
-            if (actionType == EditActionType.cancel)
+            // A simulation only reports that delete-all can be done; it closes nothing.
+            if (actionType != EditActionType.doIt)
             {
+                result.CanDo = actionType == EditActionType.simulateIt;
                 return result;
             }
 
@@ -346,6 +348,7 @@ namespace SmartMovie
             IDocumentManager docMgr = PublicInterface.Get<IDocumentManager>();
             if (docMgr != null)
             {
+                result.CanDo = true;
                 docMgr.CloseDocument(_doc.DocumentId);
                 SetDocument(null);
                 OnPropertyChanged("CloseDocument");

@@ -95,14 +95,19 @@ namespace PelriTro
             {
                 timelineview.TimelineModel.IsSliderVis = false;
                 timelineview.TimelineModel.IsTimeTextVis = false;
-            }
-            // These subscriptions run even when timelineview is null, and there is no unsubscribe
-            // in this code, so each Loaded event adds another handler.
-            timelineview.TimelineModel.TimelineDrawBorderEvent += OnDrawBorder;
-            timelineview.TimelineModel.TimelineDrawMarkInIconEvent += OnDrawMarkInIcon;
-            timelineview.TimelineModel.RefreshBorderWhenDeleteClipEvent += OnDeleteBorder;
+                // Loaded fires again when the control is shown again; removing before adding
+                // keeps exactly one subscription each.
+                timelineview.TimelineModel.TimelineDrawBorderEvent -= OnDrawBorder;
+                timelineview.TimelineModel.TimelineDrawBorderEvent += OnDrawBorder;
+                timelineview.TimelineModel.TimelineDrawMarkInIconEvent -= OnDrawMarkInIcon;
+                timelineview.TimelineModel.TimelineDrawMarkInIconEvent += OnDrawMarkInIcon;
+                timelineview.TimelineModel.RefreshBorderWhenDeleteClipEvent -= OnDeleteBorder;
+                timelineview.TimelineModel.RefreshBorderWhenDeleteClipEvent += OnDeleteBorder;
 
-            ((Model)timelineview.TimelineModel).PropertyChanged += OnModelPropertyChanged;
+                ((Model)timelineview.TimelineModel).PropertyChanged -= OnModelPropertyChanged;
+                ((Model)timelineview.TimelineModel).PropertyChanged += OnModelPropertyChanged;
+            }
+            _editStateMachine.EditStateChangeEvent -= OnEditStateChanged;
             _editStateMachine.EditStateChangeEvent += OnEditStateChanged;
         }
         private void OnBasicTimelineControlDragEnter(object sender, DragEventArgs e)
@@ -268,7 +273,7 @@ namespace PelriTro
                 Point headPosition = GetMousePoint(e, headBar);
 
                 HitTestResult result = VisualTreeHelper.HitTest(timelineScroller, movePosition);
-                HitTestResult headResult = VisualTreeHelper.HitTest(timelineScroller, headPosition);
+                HitTestResult headResult = VisualTreeHelper.HitTest(headBar, headPosition);
 
                 if (result == null && headResult == null)
                 {
@@ -909,7 +914,8 @@ namespace PelriTro
                             {
                                 // Children are removed from the live collection while the loop
                                 // walks the uiArr snapshot, so the indexes being walked stay
-                                // valid.
+                                // valid. Child i pairs with list entry i - 1, which goes too.
+                                _borderStartTimeList.RemoveAt(TrackGrid.Children.IndexOf(borderDrag) - 1);
                                 TrackGrid.Children.Remove(borderDrag);
                                 Count++;
                             }
@@ -1089,9 +1095,10 @@ namespace PelriTro
             double duration = (double)Sequence.GetDuration();
 
             leftBorder = 0;
-            // By default the right limit is the end of the sequence, in pixels.
-            // GetLeftAndRightBorder then narrows both limits to the nearest neighbouring ranges.
-            rightBorder = GetWidthFromTime(duration);//默认是在最右边，即为视频时长
+            // By default the right limit is the end of the sequence, in pixels from the visible
+            // start as the margins are. GetLeftAndRightBorder then narrows both limits to the
+            // nearest neighbouring ranges.
+            rightBorder = GetWidthFromTime(duration - VisibleStartTime);//默认是在最右边，即为视频时长
 
             GetLeftAndRightBorder(leftStart, rightStart, ref leftBorder, ref rightBorder);
 
@@ -1493,9 +1500,10 @@ namespace PelriTro
                         }
                     }
 
+                    // A clip with no overlapping range goes on to the next deleted clip.
                     if (DeleteIndex.Count == 0)
                     {
-                        return false;
+                        continue;
                     }
 
                     // Deleting in descending index order keeps the indexes still to be removed
