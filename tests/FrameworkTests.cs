@@ -20,7 +20,16 @@ namespace SmartMovie.Tests
     /// <summary>
     /// Registrations in this assembly (SmartMovieTests.dll matches SmartMovie*.dll) for the
     /// ExtenderManager test: Later depends on what Early publishes; Retry answers Ignored once.
+    /// Shared is an abstract base of the kind a plug-in keeps beside its registrations.
     /// </summary>
+    public abstract class SharedRegistration : ExtenderRegistration
+    {
+        public override Error PostInit()
+        {
+            return Error.NoError;
+        }
+    }
+
     public class EarlyRegistration : ExtenderRegistration
     {
         public override Error GetDependencies(out string[] depending, out string[] publishing)
@@ -251,6 +260,7 @@ namespace SmartMovie.Tests
         public void VideoFormatPresetsLookupAndAspect()
         {
             CMTimeFactory.Register();
+            VideoFormatPresets.FillVideoFormatPresetList(OutStandard.PAL);
             VideoFormatPresets.Preset pal = VideoFormatPresets.Presets.Find(p => p.Name == "VideoFormatPreset.PALStandard43");
             VideoFormat copy = new VideoFormat { PixelX = 720, PixelY = 576, PixelAspect = VideoFormatPresets.PR_PAL, FrameLength = VideoFormatPresets.Speed_25, InterlacedType = InterlacedType.OddLinesOnOddFields, Bitrate = 1000 };
             Assert.Equal(pal.Name, VideoFormatPresets.GetPresetName(copy));
@@ -264,6 +274,8 @@ namespace SmartMovie.Tests
             copy.PixelAspect = 1;
             Assert.Equal(VideoFormatPresets.INVERT_WIDESCREEN_ASPECT_RATIO, VideoFormatPresets.GetAspectRatio(copy));
             Assert.Equal("VideoFormatPreset.Custom", VideoFormatPresets.GetPresetName(copy));
+            copy.PixelAspect = null;
+            Assert.Equal(VideoFormatPresets.WIDESCREEN_ASPECT_RATIO, VideoFormatPresets.GetAspectRatio(copy));
 
             VideoFormat hd = new VideoFormat { PixelX = 1920, PixelY = 1080, PixelAspect = 1, FrameLength = VideoFormatPresets.Speed_25, InterlacedType = InterlacedType.Progressive };
             Assert.True(VideoFormatPresets.IsHighDefinition(hd));

@@ -127,7 +127,8 @@ namespace SmartMovie
             {        
                 LoadExtenders();
                 // Any exception from loading or initializing turns the whole result into Failed
-                // and leaves _isInitialized false, so Shutdown then does nothing.
+                // and leaves _isInitialized false, so Shutdown then stops only the extenders
+                // already started.
                 result = InitExtenders(allowPartlyFailed);
                 if (result == Result.Ok || (allowPartlyFailed && (result == Result.PartlyFailed)))
                 {
@@ -148,9 +149,9 @@ namespace SmartMovie
         /// <summary>   Shutdown.  </summary>
         public Result Shutdown()
         {
-            // Without a successful Initialize no extender was started, so there is nothing to shut
-            // down.
-            if(!_isInitialized)
+            // Without a successful Initialize nothing is to be shut down, unless a failed one had
+            // already started some extenders.
+            if(!_isInitialized && _initOrder.Count == 0)
             {
                 return Result.Ok;
             }
@@ -180,6 +181,7 @@ namespace SmartMovie
             }
 
             _regInfo.Clear();   
+            _initOrder.Clear();
             // The thread manager stops last because extender ShutDown calls may still rely on its
             // threads.
             PublicInterface.Get<IThreadManager>().Shutdown();
@@ -235,8 +237,9 @@ namespace SmartMovie
                         {
                             // One assembly may hold several registration types, and each one
                             // becomes its own entry. IsSubclassOf looks at the bases only, so a
-                            // type whose members cannot be loaded does not stop the search.
-                            if (type != null && type.IsSubclassOf(iExtReg))
+                            // type whose members cannot be loaded does not stop the search. An
+                            // abstract one cannot be created, so it is no entry of its own.
+                            if (type != null && !type.IsAbstract && type.IsSubclassOf(iExtReg))
                             {
                                 RegInfo     ri = new RegInfo();
                                 ri.dllName  = fi.Name;

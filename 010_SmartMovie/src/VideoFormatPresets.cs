@@ -98,9 +98,9 @@ namespace SmartMovie
         public static bool IsStandard(VideoFormat vf)
         {
             // Only the 4:3 SD pixel aspects are tested, so the widescreen SD presets (PR_W_NTSC,
-            // PR_W_PAL) are not standard here. PixelAspect.Value is read without a null check, and
-            // this runs first in GetAspectRatio.
-            return (System.Math.Abs(vf.PixelAspect.Value - PR_NTSC) < _roundingError || System.Math.Abs(vf.PixelAspect.Value - PR_PAL) < _roundingError);
+            // PR_W_PAL) are not standard here. A format without a pixel aspect is not standard, so
+            // GetAspectRatio, where this runs first, goes on to its other checks.
+            return (vf.PixelAspect != null && (System.Math.Abs(vf.PixelAspect.Value - PR_NTSC) < _roundingError || System.Math.Abs(vf.PixelAspect.Value - PR_PAL) < _roundingError));
         }
 
         public static bool IsWideScreen21(VideoFormat vf)
@@ -211,12 +211,11 @@ namespace SmartMovie
             // Once the list has been built, _defaultStandard is NTSC and this returns at once, so
             // later calls keep the existing list whatever standard they pass. The static
             // constructor sets _defaultStandard back to None after its own fill, so the first
-            // outside call clears and rebuilds the list.
+            // outside NTSC call clears and rebuilds the list.
             if (_defaultStandard != OutStandard.None) return;
-            // The list is cleared before the standard is checked. A call with a standard other
-            // than NTSC therefore leaves Presets empty, and GetPresetName then returns the custom
-            // name for every format.
-            if (Presets != null && Presets.Count > 0)
+            // Only the NTSC call builds a list, so only it clears the old one. A call with another
+            // standard keeps the list in place, since that list already holds the PAL presets.
+            if (standard == OutStandard.NTSC && Presets != null && Presets.Count > 0)
                 Presets.Clear();
 
             // The NTSC list holds both the NTSC and the PAL presets, and each one carries its own
