@@ -200,12 +200,14 @@ namespace SmartMovie
                     if (this.m_HwndSource != null)
                     {
                         CustomWindowBase.wRECT rect = (CustomWindowBase.wRECT)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.wRECT));
-                        Point size = this.m_HwndSource.CompositionTarget.TransformFromDevice.Transform(new Point((double)(rect.Right - rect.Left), (double)(rect.Bottom - rect.Top)));
+                        // The proposed size and the limit are both compared in device pixels, the
+                        // units of the rectangle the deltas are applied to.
+                        Point size = new Point((double)(rect.Right - rect.Left), (double)(rect.Bottom - rect.Top));
                         Point limitedSize = size;
                         Point maxSize = this.m_HwndSource.CompositionTarget.TransformToDevice.Transform(new Point(this.MaxWidth, this.MaxHeight));
-                        if (this.MaxWidth > 0.0 && !double.IsInfinity(this.MaxWidth))
+                        if (this.MaxWidth > 0.0 && !double.IsInfinity(this.MaxWidth) && size.X > maxSize.X)
                             limitedSize.X = maxSize.X;
-                        if (this.MaxHeight > 0.0 && !double.IsInfinity(this.MaxHeight))
+                        if (this.MaxHeight > 0.0 && !double.IsInfinity(this.MaxHeight) && size.Y > maxSize.Y)
                             limitedSize.Y = maxSize.Y;
                         // For example size.X 900 with limit 800 gives deltaX 100, and the dragged
                         // left edge moves right by 100.
@@ -287,15 +289,18 @@ namespace SmartMovie
                     System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(hwnd);
                     float dpiX = graphics.DpiX;
                     float dpiY = graphics.DpiY;
+                    graphics.Dispose();
                     // DIPs scaled to device pixels, e.g. MinWidth 400 at 144 DPI gives 600.
                     // Convert.ToInt16 throws above 32767.
                     structure.ptMinTrackSize.x = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinWidth * (dpiX / 96f));
                     structure.ptMinTrackSize.y = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinHeight * (dpiY / 96f));
-                    structure.ptMaxTrackSize.y = Convert.ToInt16(structure.ptMaxSize.y * (dpiY / 96f));
+                    // The work area is already in device pixels, so the max track size takes it
+                    // as it is.
+                    structure.ptMaxTrackSize.y = structure.ptMaxSize.y;
                     // Max track width is only set while maximized; otherwise Windows' default
                     // remains.
                     if (this.WindowState == WindowState.Maximized)
-                        structure.ptMaxTrackSize.x = Convert.ToInt16(structure.ptMaxSize.x * (dpiX / 96f));
+                        structure.ptMaxTrackSize.x = structure.ptMaxSize.x;
                     structure = this.AdjustWorkingAreaForAutoHide(monitor, structure);
                 }
             }
@@ -462,12 +467,13 @@ namespace SmartMovie
         private void TurnOffMaximizeAndCalcMousePos(MouseEventArgs e)
         {
             Point position = e.GetPosition((IInputElement)this);
-            Screen screen = Screen.FromPoint(this.PointToScreen(position));
+            Screen screen = Screen.FromPixelPoint(this.PointToScreen(position));
             double width = screen.Bounds.Width;
             this.WindowState = WindowState.Normal;
-            // Read again because restoring changes the window's size and coordinates.
-            position = e.GetPosition((IInputElement)this);
-            double num1 = position.X - this.ActualWidth / 2.0;
+            // Read again because restoring changes the window's size and coordinates; the cursor
+            // is taken on the screen, in the units of screen.Bounds, and from the screen's left.
+            position = Screen.PointToNormalizedScreen(this, e.GetPosition((IInputElement)this));
+            double num1 = position.X - screen.Bounds.Left - this.ActualWidth / 2.0;
             double num2 = 0.0;
             if (num1 > 0.0)
                 num2 = num1 + this.ActualWidth >= width ? width - this.ActualWidth : num1;

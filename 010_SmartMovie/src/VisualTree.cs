@@ -200,8 +200,8 @@ namespace SmartMovie
         }
 
         /// <summary>
-        /// With includeNode false this still calls the overload that tests node itself. A root of
-        /// the exact type is returned either way.
+        /// With includeNode false the root is skipped and only its descendants are searched, in
+        /// the same order as the overload that tests node itself.
         /// </summary>
         public static DependencyObject FindChild(DependencyObject node, Type type, bool includeNode)
         {
@@ -213,12 +213,11 @@ namespace SmartMovie
             }
 
             // ignoring node
-            return FindChild(node, type);
+            return FindChildElementByCriteria(node, d => d != node && type == d.GetType());
         }
 
         /// <summary>
-        /// Name search from node. As with the type search, the one-argument overload also tests
-        /// node itself.
+        /// Name search from node. As with the type search, includeNode false skips node itself.
         /// </summary>
         public static FrameworkElement FindChild(FrameworkElement node, string name, bool includeNode)
         {
@@ -228,7 +227,7 @@ namespace SmartMovie
                 return node;
             }
 
-            return FindChild(node, name) as FrameworkElement;
+            return FindChildElementByCriteria(node, d => d != node && d is FrameworkElement && name == ((FrameworkElement)d).Name) as FrameworkElement;
         }
 
         public static T FindChild<T>(DependencyObject node) where T : DependencyObject

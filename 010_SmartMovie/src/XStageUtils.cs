@@ -297,12 +297,11 @@ namespace SmartMovie
         }
 
         /// <summary>
-        /// Hash comes from the object, not from the monitor handle, so two equal Screens may hash
-        /// differently.
+        /// Hash comes from the monitor handle, as Equals does, so two equal Screens hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return m_hMonitor.GetHashCode();
         }
 
 
@@ -399,7 +398,7 @@ namespace SmartMovie
                 (int)windowBoundsRect.Left, (int)windowBoundsRect.Top, (int)windowBoundsRect.Width, (int)windowBoundsRect.Height);
 
             if (monitorBounds.Contains(windowBounds))
-                return s.Bounds;
+                return s.WorkingArea;
 
 
 
@@ -426,6 +425,8 @@ namespace SmartMovie
             abd.hWnd = taskBarHandle;
 
             SHAppBarMessage((int)ABMsg.ABM_GETTASKBARPOS, ref abd);
+            // The taskbar's size in pixels, taken to the units of the virtual screen rectangle.
+            Point bar = ConvertFromDevicePixels(new Point(abd.rc.Right - abd.rc.Left, abd.rc.Bottom - abd.rc.Top));
 
             // An auto-hidden taskbar takes no lasting space, so the full area is kept.
             if (Screen.IsAutoHide((AppBarStates)SHAppBarMessage((int)ABMsg.ABM_GETSTATE, ref abd)))
@@ -437,19 +438,19 @@ namespace SmartMovie
             {
                 case (int)Screen.ABEdge.ABE_LEFT:
                     // The taskbar width becomes the left offset. For example, with a taskbar from
-                    // 0 to 60, X becomes 60 and the width shrinks by 60.
-                    r.X = abd.rc.Right - abd.rc.Left;   //deal with the X offset
+                    // 0 to 60 at 96 DPI, X becomes 60 and the width shrinks by 60.
+                    r.X = bar.X;   //deal with the X offset
                     r.Width = r.Width - r.X;            //and the width
                     break;
                 case (int)Screen.ABEdge.ABE_RIGHT:
-                    r.Width = r.Width - (abd.rc.Right - abd.rc.Left);
+                    r.Width = r.Width - bar.X;
                     break;
                 case (int)Screen.ABEdge.ABE_TOP:
-                    r.Y = abd.rc.Bottom - abd.rc.Top;
+                    r.Y = bar.Y;
                     r.Height = r.Height - r.Y;
                     break;
                 case (int)Screen.ABEdge.ABE_BOTTOM:
-                    r.Height = r.Height - (abd.rc.Bottom - abd.rc.Top);
+                    r.Height = r.Height - bar.Y;
                     break;
             }
             return r;
