@@ -148,6 +148,14 @@ namespace SmartMovie.Tests
             // CheckName's query; a second create of the name gives the same folder.
             Assert.Equal(new List<uint> { folderID }, _query.Query(string.Format("select tagid from TagsTable where TagName='{0}';", name)));
             Assert.Equal((int)folderID, _db.CreateTag(name, TagType.Folder));
+            // The native copy of a name is freed once, however often it is disposed.
+            UnmanagedUnicodeString nativeName = new UnmanagedUnicodeString(name);
+            unsafe
+            {
+                Assert.Equal(name, new string((char*)nativeName.op_Implicit()));
+            }
+            nativeName.Dispose();
+            nativeName.Dispose();
 
             // The record in both folders stays, the other goes.
             List<uint> records = InFolder(folderID);
