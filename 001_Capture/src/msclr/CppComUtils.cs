@@ -42,9 +42,9 @@ namespace msclr
                 }
             }
 
-            protected virtual void Dispose(bool A_0)
+            protected virtual void Dispose(bool disposing)
             {
-                if (A_0)
+                if (disposing)
                 {
                     DisposeCleanUpList();
                 }
@@ -84,9 +84,9 @@ namespace msclr
             }
 
             [HandleProcessCorruptedStateExceptions]
-            protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+            protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
             {
-                if (A_0)
+                if (disposing)
                 {
                     Module1.day(_ptr);
                     GC.KeepAlive(this);
@@ -141,9 +141,9 @@ namespace msclr
             /// them.
             /// </summary>
             [HandleProcessCorruptedStateExceptions]
-            protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] Boolean A_0)
+            protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
             {
-                if (A_0)
+                if (disposing)
                 {
                     Release();
                 }
