@@ -1,5 +1,5 @@
 // Stand-in for the native recorder (RecordManager and Module1's record functions), the OpenVINO
-// start-up and the native heap (Module1.day frees what Module1.Alloc gives, as delete does for
+// start-up and the native heap (Module1.delete frees what Module1.Alloc gives, as delete does for
 // msclr's string nodes). There is no encoder: a recording is a small text file naming the format,
 // the encoder, whether audio was taken and the recorded length (stop - start - paused time).
 // StartRecord creates the file, StopRecord writes it.
@@ -32,7 +32,7 @@ internal static unsafe class Module1
         return p;
     }
 
-    internal static void day(void* p)
+    internal static void delete(void* p)
     {
         if (p != null)
         {
@@ -101,7 +101,7 @@ internal static unsafe class Module1
 
     internal static void ReleaseRecord(RecordManager* recorder)
     {
-        day(recorder);
+        delete(recorder);
     }
 
     /// <summary>

@@ -263,8 +263,8 @@ namespace Capture
         {
             // Text detection ends before the camera it reads is freed.
             _DoOcrDetect(deviceID, false);
-            Module1.day(_GetCamera(deviceID));
-            Module1.day(_GetMicrophone(deviceID));
+            Module1.delete(_GetCamera(deviceID));
+            Module1.delete(_GetMicrophone(deviceID));
             _cameras.Remove(deviceID);
             _microphones.Remove(deviceID);
         }

@@ -63,7 +63,7 @@ namespace msclr
 
 
         /// <summary>
-        /// Wraps an unmanaged narrow string pointer; every release path passes _ptr to Module1.day.
+        /// Wraps an unmanaged narrow string pointer; every release path passes _ptr to Module1.delete.
         /// </summary>
         internal unsafe class ansi_string_node : context_node_base, IDisposable
         {
@@ -71,15 +71,15 @@ namespace msclr
 
             void Destroy()
             {
-                Module1.day(_ptr);
-                // Keeps this node reachable until Module1.day has returned, so finalization cannot
+                Module1.delete(_ptr);
+                // Keeps this node reachable until Module1.delete has returned, so finalization cannot
                 // run while the pointer is in use.
                 GC.KeepAlive(this);
             }
 
             void Release()
             {
-                Module1.day(_ptr);
+                Module1.delete(_ptr);
                 GC.KeepAlive(this);
             }
 
@@ -88,7 +88,7 @@ namespace msclr
             {
                 if (disposing)
                 {
-                    Module1.day(_ptr);
+                    Module1.delete(_ptr);
                     GC.KeepAlive(this);
                 }
                 else
