@@ -423,11 +423,9 @@ namespace Capture
         /// </summary>
         internal unsafe void _Wait()
         {
-            IntPtr recorder;
             foreach (var entry in _recorders)
             {
-                recorder = entry.Value;
-                Module1.ReleaseRecord((RecordManager*)recorder.ToPointer());
+                Module1.ReleaseRecord((RecordManager*)entry.Value.ToPointer());
             }
             _recorders.Clear();
             // Keeps this instance reachable until the native calls above have returned.
@@ -440,18 +438,13 @@ namespace Capture
         /// </summary>
         internal unsafe void _StopRecord(string videoID, string audioID, ulong dTime)
         {
-            IntPtr videoRecorder;
-            IntPtr audioRecorder;
             if (_recorders.ContainsKey(videoID))
             {
-                videoRecorder = _recorders[videoID];
-                Module1.StopRecord((RecordManager*)videoRecorder.ToPointer(), dTime, false);
+                Module1.StopRecord((RecordManager*)_recorders[videoID].ToPointer(), dTime, false);
             }
             else if (_recorders.ContainsKey(audioID))
             {
-                audioRecorder = _recorders[audioID];
-                RecordManager* manager;
-                manager = (RecordManager*)audioRecorder.ToPointer();
+                RecordManager* manager = (RecordManager*)_recorders[audioID].ToPointer();
                 Module1.StopRecord(manager, dTime, false);
                 _recorders.Remove(audioID);
                 Module1.ReleaseRecord(manager);
@@ -467,11 +460,9 @@ namespace Capture
 
         internal unsafe void _PauseRecord(string deviceID, ulong uTime, [MarshalAs(UnmanagedType.U1)] bool bPause)
         {
-            IntPtr recorder;
             if (_recorders.ContainsKey(deviceID))
             {
-                recorder = _recorders[deviceID];
-                Module1.PauseRecord((RecordManager*)recorder.ToPointer(), uTime, bPause);
+                Module1.PauseRecord((RecordManager*)_recorders[deviceID].ToPointer(), uTime, bPause);
             }
             GC.KeepAlive(this);
         }
@@ -575,8 +566,7 @@ namespace Capture
             long tmp = 0;
             if (_cameras.ContainsKey(deviceID))
             {
-                var ptr = _cameras[deviceID];
-                tmp = ptr.ToInt64();
+                tmp = _cameras[deviceID].ToInt64();
             }
             return (Camera*)tmp;
         }
@@ -589,8 +579,7 @@ namespace Capture
             long tmp = 0;
             if (_microphones.ContainsKey(deviceID))
             {
-                var ptr = _microphones[deviceID];
-                tmp = ptr.ToInt64();
+                tmp = _microphones[deviceID].ToInt64();
             }
             return (Microphone*)tmp;
         }

@@ -283,8 +283,7 @@ namespace Capture
             _AudioInfo = new DeviceInfo(sDisable, sDisable, sDisable, DeviceStatus.Removed, SourceType.None);
             // Default capture upper bound is 3840 by 2160 at origin 0,0. Reset and both
             // constructors must keep the same value.
-            System.Windows.Rect re = new System.Windows.Rect(0, 0, 3840, 2160);
-            maxRec = re;
+            maxRec = new System.Windows.Rect(0, 0, 3840, 2160);
         }
         public CameraSetupInfo()
         {
@@ -300,8 +299,7 @@ namespace Capture
             string sDisable = "Disabled";
             _AudioInfo = new DeviceInfo(sDisable, sDisable, sDisable, DeviceStatus.Removed, SourceType.None);
             this.hWnd = IntPtr.Zero;
-            System.Windows.Rect re = new System.Windows.Rect(0, 0, 3840, 2160);
-            this.maxRec = re;
+            this.maxRec = new System.Windows.Rect(0, 0, 3840, 2160);
         }
 
         public void Reset()
@@ -317,8 +315,7 @@ namespace Capture
             _CapRect.Reset();
             this.bEnableMouseClickAnimation = false;
             this.bEnableShowKeyboardClick = false;
-            System.Windows.Rect re = new System.Windows.Rect(0, 0, 3840, 2160);
-            this.maxRec = re;
+            this.maxRec = new System.Windows.Rect(0, 0, 3840, 2160);
         }
         /// <summary>
         /// Reset runs first, so a null argument leaves the defaults rather than the old values. The
