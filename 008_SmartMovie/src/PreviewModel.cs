@@ -92,8 +92,7 @@ namespace SmartMovie
 
             // The player is only told when the bounds actually change, and only if one exists.
             // Otherwise the new bounds wait for the next CreatePlayer in SetPlayerDocument.
-            var flag = (_maxWidth != width || _maxHeight != height);
-            if (flag)
+            if (_maxWidth != width || _maxHeight != height)
             {
                 _maxWidth = width;
                 _maxHeight = height;
@@ -185,8 +184,7 @@ namespace SmartMovie
         private void ExecutePreviousClip(object parameter)
         {
             double pos = Position;
-            var t = GetNewPosition(ref pos, false);
-            if (t)
+            if (GetNewPosition(ref pos, false))
             {
                 Position = pos;
             }
@@ -195,8 +193,7 @@ namespace SmartMovie
         private void ExecuteNextClip(object parameter)
         {
             double pos = Position;
-            var t = GetNewPosition(ref pos, true);
-            if (t)
+            if (GetNewPosition(ref pos, true))
             {
                 Position = pos;
             }
@@ -224,8 +221,7 @@ namespace SmartMovie
             if (_doc == null)
                 return false;
 
-            IObjectSnapshot docTmp = _doc.GetObject(_doc.RootObjectId);
-            ISequence seq = docTmp?.As<ISequence>();
+            ISequence seq = _doc.GetObject(_doc.RootObjectId)?.As<ISequence>();
             if (seq == null)
                 return false;
 
@@ -294,8 +290,7 @@ namespace SmartMovie
             if (_doc == null)
                 return false;
 
-            IObjectSnapshot docTmp = _doc.GetObject(_doc.RootObjectId);
-            ISequence seq = docTmp?.As<ISequence>();
+            ISequence seq = _doc.GetObject(_doc.RootObjectId)?.As<ISequence>();
             if (seq == null)
                 return false;
 
@@ -334,8 +329,7 @@ namespace SmartMovie
                         var ext = clip.As<IMediaExtern>();
                         if (ext != null)
                         {
-                            Guid userGuid = ext.MediaGuid;
-                            var dbr = assetQuery.GetDbObject(userGuid);
+                            var dbr = assetQuery.GetDbObject(ext.MediaGuid);
                             assetType = dbr.AssetType;
                         }
                         ret = true;
@@ -354,8 +348,7 @@ namespace SmartMovie
         {
             try
             {
-                IObjectSnapshot docTmp = _doc.GetObject(_doc.RootObjectId);
-                ISequence seq = docTmp?.As<ISequence>();
+                ISequence seq = _doc.GetObject(_doc.RootObjectId)?.As<ISequence>();
                 if (seq == null)
                     return new MTime(0);
                 return seq.GetDuration();
@@ -434,8 +427,7 @@ namespace SmartMovie
 
             if (_doc != null && _doc.IsValid)
             {
-                IObjectSnapshot docTmp = _doc.GetObject(_doc.RootObjectId);
-                ISequence seq = docTmp?.As<ISequence>();
+                ISequence seq = _doc.GetObject(_doc.RootObjectId)?.As<ISequence>();
                 if (seq != null)
                 {
                     VideoFormat format = new VideoFormat();
@@ -530,8 +522,7 @@ namespace SmartMovie
                 OnPropertyChanged("IsFilePlayer");
                 // The root id is read from _doc rather than doc, so this assumes both refer to the
                 // same document, as they do when called from SetDocment.
-                IObjectSnapshot docTmp = doc.GetObject(_doc.RootObjectId);
-                ISequence seq = docTmp?.As<ISequence>();
+                ISequence seq = doc.GetObject(_doc.RootObjectId)?.As<ISequence>();
                 if (seq != null)
                 {
                     Duration = (double)seq.GetDuration();
@@ -727,8 +718,7 @@ namespace SmartMovie
                     case PlayerType.SequencePlayer:
                         if (this._doc != null && this._doc.IsValid)
                         {
-                            IObjectSnapshot docTmp = _doc.GetObject(_doc.RootObjectId);
-                            ISequence seq = docTmp?.As<ISequence>();
+                            ISequence seq = _doc.GetObject(_doc.RootObjectId)?.As<ISequence>();
                             VideoFormat format = new VideoFormat();
 
                             if (seq != null && seq.GetVideoFormat((MTime)0.0, out format))
@@ -1078,8 +1068,7 @@ namespace SmartMovie
         /// </summary>
         public bool AddPosToList(bool isMarkOut)
         {
-            double curTime = _position;
-            MTime loc = (MTime)curTime;
+            MTime loc = (MTime)_position;
             loc.Align(FrameLength);
             List<CutClipPos> list = new List<CutClipPos>();
             if (isMarkOut)
@@ -1279,8 +1268,7 @@ namespace SmartMovie
                 CutClipPosList.Clear();
                 RefreshCurRecInOut();
                 _curCutClipIndex = 0;
-                var dispatcher = Dispatcher.CurrentDispatcher;
-                dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate()
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate()
                 {
                     GetCurClipRecInOutAndType(0, ref _curClipRecIn, ref _curClipRecOut, ref _curClipType);
 
