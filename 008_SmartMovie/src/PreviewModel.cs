@@ -1103,21 +1103,21 @@ namespace SmartMovie
         {
             List<CutClipPos> list = new List<CutClipPos>();
             List<CutClipPos> posList = new List<CutClipPos>(CutClipPosList);
-            int index1 = 0;
-            int index2 = -1;
+            int index = 0;
+            int firstIndex = -1;
             foreach (CutClipPos pos in posList)
             {
                 if (pos.MarkInPos >= start && pos.MarkOutPos <= end)
                 {
                     list.Add(pos);
-                    if (index2 == -1)
-                        index2 = index1;
+                    if (firstIndex == -1)
+                        firstIndex = index;
                 }
-                index1++;
+                index++;
             }
 
             if (list.Count > 0)
-                CutClipPosList.RemoveRange(index2, list.Count);
+                CutClipPosList.RemoveRange(firstIndex, list.Count);
 
             return list;
         }
@@ -1154,28 +1154,28 @@ namespace SmartMovie
                         GetCurClipRecInOutAndType(position, ref _curClipRecIn, ref _curClipRecOut, ref _curClipType);
                 }
 
-                bool flag = false;
-                bool flag1 = false;
+                bool inCutRange = false;
+                bool rangeEdgeInClip = false;
                 foreach (CutClipPos pos in CutClipPosList)
                 {
-                    // Outside a range: flag1 notes that a range edge falls strictly inside the
-                    // current clip, so the whole photo clip can no longer be picked.
+                    // Outside a range: rangeEdgeInClip notes that a range edge falls strictly inside
+                    // the current clip, so the whole photo clip can no longer be picked.
                     if (position < pos.MarkInPos || position > pos.MarkOutPos)
                     {
                         if (_curClipRecIn < pos.MarkOutPos && _curClipRecOut > pos.MarkOutPos
                             || _curClipRecIn < pos.MarkInPos && _curClipRecOut > pos.MarkInPos)
                         {
-                            flag1 = true;
+                            rangeEdgeInClip = true;
                         }
                     }
                     else if (_curClipRecIn != pos.MarkOutPos || Position != _curClipRecIn)
                     {
-                        flag = true;
+                        inCutRange = true;
                         break;
                     }
                 }
 
-                if (flag)
+                if (inCutRange)
                 {
                     IsMarkInBtnEnable = false;
                     IsMarkOutBtnEnable = false;
@@ -1186,7 +1186,7 @@ namespace SmartMovie
                 if (!IsMarkInSet)
                 {
                     IsMarkInBtnEnable = true;
-                    if (_curClipType == DbAssetManager.PictureAsset && !flag1)
+                    if (_curClipType == DbAssetManager.PictureAsset && !rangeEdgeInClip)
                     {
                         IsPickPhotoBtnEnable = true;
                     }
