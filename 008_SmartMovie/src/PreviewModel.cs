@@ -724,15 +724,15 @@ namespace SmartMovie
                             if (seq != null && seq.GetVideoFormat((MTime)0.0, out format))
                                 return (double)format.FrameLength;
                         }
-                        return 0.04;
+                        return VideoFormatPresets.Speed_25;
 
                     case PlayerType.FilePlayer:
                         if (_file != null && !Double.IsNaN((double)_file.FrameLength))
                             return (double)_file.FrameLength;
-                        return 0.04;
+                        return VideoFormatPresets.Speed_25;
 
                     default:
-                        return 0.04;
+                        return VideoFormatPresets.Speed_25;
                 }
             }
         }
