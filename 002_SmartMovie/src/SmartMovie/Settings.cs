@@ -653,7 +653,7 @@ namespace SmartMovie
             {
                 return (uint)value;
             }
-            return (uint)defaultValue;
+            return defaultValue;
         }
 
         //---------------------------------------------------------------------
@@ -667,7 +667,7 @@ namespace SmartMovie
         //---------------------------------------------------------------------
         public uint ReadSettingUInt(String tagPath, String tagName, uint defaultValue, uint uVer)
         {
-            return (uint)defaultValue;
+            return defaultValue;
         }
 
         //---------------------------------------------------------------------
@@ -686,7 +686,7 @@ namespace SmartMovie
             {
                 return (uint)value;
             }
-            return (uint)defaultValue;
+            return defaultValue;
         }
 
         //---------------------------------------------------------------------
@@ -700,7 +700,7 @@ namespace SmartMovie
         //---------------------------------------------------------------------
         public uint ReadSettingUInt(String tagPath, String tagName, uint defaultValue, String moduleName, uint uVer)
         {
-            return (uint)defaultValue;
+            return defaultValue;
         }
 
         //---------------------------------------------------------------------
@@ -790,7 +790,7 @@ namespace SmartMovie
             {
                 return (TSerializedObject)value;
             }
-            return (TSerializedObject)defaultObj;
+            return defaultObj;
         }
 
         //---------------------------------------------------------------------
@@ -805,7 +805,7 @@ namespace SmartMovie
         public TSerializedObject ReadObjectBin<TSerializedObject>(String tagPath, String tagName, TSerializedObject defaultObj, uint uVer)
             where TSerializedObject : class
         {
-            return (TSerializedObject)defaultObj;
+            return defaultObj;
         }
 
         //---------------------------------------------------------------------
@@ -827,7 +827,7 @@ namespace SmartMovie
             {
                 return (TSerializedObject)value;
             }
-            return (TSerializedObject)defaultObj;
+            return defaultObj;
         }
 
         //---------------------------------------------------------------------
@@ -842,7 +842,7 @@ namespace SmartMovie
         public TSerializedObject ReadObjectBin<TSerializedObject>(String tagPath, String tagName, TSerializedObject defaultObj, String moduleName, uint uVer)
             where TSerializedObject : class
         {
-            return (TSerializedObject)defaultObj;
+            return defaultObj;
         }
 
         //---------------------------------------------------------------------
