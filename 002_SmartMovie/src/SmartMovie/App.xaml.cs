@@ -140,7 +140,7 @@ namespace SmartMovie
                 }
                 // 1 is SW_SHOWNORMAL, which restores a minimised window; the return value is not
                 // used.
-                int shoSta = ShowWindow(handle, 1);
+                ShowWindow(handle, 1);
             }
             return theProcess.Length;
         }
