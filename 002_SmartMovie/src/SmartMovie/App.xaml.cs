@@ -249,8 +249,8 @@ namespace SmartMovie
             }
             //-------------------------------------------------
             // Crash Handler - check if its DLL is existed
-            Assembly utilitiesAssembly = Assembly.GetEntryAssembly();
-            string dllPath = Path.Combine(Path.GetDirectoryName(utilitiesAssembly.Location), "CrashHelper.dll");
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
+            string dllPath = Path.Combine(Path.GetDirectoryName(entryAssembly.Location), "CrashHelper.dll");
             // The native calls are made only when the DLL sits next to the exe, since calling into
             // a missing DLL would throw.
             if (File.Exists(dllPath))

@@ -186,11 +186,11 @@ namespace SmartMovie
                     s_SPDict.Add(SymbolicPath.AllAdmin, SpecialFolder((int)CSIDL.COMMON_ADMINTOOLS));
 
                     // Application Path
-                    Assembly utilitiesAssembly = Assembly.GetEntryAssembly();
-                    s_SPDict.Add(SymbolicPath.AppDir, Path.GetDirectoryName(utilitiesAssembly.Location));
+                    Assembly entryAssembly = Assembly.GetEntryAssembly();
+                    s_SPDict.Add(SymbolicPath.AppDir, Path.GetDirectoryName(entryAssembly.Location));
 
                     AssemblyProductAttribute productAttribute =
-                        Attribute.GetCustomAttribute(utilitiesAssembly,
+                        Attribute.GetCustomAttribute(entryAssembly,
                         typeof(AssemblyProductAttribute)) as AssemblyProductAttribute;
                     // With no product attribute, ${AppName} falls back to the main module file
                     // name, which keeps its extension.
