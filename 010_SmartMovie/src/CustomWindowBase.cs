@@ -190,13 +190,13 @@ namespace SmartMovie
             {
                 // WM_GETMINMAXINFO: handled stops WPF's own handling from overwriting the values
                 // written back.
-                case 36:
+                case WM_GETMINMAXINFO:
                     this.WmGetMinMaxInfo(hwnd, lParam);
                     handled = true;
                     break;
                 // WM_SIZING: wParam names the edge or corner being dragged; lParam points at the
                 // proposed rectangle in device pixels.
-                case 532:
+                case WM_SIZING:
                     if (this.m_HwndSource != null)
                     {
                         CustomWindowBase.wRECT rect = (CustomWindowBase.wRECT)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.wRECT));
@@ -251,7 +251,7 @@ namespace SmartMovie
                         Marshal.StructureToPtr((object)rect, lParam, true);
                     }
                     break;
-                case 562:
+                case WM_EXITSIZEMOVE:
                     break;
             }
             // handled stays false for sizing, so WPF still processes the message.
@@ -265,9 +265,9 @@ namespace SmartMovie
         private void WmGetMinMaxInfo(IntPtr hwnd, IntPtr lParam)
         {
             CustomWindowBase.MINMAXINFO structure = (CustomWindowBase.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.MINMAXINFO));
-            // 2 picks the nearest monitor, so a handle is returned even when the window is
+            // This picks the nearest monitor, so a handle is returned even when the window is
             // off-screen.
-            IntPtr monitor = CustomWindowBase.MonitorFromWindow(hwnd, 2);
+            IntPtr monitor = CustomWindowBase.MonitorFromWindow(hwnd, Screen.MONITOR_DEFAULTTONEAREST);
             if (monitor != IntPtr.Zero)
             {
                 // While minimized the cached monitor info is reused; it is fetched only when not
@@ -318,39 +318,39 @@ namespace SmartMovie
             IntPtr window = Screen.FindWindow(Screen.TaskBarName, (string)null);
             if (window == IntPtr.Zero)
                 return mmi;
-            IntPtr hmonitor = CustomWindowBase.MonitorFromWindow(window, 2);
+            IntPtr hmonitor = CustomWindowBase.MonitorFromWindow(window, Screen.MONITOR_DEFAULTTONEAREST);
             if (!monitor.Equals((object)hmonitor))
                 return mmi;
             Screen.APPBARDATA pData;
             pData = default(Screen.APPBARDATA);
             pData.cbSize = Marshal.SizeOf<Screen.APPBARDATA>(pData);
             pData.hWnd = window;
-            // 5 is ABM_GETTASKBARPOS, filling pData.rc with the taskbar rectangle used for the
+            // ABM_GETTASKBARPOS fills pData.rc with the taskbar rectangle used for the
             // edge.
-            Screen.SHAppBarMessage(5, ref pData);
+            Screen.SHAppBarMessage((int)Screen.ABMsg.ABM_GETTASKBARPOS, ref pData);
             int edge = Screen.GetEdge(pData.rc);
-            // 4 is ABM_GETSTATE; without auto-hide the work area already excludes the taskbar.
-            if (!Screen.IsAutoHide((Screen.AppBarStates)(int)Screen.SHAppBarMessage(4, ref pData)))
+            // ABM_GETSTATE: without auto-hide the work area already excludes the taskbar.
+            if (!Screen.IsAutoHide((Screen.AppBarStates)(int)Screen.SHAppBarMessage((int)Screen.ABMsg.ABM_GETSTATE, ref pData)))
                 return mmi;
             // Left and top edges also shift the position by one; right and bottom edges only
             // shrink the size.
             switch (edge)
             {
-                case 0:
+                case (int)Screen.ABEdge.ABE_LEFT:
                     ++mmi.ptMaxPosition.x;
                     --mmi.ptMaxTrackSize.x;
                     --mmi.ptMaxSize.x;
                     break;
-                case 1:
+                case (int)Screen.ABEdge.ABE_TOP:
                     ++mmi.ptMaxPosition.y;
                     --mmi.ptMaxTrackSize.y;
                     --mmi.ptMaxSize.y;
                     break;
-                case 2:
+                case (int)Screen.ABEdge.ABE_RIGHT:
                     --mmi.ptMaxSize.x;
                     --mmi.ptMaxTrackSize.x;
                     break;
-                case 3:
+                case (int)Screen.ABEdge.ABE_BOTTOM:
                     --mmi.ptMaxSize.y;
                     --mmi.ptMaxTrackSize.y;
                     break;
@@ -400,9 +400,9 @@ namespace SmartMovie
         {
             Window window = sender as Window;
             IntPtr HWND = new WindowInteropHelper(window).Handle;
-            if (!(CustomWindowBase.MonitorFromWindow(HWND, 0) == IntPtr.Zero))
+            if (!(CustomWindowBase.MonitorFromWindow(HWND, MONITOR_DEFAULTTONULL) == IntPtr.Zero))
                 return;
-            IntPtr monitor = CustomWindowBase.MonitorFromWindow(HWND, 2);
+            IntPtr monitor = CustomWindowBase.MonitorFromWindow(HWND, Screen.MONITOR_DEFAULTTONEAREST);
             if (!(monitor != IntPtr.Zero))
                 return;
             CustomWindowBase.MONITORINFO lpmi = new CustomWindowBase.MONITORINFO();
