@@ -202,7 +202,7 @@ namespace SmartMovie
                         CustomWindowBase.wRECT rect = (CustomWindowBase.wRECT)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.wRECT));
                         // The proposed size and the limit are both compared in device pixels, the
                         // units of the rectangle the deltas are applied to.
-                        Point size = new Point((double)(rect.Right - rect.Left), (double)(rect.Bottom - rect.Top));
+                        Point size = new Point(rect.Right - rect.Left, rect.Bottom - rect.Top);
                         Point limitedSize = size;
                         Point maxSize = this.m_HwndSource.CompositionTarget.TransformToDevice.Transform(new Point(this.MaxWidth, this.MaxHeight));
                         if (this.MaxWidth > 0.0 && !double.IsInfinity(this.MaxWidth) && size.X > maxSize.X)
@@ -248,7 +248,7 @@ namespace SmartMovie
                         }
                         // Writing back into lParam is what makes Windows use the adjusted
                         // rectangle.
-                        Marshal.StructureToPtr((object)rect, lParam, true);
+                        Marshal.StructureToPtr(rect, lParam, true);
                     }
                     break;
                 case WM_EXITSIZEMOVE:
@@ -304,7 +304,7 @@ namespace SmartMovie
                     structure = this.AdjustWorkingAreaForAutoHide(monitor, structure);
                 }
             }
-            Marshal.StructureToPtr((object)structure, lParam, true);
+            Marshal.StructureToPtr(structure, lParam, true);
         }
         /// <summary>
         /// If the taskbar on this monitor auto-hides, takes one pixel off the maximized area on the
@@ -315,11 +315,11 @@ namespace SmartMovie
           CustomWindowBase.MINMAXINFO mmi)
         {
             // Nothing changes when no taskbar is found or it sits on another monitor.
-            IntPtr window = Screen.FindWindow(Screen.TaskBarName, (string)null);
+            IntPtr window = Screen.FindWindow(Screen.TaskBarName, null);
             if (window == IntPtr.Zero)
                 return mmi;
             IntPtr hmonitor = CustomWindowBase.MonitorFromWindow(window, Screen.MONITOR_DEFAULTTONEAREST);
-            if (!monitor.Equals((object)hmonitor))
+            if (!monitor.Equals(hmonitor))
                 return mmi;
             Screen.APPBARDATA pData;
             pData = default(Screen.APPBARDATA);
@@ -330,7 +330,7 @@ namespace SmartMovie
             Screen.SHAppBarMessage((int)Screen.ABMsg.ABM_GETTASKBARPOS, ref pData);
             int edge = Screen.GetEdge(pData.rc);
             // ABM_GETSTATE: without auto-hide the work area already excludes the taskbar.
-            if (!Screen.IsAutoHide((Screen.AppBarStates)(int)Screen.SHAppBarMessage((int)Screen.ABMsg.ABM_GETSTATE, ref pData)))
+            if (!Screen.IsAutoHide((Screen.AppBarStates)Screen.SHAppBarMessage((int)Screen.ABMsg.ABM_GETSTATE, ref pData)))
                 return mmi;
             // Left and top edges also shift the position by one; right and bottom edges only
             // shrink the size.
@@ -370,7 +370,7 @@ namespace SmartMovie
         {
             foreach (KeyValuePair<IntPtr, CustomWindowBase> window in CustomWindowBase.windows)
             {
-                if ((object)window.Value == (object)this)
+                if (window.Value == this)
                 {
                     CustomWindowBase.windows.Remove(window.Key);
                     break;
@@ -408,12 +408,12 @@ namespace SmartMovie
             CustomWindowBase.MONITORINFO lpmi = new CustomWindowBase.MONITORINFO();
             CustomWindowBase.GetMonitorInfo(monitor, lpmi);
             CustomWindowBase.RECT rcWork = lpmi.rcWork;
-            if (window.ActualWidth > (double)rcWork.Width)
-                window.Width = (double)rcWork.Width;
-            if (window.ActualHeight > (double)rcWork.Height)
-                window.Height = (double)rcWork.Height;
-            window.Left = (double)rcWork.left;
-            window.Top = (double)rcWork.top;
+            if (window.ActualWidth > rcWork.Width)
+                window.Width = rcWork.Width;
+            if (window.ActualHeight > rcWork.Height)
+                window.Height = rcWork.Height;
+            window.Left = rcWork.left;
+            window.Top = rcWork.top;
         }
         public CustomWindowBase()
         {
@@ -438,7 +438,7 @@ namespace SmartMovie
                 if (e.ClickCount != 1)
                     return;
                 if (this.WindowState == WindowState.Maximized)
-                    this.mouseDelta = e.GetPosition((IInputElement)this);
+                    this.mouseDelta = e.GetPosition(this);
                 else if (e.LeftButton == MouseButtonState.Pressed)
                     this.DragMove();
             }
@@ -448,7 +448,7 @@ namespace SmartMovie
             // A zero mouseDelta means no press was recorded, so a press exactly at 0,0 is ignored.
             if (this.WindowState != WindowState.Maximized || this.mouseDelta.X == 0.0 && this.mouseDelta.Y == 0.0)
                 return;
-            Vector vector = e.GetPosition((IInputElement)this) - this.mouseDelta;
+            Vector vector = e.GetPosition(this) - this.mouseDelta;
             // Restores only after the move exceeds the system drag threshold, so a plain click
             // leaves the window maximized.
             if (e.LeftButton != MouseButtonState.Pressed || Math.Abs(vector.X) <= SystemParameters.MinimumHorizontalDragDistance && Math.Abs(vector.Y) <= SystemParameters.MinimumVerticalDragDistance)
@@ -466,18 +466,18 @@ namespace SmartMovie
         /// </summary>
         private void TurnOffMaximizeAndCalcMousePos(MouseEventArgs e)
         {
-            Point position = e.GetPosition((IInputElement)this);
+            Point position = e.GetPosition(this);
             Screen screen = Screen.FromPixelPoint(this.PointToScreen(position));
             double width = screen.Bounds.Width;
             this.WindowState = WindowState.Normal;
             // Read again because restoring changes the window's size and coordinates; the cursor
             // is taken on the screen, in the units of screen.Bounds, and from the screen's left.
-            position = Screen.PointToNormalizedScreen(this, e.GetPosition((IInputElement)this));
+            position = Screen.PointToNormalizedScreen(this, e.GetPosition(this));
             double num1 = position.X - screen.Bounds.Left - this.ActualWidth / 2.0;
             double num2 = 0.0;
             if (num1 > 0.0)
                 num2 = num1 + this.ActualWidth >= width ? width - this.ActualWidth : num1;
-            double num3 = num2 + (double)screen.Bounds.Left;
+            double num3 = num2 + screen.Bounds.Left;
             this.Left = num3;
         }
         public void Header_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
