@@ -477,8 +477,7 @@ namespace SmartMovie
             double num2 = 0.0;
             if (num1 > 0.0)
                 num2 = num1 + this.ActualWidth >= width ? width - this.ActualWidth : num1;
-            double num3 = num2 + screen.Bounds.Left;
-            this.Left = num3;
+            this.Left = num2 + screen.Bounds.Left;
         }
         public void Header_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
