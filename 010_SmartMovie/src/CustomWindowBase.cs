@@ -264,7 +264,7 @@ namespace SmartMovie
         /// </summary>
         private void WmGetMinMaxInfo(IntPtr hwnd, IntPtr lParam)
         {
-            CustomWindowBase.MINMAXINFO structure = (CustomWindowBase.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.MINMAXINFO));
+            CustomWindowBase.MINMAXINFO minMaxInfo = (CustomWindowBase.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.MINMAXINFO));
             // This picks the nearest monitor, so a handle is returned even when the window is
             // off-screen.
             IntPtr monitor = CustomWindowBase.MonitorFromWindow(hwnd, Screen.MONITOR_DEFAULTTONEAREST);
@@ -280,10 +280,10 @@ namespace SmartMovie
                 }
                 CustomWindowBase.RECT rectWorkArea = this._monitorInfo.rcWork;
                 CustomWindowBase.RECT rectMonitorArea = this._monitorInfo.rcMonitor;
-                structure.ptMaxPosition.x = Math.Abs(rectWorkArea.left - rectMonitorArea.left);
-                structure.ptMaxPosition.y = Math.Abs(rectWorkArea.top - rectMonitorArea.top);
-                structure.ptMaxSize.x = Math.Abs(rectWorkArea.right - rectWorkArea.left);
-                structure.ptMaxSize.y = Math.Abs(rectWorkArea.bottom - rectWorkArea.top);
+                minMaxInfo.ptMaxPosition.x = Math.Abs(rectWorkArea.left - rectMonitorArea.left);
+                minMaxInfo.ptMaxPosition.y = Math.Abs(rectWorkArea.top - rectMonitorArea.top);
+                minMaxInfo.ptMaxSize.x = Math.Abs(rectWorkArea.right - rectWorkArea.left);
+                minMaxInfo.ptMaxSize.y = Math.Abs(rectWorkArea.bottom - rectWorkArea.top);
                 if (CustomWindowBase.windows.ContainsKey(hwnd))
                 {
                     System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(hwnd);
@@ -292,19 +292,19 @@ namespace SmartMovie
                     graphics.Dispose();
                     // DIPs scaled to device pixels, e.g. MinWidth 400 at 144 DPI gives 600.
                     // Convert.ToInt16 throws above 32767.
-                    structure.ptMinTrackSize.x = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinWidth * (dpiX / 96f));
-                    structure.ptMinTrackSize.y = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinHeight * (dpiY / 96f));
+                    minMaxInfo.ptMinTrackSize.x = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinWidth * (dpiX / 96f));
+                    minMaxInfo.ptMinTrackSize.y = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinHeight * (dpiY / 96f));
                     // The work area is already in device pixels, so the max track size takes it
                     // as it is.
-                    structure.ptMaxTrackSize.y = structure.ptMaxSize.y;
+                    minMaxInfo.ptMaxTrackSize.y = minMaxInfo.ptMaxSize.y;
                     // Max track width is only set while maximized; otherwise Windows' default
                     // remains.
                     if (this.WindowState == WindowState.Maximized)
-                        structure.ptMaxTrackSize.x = structure.ptMaxSize.x;
-                    structure = this.AdjustWorkingAreaForAutoHide(monitor, structure);
+                        minMaxInfo.ptMaxTrackSize.x = minMaxInfo.ptMaxSize.x;
+                    minMaxInfo = this.AdjustWorkingAreaForAutoHide(monitor, minMaxInfo);
                 }
             }
-            Marshal.StructureToPtr(structure, lParam, true);
+            Marshal.StructureToPtr(minMaxInfo, lParam, true);
         }
         /// <summary>
         /// If the taskbar on this monitor auto-hides, takes one pixel off the maximized area on the
@@ -315,16 +315,16 @@ namespace SmartMovie
           CustomWindowBase.MINMAXINFO mmi)
         {
             // Nothing changes when no taskbar is found or it sits on another monitor.
-            IntPtr window = Screen.FindWindow(Screen.TaskBarName, null);
-            if (window == IntPtr.Zero)
+            IntPtr taskBarHandle = Screen.FindWindow(Screen.TaskBarName, null);
+            if (taskBarHandle == IntPtr.Zero)
                 return mmi;
-            IntPtr hmonitor = CustomWindowBase.MonitorFromWindow(window, Screen.MONITOR_DEFAULTTONEAREST);
+            IntPtr hmonitor = CustomWindowBase.MonitorFromWindow(taskBarHandle, Screen.MONITOR_DEFAULTTONEAREST);
             if (!monitor.Equals(hmonitor))
                 return mmi;
             Screen.APPBARDATA pData;
             pData = default(Screen.APPBARDATA);
             pData.cbSize = Marshal.SizeOf<Screen.APPBARDATA>(pData);
-            pData.hWnd = window;
+            pData.hWnd = taskBarHandle;
             // ABM_GETTASKBARPOS fills pData.rc with the taskbar rectangle used for the
             // edge.
             Screen.SHAppBarMessage((int)Screen.ABMsg.ABM_GETTASKBARPOS, ref pData);
@@ -473,11 +473,11 @@ namespace SmartMovie
             // Read again because restoring changes the window's size and coordinates; the cursor
             // is taken on the screen, in the units of screen.Bounds, and from the screen's left.
             position = Screen.PointToNormalizedScreen(this, e.GetPosition(this));
-            double num1 = position.X - screen.Bounds.Left - this.ActualWidth / 2.0;
-            double num2 = 0.0;
-            if (num1 > 0.0)
-                num2 = num1 + this.ActualWidth >= width ? width - this.ActualWidth : num1;
-            this.Left = num2 + screen.Bounds.Left;
+            double centredLeft = position.X - screen.Bounds.Left - this.ActualWidth / 2.0;
+            double clampedLeft = 0.0;
+            if (centredLeft > 0.0)
+                clampedLeft = centredLeft + this.ActualWidth >= width ? width - this.ActualWidth : centredLeft;
+            this.Left = clampedLeft + screen.Bounds.Left;
         }
         public void Header_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
