@@ -280,17 +280,17 @@ namespace SmartMovie
                         continue;
                     if (ri.depends != null)
                     {
-                        bool    bDummy = false;
+                        bool    bDependencyPending = false;
                         foreach (string     dep in ri.depends)
                         {
                             // The assignment is deliberate: the loop stops at the first dependency
                             // still pending and the entry waits for a later pass.
-                            if (bDummy = IsRegisterPending(dep))
+                            if (bDependencyPending = IsRegisterPending(dep))
                             {
                                 break;
                             }
                         }
-                        if (bDummy)
+                        if (bDependencyPending)
                             continue;
                     }
 
