@@ -183,7 +183,7 @@ namespace SmartMovie
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(node); i++)
             {
-                var child = VisualTreeHelper.GetChild(node, i) as DependencyObject;
+                var child = VisualTreeHelper.GetChild(node, i);
                 DependencyObject FoundNode = FindAssignableChild(child, type);
                 if (FoundNode != null)
                 {
@@ -254,7 +254,7 @@ namespace SmartMovie
 
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(node); i++)
             {
-                var child = VisualTreeHelper.GetChild(node, i) as DependencyObject;
+                var child = VisualTreeHelper.GetChild(node, i);
                 DependencyObject FoundNode = FindChild(child, type);
                 if (FoundNode != null)
                 {
