@@ -190,19 +190,19 @@ namespace SmartMovie
             {
                 // WM_GETMINMAXINFO: handled stops WPF's own handling from overwriting the values
                 // written back.
-                case 36:
+                case WM_GETMINMAXINFO:
                     this.WmGetMinMaxInfo(hwnd, lParam);
                     handled = true;
                     break;
                 // WM_SIZING: wParam names the edge or corner being dragged; lParam points at the
                 // proposed rectangle in device pixels.
-                case 532:
+                case WM_SIZING:
                     if (this.m_HwndSource != null)
                     {
                         CustomWindowBase.wRECT rect = (CustomWindowBase.wRECT)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.wRECT));
                         // The proposed size and the limit are both compared in device pixels, the
                         // units of the rectangle the deltas are applied to.
-                        Point size = new Point((double)(rect.Right - rect.Left), (double)(rect.Bottom - rect.Top));
+                        Point size = new Point(rect.Right - rect.Left, rect.Bottom - rect.Top);
                         Point limitedSize = size;
                         Point maxSize = this.m_HwndSource.CompositionTarget.TransformToDevice.Transform(new Point(this.MaxWidth, this.MaxHeight));
                         if (this.MaxWidth > 0.0 && !double.IsInfinity(this.MaxWidth) && size.X > maxSize.X)
@@ -248,10 +248,10 @@ namespace SmartMovie
                         }
                         // Writing back into lParam is what makes Windows use the adjusted
                         // rectangle.
-                        Marshal.StructureToPtr((object)rect, lParam, true);
+                        Marshal.StructureToPtr(rect, lParam, true);
                     }
                     break;
-                case 562:
+                case WM_EXITSIZEMOVE:
                     break;
             }
             // handled stays false for sizing, so WPF still processes the message.
@@ -264,10 +264,10 @@ namespace SmartMovie
         /// </summary>
         private void WmGetMinMaxInfo(IntPtr hwnd, IntPtr lParam)
         {
-            CustomWindowBase.MINMAXINFO structure = (CustomWindowBase.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.MINMAXINFO));
-            // 2 picks the nearest monitor, so a handle is returned even when the window is
+            CustomWindowBase.MINMAXINFO minMaxInfo = (CustomWindowBase.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(CustomWindowBase.MINMAXINFO));
+            // This picks the nearest monitor, so a handle is returned even when the window is
             // off-screen.
-            IntPtr monitor = CustomWindowBase.MonitorFromWindow(hwnd, 2);
+            IntPtr monitor = CustomWindowBase.MonitorFromWindow(hwnd, Screen.MONITOR_DEFAULTTONEAREST);
             if (monitor != IntPtr.Zero)
             {
                 // While minimized the cached monitor info is reused; it is fetched only when not
@@ -280,10 +280,10 @@ namespace SmartMovie
                 }
                 CustomWindowBase.RECT rectWorkArea = this._monitorInfo.rcWork;
                 CustomWindowBase.RECT rectMonitorArea = this._monitorInfo.rcMonitor;
-                structure.ptMaxPosition.x = Math.Abs(rectWorkArea.left - rectMonitorArea.left);
-                structure.ptMaxPosition.y = Math.Abs(rectWorkArea.top - rectMonitorArea.top);
-                structure.ptMaxSize.x = Math.Abs(rectWorkArea.right - rectWorkArea.left);
-                structure.ptMaxSize.y = Math.Abs(rectWorkArea.bottom - rectWorkArea.top);
+                minMaxInfo.ptMaxPosition.x = Math.Abs(rectWorkArea.left - rectMonitorArea.left);
+                minMaxInfo.ptMaxPosition.y = Math.Abs(rectWorkArea.top - rectMonitorArea.top);
+                minMaxInfo.ptMaxSize.x = Math.Abs(rectWorkArea.right - rectWorkArea.left);
+                minMaxInfo.ptMaxSize.y = Math.Abs(rectWorkArea.bottom - rectWorkArea.top);
                 if (CustomWindowBase.windows.ContainsKey(hwnd))
                 {
                     System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(hwnd);
@@ -292,19 +292,19 @@ namespace SmartMovie
                     graphics.Dispose();
                     // DIPs scaled to device pixels, e.g. MinWidth 400 at 144 DPI gives 600.
                     // Convert.ToInt16 throws above 32767.
-                    structure.ptMinTrackSize.x = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinWidth * (dpiX / 96f));
-                    structure.ptMinTrackSize.y = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinHeight * (dpiY / 96f));
+                    minMaxInfo.ptMinTrackSize.x = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinWidth * (dpiX / 96f));
+                    minMaxInfo.ptMinTrackSize.y = Convert.ToInt16(CustomWindowBase.windows[hwnd].MinHeight * (dpiY / 96f));
                     // The work area is already in device pixels, so the max track size takes it
                     // as it is.
-                    structure.ptMaxTrackSize.y = structure.ptMaxSize.y;
+                    minMaxInfo.ptMaxTrackSize.y = minMaxInfo.ptMaxSize.y;
                     // Max track width is only set while maximized; otherwise Windows' default
                     // remains.
                     if (this.WindowState == WindowState.Maximized)
-                        structure.ptMaxTrackSize.x = structure.ptMaxSize.x;
-                    structure = this.AdjustWorkingAreaForAutoHide(monitor, structure);
+                        minMaxInfo.ptMaxTrackSize.x = minMaxInfo.ptMaxSize.x;
+                    minMaxInfo = this.AdjustWorkingAreaForAutoHide(monitor, minMaxInfo);
                 }
             }
-            Marshal.StructureToPtr((object)structure, lParam, true);
+            Marshal.StructureToPtr(minMaxInfo, lParam, true);
         }
         /// <summary>
         /// If the taskbar on this monitor auto-hides, takes one pixel off the maximized area on the
@@ -315,42 +315,42 @@ namespace SmartMovie
           CustomWindowBase.MINMAXINFO mmi)
         {
             // Nothing changes when no taskbar is found or it sits on another monitor.
-            IntPtr window = Screen.FindWindow(Screen.TaskBarName, (string)null);
-            if (window == IntPtr.Zero)
+            IntPtr taskBarHandle = Screen.FindWindow(Screen.TaskBarName, null);
+            if (taskBarHandle == IntPtr.Zero)
                 return mmi;
-            IntPtr hmonitor = CustomWindowBase.MonitorFromWindow(window, 2);
-            if (!monitor.Equals((object)hmonitor))
+            IntPtr hmonitor = CustomWindowBase.MonitorFromWindow(taskBarHandle, Screen.MONITOR_DEFAULTTONEAREST);
+            if (!monitor.Equals(hmonitor))
                 return mmi;
             Screen.APPBARDATA pData;
             pData = default(Screen.APPBARDATA);
             pData.cbSize = Marshal.SizeOf<Screen.APPBARDATA>(pData);
-            pData.hWnd = window;
-            // 5 is ABM_GETTASKBARPOS, filling pData.rc with the taskbar rectangle used for the
+            pData.hWnd = taskBarHandle;
+            // ABM_GETTASKBARPOS fills pData.rc with the taskbar rectangle used for the
             // edge.
-            Screen.SHAppBarMessage(5, ref pData);
+            Screen.SHAppBarMessage((int)Screen.ABMsg.ABM_GETTASKBARPOS, ref pData);
             int edge = Screen.GetEdge(pData.rc);
-            // 4 is ABM_GETSTATE; without auto-hide the work area already excludes the taskbar.
-            if (!Screen.IsAutoHide((Screen.AppBarStates)(int)Screen.SHAppBarMessage(4, ref pData)))
+            // ABM_GETSTATE: without auto-hide the work area already excludes the taskbar.
+            if (!Screen.IsAutoHide((Screen.AppBarStates)Screen.SHAppBarMessage((int)Screen.ABMsg.ABM_GETSTATE, ref pData)))
                 return mmi;
             // Left and top edges also shift the position by one; right and bottom edges only
             // shrink the size.
             switch (edge)
             {
-                case 0:
+                case (int)Screen.ABEdge.ABE_LEFT:
                     ++mmi.ptMaxPosition.x;
                     --mmi.ptMaxTrackSize.x;
                     --mmi.ptMaxSize.x;
                     break;
-                case 1:
+                case (int)Screen.ABEdge.ABE_TOP:
                     ++mmi.ptMaxPosition.y;
                     --mmi.ptMaxTrackSize.y;
                     --mmi.ptMaxSize.y;
                     break;
-                case 2:
+                case (int)Screen.ABEdge.ABE_RIGHT:
                     --mmi.ptMaxSize.x;
                     --mmi.ptMaxTrackSize.x;
                     break;
-                case 3:
+                case (int)Screen.ABEdge.ABE_BOTTOM:
                     --mmi.ptMaxSize.y;
                     --mmi.ptMaxTrackSize.y;
                     break;
@@ -370,7 +370,7 @@ namespace SmartMovie
         {
             foreach (KeyValuePair<IntPtr, CustomWindowBase> window in CustomWindowBase.windows)
             {
-                if ((object)window.Value == (object)this)
+                if (window.Value == this)
                 {
                     CustomWindowBase.windows.Remove(window.Key);
                     break;
@@ -400,20 +400,20 @@ namespace SmartMovie
         {
             Window window = sender as Window;
             IntPtr HWND = new WindowInteropHelper(window).Handle;
-            if (!(CustomWindowBase.MonitorFromWindow(HWND, 0) == IntPtr.Zero))
+            if (!(CustomWindowBase.MonitorFromWindow(HWND, MONITOR_DEFAULTTONULL) == IntPtr.Zero))
                 return;
-            IntPtr monitor = CustomWindowBase.MonitorFromWindow(HWND, 2);
+            IntPtr monitor = CustomWindowBase.MonitorFromWindow(HWND, Screen.MONITOR_DEFAULTTONEAREST);
             if (!(monitor != IntPtr.Zero))
                 return;
             CustomWindowBase.MONITORINFO lpmi = new CustomWindowBase.MONITORINFO();
             CustomWindowBase.GetMonitorInfo(monitor, lpmi);
             CustomWindowBase.RECT rcWork = lpmi.rcWork;
-            if (window.ActualWidth > (double)rcWork.Width)
-                window.Width = (double)rcWork.Width;
-            if (window.ActualHeight > (double)rcWork.Height)
-                window.Height = (double)rcWork.Height;
-            window.Left = (double)rcWork.left;
-            window.Top = (double)rcWork.top;
+            if (window.ActualWidth > rcWork.Width)
+                window.Width = rcWork.Width;
+            if (window.ActualHeight > rcWork.Height)
+                window.Height = rcWork.Height;
+            window.Left = rcWork.left;
+            window.Top = rcWork.top;
         }
         public CustomWindowBase()
         {
@@ -438,7 +438,7 @@ namespace SmartMovie
                 if (e.ClickCount != 1)
                     return;
                 if (this.WindowState == WindowState.Maximized)
-                    this.mouseDelta = e.GetPosition((IInputElement)this);
+                    this.mouseDelta = e.GetPosition(this);
                 else if (e.LeftButton == MouseButtonState.Pressed)
                     this.DragMove();
             }
@@ -448,7 +448,7 @@ namespace SmartMovie
             // A zero mouseDelta means no press was recorded, so a press exactly at 0,0 is ignored.
             if (this.WindowState != WindowState.Maximized || this.mouseDelta.X == 0.0 && this.mouseDelta.Y == 0.0)
                 return;
-            Vector vector = e.GetPosition((IInputElement)this) - this.mouseDelta;
+            Vector vector = e.GetPosition(this) - this.mouseDelta;
             // Restores only after the move exceeds the system drag threshold, so a plain click
             // leaves the window maximized.
             if (e.LeftButton != MouseButtonState.Pressed || Math.Abs(vector.X) <= SystemParameters.MinimumHorizontalDragDistance && Math.Abs(vector.Y) <= SystemParameters.MinimumVerticalDragDistance)
@@ -466,19 +466,18 @@ namespace SmartMovie
         /// </summary>
         private void TurnOffMaximizeAndCalcMousePos(MouseEventArgs e)
         {
-            Point position = e.GetPosition((IInputElement)this);
+            Point position = e.GetPosition(this);
             Screen screen = Screen.FromPixelPoint(this.PointToScreen(position));
             double width = screen.Bounds.Width;
             this.WindowState = WindowState.Normal;
             // Read again because restoring changes the window's size and coordinates; the cursor
             // is taken on the screen, in the units of screen.Bounds, and from the screen's left.
-            position = Screen.PointToNormalizedScreen(this, e.GetPosition((IInputElement)this));
-            double num1 = position.X - screen.Bounds.Left - this.ActualWidth / 2.0;
-            double num2 = 0.0;
-            if (num1 > 0.0)
-                num2 = num1 + this.ActualWidth >= width ? width - this.ActualWidth : num1;
-            double num3 = num2 + (double)screen.Bounds.Left;
-            this.Left = num3;
+            position = Screen.PointToNormalizedScreen(this, e.GetPosition(this));
+            double centredLeft = position.X - screen.Bounds.Left - this.ActualWidth / 2.0;
+            double clampedLeft = 0.0;
+            if (centredLeft > 0.0)
+                clampedLeft = centredLeft + this.ActualWidth >= width ? width - this.ActualWidth : centredLeft;
+            this.Left = clampedLeft + screen.Bounds.Left;
         }
         public void Header_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {

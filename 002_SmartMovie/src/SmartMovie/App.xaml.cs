@@ -140,7 +140,7 @@ namespace SmartMovie
                 }
                 // 1 is SW_SHOWNORMAL, which restores a minimised window; the return value is not
                 // used.
-                int shoSta = ShowWindow(handle, 1);
+                ShowWindow(handle, 1);
             }
             return theProcess.Length;
         }
@@ -249,8 +249,8 @@ namespace SmartMovie
             }
             //-------------------------------------------------
             // Crash Handler - check if its DLL is existed
-            Assembly utilitiesAssembly = Assembly.GetEntryAssembly();
-            string dllPath = Path.Combine(Path.GetDirectoryName(utilitiesAssembly.Location), "CrashHelper.dll");
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
+            string dllPath = Path.Combine(Path.GetDirectoryName(entryAssembly.Location), "CrashHelper.dll");
             // The native calls are made only when the DLL sits next to the exe, since calling into
             // a missing DLL would throw.
             if (File.Exists(dllPath))
