@@ -17,10 +17,10 @@ namespace SmartMovie
         void CreateSmartTag(uint[] recordIds);
         void CancelImport();
         void ClearSmartTag();
-        int GetRemainSmartTagCount();
         /// <summary>
         /// Returns the number of records still waiting for a smart tag to be created.
         /// </summary>
+        int GetRemainSmartTagCount();
         string GetCurSmartTagCreatingFile();
         void NeedRecalc();
 
