@@ -38,7 +38,7 @@ namespace SmartMovie
         /// <summary>
         /// Brings the cut list in line with a border that was dragged on the timeline.
         /// </summary>
-        void RefreshListWhenBorderChanged(CutClipPos posDict);
+        void RefreshListWhenBorderChanged(CutClipPos newPos);
         void RefreshDurationWhenDocumentChanged();
 
         event DrawBorderEventHandler DrawBorderEvent;

@@ -11,9 +11,10 @@ namespace SmartMovie
         void Register(ThreadProc proc);
         void UnRegister(ThreadProc proc);
         /// <summary>
-        /// Starts a thread running proc; nS is passed on to the thread manager unchanged.
+        /// Starts a thread that calls proc, sleeping sleepMilliseconds between calls, until proc
+        /// returns false.
         /// </summary>
-        void Create(ThreadProc proc, int nS);
+        void Create(ThreadProc proc, int sleepMilliseconds);
         void Shutdown();
     }
 }

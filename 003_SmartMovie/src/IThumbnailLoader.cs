@@ -2,10 +2,10 @@ namespace SmartMovie
 {
     public interface IThumbnailLoader : IPublicInterface
     {
-        ISample GetRecordThumb(ThumbnailQueryStruct str);
+        ISample GetRecordThumb(ThumbnailQueryStruct query);
         /// <summary>
         /// Returns whether a cache entry was made for the thumbnail.
         /// </summary>
-        bool TryCreateThumbCache(ThumbnailQueryStruct str);
+        bool TryCreateThumbCache(ThumbnailQueryStruct query);
     }
 }

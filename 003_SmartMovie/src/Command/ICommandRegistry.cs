@@ -9,7 +9,7 @@ namespace SmartMovie.Command
         /// created.
         /// </summary>
         T CreateCommand<T>() where T : class, ICommand;
-        bool RegisterCommandClass(Type T);
-        bool UnRegisterCommandClass(Type T);
+        bool RegisterCommandClass(Type commandType);
+        bool UnRegisterCommandClass(Type commandType);
     }
 }
