@@ -317,7 +317,7 @@ namespace SmartMovie
                     {
                         // Matches by reference, not by name. If the relative node is not a child,
                         // the new node is added at the end.
-                        if ((object)item == (object)insertRelativeNode)
+                        if (item == insertRelativeNode)
                         {
                             if (insertBefore)
                             {

@@ -107,8 +107,8 @@ namespace SmartMovie
                 return;
             }
 
-            this.StartAspectRate = (double)1.0 / ((double)1.0 + _aspectRatio);
-            this.EndAspectRate = (double)1.0 / ((double)1.0 + ((double)1.0 / _aspectRatio));
+            this.StartAspectRate = 1.0 / (1.0 + _aspectRatio);
+            this.EndAspectRate = 1.0 / (1.0 + (1.0 / _aspectRatio));
         }
 
         /// <summary>
