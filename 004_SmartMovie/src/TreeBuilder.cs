@@ -179,8 +179,7 @@ namespace SmartMovie
             visitAction(node);
             foreach (var child in node.Children)
             {
-                var n = (TNode)child;
-                VisitNodes(n, visitAction);
+                VisitNodes((TNode)child, visitAction);
             }
         }
 

@@ -318,8 +318,7 @@ namespace SmartMovie
                 {
                     if (child.IsPinned)
                     {
-                        var clonedChild = child.Clone() as TreeNode;
-                        clonedSubTree.Add(clonedChild);
+                        clonedSubTree.Add(child.Clone() as TreeNode);
                     }
                 }
                 else
