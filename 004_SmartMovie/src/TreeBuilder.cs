@@ -256,10 +256,10 @@ namespace SmartMovie
             TNode currNode = null;
             foreach (TreeNode n in node.Children)
             {
-                TNode newNode = (TNode)n;
-                if (string.Compare(newNode.Name, names[dirIndex], true) == 0)
+                TNode childNode = (TNode)n;
+                if (string.Compare(childNode.Name, names[dirIndex], true) == 0)
                 {
-                    currNode = newNode;
+                    currNode = childNode;
                     break;
                 }
             }
@@ -384,18 +384,18 @@ namespace SmartMovie
             // Children are collected first and removed afterwards, because removing inside the
             // foreach would invalidate the enumeration. Emptied leaves are detached except the
             // node whose DisplayName is the translated "effectfavorites" string.
-            var newChildren = new List<TNode>();
+            var emptiedChildren = new List<TNode>();
             foreach (TreeNode c in node.Children)
             {
                 var n = (TNode)c;
                 if (n.TotalCount == 0 && n.Children.Count == 0 && n.DisplayName != StringTranslator.GetString("effectfavorites"))
                 {
-                    newChildren.Add(n);
+                    emptiedChildren.Add(n);
                     // unregister node
                     n.PropertyChanged -= OnNodePropertyChanged;
                 }
             }
-            foreach (var child in newChildren)
+            foreach (var child in emptiedChildren)
             {
                 node.Children.Remove(child);
             }
