@@ -397,23 +397,23 @@ namespace SmartMovie
             // stops when less than 0.01 remains or the span leaves [minViewport, maxViewport], and
             // the result is clamped into that interval.
             var viewSpanValue = viewportSpan;
-            var rangleMaxValue = rangeMaximum;
+            var rangeMaxValue = rangeMaximum;
             var exponentIndexed = 1.0;
-            while (rangleMaxValue / 2.0 > viewportSpan)
+            while (rangeMaxValue / 2.0 > viewportSpan)
             {
-                rangleMaxValue = rangleMaxValue / 2.0;
+                rangeMaxValue = rangeMaxValue / 2.0;
                 exponentIndexed /= 1.3;
             }
             while (Math.Abs(diffValue) > 0.01 && viewSpanValue >= minViewport && viewSpanValue <= maxViewport)
             {
-                var remnantDiff = diffValue > 0.0 ? rangleMaxValue - viewSpanValue : rangleMaxValue / 2.0 - viewSpanValue;
+                var remnantDiff = diffValue > 0.0 ? rangeMaxValue - viewSpanValue : rangeMaxValue / 2.0 - viewSpanValue;
                 viewSpanValue += Math.Abs(diffValue) < Math.Abs(remnantDiff) ? diffValue * exponentIndexed : remnantDiff * exponentIndexed;
                 diffValue -= Math.Abs(diffValue) < Math.Abs(remnantDiff) ? diffValue : remnantDiff;
                 // Stops shifting the scale once the reference range is at or below minViewport.
-                if (rangleMaxValue > minViewport)
+                if (rangeMaxValue > minViewport)
                 {
                     exponentIndexed = diffValue > 0.0 ? exponentIndexed * 1.3 : exponentIndexed / 1.3;
-                    rangleMaxValue = diffValue > 0.0 ? rangleMaxValue * 2.0 : rangleMaxValue / 2.0;
+                    rangeMaxValue = diffValue > 0.0 ? rangeMaxValue * 2.0 : rangeMaxValue / 2.0;
                 }
             }
             viewSpanValue = Math.Min(maxViewport, Math.Max(minViewport, viewSpanValue));
