@@ -444,9 +444,9 @@ namespace SmartMovie
         {
             int regionId = RegionInfo.CurrentRegion.GeoId;
             // When the per-user Nation value is present, it overrides the CurrentRegion GeoId.
-            object isHEVCHWEncodeSupportedObj = Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International\\Geo", "Nation", null);
-            if (isHEVCHWEncodeSupportedObj != null)
-                regionId = int.Parse(isHEVCHWEncodeSupportedObj.ToString());
+            object nationValue = Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International\\Geo", "Nation", null);
+            if (nationValue != null)
+                regionId = int.Parse(nationValue.ToString());
             // Only the GeoIds listed here select NTSC and a 29.97 fps default. Every other region,
             // including one that parses to an unlisted number, gets 25 fps.
             switch (regionId)
