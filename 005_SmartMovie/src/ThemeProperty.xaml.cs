@@ -25,7 +25,7 @@ namespace SmartMovie
         /// Index 2 matches the Memory default of the Theme property, so index and Theme agree
         /// before any selection.
         /// </summary>
-        private int _themeSelectIndex = 2;
+        private int _themeSelectIndex = (int)EnumTheme.Memory;
 
         public ThemeProperty()
         {
