@@ -130,8 +130,8 @@ namespace SmartMovie
 						TreeViewItem itemInPreviousCategory = null;
 						do
 						{
-							var subgropuItem = previousItem.ItemContainerGenerator.ContainerFromIndex( subgroupIndex ) as TreeViewItem;
-							var groupView = VisualTree.FindAssignableChild<TreeView>( subgropuItem );
+							var subgroupItem = previousItem.ItemContainerGenerator.ContainerFromIndex( subgroupIndex ) as TreeViewItem;
+							var groupView = VisualTree.FindAssignableChild<TreeView>( subgroupItem );
 							if( groupView.Visibility == Visibility.Visible )
 								itemInPreviousCategory = groupView.ItemContainerGenerator.ContainerFromIndex( groupView.Items.Count - 1 ) as TreeViewItem;
 

@@ -8,7 +8,7 @@ namespace SmartMovie
 		/// <summary>
 		/// LibraryItemControl을 추가
 		/// </summary>
-		void AddRender( LibraryItemControl tiem );
+		void AddRender( LibraryItemControl item );
 
 		/// <summary>
 		/// LibraryItemControl을 제거

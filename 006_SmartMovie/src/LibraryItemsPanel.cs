@@ -141,29 +141,29 @@ namespace SmartMovie
         /// Higher ratio means larger items, so fewer per row: 1 gives 8 and 6 gives 3. Any other
         /// value, including fractions, falls back to 4.
         /// </summary>
-        int ItemRatioToCountConvert(double ItemRatio)
+        int ItemRatioToCountConvert(double itemRatio)
         {
-            if (ItemRatio == 1)
+            if (itemRatio == 1)
             {
                 return 8;
             }
-            if (ItemRatio == 2)
+            if (itemRatio == 2)
             {
                 return 7;
             }
-            if (ItemRatio == 3)
+            if (itemRatio == 3)
             {
                 return 6;
             }
-            if (ItemRatio == 4)
+            if (itemRatio == 4)
             {
                 return 5;
             }
-            if (ItemRatio == 5)
+            if (itemRatio == 5)
             {
                 return 4;
             }
-            if (ItemRatio == 6)
+            if (itemRatio == 6)
             {
                 return 3;
             }

@@ -1379,8 +1379,8 @@ namespace SmartMovie
             IAssetDbQuery db = PublicInterface.Get<IAssetDbQuery>();
             if (db == null) return;
 
-            int FavorateOption = 16;
-            string query = string.Format("select RecordID from MainRecords where Options&{0}={0};", FavorateOption);
+            int favoriteOption = 16;
+            string query = string.Format("select RecordID from MainRecords where Options&{0}={0};", favoriteOption);
 
             FavoriteList = db.Query(query);
         }

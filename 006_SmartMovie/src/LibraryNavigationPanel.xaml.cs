@@ -16,13 +16,13 @@ namespace SmartMovie {
 
         private UIElement _folderControl;
         private bool _isLoaded;
-        private bool _IsPinnedPanel;
+        private bool _isPinnedPanel;
         /// <summary>
         /// Polls pointer position while the pop-up is open; the setter of IsPopUpOpened is the only
         /// place it is started or stopped.
         /// </summary>
         private DispatcherTimer _isMouseInPopupContentTimer;
-        private bool _isPopUpOpend;
+        private bool _isPopUpOpened;
         private bool _isInTreeTab;
         /// <summary>
         /// -1 means no tab index is remembered for restoring.
@@ -39,7 +39,7 @@ namespace SmartMovie {
 
             // With handledEventsToo set to true, this runs even if an element inside the tab
             // control marks MouseEnter handled.
-            treeTab.AddHandler(MouseEnterEvent, new MouseEventHandler(OntreeTabMouseEnter), true);
+            treeTab.AddHandler(MouseEnterEvent, new MouseEventHandler(OnTreeTabMouseEnter), true);
         }
 
         private void control_Loaded(object sender, RoutedEventArgs e) {
@@ -69,9 +69,9 @@ namespace SmartMovie {
         }
 
         #region Event handler
-        private void OntreeTabMouseEnter(object sender, MouseEventArgs e) {
+        private void OnTreeTabMouseEnter(object sender, MouseEventArgs e) {
             // Hover tracking is ignored while the window is inactive.
-            if (!isWindowActive()) {
+            if (!IsWindowActive()) {
                 return;
             }
             // Saves the tab only on the first entry, so a later restore returns to the tab chosen
@@ -83,7 +83,7 @@ namespace SmartMovie {
         }
 
         private void Border_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-            if (!_IsPinnedPanel) {
+            if (!_isPinnedPanel) {
                 IsPopUpOpened = !IsPopUpOpened;
             }
         }
@@ -111,7 +111,7 @@ namespace SmartMovie {
                     return;
                 }
             }
-            if(!_IsPinnedPanel && _lastSelectedIndex != -1) {
+            if(!_isPinnedPanel && _lastSelectedIndex != -1) {
                 this.treeTab.SelectedIndex = _lastSelectedIndex;
             }
             _isInTreeTab = false;
@@ -137,14 +137,14 @@ namespace SmartMovie {
                     libraryView.LibraryModel.FolderModel.RefreshTags();
                     libraryView.LibraryModel.FolderModel.RefreshTagSelected((UInt32)tagId);
                 }
-                if(!_IsPinnedPanel && !IsPopUpOpened) {
+                if(!_isPinnedPanel && !IsPopUpOpened) {
                     IsPopUpOpened = true;
                 }
             }
         }
         #endregion
         #region Private functions
-        private bool isWindowActive() {
+        private bool IsWindowActive() {
             var window = Window.GetWindow(this);
             return window == null ? false : window.IsActive;
         }
@@ -153,14 +153,14 @@ namespace SmartMovie {
         #region Public property
         public bool IsPinnedPanel {
             get {
-                return _IsPinnedPanel;
+                return _isPinnedPanel;
             }
             set {
-                if(_IsPinnedPanel != value) {
-                    _IsPinnedPanel = value;
+                if(_isPinnedPanel != value) {
+                    _isPinnedPanel = value;
                     // A pinned panel shows the content inline, bound to IsPinnedPanel, so the
                     // pop-up is closed. Every change is written to settings straight away.
-                    if(_IsPinnedPanel) {
+                    if(_isPinnedPanel) {
                         IsPopUpOpened = false;
                     }
                     NotifyPropertyChanged("IsPinnedPanel");
@@ -184,13 +184,13 @@ namespace SmartMovie {
 
         public bool IsPopUpOpened {
             get {
-                return _isPopUpOpend;
+                return _isPopUpOpened;
             }
             set {
-                if(_isPopUpOpend != value) {
-                    _isPopUpOpend = value;
+                if(_isPopUpOpened != value) {
+                    _isPopUpOpened = value;
                     NotifyPropertyChanged("IsPopUpOpened");
-                    if (_isPopUpOpend) {
+                    if (_isPopUpOpened) {
                         _isMouseInPopupContentTimer.IsEnabled = true;
                     }
                     else {
@@ -210,10 +210,10 @@ namespace SmartMovie {
         }
 
         private void HandleTabItemMouseEnter(object sender, MouseEventArgs e) {
-            if (!isWindowActive()) {
+            if (!IsWindowActive()) {
                 return;
             }
-            if (!_IsPinnedPanel) {
+            if (!_isPinnedPanel) {
                 if (!_isInTreeTab) {
                     _lastSelectedIndex = this.treeTab.SelectedIndex;
                 }
@@ -233,10 +233,10 @@ namespace SmartMovie {
         private void HandleTabItemMouseUp(object sender, MouseEventArgs e) {
             // A click makes the current tab the one restored after the pointer leaves.
             this._lastSelectedIndex = this.treeTab.SelectedIndex;
-            UpdateLibraryfilterFromTabSelection();
+            UpdateLibraryFilterFromTabSelection();
         }
 
-        private void UpdateLibraryfilterFromTabSelection() {
+        private void UpdateLibraryFilterFromTabSelection() {
             TabItem tabItem = this.treeTab.SelectedItem as TabItem;
             
         }

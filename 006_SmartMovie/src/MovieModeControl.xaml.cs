@@ -74,8 +74,8 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
         public MovieModeControl()
         {
             this.InitializeComponent();
-            var assertDb = PublicInterface.Get<IAssetDbQuery>();
-            assertDb.AssetDbChanged += Db_AssetDbChanged;
+            var assetDb = PublicInterface.Get<IAssetDbQuery>();
+            assetDb.AssetDbChanged += Db_AssetDbChanged;
         }
 
         public bool IsFitToBeat

@@ -14,7 +14,7 @@ namespace SmartMovie
         private int _totalCount;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        private void OnpropertyChanged(string propertyName)
+        private void OnPropertyChanged(string propertyName)
         {
             if (PropertyChanged != null)
             {
@@ -72,9 +72,9 @@ namespace SmartMovie
 
                     if (args.ErrorList != null && args.ErrorList.Count > 0)
                     {
-                        var erroWin = new ImportErrorDialog();
-                        erroWin.SetErrorList(args.ErrorList);
-                        erroWin.Show();
+                        var errorDialog = new ImportErrorDialog();
+                        errorDialog.SetErrorList(args.ErrorList);
+                        errorDialog.Show();
 
                         // This must come after CloseProgressBar, which re-enables the main window.
                         // In the other order, the main window would be re-enabled.
@@ -121,7 +121,7 @@ namespace SmartMovie
                 if (_headText != value)
                 {
                     _headText = value;
-                    OnpropertyChanged("HeadText");
+                    OnPropertyChanged("HeadText");
                 }
             }
         }
@@ -134,7 +134,7 @@ namespace SmartMovie
                 if (_progressText != value)
                 {
                     _progressText = value;
-                    OnpropertyChanged("ProgressText");
+                    OnPropertyChanged("ProgressText");
                 }
             }
         }
@@ -148,7 +148,7 @@ namespace SmartMovie
                 if (_resultText != value)
                 {
                     _resultText = value;
-                    OnpropertyChanged("ResultText");
+                    OnPropertyChanged("ResultText");
                 }
             }
         }

@@ -29,7 +29,7 @@ namespace SmartMovie
         private ModelCommand _renameCommand;
         private bool _isSortEnable = true;
         private bool _isAll;
-        private bool _textBoxWlillLostFocus;
+        private bool _textBoxWillLoseFocus;
 
         public Tag()
         {
@@ -291,7 +291,7 @@ namespace SmartMovie
         /// </summary>
         private void ExecuteRename(object parameter)
         {
-            this.TextBoxWlillLostFocus = false;
+            this.TextBoxWillLoseFocus = false;
             this.IsChangingFolderName = true;
         }
 
@@ -303,17 +303,17 @@ namespace SmartMovie
             }
         }
 
-        public bool TextBoxWlillLostFocus
+        public bool TextBoxWillLoseFocus
         {
             get 
             { 
-                return this._textBoxWlillLostFocus; 
+                return this._textBoxWillLoseFocus; 
             }
             set
             {
-                if(_textBoxWlillLostFocus!=value)
+                if(_textBoxWillLoseFocus!=value)
                 {
-                    _textBoxWlillLostFocus = value; 
+                    _textBoxWillLoseFocus = value; 
                 }
             }
         }

@@ -166,7 +166,7 @@ namespace SmartMovie
 
 				// Setting this flag first makes InputTextBox_LostFocus return early, so the rename
 				// is not finished a second time when the edit ends and focus leaves.
-				tag.TextBoxWlillLostFocus = true;
+				tag.TextBoxWillLoseFocus = true;
 				InputFinish();
 				e.Handled = true;
 			}
@@ -177,7 +177,7 @@ namespace SmartMovie
 			Tag tag = DataContext as Tag;
 			if( tag == null )
 				return;
-			if( tag.TextBoxWlillLostFocus )
+			if( tag.TextBoxWillLoseFocus )
 				return;
 
 			// An unchanged name just leaves edit mode, with no validation and no database write.

@@ -302,17 +302,17 @@ namespace SmartMovie
             }
 
             //Get Thumbnail
-            var thumnailApi = PublicInterface.Get<IThumbnailLoader>();
+            var thumbnailApi = PublicInterface.Get<IThumbnailLoader>();
             ISample sample = null;
             // A group without a face (-1) shows the whole record thumbnail; a face group asks for
             // the face crop by face and folder ID.
             if (faceID == -1)
             {
-                sample = thumnailApi.GetRecordThumb(new ThumbnailQueryStruct(recordID, ThumbnailColorSpace.BGR));
+                sample = thumbnailApi.GetRecordThumb(new ThumbnailQueryStruct(recordID, ThumbnailColorSpace.BGR));
             }
             else
             {
-                sample = thumnailApi.GetRecordThumb(new ThumbnailQueryStruct(recordID, faceID, fdID));
+                sample = thumbnailApi.GetRecordThumb(new ThumbnailQueryStruct(recordID, faceID, fdID));
             }
             if (sample != null)
             {
@@ -588,7 +588,7 @@ namespace SmartMovie
             {
                 return;
             }
-            _textBoxWlillLostFocus = false;
+            _textBoxWillLoseFocus = false;
             this.IsChangingFaceName = true;
             this.inputTextBox.Text = this.FaceName;
             //wait for updating the visible
@@ -606,14 +606,14 @@ namespace SmartMovie
                 InputFinish();
                 // Enter already finished the edit, so the LostFocus that follows must not run
                 // InputFinish a second time. The flag is reset when the next edit starts.
-                _textBoxWlillLostFocus = true;
+                _textBoxWillLoseFocus = true;
                 e.Handled = true;
             }
         }
 
         private void InputTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            if(_textBoxWlillLostFocus)
+            if(_textBoxWillLoseFocus)
             {
                 return;
             }
@@ -723,7 +723,7 @@ namespace SmartMovie
 
         #endregion
 
-        bool _textBoxWlillLostFocus = false;
+        bool _textBoxWillLoseFocus = false;
         private DragManager _dragManager;
 
         #region "Context Menu"
