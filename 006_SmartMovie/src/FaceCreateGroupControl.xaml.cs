@@ -22,9 +22,9 @@ namespace SmartMovie
         /// </summary>
         private void OnDragEnter(object sender, DragEventArgs e)
         {
-            Dictionary<int, List<UInt32>> faceIDs
+            Dictionary<int, List<UInt32>> draggedRecords
                 = DataObjectHelper.GetData(e.Data, DragDropFormats.DbRIDList) as Dictionary<int, List<UInt32>>;
-            if (faceIDs != null)
+            if (draggedRecords != null)
             {
                 e.Effects = DragDropEffects.Copy;
                 this.Background = FindResource("Skin02_ItemDragHoverBackground_Color") as Brush;
@@ -44,30 +44,30 @@ namespace SmartMovie
 
         private void OnDrop(object sender, DragEventArgs e)
         {
-            Dictionary<int, List<UInt32>> faceIDs
+            Dictionary<int, List<UInt32>> draggedRecords
                 = DataObjectHelper.GetData(e.Data, DragDropFormats.DbRIDList) as Dictionary<int, List<UInt32>>;
 
-            if (faceIDs == null || !(this.DataContext is LibraryGroup))
+            if (draggedRecords == null || !(this.DataContext is LibraryGroup))
             {
                 return;
             }
 
             var group = this.DataContext as LibraryGroup;
 
-            // Only the first folder key's face list is used. Any other entries in the dictionary
+            // Only the first face key's record list is used. Any other entries in the dictionary
             // are ignored.
-            int folderID = faceIDs.Keys.ElementAt<int>(0);
-            List<UInt32> rIDs = faceIDs[folderID];
+            int sourceFaceID = draggedRecords.Keys.ElementAt<int>(0);
+            List<UInt32> recordIDs = draggedRecords[sourceFaceID];
             IAssetDb db = PublicInterface.Get<IAssetDb>();
-            // The group is created in the folder of this control's LibraryGroup, not the folder
+            // The group is created in the folder of this control's LibraryGroup, not the face
             // key carried by the drag data.
-            var gridInfoID = db.CreateFaceGroup(rIDs.ToArray(), (int)group.Model.FolderID);
+            var newFaceID = db.CreateFaceGroup(recordIDs.ToArray(), (int)group.Model.FolderID);
             FaceSelectorPanel panel = this.Parent as FaceSelectorPanel;
             // The new group is selected only when this control sits directly inside a
             // FaceSelectorPanel.
             if (panel != null)
             {
-                panel.SelectedGroupFaceID = (int)gridInfoID;
+                panel.SelectedGroupFaceID = (int)newFaceID;
             }
 
             // Clears the hover highlight that OnDragEnter set.
@@ -86,11 +86,11 @@ namespace SmartMovie
 
             IAssetDb db = PublicInterface.Get<IAssetDb>();
             // Creates an empty group in the folder and selects it the same way a drop does.
-            var gridInfoID = db.CreateNewFaceGroup((int)group.Model.FolderID);
+            var newFaceID = db.CreateNewFaceGroup((int)group.Model.FolderID);
             FaceSelectorPanel panel = this.Parent as FaceSelectorPanel;
             if (panel != null)
             {
-                panel.SelectedGroupFaceID = (int)gridInfoID;
+                panel.SelectedGroupFaceID = (int)newFaceID;
             }
         }
     }

@@ -101,8 +101,8 @@ namespace SmartMovie
             {
                 // Removing before adding keeps repeated Loaded events from subscribing the handler
                 // twice.
-                viewModel.PropertyChanged -= Lg_PropertyChanged;
-                viewModel.PropertyChanged += Lg_PropertyChanged;
+                viewModel.PropertyChanged -= LibraryView_PropertyChanged;
+                viewModel.PropertyChanged += LibraryView_PropertyChanged;
             }
         }
 
@@ -112,20 +112,20 @@ namespace SmartMovie
             var vm = e.OldValue as LibraryView;
             if (vm != null)
             {
-                vm.PropertyChanged -= Lg_PropertyChanged;
+                vm.PropertyChanged -= LibraryView_PropertyChanged;
             }
 
             vm = e.NewValue as LibraryView;
             if (vm != null)
             {
-                vm.PropertyChanged -= Lg_PropertyChanged;
-                vm.PropertyChanged += Lg_PropertyChanged;
+                vm.PropertyChanged -= LibraryView_PropertyChanged;
+                vm.PropertyChanged += LibraryView_PropertyChanged;
             }
 
             RefreshClusterThreshold();
         }
 
-        private void Lg_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void LibraryView_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // A Model or FolderID change means a different folder, whose stored settings must be
             // reloaded.
@@ -145,9 +145,9 @@ namespace SmartMovie
             var position = e.GetPosition(faceSelectorPanel);
             // int.MaxValue is also the initial selection value. If SelectGroup leaves it
             // untouched, the selection becomes that value.
-            int gridID = int.MaxValue;
-            faceSelectorPanel.SelectGroup(position, ref gridID);
-            this.SelectedGroupFaceID = gridID;
+            int faceID = int.MaxValue;
+            faceSelectorPanel.SelectGroup(position, ref faceID);
+            this.SelectedGroupFaceID = faceID;
         }
 
         private void scroll_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

@@ -211,33 +211,33 @@ namespace SmartMovie
 
                 if (child != null)
                 {
-                    LibraryGroup Group = child.DataContext as LibraryGroup;
+                    LibraryGroup group = child.DataContext as LibraryGroup;
 
-                    if (Group != null)
+                    if (group != null)
                     {
-                        FaceSelectorItemControl itemControl = FindFaceSelectorItemControl(Group);
+                        FaceSelectorItemControl itemControl = FindFaceSelectorItemControl(group);
 
                         // A group without a visible item control can never be hit, so it is just
                         // deselected.
                         if (itemControl == null || itemControl.IsVisible==false)
                         {
-                            Group.IsSelected = false;
+                            group.IsSelected = false;
                             continue;
                         }
 
                         Point point = child.TransformToVisual(this).Transform(new Point());
                         // Uses the fixed cell size rather than the control's actual size, so hits
                         // cover the full 144x106 cell.
-                        Rect switchRect = new Rect(point.X, point.Y, ChildWidth, ChildHeight);
-                        if (base.IsIntersect(switchRect, rect))
+                        Rect childRect = new Rect(point.X, point.Y, ChildWidth, ChildHeight);
+                        if (base.IsIntersect(childRect, rect))
                         {
-                            Group.IsSelected = true;
-                            SelectedGroup = Group;//选中group
-                            faceID = Group.FaceID;
+                            group.IsSelected = true;
+                            SelectedGroup = group;//选中group
+                            faceID = group.FaceID;
                         }
                         else
                         {
-                            Group.IsSelected = false;
+                            group.IsSelected = false;
                         }
                     }
                 }

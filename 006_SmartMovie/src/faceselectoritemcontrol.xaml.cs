@@ -233,7 +233,7 @@ namespace SmartMovie
             // the image. faceID -1 stays the marker for a group without a face.
             uint recordID = uint.MaxValue;
             int faceID = -1;
-            int fdID = -1;
+            int folderID = -1;
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
                 if (!(this.DataContext is LibraryGroup) || (this.DataContext as LibraryGroup).DBItems == null)
@@ -263,7 +263,7 @@ namespace SmartMovie
                         {
                             if (item.RecordID == _imgItemRecordID)
                             {
-                                fdID = (int)currentFolderID;
+                                folderID = (int)currentFolderID;
                                 recordID = _imgItemRecordID;
                                 isFoundImgID_LastTime = true;
                                 break;
@@ -279,7 +279,7 @@ namespace SmartMovie
                             var dbItem = queryApi.GetDbObject(item.RecordID) as DbFileRecord;
                             if (dbItem != null && dbItem.FaceIDs.ContainsKey((int)currentFolderID) && dbItem.FaceIDs[(int)currentFolderID].Contains(faceID))
                             {
-                                fdID = (int)currentFolderID;
+                                folderID = (int)currentFolderID;
                                 recordID = item.RecordID;
                                 _imgItemRecordID = recordID;
                                 return;
@@ -312,7 +312,7 @@ namespace SmartMovie
             }
             else
             {
-                sample = thumbnailApi.GetRecordThumb(new ThumbnailQueryStruct(recordID, faceID, fdID));
+                sample = thumbnailApi.GetRecordThumb(new ThumbnailQueryStruct(recordID, faceID, folderID));
             }
             if (sample != null)
             {
@@ -322,10 +322,10 @@ namespace SmartMovie
                     // The stride is three bytes per pixel for Bgr24, so a 120-pixel-wide sample
                     // gives rows of 360 bytes. The data length must be at least stride times
                     // height.
-                    var bt = BitmapSource.Create(sample.Width, sample.Height, 96, 96,
+                    var bitmap = BitmapSource.Create(sample.Width, sample.Height, 96, 96,
                       PixelFormats.Bgr24, null,
                       data, sample.Width * 3);
-                    faceImg.Source = bt;
+                    faceImg.Source = bitmap;
                 }));
             }
         }
@@ -414,8 +414,8 @@ namespace SmartMovie
                 this.Background = new SolidColorBrush(Colors.Transparent);
                 return;
             }
-            Dictionary<int,List<uint>> dict_path = DataObjectHelper.GetData(e.Data, DragDropFormats.DbRIDList) as Dictionary<int, List<uint>>;
-            if (dict_path != null)
+            Dictionary<int,List<uint>> draggedRecords = DataObjectHelper.GetData(e.Data, DragDropFormats.DbRIDList) as Dictionary<int, List<uint>>;
+            if (draggedRecords != null)
             {
                 e.Effects = DragDropEffects.Copy;
                 this.Background = this.FindResource("Skin02_ItemDragHoverBackground_Color") as Brush;
@@ -441,39 +441,39 @@ namespace SmartMovie
         private void OnDrop(object sender, DragEventArgs e)
         {
             // When both formats are present, the record list wins and the group merge is skipped.
-            Dictionary<int, List<uint>> dict_path = DataObjectHelper.GetData(e.Data, DragDropFormats.DbRIDList) as Dictionary<int, List<uint>>;
+            Dictionary<int, List<uint>> draggedRecords = DataObjectHelper.GetData(e.Data, DragDropFormats.DbRIDList) as Dictionary<int, List<uint>>;
             FaceDragGroup dragGroup = DataObjectHelper.GetData(e.Data, DragDropFormats.LibraryGroup) as FaceDragGroup;
             LibraryGroup itemGroup = this.DataContext as LibraryGroup;
             if (itemGroup == null || itemGroup.FaceID == -1)
             {
                 return;
             }
-            if (dict_path == null && dragGroup == null)
+            if (draggedRecords == null && dragGroup == null)
             {
                 return;
             }
             var api = PublicInterface.Get<IAssetDb>();
             var queryApi = PublicInterface.Get<IAssetDbQuery>();
-            ObservableCollection<FaceMessageBoxItem> img_list = new ObservableCollection<FaceMessageBoxItem>();
-            if (dict_path != null)
+            ObservableCollection<FaceMessageBoxItem> faceList = new ObservableCollection<FaceMessageBoxItem>();
+            if (draggedRecords != null)
             {
                 // Only the first key of the dropped dictionary is used. Records dragged from this
                 // same group are ignored.
-                int firstFolderID = dict_path.Keys.ElementAt(0);
-                if (firstFolderID != itemGroup.FaceID)
+                int sourceFaceID = draggedRecords.Keys.ElementAt(0);
+                if (sourceFaceID != itemGroup.FaceID)
                 {
-                    List<uint> recordIDList = dict_path[firstFolderID];
+                    List<uint> recordIDList = draggedRecords[sourceFaceID];
                     FaceMessageBox fMsgBox = new FaceMessageBox();
                     string caption = StringTranslator.GetString("FaceMessageBox.Add.Caption");
                     string message = String.Format(StringTranslator.GetString("FaceMessageBox.Add.Message"), recordIDList.Count);
                     FaceMessageBoxItem messageBoxItem = new FaceMessageBoxItem(itemGroup.Model.FolderID, itemGroup.FaceID, this.faceImg.Source, false);
-                    img_list.Add(messageBoxItem);
-                    if (fMsgBox.Show(caption, message, MessageBoxButton.OKCancel, img_list) == MessageBoxResult.OK)
+                    faceList.Add(messageBoxItem);
+                    if (fMsgBox.Show(caption, message, MessageBoxButton.OKCancel, faceList) == MessageBoxResult.OK)
                     {
                         // Records already in the group are taken out of the dragged list and
                         // reported by path. A record with no database entry stays in the list and
                         // is still sent to SetAdditionFace.
-                        List<string> existRID = new List<string>();
+                        List<string> existingPaths = new List<string>();
                         foreach (LibraryItem item in itemGroup.DBItems)
                         {
                             if (recordIDList.Contains(item.RecordID))
@@ -481,21 +481,21 @@ namespace SmartMovie
                                 var record = queryApi.GetDbObject(item.RecordID) as DbFileRecord;
                                 if (record != null)
                                 {
-                                    if (!String.IsNullOrEmpty(record.FullPath) && !existRID.Contains(record.FullPath))
+                                    if (!String.IsNullOrEmpty(record.FullPath) && !existingPaths.Contains(record.FullPath))
                                     {
-                                        existRID.Add(record.FullPath);
+                                        existingPaths.Add(record.FullPath);
                                     }
                                     recordIDList.Remove(item.RecordID);
                                 }
                             }
                         }
-                        if (existRID.Count > 0)
+                        if (existingPaths.Count > 0)
                         {
                             caption = StringTranslator.GetString("ImportErrorDialog.AddtoGroup.Caption");
-                            message = String.Format(StringTranslator.GetString("ImportErrorDialog.Group.Message"), existRID.Count);
+                            message = String.Format(StringTranslator.GetString("ImportErrorDialog.Group.Message"), existingPaths.Count);
                             var errorDialog = new ImportErrorDialog();
                             errorDialog.SetString(caption, message);
-                            errorDialog.SetErrorList(existRID);
+                            errorDialog.SetErrorList(existingPaths);
                             errorDialog.ShowDialog();
                         }
                         if (recordIDList.Count > 0)
@@ -515,10 +515,10 @@ namespace SmartMovie
                     string caption = StringTranslator.GetString("FaceMessageBox.Merge.Caption");
                     string message = StringTranslator.GetString("FaceMessageBox.Merge.Message");
                     FaceMessageBoxItem messageBoxItem = new FaceMessageBoxItem(itemGroup.Model.FolderID, itemGroup.FaceID, this.faceImg.Source, false);
-                    img_list.Add(messageBoxItem);
+                    faceList.Add(messageBoxItem);
                     messageBoxItem = new FaceMessageBoxItem(dragGroup.Group.Model.FolderID, dragGroup.Group.FaceID, dragGroup.FaceImg, false);
-                    img_list.Add(messageBoxItem);
-                    if (fMsgBox.Show(caption, message, MessageBoxButton.YesNo, img_list) == MessageBoxResult.Yes)
+                    faceList.Add(messageBoxItem);
+                    if (fMsgBox.Show(caption, message, MessageBoxButton.YesNo, faceList) == MessageBoxResult.Yes)
                     {
                         // This group is marked as selected before the merge, so the merged result
                         // is the selected group.
@@ -629,15 +629,15 @@ namespace SmartMovie
             {
                 // Names are unique per folder (TagID). Single quotes are doubled so a name with an
                 // apostrophe still forms a valid query.
-                string sqlRId = String.Format("select labelID from labelinfo where labelname = '{0}' and TagID = '{1}';", this.inputTextBox.Text.Replace("'", "''"),viewModel.Model.FolderID);
-                var recordIdList = queryApi.Query(sqlRId);
+                string sql = String.Format("select labelID from labelinfo where labelname = '{0}' and TagID = '{1}';", this.inputTextBox.Text.Replace("'", "''"),viewModel.Model.FolderID);
+                var labelIDs = queryApi.Query(sql);
                 // A rename goes ahead when no group in the folder has the name, or when only this
                 // group has it.
-                if (recordIdList == null || recordIdList.Count == 0)
+                if (labelIDs == null || labelIDs.Count == 0)
                 {
                     api.UpdateRecordFaceName((uint)viewModel.FaceID, this.inputTextBox.Text, (int)viewModel.Model.FolderID);
                 }
-                else if ((long)recordIdList[0] == viewModel.FaceID)
+                else if ((long)labelIDs[0] == viewModel.FaceID)
                 {
                     api.UpdateRecordFaceName((uint)viewModel.FaceID, this.inputTextBox.Text, (int)viewModel.Model.FolderID);
                 }
@@ -651,7 +651,7 @@ namespace SmartMovie
                         LibraryGroup group = null;
                         foreach (LibraryGroup g in parent.Groups)
                         {
-                            if (g.FaceID == (long)recordIdList[0])
+                            if (g.FaceID == (long)labelIDs[0])
                             {
                                 group = g;
                                 break;
@@ -660,15 +660,15 @@ namespace SmartMovie
                         FaceSelectorItemControl itemControl = parent.FindFaceSelectorItemControl(group, false);
                         if (itemControl != null)
                         {
-                            ObservableCollection<FaceMessageBoxItem> img_list = new ObservableCollection<FaceMessageBoxItem>();
+                            ObservableCollection<FaceMessageBoxItem> faceList = new ObservableCollection<FaceMessageBoxItem>();
                             FaceMessageBoxItem messageBoxItem = new FaceMessageBoxItem(group.Model.FolderID, group.FaceID, itemControl.faceImg.Source, false);
-                            img_list.Add(messageBoxItem);
+                            faceList.Add(messageBoxItem);
                             messageBoxItem = new FaceMessageBoxItem(viewModel.Model.FolderID, viewModel.FaceID, this.faceImg.Source, false);
-                            img_list.Add(messageBoxItem);
+                            faceList.Add(messageBoxItem);
                             string caption = StringTranslator.GetString("FaceMessageBox.Merge.Caption");
                             string message = StringTranslator.GetString("FaceMessageBox.Merge.Message");
                             FaceMessageBox msgBox = new FaceMessageBox();
-                            if (msgBox.Show(caption, message, MessageBoxButton.YesNo, img_list) == MessageBoxResult.Yes)
+                            if (msgBox.Show(caption, message, MessageBoxButton.YesNo, faceList) == MessageBoxResult.Yes)
                             {
                                 parent.SelectedGroupFaceID = group.FaceID;
                                 api.MergeFaceGroup(viewModel.FaceID, group.FaceID, (int)group.Model.FolderID);
@@ -801,16 +801,16 @@ namespace SmartMovie
                              sql+= String.Format("SELECT RecordID FROM RecordPropertys WHERE PropertyName='AdditionFace' and PropertyValue = '{0}' and PropertyValue2='{1}';", input.FaceID, input.Model.FolderID);				 
                         }
                         
-                        List<uint> recordID = queryApi.Query(sql);
+                        List<uint> recordIDs = queryApi.Query(sql);
                         // With no member records the empty group is removed directly. Otherwise
                         // the records are taken out of the group.
-                        if (recordID.Count == 0)
+                        if (recordIDs.Count == 0)
                         {
                             api.RemoveEmptyFaceGroup(input.FaceID, (int)input.Model.FolderID);
                         }
                         else
                         {
-                            api.RemoveFromFaceGroup(recordID.ToArray(), input.FaceID, (int)input.Model.FolderID);
+                            api.RemoveFromFaceGroup(recordIDs.ToArray(), input.FaceID, (int)input.Model.FolderID);
                         }
                     }
                 }
