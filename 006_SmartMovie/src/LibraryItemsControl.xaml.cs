@@ -43,10 +43,10 @@ namespace SmartMovie
         {
             // Property callback is static, so the refresh runs on the instance that owns the
             // changed value.
-            LibraryItems lIC = d as LibraryItems;
-            if (lIC != null)
+            LibraryItems libraryItems = d as LibraryItems;
+            if (libraryItems != null)
             {
-                lIC.RefreshCore();
+                libraryItems.RefreshCore();
             }
         }
 
@@ -206,7 +206,7 @@ namespace SmartMovie
 
             // Visibility is tested against the viewport in scrolled coordinates, so the group's
             // top is shifted up by the scroll offset.
-            Rect r = new Rect(0, 0, _viewportRect.Width, _viewportRect.Height);
+            Rect viewport = new Rect(0, 0, _viewportRect.Width, _viewportRect.Height);
 
             foreach (var child in Groups)
             {
@@ -217,11 +217,11 @@ namespace SmartMovie
                     gc.Arrange(new Rect(0, height, finalSize.Width, desiredSize.Height));
 
                     Size renderSize = gc.RenderSize;
-                    Rect first = new Rect(0, height - _transPt.Y, renderSize.Width, renderSize.Height);
+                    Rect groupRect = new Rect(0, height - _transPt.Y, renderSize.Width, renderSize.Height);
 
                     // Groups outside the viewport are Hidden, not Collapsed, so they keep their
                     // space and later groups do not move.
-                    gc.Visibility = IsIntersect(first, r) ? Visibility.Visible : Visibility.Hidden;
+                    gc.Visibility = IsIntersect(groupRect, viewport) ? Visibility.Visible : Visibility.Hidden;
 
                     double headerHeight = gc.headBar.Height;
                     // When the scroll position lies inside this group and its header still fits
@@ -270,7 +270,7 @@ namespace SmartMovie
 
         public void SelectItems(Point lt, Point rb, ref LibraryItem libItem, bool isMultiSelect = true)
         {
-            Rect p = new Rect(lt, rb);
+            Rect selectionRect = new Rect(lt, rb);
             double height = 0;
             // Group tops are accumulated the same way as in ArrangeOverride, so hit testing
             // matches the layout.
@@ -280,8 +280,8 @@ namespace SmartMovie
                 if (gc != null)
                 {
                     Size renderSize = gc.RenderSize;
-                    Rect first = new Rect(0, height, renderSize.Width, renderSize.Height);
-                    if (IsIntersect(first, p))
+                    Rect groupRect = new Rect(0, height, renderSize.Width, renderSize.Height);
+                    if (IsIntersect(groupRect, selectionRect))
                     {
                         
                             var itemsPanel = VisualTree.FindChild<LibraryItemsPanel>(gc);

@@ -71,7 +71,7 @@ namespace SmartMovie
         /// </summary>
         public void SelectItems(Point lt, Point rb,ref LibraryItem libItem, bool isMultiSelect = true,bool isFaceTab = false)
         {
-            Rect p = new Rect(lt, rb);
+            Rect selectionRect = new Rect(lt, rb);
             for (int i = 0; i < Children.Count; i++)
             {
                 FrameworkElement child = Children[i] as FrameworkElement;
@@ -88,7 +88,7 @@ namespace SmartMovie
                         }
                         Point tl = child.TransformToVisual(this).Transform(new Point(0, 0));
                         Rect controlRect = new Rect(tl.X, tl.Y, ChildWidth, ChildHeight);
-                        if (IsIntersect(controlRect, p))
+                        if (IsIntersect(controlRect, selectionRect))
                         {
                             // Single-select mode returns the first hit child through libItem and
                             // selects nothing; later hits are ignored.
@@ -182,10 +182,10 @@ namespace SmartMovie
         {
             get
             {
-                int each_row_count = 0;
+                int eachRowCount = 0;
                 if (Group != null)
                 {
-                    each_row_count = ItemRatioToCountConvert(Group.ItemDisplayRatio);
+                    eachRowCount = ItemRatioToCountConvert(Group.ItemDisplayRatio);
                 }
                 // An infinite or NaN constraint, as from ReMeasureOverride, falls back to the
                 // rendered width. For example, width 800 with ratio 1 gives 8 per row and 100
@@ -195,12 +195,12 @@ namespace SmartMovie
                 {
                     width = RenderSize.Width;
                 }
-                if (each_row_count == 0)
+                if (eachRowCount == 0)
                 {
                     return LibraryPreviewDefinition.Instance.LibraryItemWidth;
                 }
 
-                return width / each_row_count;
+                return width / eachRowCount;
             }
         }
 
@@ -246,12 +246,12 @@ namespace SmartMovie
                 {
                     return null;
                 }
-                System.Collections.Generic.List<IItemsPanelItem> l = new System.Collections.Generic.List<IItemsPanelItem>();
+                System.Collections.Generic.List<IItemsPanelItem> items = new System.Collections.Generic.List<IItemsPanelItem>();
                 foreach (LibraryItem item in Group.DBItems)
                 {
-                    l.Add(item as IItemsPanelItem);
+                    items.Add(item as IItemsPanelItem);
                 }
-                return l;
+                return items;
             }
         }
     }

@@ -127,11 +127,11 @@ namespace SmartMovie {
         /// unpinned panel opens its pop-up so the folder is shown.
         /// </summary>
         private void AddFolder_Click(object sender, RoutedEventArgs e) {
-            NewFolderWindow w = new NewFolderWindow();
-            string folderName = w.ShowWindow();
+            NewFolderWindow newFolderWindow = new NewFolderWindow();
+            string folderName = newFolderWindow.ShowWindow();
             if(!string.IsNullOrEmpty(folderName)) {
-                IAssetDb asset = PublicInterface.Get<IAssetDb>();
-                int tagId = asset.CreateTag(folderName, TagType.Folder);
+                IAssetDb db = PublicInterface.Get<IAssetDb>();
+                int tagId = db.CreateTag(folderName, TagType.Folder);
                 var libraryView = this.DataContext as LibraryView;
                 if (libraryView != null && libraryView.LibraryModel != null) {
                     libraryView.LibraryModel.FolderModel.RefreshTags();

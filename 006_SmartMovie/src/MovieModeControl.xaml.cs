@@ -194,7 +194,7 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
         /// </summary>
         public static void OnIsSelectOneFilePerDayChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var libraryModeControl = d as MovieModeControl;
+            var movieModeControl = d as MovieModeControl;
             var iSettings = PublicInterface.Get<ISettings>();
             if (iSettings != null)
             {
@@ -202,12 +202,12 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             }
             if (e.OldValue != e.NewValue)
             {
-                libraryModeControl.UpdateCreateButton();
+                movieModeControl.UpdateCreateButton();
             }
         }
         public static void OnFitToBeatChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var libraryModeControl = d as MovieModeControl;
+            var movieModeControl = d as MovieModeControl;
             var iSettings = PublicInterface.Get<ISettings>();
             if (iSettings != null)
             {
@@ -215,7 +215,7 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             }
             if (e.OldValue != e.NewValue)
             {
-                libraryModeControl.UpdateCreateButton();
+                movieModeControl.UpdateCreateButton();
             }
         }
         /// <summary>
@@ -223,20 +223,20 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
         /// </summary>
         public static void OnAspectTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var libraryModeControl = d as MovieModeControl;
-            if (libraryModeControl != null)
+            var movieModeControl = d as MovieModeControl;
+            if (movieModeControl != null)
             {
-                libraryModeControl.UpdateCreateButton();
+                movieModeControl.UpdateCreateButton();
                 var iSettings = PublicInterface.Get<ISettings>();
                 if (iSettings != null)
                 {
-                    iSettings.WriteSettingInt("Library", "Aspect", (int)libraryModeControl.AspectType);
+                    iSettings.WriteSettingInt("Library", "Aspect", (int)movieModeControl.AspectType);
                 }
             }
         }
         public static void OnCreateModeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var libraryModeControl = d as MovieModeControl;
+            var movieModeControl = d as MovieModeControl;
             var iSettings = PublicInterface.Get<ISettings>();
             if (iSettings != null)
             {
@@ -244,13 +244,13 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             }
             if (e.OldValue != e.NewValue)
             {
-                libraryModeControl.UpdateCreateButton();
+                movieModeControl.UpdateCreateButton();
             }
         }
 
         public static void OnEffectsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var libraryModeControl = d as MovieModeControl;
+            var movieModeControl = d as MovieModeControl;
             var iSettings = PublicInterface.Get<ISettings>();
             if (iSettings != null)
             {
@@ -258,13 +258,13 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             }
             if (e.OldValue != e.NewValue)
             {
-                libraryModeControl.UpdateCreateButton();
+                movieModeControl.UpdateCreateButton();
             }
         }
 
         public static void OnTransitionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var libraryModeControl = d as MovieModeControl;
+            var movieModeControl = d as MovieModeControl;
             var iSettings = PublicInterface.Get<ISettings>();
             if (iSettings != null)
             {
@@ -272,13 +272,13 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             }
             if (e.OldValue != e.NewValue)
             {
-                libraryModeControl.UpdateCreateButton();
+                movieModeControl.UpdateCreateButton();
             }
         }
 
         public static void OnDateTagChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var libraryModeControl = d as MovieModeControl;
+            var movieModeControl = d as MovieModeControl;
             var iSettings = PublicInterface.Get<ISettings>();
             if (iSettings != null)
             {
@@ -286,13 +286,13 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             }
             if (e.OldValue != e.NewValue)
             {
-                libraryModeControl.UpdateCreateButton();
+                movieModeControl.UpdateCreateButton();
             }
         }
 
         public static void OnTitlesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var libraryModeControl = d as MovieModeControl;
+            var movieModeControl = d as MovieModeControl;
             var iSettings = PublicInterface.Get<ISettings>();
             if (iSettings != null)
             {
@@ -300,7 +300,7 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             }
             if (e.OldValue != e.NewValue)
             {
-                libraryModeControl.UpdateCreateButton();
+                movieModeControl.UpdateCreateButton();
             }
         }
 
@@ -427,29 +427,29 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
         {
             // Needs a LibraryView DataContext; without one, the mode is left unchanged.
             RadioButton radio = sender as RadioButton;
-            LibraryView ViewModel = (this.DataContext as LibraryView);
-            if (radio == null || ViewModel == null)
+            LibraryView viewModel = (this.DataContext as LibraryView);
+            if (radio == null || viewModel == null)
             {
                 return;
             }
             if (radio == this.autoBt)
             {
                 CreateMode = CreateModeEnum.MODE_FULL_LENGTH;
-                ViewModel.CreateModeString = StringTranslator.GetString("Library.Propertys.Mode.Auto");
+                viewModel.CreateModeString = StringTranslator.GetString("Library.Propertys.Mode.Auto");
             }
             else if (radio == this.customBt)
             {
                 CreateMode = CreateModeEnum.MODE_CUSTOM;
-                ViewModel.CreateModeString = StringTranslator.GetString("Library.MovieModeControl.FixedDuration");
+                viewModel.CreateModeString = StringTranslator.GetString("Library.MovieModeControl.FixedDuration");
             }
             else if (radio == this.manualBt)
             {
                 CreateMode = CreateModeEnum.MODE_MANUAL;
-                ViewModel.CreateModeString = StringTranslator.GetString("Library.Propertys.Mode.Manual");
+                viewModel.CreateModeString = StringTranslator.GetString("Library.Propertys.Mode.Manual");
             }
             // The library model is told the new mode on every click, even when the mode did not
             // change.
-            ViewModel.LibraryModel.RefreshCreateMode(CreateMode);
+            viewModel.LibraryModel.RefreshCreateMode(CreateMode);
         }
 
         private void CheckBox_Click(object sender, RoutedEventArgs e)
@@ -477,8 +477,8 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
         /// </summary>
         private bool DoAddMusic()
         {
-            var ViewModel = (this.DataContext as LibraryView);
-            if (ViewModel == null)
+            var viewModel = (this.DataContext as LibraryView);
+            if (viewModel == null)
             {
                 return false;
             }
@@ -502,7 +502,7 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             // Selects the imported track by looking it up in the asset database after the import
             // call.
             RefreshMusicItemIndex(files);
-            ViewModel.OpenMovieModePopup();
+            viewModel.OpenMovieModePopup();
             return true;
         }
 
@@ -535,8 +535,8 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
 
         private void InitModeSettings()
         {
-            var ViewModel = (this.DataContext as LibraryView);
-            if (ViewModel == null)
+            var viewModel = (this.DataContext as LibraryView);
+            if (viewModel == null)
             {
                 return;
             }
@@ -554,16 +554,16 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
             switch (CreateMode)
             {
             case CreateModeEnum.MODE_FULL_LENGTH:
-                ViewModel.CreateModeString = StringTranslator.GetString("Library.Propertys.Mode.Auto");
+                viewModel.CreateModeString = StringTranslator.GetString("Library.Propertys.Mode.Auto");
                 break;
             case CreateModeEnum.MODE_CUSTOM:
-                ViewModel.CreateModeString = StringTranslator.GetString("Library.MovieModeControl.FixedDuration");
+                viewModel.CreateModeString = StringTranslator.GetString("Library.MovieModeControl.FixedDuration");
                 break;
             case CreateModeEnum.MODE_MANUAL:
-                ViewModel.CreateModeString = StringTranslator.GetString("Library.Propertys.Mode.Manual");
+                viewModel.CreateModeString = StringTranslator.GetString("Library.Propertys.Mode.Manual");
                 break;
             }
-            ViewModel.LibraryModel.RefreshCreateMode(CreateMode);
+            viewModel.LibraryModel.RefreshCreateMode(CreateMode);
             IsSelectOneFilePerDay = iSettings.ReadSettingBool("Library", "IsSelectOneFilePerDay", false);
             ComboSelectedIndex = iSettings.ReadSettingInt("Library", "FixedDurationIndex",1);
             IsEffectsEnable = iSettings.ReadSettingBool("Library", "EffectCheckBox", false);
@@ -595,7 +595,7 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
         {
             // Waiting for the database load happens on a separate thread so the UI thread is not
             // blocked. The list itself is rebuilt back on the dispatcher.
-            Thread LoadThread = new Thread(
+            Thread loadThread = new Thread(
              new ThreadStart(() =>
              {
                  var db = PublicInterface.Get<IAssetDb>();
@@ -605,7 +605,7 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
                      InitMusicList(isLoaded);
                  }));
              }));
-            LoadThread.Start();
+            loadThread.Start();
         }
 
         private void InitMusicList(bool isLoaded)
@@ -700,8 +700,8 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
                     {
                         // Backslashes become forward slashes before a case-insensitive compare
                         // with the stored record path.
-                        string Path = file.Replace("\\", "/");
-                        if (string.Compare(Path, fileRecord.FullPath, true) == 0)
+                        string path = file.Replace("\\", "/");
+                        if (string.Compare(path, fileRecord.FullPath, true) == 0)
                         {
                             find = true;
                             MusicComboIndex = loop;
@@ -716,10 +716,10 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
 
         private void UpdateCreateButton()
         {
-            var ViewModel = (this.DataContext as LibraryView);
-            if (ViewModel != null)
+            var viewModel = (this.DataContext as LibraryView);
+            if (viewModel != null)
             {
-                ViewModel.UpdateCreateButton(true);
+                viewModel.UpdateCreateButton(true);
             }
         }
 
@@ -752,8 +752,8 @@ DependencyProperty.Register("IsSelectOneFilePerDay", typeof(Boolean),
         {
             get
             {
-                LibraryView ViewModel = (this.DataContext as LibraryView);
-                return ViewModel != null && ViewModel.LibraryModel.GroupType == GroupByEnum.Face;
+                LibraryView viewModel = (this.DataContext as LibraryView);
+                return viewModel != null && viewModel.LibraryModel.GroupType == GroupByEnum.Face;
             }
         }
 

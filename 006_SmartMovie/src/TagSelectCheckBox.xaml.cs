@@ -202,19 +202,19 @@ namespace SmartMovie
 
 			if( valResult == TagValidationResult.Ok )
 			{
-				IAssetDb sql = PublicInterface.Get<IAssetDb>();
-				sql.UpdateTagName( inputTextBox.Text, tag.TagID );
+				IAssetDb db = PublicInterface.Get<IAssetDb>();
+				db.UpdateTagName( inputTextBox.Text, tag.TagID );
 				// Reloads the tag so ShortLabel reflects the name just stored.
 				tag.Refresh();
 			}
 			else if( valResult == TagValidationResult.NameAlreadyExists )
 			{
 				HRMessageBox warningMsg = new HRMessageBox();
-				string strMsg1 = StringTranslator.GetString( "Library.Tag.Rename" );
-				string strMsg2 = StringTranslator.GetString( "NewFolderWindow.AlreadyExists" );
+				string caption = StringTranslator.GetString( "Library.Tag.Rename" );
+				string message = StringTranslator.GetString( "NewFolderWindow.AlreadyExists" );
 
 				warningMsg.Topmost = true;
-				warningMsg.Show( strMsg1, strMsg2, MessageBoxButton.OK, false );
+				warningMsg.Show( caption, message, MessageBoxButton.OK, false );
 			}
 
 			tag.IsChangingFolderName = false;
