@@ -142,12 +142,12 @@ namespace SmartMovie
 
                 List<uint> results = db.Query(sqlDelete);
                 List<uint> filterResult = new List<uint>();
-                IAssetDb dba = PublicInterface.Get<IAssetDb>();
+                IAssetDb assetDb = PublicInterface.Get<IAssetDb>();
                 // When the handler blocks nothing, DeleteAllRecords removes the folder's records
                 // in one call instead of passing the ID list.
                 if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(results, ref filterResult))
                 {
-                    dba.DeleteAllRecords((uint)FolderID);
+                    assetDb.DeleteAllRecords((uint)FolderID);
                     TryRefreshDbItems();
                     return;
                 }
@@ -156,7 +156,7 @@ namespace SmartMovie
                 {
                     results.Remove(filterResult[i]);
                 }
-                dba.DeleteRecords(results.ToArray(), (uint)FolderID);
+                assetDb.DeleteRecords(results.ToArray(), (uint)FolderID);
                 TryRefreshDbItems();
                 string caption = StringTranslator.GetString("DeleteFilesErrorCaptionString");
                 string tip = string.Format(StringTranslator.GetString("DeleteFilesErrorString"), filterResult.Count);
@@ -859,17 +859,17 @@ namespace SmartMovie
                 // raised to 10. UnLimit sets it to 0, so no group is ever below it and nothing is
                 // folded away.
                 List<uint> allFileResults = db.Query(string.Format("select count(*) from RecordPropertys where PropertyName='DataType' and PropertyValue in ('{0}', '{1}');", DbAssetManager.VideoAsset, DbAssetManager.PictureAsset));
-                int maxCountNum = 0;
+                int minFaceGroupSize = 0;
                 if (allFileResults != null && allFileResults.Count == 1)
                 {
-                    maxCountNum = (int)allFileResults[0] / 100;
+                    minFaceGroupSize = (int)allFileResults[0] / 100;
                 }
-                maxCountNum = Math.Max(10, maxCountNum);
+                minFaceGroupSize = Math.Max(10, minFaceGroupSize);
 
                 IStartInfo startInfo = PublicInterface.Get<IStartInfo>();
                 if (startInfo.UnLimit)
                 {
-                    maxCountNum = 0;
+                    minFaceGroupSize = 0;
                 }
 
                 int breakNum = 0;
@@ -884,7 +884,7 @@ namespace SmartMovie
                 {
                     foreach (LibraryItem item in items[i].DBItems)
                     {
-                        if (items[i].DBItems.Count < maxCountNum && items[i].FaceID < StaticDefines.MIN_ADDITION_FACE_GROUP_ID && i + breakNum >= maxBreakNum)
+                        if (items[i].DBItems.Count < minFaceGroupSize && items[i].FaceID < StaticDefines.MIN_ADDITION_FACE_GROUP_ID && i + breakNum >= maxBreakNum)
                         {
                             if (noFaceItems.FindIndex(it => it.RecordID == item.RecordID) == -1)
                             {
@@ -900,7 +900,7 @@ namespace SmartMovie
                         }
                     }
 
-                    if (items[i].DBItems.Count < maxCountNum && items[i].FaceID < StaticDefines.MIN_ADDITION_FACE_GROUP_ID && i + breakNum >= maxBreakNum)
+                    if (items[i].DBItems.Count < minFaceGroupSize && items[i].FaceID < StaticDefines.MIN_ADDITION_FACE_GROUP_ID && i + breakNum >= maxBreakNum)
                     {
                         items.Remove(items[i]);
                     }
@@ -944,7 +944,7 @@ namespace SmartMovie
             if (GroupType == GroupByEnum.Face)
             {
                 int index = 0;
-                IAssetDb db1 = PublicInterface.Get<IAssetDb>();
+                IAssetDb assetDb = PublicInterface.Get<IAssetDb>();
                 foreach (LibraryGroup group in items)
                 {
                     // After sorting, face group keys are renumbered by position: Face(0), Face(1)
@@ -971,7 +971,7 @@ namespace SmartMovie
                             }
                         }
                     }
-                    int centralIndex = db1.GetMostCentralImg(fileList.ToArray(), group.FaceID, (int)FolderID);
+                    int centralIndex = assetDb.GetMostCentralImg(fileList.ToArray(), group.FaceID, (int)FolderID);
                     if (centralIndex >= 0 && centralIndex < group.DBItems.Count)
                     {
                         centralImgItem = group.DBItems[centralIndex];

@@ -81,20 +81,20 @@ namespace SmartMovie
             {
                 return false;
             }
-            LibraryItemControl lic = null;
+            LibraryItemControl itemControl = null;
             lock (_lock)
             {
                 if (_renderList.Count > 0)
                 {
-                    lic = _renderList[0];
+                    itemControl = _renderList[0];
                     // The item is taken out under the lock, but RefreshImg runs outside it so
                     // AddRender and RemoveRender are not blocked during rendering.
                     _renderList.RemoveAt(0);
                 }
             }
-            if (lic != null)
+            if (itemControl != null)
             {
-                lic.RefreshImg();
+                itemControl.RefreshImg();
             }
             else
             {

@@ -63,8 +63,8 @@ namespace SmartMovie
         {
             _uiDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                var import = PublicInterface.Get<IImportManager>();
-                if (import.IsImport == false)
+                var importManager = PublicInterface.Get<IImportManager>();
+                if (importManager.IsImport == false)
                 {
                     this.TryRefreshFileCount();
                 }
@@ -119,15 +119,15 @@ namespace SmartMovie
                 _isDealingSelect = true;
                 if (tag.IsSelected)
                 {
-                    var shell = PublicInterface.Get<IImportManager>();
+                    var importManager = PublicInterface.Get<IImportManager>();
                     // When no import manager exists, the method returns early, leaving
                     // _isDealingSelect true and sending no SelectedTag notification.
-                    if (shell == null)
+                    if (importManager == null)
                     {
                         return;
                     }
 
-                    shell.CurSelectFolderID = tag.TagID;
+                    importManager.CurSelectFolderID = tag.TagID;
                     foreach (Tag t in _tags)
                     {
                         if (t != tag)
@@ -156,8 +156,8 @@ namespace SmartMovie
         public void RefreshTags()
         {
             IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
-            string sql2 = string.Format("select tagid from TagsTable where tagType={0};", (int)_tagType);
-            List<uint> results = query.Query(sql2);
+            string sql = string.Format("select tagid from TagsTable where tagType={0};", (int)_tagType);
+            List<uint> results = query.Query(sql);
             // A failed query leaves the list unchanged rather than emptying it.
             if (results == null)
             {
@@ -379,19 +379,19 @@ namespace SmartMovie
                 if (settings != null)
                 {
                     // The default is 0, the "all" folder, when no setting has been stored.
-                    uint TagID = settings.ReadSettingUInt("Library", "TagID", 0);
-                    bool ret = false;
+                    uint savedTagID = settings.ReadSettingUInt("Library", "TagID", 0);
+                    bool found = false;
                     foreach (Tag item in _tags)
                     {
-                        if (item.TagID == TagID)
+                        if (item.TagID == savedTagID)
                         {
                             item.IsSelected = true;
-                            ret = true;
+                            found = true;
                             break;
                         }
                     }
 
-                    if (!ret)
+                    if (!found)
                     {
                         _tags[0].IsSelected = true;
                         settings.WriteSettingUInt("Library", "TagID", _tags[0].TagID);
