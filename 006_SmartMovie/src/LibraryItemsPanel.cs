@@ -249,7 +249,7 @@ namespace SmartMovie
                 System.Collections.Generic.List<IItemsPanelItem> items = new System.Collections.Generic.List<IItemsPanelItem>();
                 foreach (LibraryItem item in Group.DBItems)
                 {
-                    items.Add(item as IItemsPanelItem);
+                    items.Add(item);
                 }
                 return items;
             }

@@ -147,7 +147,7 @@ namespace SmartMovie
                 // in one call instead of passing the ID list.
                 if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(results, ref filterResult))
                 {
-                    assetDb.DeleteAllRecords((uint)FolderID);
+                    assetDb.DeleteAllRecords(FolderID);
                     TryRefreshDbItems();
                     return;
                 }
@@ -156,7 +156,7 @@ namespace SmartMovie
                 {
                     results.Remove(filterResult[i]);
                 }
-                assetDb.DeleteRecords(results.ToArray(), (uint)FolderID);
+                assetDb.DeleteRecords(results.ToArray(), FolderID);
                 TryRefreshDbItems();
                 string caption = StringTranslator.GetString("DeleteFilesErrorCaptionString");
                 string tip = string.Format(StringTranslator.GetString("DeleteFilesErrorString"), filterResult.Count);
@@ -1243,7 +1243,7 @@ namespace SmartMovie
             IAssetDb db = PublicInterface.Get<IAssetDb>();
             if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(files, ref filterFiles))
             {
-                if (db.DeleteRecords(recordIDs, (uint)FolderID))
+                if (db.DeleteRecords(recordIDs, FolderID))
                 {
                     FolderModel.RefreshFileCount();
                 }
@@ -1255,7 +1255,7 @@ namespace SmartMovie
             {
                 files.Remove(filterFiles[i]);
             }
-            if (db.DeleteRecords(files.ToArray(), (uint)FolderID))
+            if (db.DeleteRecords(files.ToArray(), FolderID))
             {
                 FolderModel.RefreshFileCount();
             }

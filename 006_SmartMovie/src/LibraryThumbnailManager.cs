@@ -116,10 +116,10 @@ namespace SmartMovie
             }
             _isComplete = true;
             IAssetDbQuery db = PublicInterface.Get<IAssetDbQuery>();
-            IThumbnailLoader loader = PublicInterface.Get<IThumbnailLoader>() as IThumbnailLoader;
+            IThumbnailLoader loader = PublicInterface.Get<IThumbnailLoader>();
             var recordIDs = db.Query("select recordid from MainRecords;");
             ThumbnailQueryStruct queryStruct = new ThumbnailQueryStruct();
-            queryStruct.FaceID = (int)-1;
+            queryStruct.FaceID = -1;
             queryStruct.MarkIn = 0;
             queryStruct.ColorSpace = ThumbnailColorSpace.BGR;
 

@@ -637,7 +637,7 @@ namespace SmartMovie
                 {
                     api.UpdateRecordFaceName((uint)viewModel.FaceID, this.inputTextBox.Text, (int)viewModel.Model.FolderID);
                 }
-                else if ((long)labelIDs[0] == viewModel.FaceID)
+                else if (labelIDs[0] == viewModel.FaceID)
                 {
                     api.UpdateRecordFaceName((uint)viewModel.FaceID, this.inputTextBox.Text, (int)viewModel.Model.FolderID);
                 }
@@ -651,7 +651,7 @@ namespace SmartMovie
                         LibraryGroup group = null;
                         foreach (LibraryGroup g in parent.Groups)
                         {
-                            if (g.FaceID == (long)labelIDs[0])
+                            if (g.FaceID == labelIDs[0])
                             {
                                 group = g;
                                 break;
