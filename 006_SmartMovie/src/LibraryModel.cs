@@ -566,27 +566,23 @@ namespace SmartMovie
                 return null;
             }
 
-            List<uint> tmpResult = new List<uint>();
             // The filters narrow the list in order: used files are removed, then only favourites
             // are kept, then only selected files are kept. Each filter applies only when its
             // button is on and ignoreFilter is false.
             if (IsUsedButtonState && !ignoreFilter)
             {
-                tmpResult = results.Except(UsedInTLList).ToList();
-                results = tmpResult;
+                results = results.Except(UsedInTLList).ToList();
             }
 
             if (FavoriteButtonState && !ignoreFilter)
             {
-                tmpResult = FavoriteList.Intersect(results).ToList();
-                results = tmpResult;
+                results = FavoriteList.Intersect(results).ToList();
             }
 
             if (_isSelectedButtonState && !ignoreFilter)
             {
                 List<uint> selectedFiles = GetSelectedFileIDs();
-                tmpResult = results.Intersect(selectedFiles).ToList();
-                results = tmpResult;
+                results = results.Intersect(selectedFiles).ToList();
             }
 
             List<LibraryGroup> items = new List<LibraryGroup>();
@@ -801,9 +797,8 @@ namespace SmartMovie
             // user-created faces stay visible. uint.MaxValue labels are skipped.
             if (GroupType == GroupByEnum.Face)
             {
-                List<uint> addFaceList = new List<uint>();
                 sqlStr = string.Format("select LabelID from LabelInfo where TagID = {0};", FolderID);
-                addFaceList = db.Query(sqlStr);
+                List<uint> addFaceList = db.Query(sqlStr);
 
                 LibraryGroup addGroup = null;
                 foreach (uint addItem in addFaceList)

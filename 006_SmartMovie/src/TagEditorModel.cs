@@ -298,10 +298,9 @@ namespace SmartMovie
                     string sql = string.Empty;
                     if (tag.IsAll)
                     {
-                        string dataTypeValue = null;
                         // The "all" folder counts records whose DataType is picture or video, not
                         // tagged records.
-                        dataTypeValue = string.Format("{0},{1}", DbAssetManager.PictureAsset, DbAssetManager.VideoAsset);
+                        string dataTypeValue = string.Format("{0},{1}", DbAssetManager.PictureAsset, DbAssetManager.VideoAsset);
                         sql += string.Format("select a.recordid from MainRecords a, RecordPropertys b where " +
                             "a.RecordID=b.RecordID and b.PropertyName='DataType' and b.PropertyValue in ({0})", dataTypeValue);
                     }
@@ -311,8 +310,7 @@ namespace SmartMovie
                             "a.RecordID=b.RecordID and b.PropertyName='Tag' and b.PropertyValue='{0}'", tag.TagID);
                     }
 
-                    List<uint> results = new List<uint>();
-                    results = query.Query(sql);
+                    List<uint> results = query.Query(sql);
                     // A failed count leaves the folder's count as it was.
                     if (results == null)
                     {
