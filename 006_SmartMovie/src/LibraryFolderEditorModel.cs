@@ -19,7 +19,6 @@ namespace SmartMovie
         /// </summary>
         public LibraryFolderEditorModel() : base()
         {
-            return;
         }
 
         /// <summary>

@@ -260,7 +260,7 @@ namespace SmartMovie {
         public bool IsRemoveFaceGroupEnable {
             get {
                 // A FaceID of -1 means the group is not a face group.
-                return this.FaceID == -1 ? false : true;
+                return this.FaceID != -1;
             }
         }
 

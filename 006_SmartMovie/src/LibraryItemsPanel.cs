@@ -134,7 +134,7 @@ namespace SmartMovie
             {
                 return false;
             }
-            return (c as LibraryItem).RecordID == (t as LibraryItem).RecordID ? true : false;
+            return (c as LibraryItem).RecordID == (t as LibraryItem).RecordID;
         }
 
         /// <summary>

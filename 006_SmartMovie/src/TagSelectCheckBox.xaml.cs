@@ -157,8 +157,7 @@ namespace SmartMovie
 
 		private void InputTextBox_KeyDown( object sender, KeyEventArgs e )
 		{
-			if( e.Key == Key.Return
-				|| e.Key == Key.Return )
+			if( e.Key == Key.Return )
 			{
 				Tag tag = DataContext as Tag;
 				if( tag == null )

@@ -751,7 +751,7 @@ namespace SmartMovie
                     break;
                 }
             }
-            this.mergeWith.Visibility = System.Windows.Visibility.Visible; ;
+            this.mergeWith.Visibility = System.Windows.Visibility.Visible;
             if (hasFaceItem)
             {
                 this.mergeWith.IsEnabled = true;
