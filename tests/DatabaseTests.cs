@@ -185,7 +185,7 @@ namespace SmartMovie.Tests
 
             _db.MergeFaceGroup(first, second, folder);
             Assert.Equal(new List<uint> { (uint)second }, _query.Query(string.Format("select LabelID from LabelInfo where TagID = {0};", folder)));
-            // faceselectoritemcontrol's members of the group, then its removal.
+            // FaceSelectorItemControl's members of the group, then its removal.
             List<uint> members = _query.Query(string.Format("SELECT distinct RecordID from RecordLabel Where label ='{0}' and FolderID = '{1}';", second, folder) +
                 string.Format("SELECT RecordID FROM RecordPropertys WHERE PropertyName='AdditionFace' and PropertyValue = '{0}' and PropertyValue2='{1}';", second, folder));
             Assert.Equal(records.OrderBy(id => id), members.Distinct().OrderBy(id => id));
