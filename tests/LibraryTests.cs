@@ -318,7 +318,7 @@ namespace SmartMovie.Tests
             Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)));
             List<uint> ids = Items().Select(item => item.RecordID).ToList();
             _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids } };
-            _model.ExcuteCreateCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_FULL_LENGTH });
+            _model.ExecuteCreateCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_FULL_LENGTH });
 
             Assert.Equal(2u, ((TimelineModel)_editor.TimelineModel).Sequence.GetTrack(0).GetClipCount());
             Assert.Equal(_editor.Document.DocumentId, _editor.PreviewModel.Document.DocumentId);
@@ -339,7 +339,7 @@ namespace SmartMovie.Tests
             List<uint> ids = Items().Select(item => item.RecordID).OrderBy(id => id).ToList();
             _model.IsUsedButtonState = true;
             _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids.Take(2).ToList() } };
-            _model.ExcuteCreateCommand(new ModeSetting());
+            _model.ExecuteCreateCommand(new ModeSetting());
             Assert.Equal(ids.Take(2), _model.UsedInTLList.OrderBy(id => id));
 
             // The used filter hides them; the folder's delete, once its message box is answered,
@@ -360,7 +360,7 @@ namespace SmartMovie.Tests
             _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, new List<uint> { Items()[0].RecordID } } };
             // The preview's aspect choice, which the next movie takes.
             ((PreviewModel)_editor.PreviewModel).AspectType = AspectType.Standard;
-            _model.ExcuteCreateCommand(new ModeSetting());
+            _model.ExecuteCreateCommand(new ModeSetting());
 
             VideoFormat format;
             Assert.True(((TimelineModel)_editor.TimelineModel).Sequence.GetVideoFormat(0, out format));
@@ -374,13 +374,13 @@ namespace SmartMovie.Tests
             Start(true, ("a.jpg", Day), ("b.jpg", Day.AddDays(1)));
             List<uint> ids = Items().Select(item => item.RecordID).OrderBy(id => id).ToList();
             _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids.Take(1).ToList() } };
-            _model.ExcuteCreateCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 3 });
+            _model.ExecuteCreateCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 3 });
             uint docId = _editor.Document.DocumentId;
             TimelineModel timeline = (TimelineModel)_editor.TimelineModel;
 
             // What LibraryView's Create button runs once the library knows what the movie uses.
             _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, ids } };
-            _model.ExcuteModifyCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 1 });
+            _model.ExecuteModifyCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_CUSTOM, CustomIntervalSecond = 1 });
             Wait(() => timeline.Sequence.GetTrack(0).GetClipCount() == 2 && _model.UsedInTLList.Count == 2);
             Assert.Equal(docId, _editor.Document.DocumentId);
             Assert.Equal(2.0, (double)timeline.Sequence.GetDuration(), 3);
@@ -388,7 +388,7 @@ namespace SmartMovie.Tests
             // The manual mode, as its radio button sets it, and a range marked in the preview.
             _model.RefreshCreateMode(CreateModeEnum.MODE_MANUAL);
             _editor.PreviewModel.CutClipPosList.Add(new CutClipPos { MarkInPos = 0.5, MarkOutPos = 1.5 });
-            _model.ExcuteModifyCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_MANUAL });
+            _model.ExecuteModifyCommand(new ModeSetting { CreateMode = CreateModeEnum.MODE_MANUAL });
             Assert.NotEqual(docId, _editor.Document.DocumentId);
             Assert.Equal(1.0, (double)timeline.Sequence.GetDuration(), 3);
         }
@@ -400,7 +400,7 @@ namespace SmartMovie.Tests
             DbFileRecord music = new DbFileRecord { FullPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp3"), AssetType = DbAssetManager.MusicAsset, Duration = 30 };
             Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(music));
             _model.SelectedFilesInGroups = new Dictionary<int, List<uint>> { { 0, Items().Select(item => item.RecordID).ToList() } };
-            _model.ExcuteCreateCommand(new ModeSetting { IsBGMusicEnable = true, BackgroundMusicID = music.Id, IsTransitionEnable = true });
+            _model.ExecuteCreateCommand(new ModeSetting { IsBGMusicEnable = true, BackgroundMusicID = music.Id, IsTransitionEnable = true });
 
             // Cut to the two pictures' four seconds.
             ITrack track = ((TimelineModel)_editor.TimelineModel).Sequence.GetTrack(1);

@@ -236,7 +236,7 @@ namespace SmartMovie
             dialog.Multiselect = true;
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                new Importer().ImporterFiles(dialog.FileNames, LibraryModel.FolderID);
+                new Importer().ImportFiles(dialog.FileNames, LibraryModel.FolderID);
             }
         }
 
@@ -250,7 +250,7 @@ namespace SmartMovie
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string[] files = Directory.GetFiles(dialog.SelectedPath, "*", SearchOption.AllDirectories);
-                new Importer().ImporterFiles(Array.FindAll(files, file => new Media(file).FileAssetType != DbAssetManager.InValid), LibraryModel.FolderID);
+                new Importer().ImportFiles(Array.FindAll(files, file => new Media(file).FileAssetType != DbAssetManager.InValid), LibraryModel.FolderID);
             }
         }
 
@@ -413,11 +413,11 @@ namespace SmartMovie
         {
             if (LibraryModel.UsedInTLList.Count == 0)
             {
-                LibraryModel.ExcuteCreateCommand(_control.movieModeControl);
+                LibraryModel.ExecuteCreateCommand(_control.movieModeControl);
             }
             else
             {
-                LibraryModel.ExcuteModifyCommand(_control.movieModeControl);
+                LibraryModel.ExecuteModifyCommand(_control.movieModeControl);
             }
             UpdateCreateButton(false);
         }

@@ -7,7 +7,7 @@ namespace SmartMovie
         /// sees the last report however soon that comes. The main window stays disabled until
         /// something re-enables it, such as the import error dialog.
         /// </summary>
-        public void ImporterFiles(string[] files, uint tagID)
+        public void ImportFiles(string[] files, uint tagID)
         {
             if (files == null)
             {

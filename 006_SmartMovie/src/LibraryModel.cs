@@ -1329,7 +1329,7 @@ namespace SmartMovie
             }
         }
 
-        public void ExcuteCreateCommand(IModeSetting modeSetting)
+        public void ExecuteCreateCommand(IModeSetting modeSetting)
         {
             if (CreateCommandEvent != null)
             {
@@ -1337,7 +1337,7 @@ namespace SmartMovie
             }
         }
 
-        public void ExcuteModifyCommand(IModeSetting modeSetting)
+        public void ExecuteModifyCommand(IModeSetting modeSetting)
         {
             if (ModifyCommandEvent != null)
             {
