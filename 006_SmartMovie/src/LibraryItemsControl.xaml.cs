@@ -289,10 +289,10 @@ namespace SmartMovie
                             {
                                 // The rectangle corners are converted into the panel's own
                                 // coordinates before testing its children.
-                                Point lt_ = this.TransformToVisual(itemsPanel).Transform(lt);
-                                Point rb_ = this.TransformToVisual(itemsPanel).Transform(rb);
+                                Point panelLt = this.TransformToVisual(itemsPanel).Transform(lt);
+                                Point panelRb = this.TransformToVisual(itemsPanel).Transform(rb);
 
-                                itemsPanel.SelectItems(lt_, rb_, ref libItem, isMultiSelect);
+                                itemsPanel.SelectItems(panelLt, panelRb, ref libItem, isMultiSelect);
                            }
 
                     }

@@ -19,12 +19,12 @@ namespace SmartMovie
         }
 
         // “资料库”页面Item的尺寸
-        private double _LibraryItemWidth = 160;
+        private double _libraryItemWidth = 160;
         public double LibraryItemWidth
         {
             get
             {
-                return _LibraryItemWidth;
+                return _libraryItemWidth;
             }
         }
 
@@ -32,54 +32,54 @@ namespace SmartMovie
         /// Item height 120 equals thumbnail height 90 plus label height 30. Item width 160 equals
         /// thumbnail width.
         /// </summary>
-        private double _LibraryItemHeight = 120;
+        private double _libraryItemHeight = 120;
         public double LibraryItemHeight
         {
             get
             {
-                return _LibraryItemHeight;
+                return _libraryItemHeight;
             }
         }
 
         // 缩略图尺寸
-        private double _LibraryItemThumbWidth = 160;
+        private double _libraryItemThumbWidth = 160;
         public double LibraryItemThumbWidth
         {
             get
             {
-                return _LibraryItemThumbWidth;
+                return _libraryItemThumbWidth;
             }
         }
 
         /// <summary>
         /// A 160 by 90 thumbnail has a 16:9 aspect ratio.
         /// </summary>
-        private double _LibraryItemThumbHeight = 90;
+        private double _libraryItemThumbHeight = 90;
         public double LibraryItemThumbHeight
         {
             get
             {
-                return _LibraryItemThumbHeight;
+                return _libraryItemThumbHeight;
             }
         }
 
         // 标签高度
-        private double _LibraryItemBottomHeight = 30;
+        private double _libraryItemBottomHeight = 30;
         public double LibraryItemBottomHeight
         {
             get
             {
-                return _LibraryItemBottomHeight;
+                return _libraryItemBottomHeight;
             }
         }
 
         // 列表项离边框的距离
-        private double _LibraryItemMinSpace;
+        private double _libraryItemMinSpace;
         public double LibraryItemMinSpace
         {
             get
             {
-                return _LibraryItemMinSpace;
+                return _libraryItemMinSpace;
             }
         }
     }

@@ -61,20 +61,20 @@ namespace SmartMovie
             {
                 _isValid = true;
                 IDbAssetSupport assetSupport = PublicInterface.Get<IDbAssetSupport>();
-                List<string> list = new List<string>();
-                list.AddRange(assetSupport.SupportImageFormats);
+                List<string> imageFormats = new List<string>();
+                imageFormats.AddRange(assetSupport.SupportImageFormats);
 
-                List<string> list1 = new List<string>();
-                list1.AddRange(assetSupport.SupportVideoFormats);
+                List<string> videoFormats = new List<string>();
+                videoFormats.AddRange(assetSupport.SupportVideoFormats);
 
                 // Extensions match only when the supported-format lists hold lowercase entries
                 // with the leading dot, as Path.GetExtension returns; images are checked before
                 // videos, so an extension in both lists counts as a picture.
-                if (list.Contains(Path.GetExtension(_filePath).ToLower()))
+                if (imageFormats.Contains(Path.GetExtension(_filePath).ToLower()))
                 {
                     _fileAssetType = DbAssetManager.PictureAsset;
                 }
-                else if (list1.Contains(Path.GetExtension(_filePath).ToLower()))
+                else if (videoFormats.Contains(Path.GetExtension(_filePath).ToLower()))
                 {
                     _fileAssetType = DbAssetManager.VideoAsset;
                 }
