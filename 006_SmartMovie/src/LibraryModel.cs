@@ -142,12 +142,12 @@ namespace SmartMovie
 
                 List<uint> results = db.Query(sqlDelete);
                 List<uint> filterResult = new List<uint>();
-                IAssetDb dba = PublicInterface.Get<IAssetDb>();
+                IAssetDb assetDb = PublicInterface.Get<IAssetDb>();
                 // When the handler blocks nothing, DeleteAllRecords removes the folder's records
                 // in one call instead of passing the ID list.
                 if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(results, ref filterResult))
                 {
-                    dba.DeleteAllRecords((uint)FolderID);
+                    assetDb.DeleteAllRecords(FolderID);
                     TryRefreshDbItems();
                     return;
                 }
@@ -156,7 +156,7 @@ namespace SmartMovie
                 {
                     results.Remove(filterResult[i]);
                 }
-                dba.DeleteRecords(results.ToArray(), (uint)FolderID);
+                assetDb.DeleteRecords(results.ToArray(), FolderID);
                 TryRefreshDbItems();
                 string caption = StringTranslator.GetString("DeleteFilesErrorCaptionString");
                 string tip = string.Format(StringTranslator.GetString("DeleteFilesErrorString"), filterResult.Count);
@@ -566,27 +566,23 @@ namespace SmartMovie
                 return null;
             }
 
-            List<uint> tmpResult = new List<uint>();
             // The filters narrow the list in order: used files are removed, then only favourites
             // are kept, then only selected files are kept. Each filter applies only when its
             // button is on and ignoreFilter is false.
             if (IsUsedButtonState && !ignoreFilter)
             {
-                tmpResult = results.Except(UsedInTLList).ToList();
-                results = tmpResult;
+                results = results.Except(UsedInTLList).ToList();
             }
 
             if (FavoriteButtonState && !ignoreFilter)
             {
-                tmpResult = FavoriteList.Intersect(results).ToList();
-                results = tmpResult;
+                results = FavoriteList.Intersect(results).ToList();
             }
 
             if (_isSelectedButtonState && !ignoreFilter)
             {
                 List<uint> selectedFiles = GetSelectedFileIDs();
-                tmpResult = results.Intersect(selectedFiles).ToList();
-                results = tmpResult;
+                results = results.Intersect(selectedFiles).ToList();
             }
 
             List<LibraryGroup> items = new List<LibraryGroup>();
@@ -801,9 +797,8 @@ namespace SmartMovie
             // user-created faces stay visible. uint.MaxValue labels are skipped.
             if (GroupType == GroupByEnum.Face)
             {
-                List<uint> addFaceList = new List<uint>();
                 sqlStr = string.Format("select LabelID from LabelInfo where TagID = {0};", FolderID);
-                addFaceList = db.Query(sqlStr);
+                List<uint> addFaceList = db.Query(sqlStr);
 
                 LibraryGroup addGroup = null;
                 foreach (uint addItem in addFaceList)
@@ -859,17 +854,17 @@ namespace SmartMovie
                 // raised to 10. UnLimit sets it to 0, so no group is ever below it and nothing is
                 // folded away.
                 List<uint> allFileResults = db.Query(string.Format("select count(*) from RecordPropertys where PropertyName='DataType' and PropertyValue in ('{0}', '{1}');", DbAssetManager.VideoAsset, DbAssetManager.PictureAsset));
-                int maxCountNum = 0;
+                int minFaceGroupSize = 0;
                 if (allFileResults != null && allFileResults.Count == 1)
                 {
-                    maxCountNum = (int)allFileResults[0] / 100;
+                    minFaceGroupSize = (int)allFileResults[0] / 100;
                 }
-                maxCountNum = Math.Max(10, maxCountNum);
+                minFaceGroupSize = Math.Max(10, minFaceGroupSize);
 
                 IStartInfo startInfo = PublicInterface.Get<IStartInfo>();
                 if (startInfo.UnLimit)
                 {
-                    maxCountNum = 0;
+                    minFaceGroupSize = 0;
                 }
 
                 int breakNum = 0;
@@ -884,7 +879,7 @@ namespace SmartMovie
                 {
                     foreach (LibraryItem item in items[i].DBItems)
                     {
-                        if (items[i].DBItems.Count < maxCountNum && items[i].FaceID < StaticDefines.MIN_ADDITION_FACE_GROUP_ID && i + breakNum >= maxBreakNum)
+                        if (items[i].DBItems.Count < minFaceGroupSize && items[i].FaceID < StaticDefines.MIN_ADDITION_FACE_GROUP_ID && i + breakNum >= maxBreakNum)
                         {
                             if (noFaceItems.FindIndex(it => it.RecordID == item.RecordID) == -1)
                             {
@@ -900,7 +895,7 @@ namespace SmartMovie
                         }
                     }
 
-                    if (items[i].DBItems.Count < maxCountNum && items[i].FaceID < StaticDefines.MIN_ADDITION_FACE_GROUP_ID && i + breakNum >= maxBreakNum)
+                    if (items[i].DBItems.Count < minFaceGroupSize && items[i].FaceID < StaticDefines.MIN_ADDITION_FACE_GROUP_ID && i + breakNum >= maxBreakNum)
                     {
                         items.Remove(items[i]);
                     }
@@ -944,7 +939,7 @@ namespace SmartMovie
             if (GroupType == GroupByEnum.Face)
             {
                 int index = 0;
-                IAssetDb db1 = PublicInterface.Get<IAssetDb>();
+                IAssetDb assetDb = PublicInterface.Get<IAssetDb>();
                 foreach (LibraryGroup group in items)
                 {
                     // After sorting, face group keys are renumbered by position: Face(0), Face(1)
@@ -971,7 +966,7 @@ namespace SmartMovie
                             }
                         }
                     }
-                    int centralIndex = db1.GetMostCentralImg(fileList.ToArray(), group.FaceID, (int)FolderID);
+                    int centralIndex = assetDb.GetMostCentralImg(fileList.ToArray(), group.FaceID, (int)FolderID);
                     if (centralIndex >= 0 && centralIndex < group.DBItems.Count)
                     {
                         centralImgItem = group.DBItems[centralIndex];
@@ -1243,7 +1238,7 @@ namespace SmartMovie
             IAssetDb db = PublicInterface.Get<IAssetDb>();
             if (PreDeleteDBItemsEvent != null && PreDeleteDBItemsEvent(files, ref filterFiles))
             {
-                if (db.DeleteRecords(recordIDs, (uint)FolderID))
+                if (db.DeleteRecords(recordIDs, FolderID))
                 {
                     FolderModel.RefreshFileCount();
                 }
@@ -1255,7 +1250,7 @@ namespace SmartMovie
             {
                 files.Remove(filterFiles[i]);
             }
-            if (db.DeleteRecords(files.ToArray(), (uint)FolderID))
+            if (db.DeleteRecords(files.ToArray(), FolderID))
             {
                 FolderModel.RefreshFileCount();
             }
@@ -1334,7 +1329,7 @@ namespace SmartMovie
             }
         }
 
-        public void ExcuteCreateCommand(IModeSetting modeSetting)
+        public void ExecuteCreateCommand(IModeSetting modeSetting)
         {
             if (CreateCommandEvent != null)
             {
@@ -1342,7 +1337,7 @@ namespace SmartMovie
             }
         }
 
-        public void ExcuteModifyCommand(IModeSetting modeSetting)
+        public void ExecuteModifyCommand(IModeSetting modeSetting)
         {
             if (ModifyCommandEvent != null)
             {
@@ -1379,8 +1374,8 @@ namespace SmartMovie
             IAssetDbQuery db = PublicInterface.Get<IAssetDbQuery>();
             if (db == null) return;
 
-            int FavorateOption = 16;
-            string query = string.Format("select RecordID from MainRecords where Options&{0}={0};", FavorateOption);
+            int favoriteOption = 16;
+            string query = string.Format("select RecordID from MainRecords where Options&{0}={0};", favoriteOption);
 
             FavoriteList = db.Query(query);
         }

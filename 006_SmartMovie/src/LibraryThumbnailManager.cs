@@ -81,20 +81,20 @@ namespace SmartMovie
             {
                 return false;
             }
-            LibraryItemControl lic = null;
+            LibraryItemControl itemControl = null;
             lock (_lock)
             {
                 if (_renderList.Count > 0)
                 {
-                    lic = _renderList[0];
+                    itemControl = _renderList[0];
                     // The item is taken out under the lock, but RefreshImg runs outside it so
                     // AddRender and RemoveRender are not blocked during rendering.
                     _renderList.RemoveAt(0);
                 }
             }
-            if (lic != null)
+            if (itemControl != null)
             {
-                lic.RefreshImg();
+                itemControl.RefreshImg();
             }
             else
             {
@@ -116,10 +116,10 @@ namespace SmartMovie
             }
             _isComplete = true;
             IAssetDbQuery db = PublicInterface.Get<IAssetDbQuery>();
-            IThumbnailLoader loader = PublicInterface.Get<IThumbnailLoader>() as IThumbnailLoader;
+            IThumbnailLoader loader = PublicInterface.Get<IThumbnailLoader>();
             var recordIDs = db.Query("select recordid from MainRecords;");
             ThumbnailQueryStruct queryStruct = new ThumbnailQueryStruct();
-            queryStruct.FaceID = (int)-1;
+            queryStruct.FaceID = -1;
             queryStruct.MarkIn = 0;
             queryStruct.ColorSpace = ThumbnailColorSpace.BGR;
 

@@ -157,8 +157,7 @@ namespace SmartMovie
 
 		private void InputTextBox_KeyDown( object sender, KeyEventArgs e )
 		{
-			if( e.Key == Key.Return
-				|| e.Key == Key.Return )
+			if( e.Key == Key.Return )
 			{
 				Tag tag = DataContext as Tag;
 				if( tag == null )
@@ -166,7 +165,7 @@ namespace SmartMovie
 
 				// Setting this flag first makes InputTextBox_LostFocus return early, so the rename
 				// is not finished a second time when the edit ends and focus leaves.
-				tag.TextBoxWlillLostFocus = true;
+				tag.TextBoxWillLoseFocus = true;
 				InputFinish();
 				e.Handled = true;
 			}
@@ -177,7 +176,7 @@ namespace SmartMovie
 			Tag tag = DataContext as Tag;
 			if( tag == null )
 				return;
-			if( tag.TextBoxWlillLostFocus )
+			if( tag.TextBoxWillLoseFocus )
 				return;
 
 			// An unchanged name just leaves edit mode, with no validation and no database write.
@@ -202,19 +201,19 @@ namespace SmartMovie
 
 			if( valResult == TagValidationResult.Ok )
 			{
-				IAssetDb sql = PublicInterface.Get<IAssetDb>();
-				sql.UpdateTagName( inputTextBox.Text, tag.TagID );
+				IAssetDb db = PublicInterface.Get<IAssetDb>();
+				db.UpdateTagName( inputTextBox.Text, tag.TagID );
 				// Reloads the tag so ShortLabel reflects the name just stored.
 				tag.Refresh();
 			}
 			else if( valResult == TagValidationResult.NameAlreadyExists )
 			{
 				HRMessageBox warningMsg = new HRMessageBox();
-				string strMsg1 = StringTranslator.GetString( "Library.Tag.Rename" );
-				string strMsg2 = StringTranslator.GetString( "NewFolderWindow.AlreadyExists" );
+				string caption = StringTranslator.GetString( "Library.Tag.Rename" );
+				string message = StringTranslator.GetString( "NewFolderWindow.AlreadyExists" );
 
 				warningMsg.Topmost = true;
-				warningMsg.Show( strMsg1, strMsg2, MessageBoxButton.OK, false );
+				warningMsg.Show( caption, message, MessageBoxButton.OK, false );
 			}
 
 			tag.IsChangingFolderName = false;
