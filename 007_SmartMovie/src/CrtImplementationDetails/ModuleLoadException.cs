@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Runtime.CompilerServices;
 using System.Security;
-namespace b
+namespace CrtImplementationDetails
 {
 	/// <summary>
 	/// Represents errors generated while loading an (unmanaged or mixed) module.
