@@ -65,7 +65,7 @@ namespace SmartMovie
             }
             EngineDocument engineDocument = Module1.ResolveNgDocument(document.Obj())->Object;
             using (RtObjectHandle target = new RtObjectHandle())
-            using (BeHandle sequence = new BeHandle())
+            using (NativeSequenceHandle sequence = new NativeSequenceHandle())
             {
                 Module1.FindObject(Module1.ResolveNgDocument(document.Obj()), TargetObjectId.ObjPath, target.GetHandle());
                 sequence.op_Assign((RtObjectRef*)target.GetHandle());

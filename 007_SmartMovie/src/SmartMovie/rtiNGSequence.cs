@@ -4,9 +4,9 @@ using vfcore;
 
 namespace SmartMovie {
 /// <summary>
-/// Sequence wrapper over a native object, addressed through BeWrapper's handle.
+/// Sequence wrapper over a native object, addressed through SequenceObjectWrapper's handle.
 /// </summary>
-public class rtiNGSequence : BeWrapper {
+public class rtiNGSequence : SequenceObjectWrapper {
 	public unsafe rtiNGSequence(NativeObject* pObj) : base(pObj) {
 	}
 
@@ -15,7 +15,7 @@ public class rtiNGSequence : BeWrapper {
 
 	private unsafe EngineSequence Sequence {
 		get {
-			return BeHandle.op_MemberSelection(_pInterface)->Object;
+			return NativeSequenceHandle.op_MemberSelection(_pInterface)->Object;
 		}
 	}
 

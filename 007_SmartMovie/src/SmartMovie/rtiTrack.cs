@@ -4,7 +4,7 @@ using PelriTro;
 using vfcore;
 
 namespace SmartMovie {
-public partial class rtiTrack : DeWrapper {
+public partial class rtiTrack : TrackObjectWrapper {
 	/// <summary>
 	/// Per-track cache of entries keyed by uint; any change notification empties it.
 	/// </summary>
@@ -26,7 +26,7 @@ public partial class rtiTrack : DeWrapper {
 
 	private unsafe EngineTrack Track {
 		get {
-			return DeHandle.op_MemberSelection(_pInterface)->Object;
+			return NativeTrackHandle.op_MemberSelection(_pInterface)->Object;
 		}
 	}
 

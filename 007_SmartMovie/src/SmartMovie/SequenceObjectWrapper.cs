@@ -7,20 +7,20 @@ using vfcore;
 
 namespace SmartMovie {
 
-public partial class BeWrapper : IRTObjectWrapper, IDisposable {
+public partial class SequenceObjectWrapper : IRTObjectWrapper, IDisposable {
 	/// <summary>
 	/// Readonly, so the handle is never replaced; assigning a new native object goes through it
 	/// instead.
 	/// </summary>
-	protected readonly BeHandle _pInterface;
+	protected readonly NativeSequenceHandle _pInterface;
 	protected int _threadId;
 
-	public BeWrapper() {
-		_pInterface = new BeHandle();
+	public SequenceObjectWrapper() {
+		_pInterface = new NativeSequenceHandle();
 		_threadId = Thread.CurrentThread.ManagedThreadId;
 	}
 
-	public unsafe BeWrapper(NativeObject* pObj) : this() {
+	public unsafe SequenceObjectWrapper(NativeObject* pObj) : this() {
 		_SetObject(pObj);
 	}
 
@@ -34,7 +34,7 @@ public partial class BeWrapper : IRTObjectWrapper, IDisposable {
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual unsafe bool IsAssignable(NativeObject* pObj) {
-		using (BeHandle test = new BeHandle()) {
+		using (NativeSequenceHandle test = new NativeSequenceHandle()) {
 			test.op_Assign((RtObjectRef*)pObj);
 			return test;
 		}
@@ -51,7 +51,8 @@ public partial class BeWrapper : IRTObjectWrapper, IDisposable {
 	[return: MarshalAs(UnmanagedType.U1)]
 	public bool IsValid() {
 		int num;
-		// Uses BeHandle's bool conversion, which is false once the handle is disposed or empty.
+		// Uses NativeSequenceHandle's bool conversion, which is false once the handle is disposed or
+		// empty.
 		if (_pInterface) {
 			num = 1;
 		} else {

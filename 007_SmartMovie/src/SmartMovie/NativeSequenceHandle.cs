@@ -7,14 +7,15 @@ using vfcore;
 
 namespace SmartMovie {
 /// <summary>
-/// Owns one native DeObjectHandle pointer, registered with DisposableInstanceTracker while alive.
+/// Owns one native RtObjectRef pointer, registered with DisposableInstanceTracker for as long as it
+/// is alive.
 /// </summary>
-public class DeHandle : CDisposableInstance, IDisposable {
-	private unsafe DeObjectHandle* _t;
+public class NativeSequenceHandle : CDisposableInstance, IDisposable {
+	private unsafe RtObjectRef* _t;
 
-	public unsafe DeHandle() {
+	public unsafe NativeSequenceHandle() {
 		DisposableInstanceTracker.AddInstance(this);
-		_t = Module1.ast();
+		_t = Module1.aso();
 		// Keeps this instance reachable until the native allocation has been stored in _t.
 		GC.KeepAlive(this);
 	}
@@ -25,23 +26,24 @@ public class DeHandle : CDisposableInstance, IDisposable {
 
 	private unsafe void ReleaseHandle() {
 		DisposableInstanceTracker.RemoveInstance(this);
-		// The pointer is taken and the field nulled first, so a second release does nothing.
-		DeObjectHandle* t = _t;
+		// The field is cleared before the native release, so a repeated Dispose finds null and
+		// skips asp.
+		RtObjectRef* t = _t;
 		_t = null;
-		if (t != null) Module1.asu(t);
+		if (t != null) Module1.asp(t);
 		GC.KeepAlive(this);
 	}
 
 	[SpecialName]
-	public unsafe DeHandle op_Assign(DeObjectHandle* pT) {
-		Module1.ass(GetPointer(), pT);
+	public unsafe NativeSequenceHandle op_Assign(RtObjectRef* pT) {
+		Module1.asn(GetPointer(), pT);
 		GC.KeepAlive(this);
-		DeHandle result = this;
+		NativeSequenceHandle result = this;
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe implicit operator bool(DeHandle Other) {
+	public static unsafe implicit operator bool(NativeSequenceHandle Other) {
 		int result;
 		if (Other._t != null && Module1.ccm((CPRTObject*)Other._t)) {
 			result = 1;
@@ -51,13 +53,13 @@ public class DeHandle : CDisposableInstance, IDisposable {
 		return result != 0;
 	}
 
-	public unsafe DeObjectHandle* GetPointer() {
-		DeObjectHandle* result = GetPointerCore();
+	public unsafe RtObjectRef* GetPointer() {
+		RtObjectRef* result = GetPointerCore();
 		return result;
 	}
 
-	protected unsafe DeObjectHandle* GetPointerCore() {
-		DeObjectHandle* result = _t;
+	protected unsafe RtObjectRef* GetPointerCore() {
+		RtObjectRef* result = _t;
 		return result;
 	}
 
@@ -76,8 +78,8 @@ public class DeHandle : CDisposableInstance, IDisposable {
 	}
 
 	[SpecialName]
-	public static unsafe DeObjectHandle* op_MemberSelection(DeHandle Other) {
-		DeObjectHandle* result = Other.GetPointer();
+	public static unsafe RtObjectRef* op_MemberSelection(NativeSequenceHandle Other) {
+		RtObjectRef* result = Other.GetPointer();
 		return result;
 	}
 }

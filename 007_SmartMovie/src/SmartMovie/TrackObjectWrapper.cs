@@ -7,19 +7,19 @@ using vfcore;
 
 namespace SmartMovie {
 
-public partial class DeWrapper : IRTObjectWrapper, IDisposable {
+public partial class TrackObjectWrapper : IRTObjectWrapper, IDisposable {
 	/// <summary>
 	/// Readonly; the wrapped native object changes through the handle, not by replacing it.
 	/// </summary>
-	protected readonly DeHandle _pInterface;
+	protected readonly NativeTrackHandle _pInterface;
 	protected int _threadId;
 
-	public DeWrapper() {
-		_pInterface = new DeHandle();
+	public TrackObjectWrapper() {
+		_pInterface = new NativeTrackHandle();
 		_threadId = Thread.CurrentThread.ManagedThreadId;
 	}
 
-	public unsafe DeWrapper(NativeObject* pObj) : this() {
+	public unsafe TrackObjectWrapper(NativeObject* pObj) : this() {
 		_SetObject(pObj);
 	}
 
@@ -33,7 +33,7 @@ public partial class DeWrapper : IRTObjectWrapper, IDisposable {
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual unsafe bool IsAssignable(NativeObject* pObj) {
-		using (DeHandle test = new DeHandle()) {
+		using (NativeTrackHandle test = new NativeTrackHandle()) {
 			test.op_Assign((DeObjectHandle*)pObj);
 			return test;
 		}
@@ -50,7 +50,7 @@ public partial class DeWrapper : IRTObjectWrapper, IDisposable {
 	[return: MarshalAs(UnmanagedType.U1)]
 	public bool IsValid() {
 		int num;
-		// Uses DeHandle's bool conversion, false once disposed.
+		// Uses NativeTrackHandle's bool conversion, false once disposed.
 		if (_pInterface) {
 			num = 1;
 		} else {

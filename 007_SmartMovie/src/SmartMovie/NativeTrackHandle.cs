@@ -7,15 +7,14 @@ using vfcore;
 
 namespace SmartMovie {
 /// <summary>
-/// Owns one native RtObjectRef pointer, registered with DisposableInstanceTracker for as long as it
-/// is alive.
+/// Owns one native DeObjectHandle pointer, registered with DisposableInstanceTracker while alive.
 /// </summary>
-public class BeHandle : CDisposableInstance, IDisposable {
-	private unsafe RtObjectRef* _t;
+public class NativeTrackHandle : CDisposableInstance, IDisposable {
+	private unsafe DeObjectHandle* _t;
 
-	public unsafe BeHandle() {
+	public unsafe NativeTrackHandle() {
 		DisposableInstanceTracker.AddInstance(this);
-		_t = Module1.aso();
+		_t = Module1.ast();
 		// Keeps this instance reachable until the native allocation has been stored in _t.
 		GC.KeepAlive(this);
 	}
@@ -26,24 +25,23 @@ public class BeHandle : CDisposableInstance, IDisposable {
 
 	private unsafe void ReleaseHandle() {
 		DisposableInstanceTracker.RemoveInstance(this);
-		// The field is cleared before the native release, so a repeated Dispose finds null and
-		// skips asp.
-		RtObjectRef* t = _t;
+		// The pointer is taken and the field nulled first, so a second release does nothing.
+		DeObjectHandle* t = _t;
 		_t = null;
-		if (t != null) Module1.asp(t);
+		if (t != null) Module1.asu(t);
 		GC.KeepAlive(this);
 	}
 
 	[SpecialName]
-	public unsafe BeHandle op_Assign(RtObjectRef* pT) {
-		Module1.asn(GetPointer(), pT);
+	public unsafe NativeTrackHandle op_Assign(DeObjectHandle* pT) {
+		Module1.ass(GetPointer(), pT);
 		GC.KeepAlive(this);
-		BeHandle result = this;
+		NativeTrackHandle result = this;
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe implicit operator bool(BeHandle Other) {
+	public static unsafe implicit operator bool(NativeTrackHandle Other) {
 		int result;
 		if (Other._t != null && Module1.ccm((CPRTObject*)Other._t)) {
 			result = 1;
@@ -53,13 +51,13 @@ public class BeHandle : CDisposableInstance, IDisposable {
 		return result != 0;
 	}
 
-	public unsafe RtObjectRef* GetPointer() {
-		RtObjectRef* result = GetPointerCore();
+	public unsafe DeObjectHandle* GetPointer() {
+		DeObjectHandle* result = GetPointerCore();
 		return result;
 	}
 
-	protected unsafe RtObjectRef* GetPointerCore() {
-		RtObjectRef* result = _t;
+	protected unsafe DeObjectHandle* GetPointerCore() {
+		DeObjectHandle* result = _t;
 		return result;
 	}
 
@@ -78,8 +76,8 @@ public class BeHandle : CDisposableInstance, IDisposable {
 	}
 
 	[SpecialName]
-	public static unsafe RtObjectRef* op_MemberSelection(BeHandle Other) {
-		RtObjectRef* result = Other.GetPointer();
+	public static unsafe DeObjectHandle* op_MemberSelection(NativeTrackHandle Other) {
+		DeObjectHandle* result = Other.GetPointer();
 		return result;
 	}
 }
