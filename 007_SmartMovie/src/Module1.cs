@@ -28,22 +28,22 @@ internal partial class Module1
 
     internal static unsafe ObjectMemoryHandle* AssignObjectMemory(
       ObjectMemoryHandle* d,
-      ObjectMemoryHandle* A_0)
+      ObjectMemoryHandle* other)
     {
-      cbx((CPObjectMemory*) d, (CPObjectMemory*) A_0);
+      cbx((CPObjectMemory*) d, (CPObjectMemory*) other);
       return d;
     }
 
     internal static unsafe void ReleaseRtObjectRef(RtObjectRef* d) => cby((CPRTObject*) d);
 
     /// <summary>
-    /// Always releases the held memory. Bit 0 of A_0 also frees the 8-byte handle itself. The
+    /// Always releases the held memory. Bit 0 of flags also frees the 8-byte handle itself. The
     /// pointer is returned in both cases and must not be used after it was freed.
     /// </summary>
-    internal static unsafe void* FreeObjectMemory(ObjectMemoryHandle* d, uint A_0)
+    internal static unsafe void* FreeObjectMemory(ObjectMemoryHandle* d, uint flags)
     {
       ReleaseObjectMemory(d);
-      if ((A_0 & 1U) != 0U)
+      if ((flags & 1U) != 0U)
         delete((void*) d, 8UL);
       return (void*) d;
     }
@@ -230,51 +230,51 @@ internal partial class Module1
       Dictionary<int, List<CreateResource>> res)
     {
       Dictionary<int, List<CreateResource>> createResourceListMap = new Dictionary<int, List<CreateResource>>();
-      List<CreateResource> list1 = new List<CreateResource>();
-      // list1 is shared by every key, so a video is compared against the videos kept under all
+      List<CreateResource> keptVideos = new List<CreateResource>();
+      // keptVideos is shared by every key, so a video is compared against the videos kept under all
       // earlier keys as well, not just its own list.
       foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
       {
-        List<CreateResource> list2 = new List<CreateResource>();
+        List<CreateResource> kept = new List<CreateResource>();
         int count = keyValuePair.Value.Count;
         for (int index = 0; index < count; ++index)
         {
-          bool flag = true;
-          // Items that are not videos leave flag true and are always copied through unchanged.
+          bool isKept = true;
+          // Items that are not videos leave isKept true and are always copied through unchanged.
           if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.VideoAsset)
           {
             double numDuration = (double) keyValuePair.Value[index].Record.Duration;
             DateTime dateTime = keyValuePair.Value[index].Record.DateTaken;
             // Favorites and videos dated 1980 or earlier skip the comparison and are always kept.
-            // They are still added to list1, so later videos are checked against them.
+            // They are still added to keptVideos, so later videos are checked against them.
             if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0 && dateTime.Year > 1980)
             {
-              foreach (CreateResource createResource in list1)
+              foreach (CreateResource createResource in keptVideos)
               {
-                DateTime dateTaken1 = createResource.Record.DateTaken;
+                DateTime keptDate = createResource.Record.DateTaken;
                 // A video counts as a near-duplicate when its date taken, shifted back by its
                 // duration in seconds, is within 20 seconds of an already kept video's date, or the
                 // reverse.
-                if (Math.Abs((dateTime - TimeSpan.FromSeconds(numDuration) - dateTaken1).TotalSeconds) >= 20.0)
+                if (Math.Abs((dateTime - TimeSpan.FromSeconds(numDuration) - keptDate).TotalSeconds) >= 20.0)
                 {
                   if (Math.Abs((createResource.Record.DateTaken - TimeSpan.FromSeconds(numDuration) - dateTime).TotalSeconds) >= 20.0)
                     continue;
                 }
-                flag = false;
+                isKept = false;
                 break;
               }
             }
-            if (flag)
-              list1.Add(keyValuePair.Value[index]);
+            if (isKept)
+              keptVideos.Add(keyValuePair.Value[index]);
           }
-          if (flag)
+          if (isKept)
           {
             CreateResource createResource = new CreateResource();
             createResource = keyValuePair.Value[index];
-            list2.Add(createResource);
+            kept.Add(createResource);
           }
         }
-        createResourceListMap[keyValuePair.Key] = list2;
+        createResourceListMap[keyValuePair.Key] = kept;
       }
       return createResourceListMap;
     }
@@ -308,7 +308,7 @@ internal partial class Module1
     internal static double FilterResource_GetDuration(
       Dictionary<int, List<CreateResource>> inList)
     {
-      double num1 = 0.0;
+      double duration = 0.0;
       foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in inList)
       {
         int count = keyValuePair.Value.Count;
@@ -317,11 +317,11 @@ internal partial class Module1
           if (keyValuePair.Value[index].Speed != 0.0)
           {
             CreateResource createResource = keyValuePair.Value[index];
-            num1 += (createResource.MarkOut - createResource.MarkIn) / createResource.Speed;
+            duration += (createResource.MarkOut - createResource.MarkIn) / createResource.Speed;
           }
         }
       }
-      return num1;
+      return duration;
     }
 
     internal static Dictionary<int, List<CreateResource>> FilterResource_RemovePhotosWithOutFace(
@@ -335,33 +335,33 @@ internal partial class Module1
         List<CreateResource> list = new List<CreateResource>();
         for (int index = 0; index < count; ++index)
         {
-          bool flag = false;
+          bool isKept = false;
           // Only non-favorite pictures are tested. They are kept when the face list filed under
           // folderID holds this key. A key of -1 accepts any face recorded under folderID.
           if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.PictureAsset
             && ((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
           {
-            foreach (int key1 in keyValuePair.Value[index].Record.FaceIDs.Keys)
+            foreach (int faceFolderID in keyValuePair.Value[index].Record.FaceIDs.Keys)
             {
-              if (key1 == folderID)
+              if (faceFolderID == folderID)
               {
-                List<int> faceId = keyValuePair.Value[index].Record.FaceIDs[folderID];
-                foreach (int key2 in faceId)
+                List<int> faceIDs = keyValuePair.Value[index].Record.FaceIDs[folderID];
+                foreach (int faceID in faceIDs)
                 {
-                  if (key2 == keyValuePair.Key || keyValuePair.Key == -1)
+                  if (faceID == keyValuePair.Key || keyValuePair.Key == -1)
                   {
-                    flag = true;
+                    isKept = true;
                     break;
                   }
                 }
-                if (flag)
+                if (isKept)
                   break;
               }
             }
           }
           else
-            flag = true;
-          if (flag)
+            isKept = true;
+          if (isKept)
           {
             CreateResource createResource = new CreateResource();
             createResource = keyValuePair.Value[index];
@@ -384,32 +384,32 @@ internal partial class Module1
         List<CreateResource> list = new List<CreateResource>();
         for (int index = 0; index < count; ++index)
         {
-          bool flag = false;
+          bool isKept = false;
           // Same rule as FilterResource_RemovePhotosWithOutFace, applied to non-favorite videos.
           if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.VideoAsset
             && ((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
           {
-            foreach (int key1 in keyValuePair.Value[index].Record.FaceIDs.Keys)
+            foreach (int faceFolderID in keyValuePair.Value[index].Record.FaceIDs.Keys)
             {
-              if (key1 == folderID)
+              if (faceFolderID == folderID)
               {
-                List<int> faceId = keyValuePair.Value[index].Record.FaceIDs[folderID];
-                foreach (int key2 in faceId)
+                List<int> faceIDs = keyValuePair.Value[index].Record.FaceIDs[folderID];
+                foreach (int faceID in faceIDs)
                 {
-                  if (key2 == keyValuePair.Key || keyValuePair.Key == -1)
+                  if (faceID == keyValuePair.Key || keyValuePair.Key == -1)
                   {
-                    flag = true;
+                    isKept = true;
                     break;
                   }
                 }
-                if (flag)
+                if (isKept)
                   break;
               }
             }
           }
           else
-            flag = true;
-          if (flag)
+            isKept = true;
+          if (isKept)
           {
             CreateResource createResource = new CreateResource();
             createResource = keyValuePair.Value[index];
@@ -431,13 +431,13 @@ internal partial class Module1
         List<CreateResource> list = new List<CreateResource>();
         for (int index = 0; index < count; ++index)
         {
-          bool flag = true;
+          bool isKept = true;
           if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.PictureAsset)
           {
             if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
-              flag = false;
+              isKept = false;
           }
-          if (flag)
+          if (isKept)
           {
             CreateResource createResource = new CreateResource();
             createResource = keyValuePair.Value[index];
@@ -475,21 +475,21 @@ internal partial class Module1
 
     internal static int ComparisonCreateResource(CreateResource x, CreateResource y)
     {
-      int num;
+      int result;
       // Dates before 1900 sort after every real date and count as equal to each other. Real dates
       // sort oldest first.
       if (x.Record.DateTaken.Year < 1900 && y.Record.DateTaken.Year < 1900)
-        num = 0;
+        result = 0;
       else if (x.Record.DateTaken.Year < 1900)
-        num = 1;
+        result = 1;
       else if (y.Record.DateTaken.Year < 1900)
-        num = -1;
+        result = -1;
       else
       {
         DateTime dateTaken1 = y.Record.DateTaken;
-        num = DateTime.Compare(x.Record.DateTaken, dateTaken1);
+        result = DateTime.Compare(x.Record.DateTaken, dateTaken1);
       }
-      return num;
+      return result;
     }
 
     internal static Dictionary<int, List<CreateResource>> FilterResource_SortByDateTaken(
@@ -508,13 +508,13 @@ internal partial class Module1
 
     internal static int FilterResource_GetCount(Dictionary<int, List<CreateResource>> inList)
     {
-      int num1 = 0;
+      int total = 0;
       foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in inList)
       {
         int count = keyValuePair.Value.Count;
-        num1 += count;
+        total += count;
       }
-      return num1;
+      return total;
     }
 
     /// <summary>
@@ -581,67 +581,67 @@ internal partial class Module1
       Dictionary<int, List<CreateResource>> res,
       int folderID)
     {
-      Dictionary<int, List<CreateResource>> createResourceListMap1 = new Dictionary<int, List<CreateResource>>();
-      Dictionary<int, List<CreateResource>> createResourceListMap2 = new Dictionary<int, List<CreateResource>>();
-      string str = (string) null;
+      Dictionary<int, List<CreateResource>> sameDayMap = new Dictionary<int, List<CreateResource>>();
+      Dictionary<int, List<CreateResource>> picksMap = new Dictionary<int, List<CreateResource>>();
+      string previousDay = (string) null;
       // Days are found by comparing each item with the one before it, so the input lists must
       // already be sorted by date, for example by FilterResource_SortByDateTaken. Otherwise the
       // same day can produce more than one pick.
       foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
       {
         int count = keyValuePair.Value.Count;
-        str = (string) null;
-        List<CreateResource> list1 = new List<CreateResource>();
-        List<CreateResource> list2 = new List<CreateResource>();
+        previousDay = (string) null;
+        List<CreateResource> sameDay = new List<CreateResource>();
+        List<CreateResource> picks = new List<CreateResource>();
         for (int index = 0; index < count; ++index)
         {
-          CreateResource createResource1 = new CreateResource();
-          createResource1 = keyValuePair.Value[index];
-          string format;
-          if (createResource1.Record.DateTaken.Year >= 1900)
+          CreateResource createResource = new CreateResource();
+          createResource = keyValuePair.Value[index];
+          string day;
+          if (createResource.Record.DateTaken.Year >= 1900)
           {
-            DateTime dateTaken1 = createResource1.Record.DateTaken;
-            DateTime dateTaken2 = createResource1.Record.DateTaken;
-            DateTime dateTaken3 = createResource1.Record.DateTaken;
+            DateTime dateTaken1 = createResource.Record.DateTaken;
+            DateTime dateTaken2 = createResource.Record.DateTaken;
+            DateTime dateTaken3 = createResource.Record.DateTaken;
             // The day key is "year/month/day" without padding, for example "2015/3/7". It is only
             // compared for equality, never sorted.
-            format = string.Format("{0}/{1}/{2}", (object) dateTaken3.Year, (object) dateTaken2.Month, (object) dateTaken1.Day);
+            day = string.Format("{0}/{1}/{2}", (object) dateTaken3.Year, (object) dateTaken2.Month, (object) dateTaken1.Day);
           }
           else
-            format = "No Date Taken";
-          if (str == null)
-            str = format;
-          if (format == str)
+            day = "No Date Taken";
+          if (previousDay == null)
+            previousDay = day;
+          if (day == previousDay)
           {
-            list1.Add(createResource1);
+            sameDay.Add(createResource);
           }
           else
           {
-            createResourceListMap1[keyValuePair.Key] = list1;
-            // createResourceListMap1 keeps the entries of earlier keys. Those lists were cleared
+            sameDayMap[keyValuePair.Key] = sameDay;
+            // sameDayMap keeps the entries of earlier keys. Those lists were cleared
             // at the end of their own pass, so they add nothing to the counts made by the
             // selection.
-            CreateResource sameDateWithFavorite = FilterResource_GetOneCreateResourceSameDateWithFavorite(createResourceListMap1, keyValuePair.Key, folderID);
-            list2.Add(sameDateWithFavorite);
+            CreateResource sameDateWithFavorite = FilterResource_GetOneCreateResourceSameDateWithFavorite(sameDayMap, keyValuePair.Key, folderID);
+            picks.Add(sameDateWithFavorite);
             // Clear empties the same list instance that the map entry points to. The pick must
             // therefore be made before this line.
-            list1.Clear();
-            list1.Add(createResource1);
-            str = format;
+            sameDay.Clear();
+            sameDay.Add(createResource);
+            previousDay = day;
           }
         }
         // Picks the item for the last day of the key. An empty input list adds nothing and leaves
         // an empty result list.
-        if (list1.Count > 0)
+        if (sameDay.Count > 0)
         {
-          createResourceListMap1[keyValuePair.Key] = list1;
-          CreateResource sameDateWithFavorite = FilterResource_GetOneCreateResourceSameDateWithFavorite(createResourceListMap1, keyValuePair.Key, folderID);
-          list2.Add(sameDateWithFavorite);
-          list1.Clear();
+          sameDayMap[keyValuePair.Key] = sameDay;
+          CreateResource sameDateWithFavorite = FilterResource_GetOneCreateResourceSameDateWithFavorite(sameDayMap, keyValuePair.Key, folderID);
+          picks.Add(sameDateWithFavorite);
+          sameDay.Clear();
         }
-        createResourceListMap2[keyValuePair.Key] = list2;
+        picksMap[keyValuePair.Key] = picks;
       }
-      return createResourceListMap2;
+      return picksMap;
     }
 
     /// <summary>
@@ -649,13 +649,13 @@ internal partial class Module1
     /// </summary>
     internal static int GetResourceCount(Dictionary<int, List<CreateResource>> res)
     {
-      int num1 = 0;
+      int total = 0;
       foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
       {
-        int num2 = num1;
+        int num2 = total;
         int count = keyValuePair.Value.Count;
-        num1 = num2 + count;
+        total = num2 + count;
       }
-      return num1;
+      return total;
     }
 }

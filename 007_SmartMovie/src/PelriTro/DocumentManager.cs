@@ -318,13 +318,13 @@ namespace PelriTro
         }
 
         // custom event invoker 
-        protected virtual void raise_CreateFilesProgress(CreateProgressEventArgs value0) {
+        protected virtual void raise_CreateFilesProgress(CreateProgressEventArgs args) {
             // Copying to a local keeps an unsubscribe between the null check and the call from
             // causing a null invocation.
             CreateProgressEventHandler eh = null;
             eh = CreateFilesProgressEvent;
             if (eh != null) {
-                eh(value0);
+                eh(args);
             }
         }
 

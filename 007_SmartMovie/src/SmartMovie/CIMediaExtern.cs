@@ -9,15 +9,15 @@ internal class CIMediaExtern : CProxyObjectSnapshot, IMediaExtern {
 	private rtiExternalMedia _rtiExternalMedia;
 
 	public CIMediaExtern(CObjectSnapshot master) : base(master) {
-		bool flag = false;
+		bool constructed = false;
 		// If the cast throws, the finally block disposes the partly built proxy so it does not
 		// outlive a failed constructor.
 		try {
 			_rtiExternalMedia = MasterObject().As<rtiExternalMedia>();
-			flag = true;
+			constructed = true;
 		}
 		finally {
-			if (!flag) {
+			if (!constructed) {
 				Dispose(true);
 			}
 		}

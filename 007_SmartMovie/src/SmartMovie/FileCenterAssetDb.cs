@@ -193,27 +193,27 @@ namespace SmartMovie
         /// </summary>
         public virtual bool AddRecord(DbRecord record)
         {
-            bool flag;
+            bool added;
             DbFileRecord dbFileRecord = null;
             if (!this._sessionStarted)
             {
                 return false;
             }
-            flag = false;
+            added = false;
             dbFileRecord = (record as DbFileRecord);
             if (dbFileRecord != null)
             {
-                flag = this.AddFileRecord(dbFileRecord);
+                added = this.AddFileRecord(dbFileRecord);
             }
             else
             {
                 return false;
             }
-            if (flag)
+            if (added)
             {
                 record.MarkClean();
             }
-            return flag;
+            return added;
         }
 
         /// <summary>

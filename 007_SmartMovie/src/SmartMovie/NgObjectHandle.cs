@@ -11,11 +11,11 @@ namespace SmartMovie
         unsafe FixedBlock8A* _t;
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool _)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Both branches end in Release, so explicit disposal and finalization free the native
             // block the same way.
-            if (_)
+            if (disposing)
             {
                 Dtor();
             }

@@ -65,7 +65,7 @@ namespace SmartMovie
         /// </summary>
         public unsafe void SetSample(DyObjectHandle* piRS, PlayerAdditionContentParameter pacp, int maxSize)
         {
-            RedSample(piRS);
+            ReadSample(piRS);
             ResizeBuf(maxSize, false);
             if (pacp != null)
             {
@@ -86,7 +86,7 @@ namespace SmartMovie
         /// Reads the native sample into the buffer, growing the buffer and the managed copy to
         /// its size.
         /// </summary>
-        unsafe private void RedSample(DyObjectHandle* piRS)
+        unsafe private void ReadSample(DyObjectHandle* piRS)
         {
             EngineSample sample = piRS->Object;
             _width = sample.Width;
@@ -174,12 +174,12 @@ namespace SmartMovie
         public virtual int Frame { get { return _frame; } }
         public virtual bool NeedSetPosition { [return:MarshalAs(UnmanagedType.U1)] get {  return _needSetPosition; } }
 
-        unsafe private void _cleanup()
+        unsafe private void DestroySample()
         {
-            _cleanup1();
+            FinalizeSample();
         }
 
-        unsafe private void _cleanup1()
+        unsafe private void FinalizeSample()
         {
             // The pointer is nulled after freeing, so repeated cleanup calls are harmless.
             if (_buf != null) std.impl.delete_array.delete_array__((void*)_buf);
@@ -187,14 +187,14 @@ namespace SmartMovie
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Both branches free the native buffer.
-            if (A_0)
+            if (disposing)
             {
-                _cleanup();
+                DestroySample();
             } else {
-                _cleanup1();
+                FinalizeSample();
             }
         }
 
@@ -228,14 +228,14 @@ namespace SmartMovie
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_CurSampleChanged(object value0, System.EventArgs value1)
+        protected virtual void raise_CurSampleChanged(object sender, System.EventArgs e)
         {
             EventHandler<EventArgs> handler = null;
             // Reading the delegate into a local first means a concurrent remove cannot null it
             // between the check and the call.
             handler = _CurSampleChanged;
             if (handler != null)
-                handler(value0, value1);
+                handler(sender, e);
         }
 
         public virtual event EventHandler<EventArgs> StatusChanged
@@ -252,12 +252,12 @@ namespace SmartMovie
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_StatusChanged(object value0, System.EventArgs value1)
+        protected virtual void raise_StatusChanged(object sender, System.EventArgs e)
         {
             EventHandler<EventArgs> handler = null;
             handler = _StatusChanged;
             if (handler != null)
-                handler(value0, value1);
+                handler(sender, e);
         }
 
         unsafe private void RefreshStatus()
@@ -315,14 +315,14 @@ namespace SmartMovie
         ManualResetEvent _closeEvent = new ManualResetEvent(false);
         Thread _refreshThread = null;
         uint _docID = 0xFFFFFFFF;
-        string _fliePath = null;
+        string _filePath = null;
         unsafe private Playee* _playee = null;
         PlayerStatus _status = PlayerStatus.PS_None;
         private PlayerAdditionContentParameter _pacp;
 
-        private void _cleanup()
+        private void DestroyPlayer()
         {
-            _cleanup1();
+            FinalizePlayer();
         }
 
         public Player()
@@ -441,7 +441,7 @@ namespace SmartMovie
             _docChanged = true;
             if (_isFilePlayer)
             {
-                _playee = sip.play.PlayeeBasic.OpenFile_(_fliePath, (int)_maxWidth, (int)_maxHeight);
+                _playee = sip.play.PlayeeBasic.OpenFile_(_filePath, (int)_maxWidth, (int)_maxHeight);
                 return;
             }
             DocumentManager manager = DocumentManager.Instance();
@@ -558,20 +558,20 @@ namespace SmartMovie
             _newDoc = true;
             // Clearing the path means a later SetFile with the previous path still counts as a new
             // file.
-            _fliePath = null;
+            _filePath = null;
         }
 
         public virtual void SetFile(string filePath)
         {
             // Setting the same path again does not raise the new-file request.
-            if (_fliePath != filePath)
+            if (_filePath != filePath)
             {
-                _fliePath = filePath;
+                _filePath = filePath;
                 _newFile = true;
             }
         }
 
-        unsafe private void _cleanup1()
+        unsafe private void FinalizePlayer()
         {
             Close();
             _closeEvent.Set();
@@ -613,14 +613,14 @@ namespace SmartMovie
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Both branches close the player and signal the close event.
-            if (A_0)
+            if (disposing)
             {
-                _cleanup();
+                DestroyPlayer();
             } else {
-                _cleanup1();
+                FinalizePlayer();
             }
         }
 

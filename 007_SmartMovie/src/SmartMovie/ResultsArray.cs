@@ -39,7 +39,7 @@ namespace SmartMovie
         /// <summary>
         /// Frees the native array; a second call finds it gone.
         /// </summary>
-        unsafe private void cmp()
+        unsafe private void FreeArray()
         {
             if (this._array != null)
             {
@@ -60,7 +60,7 @@ namespace SmartMovie
 
         private void DisposeManaged()
         {
-            this.cmp();
+            this.FreeArray();
         }
 
         /// <summary>
@@ -137,14 +137,14 @@ namespace SmartMovie
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // Both paths end in cmp: explicit disposal goes through DisposeManaged, and
+            // Both paths end in FreeArray: explicit disposal goes through DisposeManaged, and
             // finalization calls it directly.
             if (disposing)
             {
                 this.DisposeManaged();
                 return;
             }
-            this.cmp();
+            this.FreeArray();
         }
 
         public void Dispose()

@@ -53,9 +53,9 @@ namespace SmartMovie
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool _)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (_)
+            if (disposing)
             {
                 Dtor();
             }

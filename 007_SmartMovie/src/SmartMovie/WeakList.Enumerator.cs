@@ -59,7 +59,7 @@ namespace SmartMovie
 				_index = -1;
 			}
 
-			private void cmd() 
+			private void ReleaseManaged() 
 			{
 			}
 
@@ -95,11 +95,11 @@ namespace SmartMovie
 				return flag;
 			}
 
-			protected virtual void Dispose(bool A_0) 
+			protected virtual void Dispose(bool disposing) 
 			{
-				if (A_0) 
+				if (disposing) 
 				{
-					cmd();
+					ReleaseManaged();
 				}
 			}
 

@@ -63,13 +63,13 @@ internal class CISequence : CProxyObjectSnapshot, ISequence {
 	private rtiNGSequence _rtiNGSequence;
 
 	public CISequence(CObjectSnapshot master) : base(master) {
-		bool flag = false;
+		bool constructed = false;
 		try {
 			_rtiNGSequence = MasterObject().As<rtiNGSequence>();
-			flag = true;
+			constructed = true;
 		}
 		finally {
-			if (!flag) {
+			if (!constructed) {
 				Dispose(true);
 			}
 		}

@@ -94,13 +94,13 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 	private rtiTrack _rtiTrack;
 
 	public CITrack(CObjectSnapshot master) : base(master) {
-		bool flag = false;
+		bool constructed = false;
 		try {
 			_rtiTrack = MasterObject().As<rtiTrack>();
-			flag = true;
+			constructed = true;
 		}
 		finally {
-			if (!flag) {
+			if (!constructed) {
 				Dispose(true);
 			}
 		}
@@ -126,54 +126,54 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 	}
 
 	public virtual MTime GetRecIn(uint clipIndex) {
-		BaseSourceTrackEntry tGetEntryResult = null;
-		tGetEntryResult = null;
-		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = null;
+		entry = null;
+		entry = _rtiTrack.GetEntry(clipIndex);
 		MTime result;
 		// A missing entry yields a time of 0.0 instead of throwing; GetDuration does the same.
-		if (tGetEntryResult == null) {
+		if (entry == null) {
 			result = (MTime)0.0;
 		} else {
-			result = tGetEntryResult.tRecIn;
+			result = entry.tRecIn;
 		}
 		return result;
 	}
 
 	public virtual MTime GetDuration(uint clipIndex) {
-		BaseSourceTrackEntry tGetEntryResult = null;
-		tGetEntryResult = null;
-		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = null;
+		entry = null;
+		entry = _rtiTrack.GetEntry(clipIndex);
 		MTime result;
-		if (tGetEntryResult == null) {
+		if (entry == null) {
 			result = (MTime)0.0;
 		} else {
-			result = tGetEntryResult.tDuration;
+			result = entry.tDuration;
 		}
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool IsSelected(uint clipIndex) {
-		BaseSourceTrackEntry tGetEntryResult = null;
-		tGetEntryResult = null;
-		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = null;
+		entry = null;
+		entry = _rtiTrack.GetEntry(clipIndex);
 		bool result;
 		// A missing entry is reported as not selected.
-		if (tGetEntryResult == null) {
+		if (entry == null) {
 			result = false;
 		} else {
-			bool bSelected = tGetEntryResult.bSelected;
+			bool bSelected = entry.bSelected;
 			result = bSelected;
 		}
 		return result;
 	}
 
 	public virtual ID GetSrcClipId(uint clipIndex) {
-		NGID cGetClipIdResult = null;
-		cGetClipIdResult = null;
+		NGID clipId = null;
+		clipId = null;
 		// Passes this snapshot's _ObjectId together with the clip index.
-		cGetClipIdResult = _rtiTrack.GetClipId(_ObjectId, clipIndex);
-		ID result = cGetClipIdResult;
+		clipId = _rtiTrack.GetClipId(_ObjectId, clipIndex);
+		ID result = clipId;
 		return result;
 	}
 
