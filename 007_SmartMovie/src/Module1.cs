@@ -56,8 +56,7 @@ internal partial class Module1
 
     internal static unsafe CNGDocument* ResolveNgDocument(ObjectMemoryHandle* d)
     {
-      CNGDocument* cngDocumentPtr = arg(d);
-      return cngDocumentPtr;
+      return arg(d);
     }
 
     /// <summary>
@@ -65,8 +64,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe CNGDocument* ResolveNgDocumentAlt(ObjectMemoryHandle* d)
     {
-      CNGDocument* cngDocumentPtr = arg(d);
-      return cngDocumentPtr;
+      return arg(d);
     }
 
     internal static unsafe void ReleaseBjObject(void* pObject, ulong sSizeObject) => ari((BjObjectHandle*) pObject);
@@ -121,8 +119,7 @@ internal partial class Module1
 
     internal static unsafe CRTObject* GetCrtObject(NativeObject* d)
     {
-      CRTObject* crtObjectPtr = ccv((CPRTObject*) d);
-      return crtObjectPtr;
+      return ccv((CPRTObject*) d);
     }
 
     internal static unsafe NativeObject* AssignRtObjectWrapper(NativeObject* d, NativeObject* other)
@@ -220,8 +217,7 @@ internal partial class Module1
       // only that type exposes NotifyCreateFilesProgress.
       DocumentManager documentManager = publicObject as DocumentManager;
       documentManager.NotifyCreateFilesProgress(ref progressEventArgs);
-      int num = !progressEventArgs.IsCancel ? 1 : 0;
-      return num != 0;
+      return !progressEventArgs.IsCancel;
     }
 
     internal static unsafe void ReleaseEvObject(EvObjectHandle* d) => ReleasePlayerSlot((FkObjectHandle*) d);
@@ -251,11 +247,10 @@ internal partial class Module1
             {
               foreach (CreateResource createResource in keptVideos)
               {
-                DateTime keptDate = createResource.Record.DateTaken;
                 // A video counts as a near-duplicate when its date taken, shifted back by its
                 // duration in seconds, is within 20 seconds of an already kept video's date, or the
                 // reverse.
-                if (Math.Abs((dateTime - TimeSpan.FromSeconds(numDuration) - keptDate).TotalSeconds) >= 20.0)
+                if (Math.Abs((dateTime - TimeSpan.FromSeconds(numDuration) - createResource.Record.DateTaken).TotalSeconds) >= 20.0)
                 {
                   if (Math.Abs((createResource.Record.DateTaken - TimeSpan.FromSeconds(numDuration) - dateTime).TotalSeconds) >= 20.0)
                     continue;
@@ -269,9 +264,7 @@ internal partial class Module1
           }
           if (isKept)
           {
-            CreateResource createResource = new CreateResource();
-            createResource = keyValuePair.Value[index];
-            kept.Add(createResource);
+            kept.Add(keyValuePair.Value[index]);
           }
         }
         createResourceListMap[keyValuePair.Key] = kept;
@@ -363,9 +356,7 @@ internal partial class Module1
             isKept = true;
           if (isKept)
           {
-            CreateResource createResource = new CreateResource();
-            createResource = keyValuePair.Value[index];
-            list.Add(createResource);
+            list.Add(keyValuePair.Value[index]);
           }
         }
         createResourceListMap[keyValuePair.Key] = list;
@@ -411,9 +402,7 @@ internal partial class Module1
             isKept = true;
           if (isKept)
           {
-            CreateResource createResource = new CreateResource();
-            createResource = keyValuePair.Value[index];
-            list.Add(createResource);
+            list.Add(keyValuePair.Value[index]);
           }
         }
         createResourceListMap[keyValuePair.Key] = list;
@@ -439,9 +428,7 @@ internal partial class Module1
           }
           if (isKept)
           {
-            CreateResource createResource = new CreateResource();
-            createResource = keyValuePair.Value[index];
-            list.Add(createResource);
+            list.Add(keyValuePair.Value[index]);
           }
         }
         createResourceListMap[keyValuePair.Key] = list;
@@ -463,9 +450,7 @@ internal partial class Module1
           // nonzero value as favorite. Keys with no favorites still get an empty list.
           if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 16)
           {
-            CreateResource createResource = new CreateResource();
-            createResource = keyValuePair.Value[index];
-            list.Add(createResource);
+            list.Add(keyValuePair.Value[index]);
           }
         }
         createResourceListMap[keyValuePair.Key] = list;
@@ -486,8 +471,7 @@ internal partial class Module1
         result = -1;
       else
       {
-        DateTime dateTaken1 = y.Record.DateTaken;
-        result = DateTime.Compare(x.Record.DateTaken, dateTaken1);
+        result = DateTime.Compare(x.Record.DateTaken, y.Record.DateTaken);
       }
       return result;
     }
@@ -595,17 +579,13 @@ internal partial class Module1
         List<CreateResource> picks = new List<CreateResource>();
         for (int index = 0; index < count; ++index)
         {
-          CreateResource createResource = new CreateResource();
-          createResource = keyValuePair.Value[index];
+          CreateResource createResource = keyValuePair.Value[index];
           string day;
           if (createResource.Record.DateTaken.Year >= 1900)
           {
-            DateTime dateTaken1 = createResource.Record.DateTaken;
-            DateTime dateTaken2 = createResource.Record.DateTaken;
-            DateTime dateTaken3 = createResource.Record.DateTaken;
             // The day key is "year/month/day" without padding, for example "2015/3/7". It is only
             // compared for equality, never sorted.
-            day = string.Format("{0}/{1}/{2}", (object) dateTaken3.Year, (object) dateTaken2.Month, (object) dateTaken1.Day);
+            day = string.Format("{0}/{1}/{2}", (object) createResource.Record.DateTaken.Year, (object) createResource.Record.DateTaken.Month, (object) createResource.Record.DateTaken.Day);
           }
           else
             day = "No Date Taken";
@@ -652,9 +632,8 @@ internal partial class Module1
       int total = 0;
       foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
       {
-        int num2 = total;
         int count = keyValuePair.Value.Count;
-        total = num2 + count;
+        total += count;
       }
       return total;
     }

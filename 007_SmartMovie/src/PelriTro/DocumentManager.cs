@@ -44,8 +44,7 @@ namespace PelriTro
             Thread currentThread = Thread.CurrentThread;
             // The engine's UI language comes from the UI culture of the thread that constructs the
             // manager.
-            int tmp = currentThread.CurrentUICulture.LCID;
-            Module1.SetUILanguage(tmp);
+            Module1.SetUILanguage(currentThread.CurrentUICulture.LCID);
             System.GC.KeepAlive(this);
         }
 
@@ -321,8 +320,7 @@ namespace PelriTro
         protected virtual void raise_CreateFilesProgress(CreateProgressEventArgs args) {
             // Copying to a local keeps an unsubscribe between the null check and the call from
             // causing a null invocation.
-            CreateProgressEventHandler eh = null;
-            eh = CreateFilesProgressEvent;
+            CreateProgressEventHandler eh = CreateFilesProgressEvent;
             if (eh != null) {
                 eh(args);
             }

@@ -62,8 +62,7 @@ namespace PelriTro
         {
             get
             {
-                NGID rtn = null;
-                rtn = ID.InvalidId as NGID;
+                NGID rtn = ID.InvalidId as NGID;
                 if (rtn == null)
                 {
                     rtn = _invalidID;

@@ -7,8 +7,7 @@ public class BaseSourceCacheEntry {
 
 	public BaseSourceTrackEntry TrackEntry {
 		get {
-			BaseSourceTrackEntry result = _trackEntry;
-			return result;
+			return _trackEntry;
 		}
 		set {
 			_trackEntry = value;

@@ -138,10 +138,9 @@ namespace SmartMovie {
     /// </summary>
     public virtual void Compress() {
       Changed = true;
-      EquatableWeakReferenceT<TItem> weakRef = null;
       // A reference with a null target equals every stored entry whose target has been collected.
       // Each Remove drops one such entry, and the loop repeats until none is left.
-      weakRef = new EquatableWeakReferenceT<TItem>(default(TItem));
+      EquatableWeakReferenceT<TItem> weakRef = new EquatableWeakReferenceT<TItem>(default(TItem));
       while (GetInternalCollection().Remove(weakRef));
     }
 

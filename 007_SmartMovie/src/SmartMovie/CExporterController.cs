@@ -11,20 +11,12 @@ namespace SmartMovie
         public virtual string	Description
         {
 		    get{
-                String	r = "Exporter Controller";
-                return r;
+                return "Exporter Controller";
                 }
         }
         public virtual IExporter	CreateExporter()
             {
-                
-                Exporter	ret = null;
-                {
-                    ret = new Exporter();
-                }
-                
-                IExporter	d = ret;
-                return d;
+                return new Exporter();
                 }
     }
 }

@@ -40,8 +40,7 @@ internal class CIMediaExtern : CProxyObjectSnapshot, IMediaExtern {
 	public virtual Guid MediaGuid {
 		get {
 			CheckState();
-			Guid result = _MediaGuid;
-			return result;
+			return _MediaGuid;
 		}
 	}
 
@@ -51,27 +50,23 @@ internal class CIMediaExtern : CProxyObjectSnapshot, IMediaExtern {
 	/// </summary>
 	public virtual IMediaObject GetMediaObject(SourceCategories category, uint stream, uint index) {
 		CheckState();
-		IMediaObject result = _GetMediaObject(category, stream, index);
-		return result;
+		return _GetMediaObject(category, stream, index);
 	}
 
 	public virtual IMediaObject GetMediaObject(SourceCategories category, uint stream) {
 		CheckState();
 		// A missing index defaults to 0; a missing stream also defaults to 0.
-		IMediaObject result = GetMediaObject(category, stream, 0u);
-		return result;
+		return GetMediaObject(category, stream, 0u);
 	}
 
 	public virtual IMediaObject GetMediaObject(SourceCategories category) {
 		CheckState();
-		IMediaObject result = GetMediaObject(category, 0u);
-		return result;
+		return GetMediaObject(category, 0u);
 	}
 
 	private Guid _MediaGuid {
 		get {
-			Guid result = _rtiExternalMedia.GetMediaRef();
-			return result;
+			return _rtiExternalMedia.GetMediaRef();
 		}
 	}
 
@@ -79,8 +74,7 @@ internal class CIMediaExtern : CProxyObjectSnapshot, IMediaExtern {
 	/// Always returns null for every category, stream and index.
 	/// </summary>
 	private IMediaObject _GetMediaObject(SourceCategories category, uint stream, uint index) {
-		IMediaObject result = null;
-		return result;
+		return null;
 	}
 }
 

@@ -24,41 +24,34 @@ public class CMTimeFactory : IMTimeFactory {
 	}
 
 	public virtual IMTimeImplementation Create(IMTimeImplementation implementation) {
-		IMTimeImplementation result = new CMTimeImplementation_Double(implementation);
-		return result;
+		return new CMTimeImplementation_Double(implementation);
 	}
 
 	public virtual IMTimeImplementation Create(double time) {
-		IMTimeImplementation result = new CMTimeImplementation_Double(time);
-		return result;
+		return new CMTimeImplementation_Double(time);
 	}
 
 	public virtual IMTimeImplementation Create() {
-		IMTimeImplementation result = new CMTimeImplementation_Double();
-		return result;
+		return new CMTimeImplementation_Double();
 	}
 
 	/// <summary>
 	/// Returns the same shared zero instance on every call, so callers must not mutate it.
 	/// </summary>
 	public virtual IMTimeImplementation CreateZero() {
-		IMTimeImplementation result = _zeroImp;
-		return result;
+		return _zeroImp;
 	}
 
 	public virtual IMTimeImplementation CreateUnassigned() {
-		IMTimeImplementation result = _unassignedImp;
-		return result;
+		return _unassignedImp;
 	}
 
 	public virtual IMTimeImplementation CreatePInfinity() {
-		IMTimeImplementation result = _pinfinityImp;
-		return result;
+		return _pinfinityImp;
 	}
 
 	public virtual IMTimeImplementation CreateMInfinity() {
-		IMTimeImplementation result = _minfinityImp;
-		return result;
+		return _minfinityImp;
 	}
 
 	private CMTimeFactory() {
@@ -75,8 +68,7 @@ public class CMTimeFactory : IMTimeFactory {
 	}
 
 	private static CMTimeFactory Instance() {
-		CMTimeFactory result = _instance;
-		return result;
+		return _instance;
 	}
 }
 
@@ -107,8 +99,7 @@ public class CMTimeImplementation_Double : IMTimeImplementation, ISerializable {
 			throw new ArgumentNullException("info");
 		}
 		// Reads back the key written by GetObjectData; both must keep the "DoubleValue" name.
-		double num = (double)info.GetValue("DoubleValue", typeof(double));
-		_mtimeValue = num;
+		_mtimeValue = (double)info.GetValue("DoubleValue", typeof(double));
 	}
 
 	public CMTimeImplementation_Double(IMTimeImplementation implementation) {
@@ -129,13 +120,11 @@ public class CMTimeImplementation_Double : IMTimeImplementation, ISerializable {
 
 	public virtual object Clone() {
 		// Clone copies the double into a new instance instead of sharing it.
-		object result = new CMTimeImplementation_Double((IMTimeImplementation)this);
-		return result;
+		return new CMTimeImplementation_Double((IMTimeImplementation)this);
 	}
 
 	public virtual double OperatorDouble() {
-		double result = _mtimeValue;
-		return result;
+		return _mtimeValue;
 	}
 
 	/// <summary>
@@ -260,23 +249,19 @@ public class CMTimeImplementation_Double : IMTimeImplementation, ISerializable {
 	}
 
 	public static IMTimeImplementation Zero() {
-		IMTimeImplementation result = _zero;
-		return result;
+		return _zero;
 	}
 
 	public static IMTimeImplementation Unassigned() {
-		IMTimeImplementation result = _unassigned;
-		return result;
+		return _unassigned;
 	}
 
 	public static IMTimeImplementation PInfinity() {
-		IMTimeImplementation result = _pinfinity;
-		return result;
+		return _pinfinity;
 	}
 
 	public static IMTimeImplementation MInfinity() {
-		IMTimeImplementation result = _minfinity;
-		return result;
+		return _minfinity;
 	}
 }
 

@@ -6,25 +6,20 @@ namespace SmartMovie {
 /// </summary>
 internal class CPlayerController : IPlayerController {
 	public virtual IPlayer CreatePlayer(string filePath) {
-		Player player = null;
-		player = new Player();
+		Player player = new Player();
 		player.SetFile(filePath);
-		IPlayer result = player;
-		return result;
+		return player;
 	}
 
 	public virtual IPlayer CreatePlayer(uint docID) {
-		Player player = null;
-		player = new Player();
+		Player player = new Player();
 		player.SetDocument(docID);
-		IPlayer result = player;
-		return result;
+		return player;
 	}
 
 	public virtual string Description {
 		get {
-			string result = "Player Controller";
-			return result;
+			return "Player Controller";
 		}
 	}
 }
@@ -45,15 +40,13 @@ public class CDocumentChangedEventArgs : DocumentChangedEventArgs {
 	public override IList<ObjectChangedInfo> ChangedObjectIds {
 		get {
 			// Returns a read-only view over the copy, so handlers cannot alter it.
-			IList<ObjectChangedInfo> result = _changes.AsReadOnly();
-			return result;
+			return _changes.AsReadOnly();
 		}
 	}
 
 	public override uint DocumentVersion {
 		get {
-			uint result = _documentVersion;
-			return result;
+			return _documentVersion;
 		}
 	}
 

@@ -7,8 +7,7 @@ namespace SmartMovie {
 
     unsafe public static MTime To_MTime(vfcore.mtime *t) {
       if (Module1.cdz(t)) {
-        MTime value = new MTime(Module1.cdy(t));
-        return value;
+        return new MTime(Module1.cdy(t));
       }
       else {
         // Returned whenever the check on the native value fails, instead of a converted time.
@@ -25,18 +24,15 @@ namespace SmartMovie {
     }
 
     unsafe public static ushort* StringToBSTR(string str) {
-      ushort* dest;
       // The caller owns the BSTR and must free it with SysFreeString. A null string yields a null
       // pointer.
-      dest = (ushort*)Marshal.StringToBSTR(str).ToPointer();
-      return dest;
+      return (ushort*)Marshal.StringToBSTR(str).ToPointer();
     }
 
     unsafe public static string BSTRToString(ushort** @string) {
       // Reads only up to the first null character and does not free the BSTR. *@string must not be
       // null.
-      string result = new string((char*)*@string);
-      return result;
+      return new string((char*)*@string);
     }
 
     public static eSourceCategory Convert(SourceCategories sourceCategories) {

@@ -150,11 +150,9 @@ namespace SmartMovie {
     /// </summary>
     /// <param name="observer">Observer to add to the collection.</param>
     private void __add(IExplicitWeakEventObserver observer) {
-      WeakList <IExplicitWeakEventObserver > observers = null;
-
       // The copy is modified instead of the published list, so a Raise already enumerating the old
       // list is never disturbed.
-      observers = _observers.GetRange(0, _observers.Count);
+      WeakList<IExplicitWeakEventObserver> observers = _observers.GetRange(0, _observers.Count);
       // Adding the same observer twice registers it twice, and it is then called twice per Raise.
       observers.Add(observer);
       // Publishing is a single reference assignment, so a reader sees either the old list or the
@@ -167,9 +165,7 @@ namespace SmartMovie {
     /// </summary>
     /// <param name="observer">Observer to remove from the collection.</param>
     private void __remove(IExplicitWeakEventObserver observer) {
-      WeakList<IExplicitWeakEventObserver> observers = null;
-
-      observers = _observers.GetRange(0, _observers.Count);
+      WeakList<IExplicitWeakEventObserver> observers = _observers.GetRange(0, _observers.Count);
       // Only the first matching entry is removed. For an observer that is not registered, the
       // published copy is unchanged.
       observers.Remove(observer);

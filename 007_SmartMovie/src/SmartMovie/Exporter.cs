@@ -131,10 +131,9 @@ namespace SmartMovie
         public virtual event EventHandler<EventArgs> StatusChanged;
 
         protected virtual void raise_StatusChanged(object sender, EventArgs e){
-            EventHandler<EventArgs> handler = null;
             // The delegate is copied first, so a handler removed on another thread between the
             // check and the call cannot cause a null call.
-            handler = StatusChanged;
+            EventHandler<EventArgs> handler = StatusChanged;
             if ((handler!=null)){
                 handler((sender), (e));
                 }
@@ -163,8 +162,7 @@ namespace SmartMovie
 
         public virtual ExportingInfo GetExportingInfo()
         {
-            ExportingInfo _exportingInfo0 = _exportingInfo;
-            return _exportingInfo0;
+            return _exportingInfo;
         }
 
         private ExportingInfo _exportingInfo;

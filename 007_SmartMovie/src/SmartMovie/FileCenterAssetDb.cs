@@ -76,9 +76,7 @@ namespace SmartMovie
         {
             get
             {
-                string result;
-                result = "FileCenterAssetDb";
-                return result;
+                return "FileCenterAssetDb";
             }
         }
 
@@ -264,8 +262,7 @@ namespace SmartMovie
 
         public virtual bool FindRecord(DbRecordKeyPattern pattern, out uint recordId)
         {
-            DbFileRecordKeyPattern dbFilePattern = null;
-            dbFilePattern = (pattern as DbFileRecordKeyPattern);
+            DbFileRecordKeyPattern dbFilePattern = (pattern as DbFileRecordKeyPattern);
             bool result;
             recordId = 0;
             if (dbFilePattern != null)
@@ -285,17 +282,14 @@ namespace SmartMovie
         /// </summary>
         public virtual DbRecord GetDbObject(Guid recordGuid)
         {
-            DbRecord record;
             uint recordID = NativeMethods.GetRecordId(GuidConverter.GuidToGUID(recordGuid));
             GC.KeepAlive(this);
-            record = this.GetDbObject(recordID);
-            return record;
+            return this.GetDbObject(recordID);
         }
 
         public virtual DbRecord GetDbObject(uint recordID)
         {
             DbRecord dbRecord = null;
-            dbRecord = null;
             DbRecord result;
             if (!this._sessionStarted)
             {
@@ -340,12 +334,10 @@ namespace SmartMovie
         /// </summary>
         public virtual List<uint> QueryByDate(DateTime time)
         {
-            List<uint> fileIds;
             time = new DateTime(time.Year, time.Month, time.Day);
             TimeSpan days = new TimeSpan(1, 0, 0, 0);
             DateTime endTime = time + days;
-            fileIds = this.QueryByDate(time, endTime);
-            return fileIds;
+            return this.QueryByDate(time, endTime);
         }
 
         public virtual void MergeFaceGroup(int from, int to, int folderID)

@@ -38,29 +38,20 @@ public class NativeSequenceHandle : CDisposableInstance, IDisposable {
 	public unsafe NativeSequenceHandle op_Assign(RtObjectRef* pT) {
 		Module1.asn(GetPointer(), pT);
 		GC.KeepAlive(this);
-		NativeSequenceHandle result = this;
-		return result;
+		return this;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static unsafe implicit operator bool(NativeSequenceHandle Other) {
-		int result;
-		if (Other._t != null && Module1.ccm((CPRTObject*)Other._t)) {
-			result = 1;
-		} else {
-			result = 0;
-		}
-		return result != 0;
+		return Other._t != null && Module1.ccm((CPRTObject*)Other._t);
 	}
 
 	public unsafe RtObjectRef* GetPointer() {
-		RtObjectRef* result = GetPointerCore();
-		return result;
+		return GetPointerCore();
 	}
 
 	protected unsafe RtObjectRef* GetPointerCore() {
-		RtObjectRef* result = _t;
-		return result;
+		return _t;
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -79,8 +70,7 @@ public class NativeSequenceHandle : CDisposableInstance, IDisposable {
 
 	[SpecialName]
 	public static unsafe RtObjectRef* op_MemberSelection(NativeSequenceHandle Other) {
-		RtObjectRef* result = Other.GetPointer();
-		return result;
+		return Other.GetPointer();
 	}
 }
 

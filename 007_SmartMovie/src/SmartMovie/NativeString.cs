@@ -37,8 +37,7 @@ namespace SmartMovie
 
         public string op_Implicit()
         {
-            string text = this._str;
-            return text;
+            return this._str;
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

@@ -36,29 +36,20 @@ public class NativeTrackHandle : CDisposableInstance, IDisposable {
 	public unsafe NativeTrackHandle op_Assign(DeObjectHandle* pT) {
 		Module1.ass(GetPointer(), pT);
 		GC.KeepAlive(this);
-		NativeTrackHandle result = this;
-		return result;
+		return this;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static unsafe implicit operator bool(NativeTrackHandle Other) {
-		int result;
-		if (Other._t != null && Module1.ccm((CPRTObject*)Other._t)) {
-			result = 1;
-		} else {
-			result = 0;
-		}
-		return result != 0;
+		return Other._t != null && Module1.ccm((CPRTObject*)Other._t);
 	}
 
 	public unsafe DeObjectHandle* GetPointer() {
-		DeObjectHandle* result = GetPointerCore();
-		return result;
+		return GetPointerCore();
 	}
 
 	protected unsafe DeObjectHandle* GetPointerCore() {
-		DeObjectHandle* result = _t;
-		return result;
+		return _t;
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -77,8 +68,7 @@ public class NativeTrackHandle : CDisposableInstance, IDisposable {
 
 	[SpecialName]
 	public static unsafe DeObjectHandle* op_MemberSelection(NativeTrackHandle Other) {
-		DeObjectHandle* result = Other.GetPointer();
-		return result;
+		return Other.GetPointer();
 	}
 }
 

@@ -50,9 +50,7 @@ namespace SmartMovie
             // The previous native buffer is freed before the new one is allocated, so repeated
             // calls do not keep the old allocation.
             if (_buf != null)  std.impl.delete_array.delete_array__((void*)_buf);
-            byte* tmp = std.impl.new_array.new_array__(size);
-            sbyte* temp = (sbyte*)tmp;
-            _buf = temp;
+            _buf = (sbyte*)std.impl.new_array.new_array__(size);
             _size = size;
             // Keeps this instance reachable until the native calls above have returned.
             GC.KeepAlive(this);
@@ -230,10 +228,9 @@ namespace SmartMovie
         [System.Runtime.CompilerServices.SpecialName]
         protected virtual void raise_CurSampleChanged(object sender, System.EventArgs e)
         {
-            EventHandler<EventArgs> handler = null;
             // Reading the delegate into a local first means a concurrent remove cannot null it
             // between the check and the call.
-            handler = _CurSampleChanged;
+            EventHandler<EventArgs> handler = _CurSampleChanged;
             if (handler != null)
                 handler(sender, e);
         }
@@ -254,20 +251,14 @@ namespace SmartMovie
         [System.Runtime.CompilerServices.SpecialName]
         protected virtual void raise_StatusChanged(object sender, System.EventArgs e)
         {
-            EventHandler<EventArgs> handler = null;
-            handler = _StatusChanged;
+            EventHandler<EventArgs> handler = _StatusChanged;
             if (handler != null)
                 handler(sender, e);
         }
 
         unsafe private void RefreshStatus()
         {
-            PlayerStatus status;
-            unsafe
-            {
-                SmartPlayer.EPlayerStatus state = sip.play.PlayeeBasic.GetStatus_(_playee);
-                status = ConvertTypes.ConvertPlayerType(state);
-            }
+            PlayerStatus status = ConvertTypes.ConvertPlayerType(sip.play.PlayeeBasic.GetStatus_(_playee));
             if (_status != status)
             {
                 // In loop mode, a change from playing to finished rewinds to zero and plays again.
@@ -275,8 +266,7 @@ namespace SmartMovie
                 // the wrap.
                 if (_loopPlay && (status == PlayerStatus.PS_Finish) && (_status == PlayerStatus.PS_Play))
                 {
-                    MTime mTime = (MTime)0.0;
-                    sip.play.PlayeeBasic.SetCurPos_(_playee, mTime);
+                    sip.play.PlayeeBasic.SetCurPos_(_playee, (MTime)0.0);
                     sip.play.PlayeeBasic.Play_(_playee);
                     GC.KeepAlive(this);
                     return;

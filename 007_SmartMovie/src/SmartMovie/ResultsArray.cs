@@ -68,8 +68,7 @@ namespace SmartMovie
         /// </summary>
         unsafe public vfcore.CPUIntArray* GetArray()
         {
-            vfcore.CPUIntArray* array = this._array;
-            return array;
+            return this._array;
         }
 
         unsafe public void CopyFrom(vfcore.CPUIntArray* srcArray)
@@ -127,10 +126,9 @@ namespace SmartMovie
             get
             {
                 // Read from the native array on every access, never cached.
-                uint num = global::Module1.cff((vfcore.CPDynArray*)this._array);
+                uint count = global::Module1.cff((vfcore.CPDynArray*)this._array);
                 GC.KeepAlive(this);
-                uint result = num;
-                return result;
+                return count;
             }
         }
 

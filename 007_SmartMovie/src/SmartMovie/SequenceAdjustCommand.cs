@@ -36,8 +36,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "Sequence Adjust Command";
-				return str;
+				return "Sequence Adjust Command";
 			}
 		}
 
@@ -45,8 +44,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "Sequence Adjust Command";
-				return str;
+				return "Sequence Adjust Command";
 			}
 		}
 
@@ -95,8 +93,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				bool flag=_shift.IsAssigned;
-				return flag;
+				return _shift.IsAssigned;
 			}
 		}
 	}

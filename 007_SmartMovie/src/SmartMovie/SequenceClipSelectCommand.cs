@@ -27,8 +27,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceClipSelectCommand";
-				return str;
+				return "SequenceClipSelectCommand";
 			}
 		}
 
@@ -37,8 +36,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceClipSelectCommand";
-				return str;
+				return "SequenceClipSelectCommand";
 			}
 		}
 
@@ -82,8 +80,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				bool flag=true;
-				return flag;
+				return true;
 			}
 		}
 	}

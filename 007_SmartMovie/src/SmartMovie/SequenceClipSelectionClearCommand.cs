@@ -21,8 +21,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceClipSelectionClearCommand";
-				return str;
+				return "SequenceClipSelectionClearCommand";
 			}
 		}
 
@@ -31,8 +30,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceClipSelectionClearCommand";
-				return str;
+				return "SequenceClipSelectionClearCommand";
 			}
 		}
 
@@ -50,8 +48,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				bool flag=true;
-				return flag;
+				return true;
 			}
 		}
 	}

@@ -27,8 +27,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceDeleteCommand";
-				return str;
+				return "SequenceDeleteCommand";
 			}
 		}
 
@@ -37,8 +36,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceDeleteCommand";
-				return str;
+				return "SequenceDeleteCommand";
 			}
 		}
 
@@ -81,8 +79,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				bool flag=true;
-				return flag;
+				return true;
 			}
 		}
 	}

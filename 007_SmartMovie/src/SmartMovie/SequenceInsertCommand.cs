@@ -36,15 +36,14 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "Sequence Insert Command"; return str;
+				return "Sequence Insert Command";
 			}
 		}
 		public override string Name
 		{
 			get
 			{
-				string str = "Sequence Insert Command";
-				return str;
+				return "Sequence Insert Command";
 			}
 		}
 		/// <summary>
@@ -133,8 +132,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				bool flag =_insertInfos.Count != 0 ;
-				return flag;
+				return _insertInfos.Count != 0;
 			}
 		}
 	}

@@ -28,15 +28,14 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceModifyMovieSettingsCommand"; return str;
+				return "SequenceModifyMovieSettingsCommand";
 			}
 		}
 		public override string Name
 		{
 			get
 			{
-				string str = "SequenceModifyMovieSettingsCommand";
-				return str;
+				return "SequenceModifyMovieSettingsCommand";
 			}
 		}
 		
@@ -47,8 +46,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				bool flag=true;
-				return flag;
+				return true;
 			}
 		}
 		/// <summary>

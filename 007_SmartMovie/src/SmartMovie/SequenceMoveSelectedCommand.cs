@@ -19,15 +19,14 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceMoveSelectedCommand"; return str;
+				return "SequenceMoveSelectedCommand";
 			}
 		}
 		public override string Name
 		{
 			get
 			{
-				string str = "SequenceMoveSelectedCommand";
-				return str;
+				return "SequenceMoveSelectedCommand";
 			}
 		}
 		
@@ -62,7 +61,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				bool flag = true; return flag;
+				return true;
 			}
 		}
 	}

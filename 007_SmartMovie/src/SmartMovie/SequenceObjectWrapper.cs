@@ -50,16 +50,9 @@ public partial class SequenceObjectWrapper : IRTObjectWrapper, IDisposable {
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public bool IsValid() {
-		int num;
 		// Uses NativeSequenceHandle's bool conversion, which is false once the handle is disposed or
 		// empty.
-		if (_pInterface) {
-			num = 1;
-		} else {
-			num = 0;
-		}
-		bool result = num != 0;
-		return result;
+		return _pInterface;
 	}
 
 	public void ReleaseManaged() {

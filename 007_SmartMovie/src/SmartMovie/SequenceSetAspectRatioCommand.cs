@@ -28,16 +28,14 @@ namespace SmartMovie
 		{
 			get
 			{
-				string str = "SequenceSetAspectRatioCommand";
-				return str;
+				return "SequenceSetAspectRatioCommand";
 			}
 		}
 		public override string Name
 		{
 			get
 			{
-				string str = "SequenceSetAspectRatioCommand";
-				return str;
+				return "SequenceSetAspectRatioCommand";
 			}
 		}
 		
@@ -65,8 +63,7 @@ namespace SmartMovie
 		{
 			get
 			{
-				bool flag=true;
-				return flag;
+				return true;
 			}
 		}
 	}

@@ -49,15 +49,8 @@ public partial class TrackObjectWrapper : IRTObjectWrapper, IDisposable {
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public bool IsValid() {
-		int num;
 		// Uses NativeTrackHandle's bool conversion, false once disposed.
-		if (_pInterface) {
-			num = 1;
-		} else {
-			num = 0;
-		}
-		bool result = num != 0;
-		return result;
+		return _pInterface;
 	}
 
 	/// <summary>

@@ -34,8 +34,7 @@ namespace SmartMovie
             {
                 if (this._ptr == IntPtr.Zero)
                 {
-                    IntPtr intPtr = Marshal.StringToHGlobalUni(this._string);
-                    this._ptr = intPtr;
+                    this._ptr = Marshal.StringToHGlobalUni(this._string);
                 }
                 result = (ushort*)((void*)this._ptr);
             }

@@ -29,8 +29,7 @@ namespace SmartMovie
 						throw new InvalidOperationException();
 					}
 
-					TItem result = _list[_index];
-					return result;
+					return _list[_index];
 				}
 			}
 
@@ -38,8 +37,7 @@ namespace SmartMovie
 			{
 				get 
 				{
-					object result = generic_Current;
-					return result;
+					return generic_Current;
 				}
 			}
 
@@ -81,18 +79,7 @@ namespace SmartMovie
 
 				// The index starts at -1, so the first call moves to item 0.
 				_index = (_index) + 1;
-				int num;
-				if (_index < _list.Count) 
-				{
-					num = 1;
-				} 
-				else 
-				{
-					num = 0;
-				}
-
-				bool flag = num != 0;
-				return flag;
+				return _index < _list.Count;
 			}
 
 			protected virtual void Dispose(bool disposing) 

@@ -78,8 +78,7 @@ namespace SmartMovie {
     /// <param name="count">Number of elements to copy into the new list.</param>
     /// <returns>A weak list which is referencing the same elements as this instance.</returns>
     public WeakList<TItem> GetRange(int index, int count) {
-      WeakList<TItem> newList = null;
-      newList = new WeakList<TItem>();
+      WeakList<TItem> newList = new WeakList<TItem>();
       // The second argument acts as an exclusive end index: entries index through count - 1 are
       // copied. With index 0, as ExplicitWeakEvent calls it, this is the same as a length.
       newList._list.Capacity = count - index;

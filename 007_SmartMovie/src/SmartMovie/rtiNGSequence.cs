@@ -90,8 +90,7 @@ internal class CISequence : CProxyObjectSnapshot, ISequence {
 	}
 
 	public virtual uint GetTrackCount() {
-		uint result = _rtiNGSequence.Track_GetNTracks();
-		return result;
+		return _rtiNGSequence.Track_GetNTracks();
 	}
 
 	/// <summary>
@@ -116,26 +115,22 @@ internal class CISequence : CProxyObjectSnapshot, ISequence {
 	}
 
 	public virtual uint GetTrackEntryId(uint trackIndex) {
-		uint result = _rtiNGSequence.Track_GetEntryId(trackIndex);
-		return result;
+		return _rtiNGSequence.Track_GetEntryId(trackIndex);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool GetRange(uint trackIndex, MTime startTime, MTime endTime, out uint startClipIndex, out uint endClipIndex) {
-		bool result = _rtiNGSequence.GetRange(trackIndex, startTime, endTime, out startClipIndex, out endClipIndex);
-		return result;
+		return _rtiNGSequence.GetRange(trackIndex, startTime, endTime, out startClipIndex, out endClipIndex);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool GetVideoFormat(MTime position, out VideoFormat videoformat) {
-		bool result = _rtiNGSequence.GetVideoFormat(position, out videoformat);
-		return result;
+		return _rtiNGSequence.GetVideoFormat(position, out videoformat);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool IsTrackCollapse(uint trackIndex) {
-		bool result = _rtiNGSequence.IsTrackCollapse(trackIndex);
-		return result;
+		return _rtiNGSequence.IsTrackCollapse(trackIndex);
 	}
 }
 

@@ -121,14 +121,11 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 	}
 
 	public virtual uint GetClipCount() {
-		uint result = _rtiTrack.GetNItems();
-		return result;
+		return _rtiTrack.GetNItems();
 	}
 
 	public virtual MTime GetRecIn(uint clipIndex) {
-		BaseSourceTrackEntry entry = null;
-		entry = null;
-		entry = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = _rtiTrack.GetEntry(clipIndex);
 		MTime result;
 		// A missing entry yields a time of 0.0 instead of throwing; GetDuration does the same.
 		if (entry == null) {
@@ -140,9 +137,7 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 	}
 
 	public virtual MTime GetDuration(uint clipIndex) {
-		BaseSourceTrackEntry entry = null;
-		entry = null;
-		entry = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = _rtiTrack.GetEntry(clipIndex);
 		MTime result;
 		if (entry == null) {
 			result = (MTime)0.0;
@@ -154,27 +149,20 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool IsSelected(uint clipIndex) {
-		BaseSourceTrackEntry entry = null;
-		entry = null;
-		entry = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = _rtiTrack.GetEntry(clipIndex);
 		bool result;
 		// A missing entry is reported as not selected.
 		if (entry == null) {
 			result = false;
 		} else {
-			bool bSelected = entry.bSelected;
-			result = bSelected;
+			result = entry.bSelected;
 		}
 		return result;
 	}
 
 	public virtual ID GetSrcClipId(uint clipIndex) {
-		NGID clipId = null;
-		clipId = null;
 		// Passes this snapshot's _ObjectId together with the clip index.
-		clipId = _rtiTrack.GetClipId(_ObjectId, clipIndex);
-		ID result = clipId;
-		return result;
+		return _rtiTrack.GetClipId(_ObjectId, clipIndex);
 	}
 
 	public virtual TrackType GetTrackType() {
@@ -191,8 +179,7 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 	}
 
 	public virtual MTime GetMarkIn(uint clipIndex) {
-		MTime result = _rtiTrack.GetMarkIn(clipIndex);
-		return result;
+		return _rtiTrack.GetMarkIn(clipIndex);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
