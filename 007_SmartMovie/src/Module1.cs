@@ -237,13 +237,13 @@ internal partial class Module1
         {
           bool isKept = true;
           // Items that are not videos leave isKept true and are always copied through unchanged.
-          if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.VideoAsset)
+          if (keyValuePair.Value[index].Record.AssetType == DbAssetManager.VideoAsset)
           {
             double numDuration = (double) keyValuePair.Value[index].Record.Duration;
             DateTime dateTime = keyValuePair.Value[index].Record.DateTaken;
             // Favorites and videos dated 1980 or earlier skip the comparison and are always kept.
             // They are still added to keptVideos, so later videos are checked against them.
-            if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0 && dateTime.Year > 1980)
+            if (keyValuePair.Value[index].Record.FavoriteStatus == 0 && dateTime.Year > 1980)
             {
               foreach (CreateResource createResource in keptVideos)
               {
@@ -286,7 +286,7 @@ internal partial class Module1
           CreateResource createResource = new CreateResource();
           // Each record is reloaded from the asset database by its Guid. If the returned object is
           // not a DbFileRecord, the Record is null.
-          createResource.Record = (object) publicInterface.GetDbObject(((DbRecord) dbFileRecord.Value[index]).Guid) as DbFileRecord;
+          createResource.Record = publicInterface.GetDbObject(dbFileRecord.Value[index].Guid) as DbFileRecord;
           list.Add(createResource);
         }
         createResourceListMap[dbFileRecord.Key] = list;
@@ -331,8 +331,8 @@ internal partial class Module1
           bool isKept = false;
           // Only non-favorite pictures are tested. They are kept when the face list filed under
           // folderID holds this key. A key of -1 accepts any face recorded under folderID.
-          if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.PictureAsset
-            && ((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
+          if (keyValuePair.Value[index].Record.AssetType == DbAssetManager.PictureAsset
+            && keyValuePair.Value[index].Record.FavoriteStatus == 0)
           {
             foreach (int faceFolderID in keyValuePair.Value[index].Record.FaceIDs.Keys)
             {
@@ -377,8 +377,8 @@ internal partial class Module1
         {
           bool isKept = false;
           // Same rule as FilterResource_RemovePhotosWithOutFace, applied to non-favorite videos.
-          if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.VideoAsset
-            && ((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
+          if (keyValuePair.Value[index].Record.AssetType == DbAssetManager.VideoAsset
+            && keyValuePair.Value[index].Record.FavoriteStatus == 0)
           {
             foreach (int faceFolderID in keyValuePair.Value[index].Record.FaceIDs.Keys)
             {
@@ -421,9 +421,9 @@ internal partial class Module1
         for (int index = 0; index < count; ++index)
         {
           bool isKept = true;
-          if (((DbRecord) keyValuePair.Value[index].Record).AssetType == DbAssetManager.PictureAsset)
+          if (keyValuePair.Value[index].Record.AssetType == DbAssetManager.PictureAsset)
           {
-            if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 0)
+            if (keyValuePair.Value[index].Record.FavoriteStatus == 0)
               isKept = false;
           }
           if (isKept)
@@ -448,7 +448,7 @@ internal partial class Module1
         {
           // Only a FavoriteStatus of exactly 16 counts here, while the other filters treat any
           // nonzero value as favorite. Keys with no favorites still get an empty list.
-          if (((DbRecord) keyValuePair.Value[index].Record).FavoriteStatus == 16)
+          if (keyValuePair.Value[index].Record.FavoriteStatus == 16)
           {
             list.Add(keyValuePair.Value[index]);
           }
@@ -567,14 +567,14 @@ internal partial class Module1
     {
       Dictionary<int, List<CreateResource>> sameDayMap = new Dictionary<int, List<CreateResource>>();
       Dictionary<int, List<CreateResource>> picksMap = new Dictionary<int, List<CreateResource>>();
-      string previousDay = (string) null;
+      string previousDay = null;
       // Days are found by comparing each item with the one before it, so the input lists must
       // already be sorted by date, for example by FilterResource_SortByDateTaken. Otherwise the
       // same day can produce more than one pick.
       foreach (KeyValuePair<int, List<CreateResource>> keyValuePair in res)
       {
         int count = keyValuePair.Value.Count;
-        previousDay = (string) null;
+        previousDay = null;
         List<CreateResource> sameDay = new List<CreateResource>();
         List<CreateResource> picks = new List<CreateResource>();
         for (int index = 0; index < count; ++index)
@@ -585,7 +585,7 @@ internal partial class Module1
           {
             // The day key is "year/month/day" without padding, for example "2015/3/7". It is only
             // compared for equality, never sorted.
-            day = string.Format("{0}/{1}/{2}", (object) createResource.Record.DateTaken.Year, (object) createResource.Record.DateTaken.Month, (object) createResource.Record.DateTaken.Day);
+            day = string.Format("{0}/{1}/{2}", createResource.Record.DateTaken.Year, createResource.Record.DateTaken.Month, createResource.Record.DateTaken.Day);
           }
           else
             day = "No Date Taken";

@@ -93,7 +93,7 @@ namespace PelriTro
             lock (this)
             {
                 DocumentKey docKey;
-                docKey.threadId = (int)Thread.CurrentThread.ManagedThreadId;
+                docKey.threadId = Thread.CurrentThread.ManagedThreadId;
                 // An unchecked cast: ids above int.MaxValue become negative but stay distinct
                 // keys.
                 docKey.docId = (int)doc.DocumentId;

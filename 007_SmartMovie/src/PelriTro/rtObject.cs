@@ -78,7 +78,7 @@ namespace PelriTro
                 }
                 finally
                 {
-                    ((IDisposable)this._pObj).Dispose();
+                    this._pObj.Dispose();
                 }
             }
             else
@@ -149,7 +149,7 @@ namespace PelriTro
                 interfaceWrapper.ObjectChanged(pObj, ctype, customChangeInfos);
             }
 
-            this._changedEvent.Raise(this, new RTObjectWrapperEventArgs(ctype, (IRTObjectWrapper)this, data));
+            this._changedEvent.Raise(this, new RTObjectWrapperEventArgs(ctype, this, data));
         }
 
         public T As<T>() where T : IRTObjectWrapper

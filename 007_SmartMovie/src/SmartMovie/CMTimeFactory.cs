@@ -120,7 +120,7 @@ public class CMTimeImplementation_Double : IMTimeImplementation, ISerializable {
 
 	public virtual object Clone() {
 		// Clone copies the double into a new instance instead of sharing it.
-		return new CMTimeImplementation_Double((IMTimeImplementation)this);
+		return new CMTimeImplementation_Double(this);
 	}
 
 	public virtual double OperatorDouble() {

@@ -56,7 +56,7 @@ namespace SmartMovie
 
 		public bool IsValid()
 		{
-			return (bool)_pInterface;
+			return _pInterface;
 		}
 
 		public void ReleaseExternalMedia()
@@ -71,7 +71,7 @@ namespace SmartMovie
 				try {
 					ReleaseExternalMedia();
 				} finally {
-					((IDisposable)_pInterface).Dispose();
+					_pInterface.Dispose();
 				}
 			}
 		}

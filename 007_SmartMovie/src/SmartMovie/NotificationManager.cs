@@ -296,7 +296,7 @@ namespace SmartMovie
                 }
                 finally
                 {
-                    ((IDisposable)this._cpDocument).Dispose();
+                    this._cpDocument.Dispose();
                 }
             }
             else
