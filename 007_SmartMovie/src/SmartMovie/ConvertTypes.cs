@@ -40,13 +40,13 @@ namespace SmartMovie {
       eSourceCategory categoryCombination = 0x00;
       // Only bits 0x1, 0x2 and 0x4 are mapped, and any other bits are dropped. For example, 0x5
       // maps to eyeo | atrendigital.
-      if (((uint)sourceCategories & 0x0001) == 1) {
+      if ((sourceCategories & SourceCategories.Video) == SourceCategories.Video) {
         categoryCombination |= eSourceCategory.SourceCategory_eyeo;
       }
-      if (((uint)sourceCategories & 0x0002) == 2) {
+      if ((sourceCategories & SourceCategories.Audio) == SourceCategories.Audio) {
         categoryCombination |= eSourceCategory.SourceCategory_ashfall;
       }
-      if (((uint)sourceCategories & 0x0004) == 4) {
+      if ((sourceCategories & SourceCategories.Virtual) == SourceCategories.Virtual) {
         categoryCombination |= eSourceCategory.SourceCategory_atrendigital;
       }
       return categoryCombination;

@@ -108,7 +108,7 @@ namespace SmartMovie
         {
             // A timeout of -1 waits without limit, so this blocks until the lock is free and the
             // call always enters.
-            if (Monitor.TryEnter(_lock, -1))
+            if (Monitor.TryEnter(_lock, Timeout.Infinite))
             {
                 if (_iExporter != null)
                 {
