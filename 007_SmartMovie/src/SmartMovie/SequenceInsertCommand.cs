@@ -6,7 +6,7 @@ using SmartMovie;
 namespace SmartMovie
 {
 	/// <summary>
-	/// Summary description for SequeneceInsertCommand.
+	/// Summary description for SequenceInsertCommand.
 	/// </summary>
 	[Serializable]
 	class SequenceInsertCommand : BaseSequenceCommand, ISequenceInsertCommand

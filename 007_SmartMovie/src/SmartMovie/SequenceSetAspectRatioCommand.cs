@@ -5,7 +5,7 @@ using SmartMovie;
 namespace SmartMovie
 {
 	/// <summary>
-	/// Summary description for SequenceSetAspecRatioCommand.
+	/// Summary description for SequenceSetAspectRatioCommand.
 	/// </summary>
 	[Serializable]
 	class SequenceSetAspectRatioCommand : BaseSequenceCommand, ISequenceSetAspectRatioCommand
