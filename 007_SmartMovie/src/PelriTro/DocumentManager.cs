@@ -44,8 +44,7 @@ namespace PelriTro
             Thread currentThread = Thread.CurrentThread;
             // The engine's UI language comes from the UI culture of the thread that constructs the
             // manager.
-            int tmp = currentThread.CurrentUICulture.LCID;
-            Module1.SetUILanguage(tmp);
+            Module1.SetUILanguage(currentThread.CurrentUICulture.LCID);
             System.GC.KeepAlive(this);
         }
 
@@ -94,7 +93,7 @@ namespace PelriTro
             lock (this)
             {
                 DocumentKey docKey;
-                docKey.threadId = (int)Thread.CurrentThread.ManagedThreadId;
+                docKey.threadId = Thread.CurrentThread.ManagedThreadId;
                 // An unchecked cast: ids above int.MaxValue become negative but stay distinct
                 // keys.
                 docKey.docId = (int)doc.DocumentId;
@@ -318,13 +317,12 @@ namespace PelriTro
         }
 
         // custom event invoker 
-        protected virtual void raise_CreateFilesProgress(CreateProgressEventArgs value0) {
+        protected virtual void raise_CreateFilesProgress(CreateProgressEventArgs args) {
             // Copying to a local keeps an unsubscribe between the null check and the call from
             // causing a null invocation.
-            CreateProgressEventHandler eh = null;
-            eh = CreateFilesProgressEvent;
+            CreateProgressEventHandler eh = CreateFilesProgressEvent;
             if (eh != null) {
-                eh(value0);
+                eh(args);
             }
         }
 

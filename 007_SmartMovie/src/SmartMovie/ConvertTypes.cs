@@ -7,8 +7,7 @@ namespace SmartMovie {
 
     unsafe public static MTime To_MTime(vfcore.mtime *t) {
       if (Module1.cdz(t)) {
-        MTime value = new MTime(Module1.cdy(t));
-        return value;
+        return new MTime(Module1.cdy(t));
       }
       else {
         // Returned whenever the check on the native value fails, instead of a converted time.
@@ -25,18 +24,15 @@ namespace SmartMovie {
     }
 
     unsafe public static ushort* StringToBSTR(string str) {
-      ushort* dest;
       // The caller owns the BSTR and must free it with SysFreeString. A null string yields a null
       // pointer.
-      dest = (ushort*)Marshal.StringToBSTR(str).ToPointer();
-      return dest;
+      return (ushort*)Marshal.StringToBSTR(str).ToPointer();
     }
 
     unsafe public static string BSTRToString(ushort** @string) {
       // Reads only up to the first null character and does not free the BSTR. *@string must not be
       // null.
-      string result = new string((char*)*@string);
-      return result;
+      return new string((char*)*@string);
     }
 
     public static eSourceCategory Convert(SourceCategories sourceCategories) {
@@ -44,13 +40,13 @@ namespace SmartMovie {
       eSourceCategory categoryCombination = 0x00;
       // Only bits 0x1, 0x2 and 0x4 are mapped, and any other bits are dropped. For example, 0x5
       // maps to eyeo | atrendigital.
-      if (((uint)sourceCategories & 0x0001) == 1) {
+      if ((sourceCategories & SourceCategories.Video) == SourceCategories.Video) {
         categoryCombination |= eSourceCategory.SourceCategory_eyeo;
       }
-      if (((uint)sourceCategories & 0x0002) == 2) {
+      if ((sourceCategories & SourceCategories.Audio) == SourceCategories.Audio) {
         categoryCombination |= eSourceCategory.SourceCategory_ashfall;
       }
-      if (((uint)sourceCategories & 0x0004) == 4) {
+      if ((sourceCategories & SourceCategories.Virtual) == SourceCategories.Virtual) {
         categoryCombination |= eSourceCategory.SourceCategory_atrendigital;
       }
       return categoryCombination;

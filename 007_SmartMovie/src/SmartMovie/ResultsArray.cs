@@ -39,7 +39,7 @@ namespace SmartMovie
         /// <summary>
         /// Frees the native array; a second call finds it gone.
         /// </summary>
-        unsafe private void cmp()
+        unsafe private void FreeArray()
         {
             if (this._array != null)
             {
@@ -60,7 +60,7 @@ namespace SmartMovie
 
         private void DisposeManaged()
         {
-            this.cmp();
+            this.FreeArray();
         }
 
         /// <summary>
@@ -68,8 +68,7 @@ namespace SmartMovie
         /// </summary>
         unsafe public vfcore.CPUIntArray* GetArray()
         {
-            vfcore.CPUIntArray* array = this._array;
-            return array;
+            return this._array;
         }
 
         unsafe public void CopyFrom(vfcore.CPUIntArray* srcArray)
@@ -127,24 +126,23 @@ namespace SmartMovie
             get
             {
                 // Read from the native array on every access, never cached.
-                uint num = global::Module1.cff((vfcore.CPDynArray*)this._array);
+                uint count = global::Module1.cff((vfcore.CPDynArray*)this._array);
                 GC.KeepAlive(this);
-                uint result = num;
-                return result;
+                return count;
             }
         }
 
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // Both paths end in cmp: explicit disposal goes through DisposeManaged, and
+            // Both paths end in FreeArray: explicit disposal goes through DisposeManaged, and
             // finalization calls it directly.
             if (disposing)
             {
                 this.DisposeManaged();
                 return;
             }
-            this.cmp();
+            this.FreeArray();
         }
 
         public void Dispose()

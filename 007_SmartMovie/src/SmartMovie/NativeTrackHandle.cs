@@ -9,10 +9,10 @@ namespace SmartMovie {
 /// <summary>
 /// Owns one native DeObjectHandle pointer, registered with DisposableInstanceTracker while alive.
 /// </summary>
-public class DeHandle : CDisposableInstance, IDisposable {
+public class NativeTrackHandle : CDisposableInstance, IDisposable {
 	private unsafe DeObjectHandle* _t;
 
-	public unsafe DeHandle() {
+	public unsafe NativeTrackHandle() {
 		DisposableInstanceTracker.AddInstance(this);
 		_t = Module1.ast();
 		// Keeps this instance reachable until the native allocation has been stored in _t.
@@ -33,32 +33,23 @@ public class DeHandle : CDisposableInstance, IDisposable {
 	}
 
 	[SpecialName]
-	public unsafe DeHandle op_Assign(DeObjectHandle* pT) {
+	public unsafe NativeTrackHandle op_Assign(DeObjectHandle* pT) {
 		Module1.ass(GetPointer(), pT);
 		GC.KeepAlive(this);
-		DeHandle result = this;
-		return result;
+		return this;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe implicit operator bool(DeHandle Other) {
-		int result;
-		if (Other._t != null && Module1.ccm((CPRTObject*)Other._t)) {
-			result = 1;
-		} else {
-			result = 0;
-		}
-		return result != 0;
+	public static unsafe implicit operator bool(NativeTrackHandle Other) {
+		return Other._t != null && Module1.ccm((CPRTObject*)Other._t);
 	}
 
 	public unsafe DeObjectHandle* GetPointer() {
-		DeObjectHandle* result = GetPointerCore();
-		return result;
+		return GetPointerCore();
 	}
 
 	protected unsafe DeObjectHandle* GetPointerCore() {
-		DeObjectHandle* result = _t;
-		return result;
+		return _t;
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -76,9 +67,8 @@ public class DeHandle : CDisposableInstance, IDisposable {
 	}
 
 	[SpecialName]
-	public static unsafe DeObjectHandle* op_MemberSelection(DeHandle Other) {
-		DeObjectHandle* result = Other.GetPointer();
-		return result;
+	public static unsafe DeObjectHandle* op_MemberSelection(NativeTrackHandle Other) {
+		return Other.GetPointer();
 	}
 }
 

@@ -10,10 +10,10 @@ namespace SmartMovie {
 /// Owns one native RtObjectRef pointer, registered with DisposableInstanceTracker for as long as it
 /// is alive.
 /// </summary>
-public class BeHandle : CDisposableInstance, IDisposable {
+public class NativeSequenceHandle : CDisposableInstance, IDisposable {
 	private unsafe RtObjectRef* _t;
 
-	public unsafe BeHandle() {
+	public unsafe NativeSequenceHandle() {
 		DisposableInstanceTracker.AddInstance(this);
 		_t = Module1.aso();
 		// Keeps this instance reachable until the native allocation has been stored in _t.
@@ -35,32 +35,23 @@ public class BeHandle : CDisposableInstance, IDisposable {
 	}
 
 	[SpecialName]
-	public unsafe BeHandle op_Assign(RtObjectRef* pT) {
+	public unsafe NativeSequenceHandle op_Assign(RtObjectRef* pT) {
 		Module1.asn(GetPointer(), pT);
 		GC.KeepAlive(this);
-		BeHandle result = this;
-		return result;
+		return this;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe implicit operator bool(BeHandle Other) {
-		int result;
-		if (Other._t != null && Module1.ccm((CPRTObject*)Other._t)) {
-			result = 1;
-		} else {
-			result = 0;
-		}
-		return result != 0;
+	public static unsafe implicit operator bool(NativeSequenceHandle Other) {
+		return Other._t != null && Module1.ccm((CPRTObject*)Other._t);
 	}
 
 	public unsafe RtObjectRef* GetPointer() {
-		RtObjectRef* result = GetPointerCore();
-		return result;
+		return GetPointerCore();
 	}
 
 	protected unsafe RtObjectRef* GetPointerCore() {
-		RtObjectRef* result = _t;
-		return result;
+		return _t;
 	}
 
 	[HandleProcessCorruptedStateExceptions]
@@ -78,9 +69,8 @@ public class BeHandle : CDisposableInstance, IDisposable {
 	}
 
 	[SpecialName]
-	public static unsafe RtObjectRef* op_MemberSelection(BeHandle Other) {
-		RtObjectRef* result = Other.GetPointer();
-		return result;
+	public static unsafe RtObjectRef* op_MemberSelection(NativeSequenceHandle Other) {
+		return Other.GetPointer();
 	}
 }
 

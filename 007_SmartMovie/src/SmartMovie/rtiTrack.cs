@@ -4,7 +4,7 @@ using PelriTro;
 using vfcore;
 
 namespace SmartMovie {
-public partial class rtiTrack : DeWrapper {
+public partial class rtiTrack : TrackObjectWrapper {
 	/// <summary>
 	/// Per-track cache of entries keyed by uint; any change notification empties it.
 	/// </summary>
@@ -26,7 +26,7 @@ public partial class rtiTrack : DeWrapper {
 
 	private unsafe EngineTrack Track {
 		get {
-			return DeHandle.op_MemberSelection(_pInterface)->Object;
+			return NativeTrackHandle.op_MemberSelection(_pInterface)->Object;
 		}
 	}
 
@@ -94,13 +94,13 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 	private rtiTrack _rtiTrack;
 
 	public CITrack(CObjectSnapshot master) : base(master) {
-		bool flag = false;
+		bool constructed = false;
 		try {
 			_rtiTrack = MasterObject().As<rtiTrack>();
-			flag = true;
+			constructed = true;
 		}
 		finally {
-			if (!flag) {
+			if (!constructed) {
 				Dispose(true);
 			}
 		}
@@ -121,60 +121,48 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 	}
 
 	public virtual uint GetClipCount() {
-		uint result = _rtiTrack.GetNItems();
-		return result;
+		return _rtiTrack.GetNItems();
 	}
 
 	public virtual MTime GetRecIn(uint clipIndex) {
-		BaseSourceTrackEntry tGetEntryResult = null;
-		tGetEntryResult = null;
-		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = _rtiTrack.GetEntry(clipIndex);
 		MTime result;
 		// A missing entry yields a time of 0.0 instead of throwing; GetDuration does the same.
-		if (tGetEntryResult == null) {
+		if (entry == null) {
 			result = (MTime)0.0;
 		} else {
-			result = tGetEntryResult.tRecIn;
+			result = entry.tRecIn;
 		}
 		return result;
 	}
 
 	public virtual MTime GetDuration(uint clipIndex) {
-		BaseSourceTrackEntry tGetEntryResult = null;
-		tGetEntryResult = null;
-		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = _rtiTrack.GetEntry(clipIndex);
 		MTime result;
-		if (tGetEntryResult == null) {
+		if (entry == null) {
 			result = (MTime)0.0;
 		} else {
-			result = tGetEntryResult.tDuration;
+			result = entry.tDuration;
 		}
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool IsSelected(uint clipIndex) {
-		BaseSourceTrackEntry tGetEntryResult = null;
-		tGetEntryResult = null;
-		tGetEntryResult = _rtiTrack.GetEntry(clipIndex);
+		BaseSourceTrackEntry entry = _rtiTrack.GetEntry(clipIndex);
 		bool result;
 		// A missing entry is reported as not selected.
-		if (tGetEntryResult == null) {
+		if (entry == null) {
 			result = false;
 		} else {
-			bool bSelected = tGetEntryResult.bSelected;
-			result = bSelected;
+			result = entry.bSelected;
 		}
 		return result;
 	}
 
 	public virtual ID GetSrcClipId(uint clipIndex) {
-		NGID cGetClipIdResult = null;
-		cGetClipIdResult = null;
 		// Passes this snapshot's _ObjectId together with the clip index.
-		cGetClipIdResult = _rtiTrack.GetClipId(_ObjectId, clipIndex);
-		ID result = cGetClipIdResult;
-		return result;
+		return _rtiTrack.GetClipId(_ObjectId, clipIndex);
 	}
 
 	public virtual TrackType GetTrackType() {
@@ -191,8 +179,7 @@ internal class CITrack : CProxyObjectSnapshot, ITrack {
 	}
 
 	public virtual MTime GetMarkIn(uint clipIndex) {
-		MTime result = _rtiTrack.GetMarkIn(clipIndex);
-		return result;
+		return _rtiTrack.GetMarkIn(clipIndex);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
