@@ -30,7 +30,7 @@ namespace SmartMovie
             if (e.PropertyName == "VisibleStartTime" || e.PropertyName == "VisibleTimespan")
             {
                 OnPropertyChanged(e.PropertyName);// notify the BasicSequenceControl to be updated.
-                _control.SethWihteLineVis(Visibility.Collapsed);
+                _control.SetWhiteLineVis(Visibility.Collapsed);
             }
 
             else if (e.PropertyName == "Document")
@@ -42,7 +42,7 @@ namespace SmartMovie
                 //change current border position and cursor status when delete clip.
                 if (this.TimelineModel.Document == null)
                 {
-                    _control.SethWihteLineVis(Visibility.Collapsed);
+                    _control.SetWhiteLineVis(Visibility.Collapsed);
                 }
             }
         }

@@ -174,7 +174,7 @@ namespace PelriTro
         #region Mouse Events
         private void Grid_MouseMove(object sender, MouseEventArgs e)
         {
-            SetWihteLinePosition(e);
+            SetWhiteLinePosition(e);
 
         }
         private void OnTimelineMouseDown(object sender, MouseButtonEventArgs e)
@@ -1687,7 +1687,7 @@ namespace PelriTro
         }
         #endregion
 
-        private void SetWihteLinePosition(MouseEventArgs e)
+        private void SetWhiteLinePosition(MouseEventArgs e)
         {
             if (Sequence == null)
                 return;
@@ -1698,10 +1698,10 @@ namespace PelriTro
             double x = GetWidthFromTime(w);
             whiteLine.Margin = new Thickness(x,5,0,0);
 
-            SethWihteLineVis(x < 0 ? Visibility.Collapsed : Visibility.Visible);
+            SetWhiteLineVis(x < 0 ? Visibility.Collapsed : Visibility.Visible);
         }
 
-        public void SethWihteLineVis(Visibility vis)
+        public void SetWhiteLineVis(Visibility vis)
         {
             if (whiteLine.Visibility != vis)
             {
