@@ -46,7 +46,7 @@ namespace SmartMovie
     BitmapSource _source;
     uint _clipIndex;
     ID _objID;
-    ITrackViewStructure _trackStucture;
+    ITrackViewStructure _trackStructure;
     ITrack _track;
     bool _isUsed;
     string _genericViewID;
@@ -557,12 +557,12 @@ namespace SmartMovie
     /// </summary>
     public ITrackViewStructure TrackStructure
     {
-      get { return _trackStucture; }
+      get { return _trackStructure; }
       set
       {
-        if (_trackStucture != value)
+        if (_trackStructure != value)
         {
-          _trackStucture = value;
+          _trackStructure = value;
         }
       }
     }

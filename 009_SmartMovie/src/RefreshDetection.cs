@@ -8,9 +8,9 @@ namespace SmartMovie
         /// Tells whether a change list concerns this track, either directly or through an edit on
         /// the track's list entry.
         /// </summary>
-        public static bool IsTrackInChangedInfos(ISequence sequence, IList<ObjectChangedInfo> changeInfos, ITrackViewStructure trackStuckture, bool listenToChildElements)
+        public static bool IsTrackInChangedInfos(ISequence sequence, IList<ObjectChangedInfo> changeInfos, ITrackViewStructure trackStructure, bool listenToChildElements)
         {
-            uint trackIndex = trackStuckture.TrackIndex;
+            uint trackIndex = trackStructure.TrackIndex;
             return IsTrackInChangedInfos(sequence, changeInfos, trackIndex, listenToChildElements);
         }
 
