@@ -387,7 +387,7 @@ namespace SmartMovie {
 		#endregion
 		#region
 
-		protected ID GetSequence() {
+		protected ID GetSequenceId() {
 
 			if (this.Sequence != null) {
 				return this.Sequence.ObjectId;

@@ -109,7 +109,7 @@ namespace SmartMovie
 
             deleteCommand.TrackIndex = trackIndex;
             deleteCommand.ClipIndexs = clipIndex;
-            deleteCommand.SetSequence(this.GetSequence());
+            deleteCommand.SetSequence(this.GetSequenceId());
             result.CanDo = this.ExecuteCommand(deleteCommand, actionType == EditActionType.simulateIt);
             if (result.CanDo)
             {
@@ -217,7 +217,7 @@ namespace SmartMovie
             MTime pos = position;
             pos = pos.Align(this.VideoFormat.FrameLength);
 
-            insertCommand.SetSequence(this.GetSequence());
+            insertCommand.SetSequence(this.GetSequenceId());
             insertCommand.Position = pos;
             insertCommand.TrackIndex = param.ToTrackIndex;
             insertCommand.Aspect = aspect;
@@ -251,7 +251,7 @@ namespace SmartMovie
             ISequenceClipSelectCommand selCommand = CreateCommand<ISequenceClipSelectCommand>();
             selCommand.TrackIndex = param.TrackIndex;
             selCommand.ClipIndexs = param.ClipIndexs;
-            selCommand.SetSequence(this.GetSequence());
+            selCommand.SetSequence(this.GetSequenceId());
             result.CanDo = this.ExecuteCommand(selCommand, actionType == EditActionType.simulateIt);
 
             return result;
@@ -266,7 +266,7 @@ namespace SmartMovie
             }
 
             ISequenceClipSelectionClearCommand clearCommand = CreateCommand<ISequenceClipSelectionClearCommand>();
-            clearCommand.SetSequence(this.GetSequence());
+            clearCommand.SetSequence(this.GetSequenceId());
 
             result.CanDo = this.ExecuteCommand(clearCommand, actionType == EditActionType.simulateIt);
 
@@ -295,7 +295,7 @@ namespace SmartMovie
             adjustCommand.ClipIndex = param.ClipIndex;
             adjustCommand.Shift = shift;
             adjustCommand.IsClipIn = param.IsClipIn;
-            adjustCommand.SetSequence(this.GetSequence());
+            adjustCommand.SetSequence(this.GetSequenceId());
             result.CanDo = this.ExecuteCommand(adjustCommand, actionType == EditActionType.simulateIt);
 
             // While testing (dragging), the mode stays trimming so the view shows trim feedback;
@@ -323,7 +323,7 @@ namespace SmartMovie
             MTime position = new MTime(param.Position).Align(this.VideoFormat.FrameLength);
             moveCommand.TrackIndex = param.TrackIndex;
             moveCommand.Position = position;
-            moveCommand.SetSequence(GetSequence());
+            moveCommand.SetSequence(GetSequenceId());
             result.CanDo = this.ExecuteCommand(moveCommand, actionType == EditActionType.simulateIt);
 
             // Same pattern as trimming: clipMoving only while the move is being simulated.
@@ -384,7 +384,7 @@ namespace SmartMovie
                 ISequenceClipSelectCommand selCommand = CreateCommand<ISequenceClipSelectCommand>();
                 selCommand.TrackIndex = trackIndex;
                 selCommand.ClipIndexs = clipIndexList;
-                selCommand.SetSequence(this.GetSequence());
+                selCommand.SetSequence(this.GetSequenceId());
                 result.CanDo = this.ExecuteCommand(selCommand, actionType == EditActionType.simulateIt);
             }
 
@@ -668,7 +668,7 @@ namespace SmartMovie
             ISequenceModifyMovieSettings command = CreateCommand<ISequenceModifyMovieSettings>(); ;
             command.ModeSettings = mode;
             command.Records = records;
-            command.SetSequence(GetSequence());
+            command.SetSequence(GetSequenceId());
 
             ExecuteCommand(command, false);
         }
@@ -768,7 +768,7 @@ namespace SmartMovie
             {
                 ISequenceSetAspectRatioCommand command = CreateCommand<ISequenceSetAspectRatioCommand>();
                 command.Aspect = type;
-                command.SetSequence(GetSequence());
+                command.SetSequence(GetSequenceId());
 
                 ExecuteCommand(command, false);
             }
