@@ -264,7 +264,7 @@ namespace SmartMovie
 
             // Beschränke Auswahl auf valide Clips
             List<KeyValuePair<uint, uint>> optionsClip = new List<KeyValuePair<uint, uint>>(trackIndicesOrdered.Count());
-            List<uint> oldIndices = new List<uint>();
+            List<uint> newIndices = new List<uint>();
             uint lastOld = uint.MaxValue;
             foreach (var clipIndexLink in trackIndicesOrdered)
             {
@@ -275,7 +275,7 @@ namespace SmartMovie
                     continue;
                 }
                 optionsClip.Add(clipIndexLink);
-                oldIndices.Add(clipIndexLink.Value);
+                newIndices.Add(clipIndexLink.Value);
                 lastOld = clipIndexLink.Key;
             }
             // obere Elemente mit matching frameworkElements zuerst updaten 
@@ -285,7 +285,7 @@ namespace SmartMovie
             {
                 updateInternalChildByIndex(track, renderInfo, clipIndexLink.Value, clipIndexLink.Key);
             }
-            updatedIndices = oldIndices;
+            updatedIndices = newIndices;
         }
 
         protected override bool OnUpdateInternalChildrenCore()
@@ -305,14 +305,14 @@ namespace SmartMovie
                     tryUpdateBestMatchingChildren(startClipIndex, endClipIndex, out updatedIndices);
                 }
 
-                var removeRenderInfo = GetRenderInfo();
+                var renderInfo = GetRenderInfo();
                 for (uint i = startClipIndex; i < endClipIndex; i++)
                 {
                     // Visible clips not reached by an index change are refreshed in place, with
                     // the old index equal to the new one.
                     if (!updatedIndices.Contains(i))
                     {
-                        updateInternalChildByIndex(track, removeRenderInfo, i);
+                        updateInternalChildByIndex(track, renderInfo, i);
                     }
                 }
             }
