@@ -22,7 +22,7 @@ namespace SmartMovie
     /// Registered under the name "ClipSelectionBrush" to match the CLR property. AffectsRender
     /// makes a new value invalidate rendering.
     /// </summary>
-    public static readonly DependencyProperty ClipSelectionBackGroundProperty =
+    public static readonly DependencyProperty ClipSelectionBrushProperty =
         DependencyProperty.Register("ClipSelectionBrush",
         typeof(Brush),
         typeof(BasicClipControl),
@@ -255,8 +255,8 @@ namespace SmartMovie
 
     public Brush ClipSelectionBrush
     {
-      get { return ((Brush)GetValue(ClipSelectionBackGroundProperty)); }
-      set { this.SetValue(ClipSelectionBackGroundProperty, value); }
+      get { return ((Brush)GetValue(ClipSelectionBrushProperty)); }
+      set { this.SetValue(ClipSelectionBrushProperty, value); }
     }
 
     #endregion
