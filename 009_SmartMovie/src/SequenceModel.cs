@@ -297,18 +297,18 @@ namespace SmartMovie {
 			// makes seq null here and throws.
 			MTime duration = seq.GetDuration();
 			ISettings setting = PublicInterface.Get<ISettings>();
-			double timeSpan3 = _defaultVisibleTimeSpan;
+			double visibleTimespan = _defaultVisibleTimeSpan;
 			if (setting != null) {
-				timeSpan3 = setting.ReadSettingDouble("Timeline", "VisibleTimespan", _defaultVisibleTimeSpan);
+				visibleTimespan = setting.ReadSettingDouble("Timeline", "VisibleTimespan", _defaultVisibleTimeSpan);
 			}
 			// Short projects keep the default 60-unit range. Longer ones get a quarter of the
 			// visible span as tail room, e.g. duration 100 with span 20 gives RangeEnd 105.
 			if (duration <= (MTime)this._defaultRangeEnd) {
-				this.VisibleTimespan = timeSpan3;
+				this.VisibleTimespan = visibleTimespan;
 				this.RangeEnd = this._defaultRangeEnd;
 			}
 			else {
-				this.VisibleTimespan = timeSpan3;
+				this.VisibleTimespan = visibleTimespan;
 				this.RangeEnd = (double)(duration + (MTime)(this.VisibleTimespan / 4));
 				
 			}
@@ -342,9 +342,9 @@ namespace SmartMovie {
 			return false;
 		}
 
-		protected virtual ISequence GetSequenceFromObject(IObjectSnapshot ObjectSnapshot) {
-			if (ObjectSnapshot.Is<ISequence>()) {
-				return ObjectSnapshot.As<ISequence>();
+		protected virtual ISequence GetSequenceFromObject(IObjectSnapshot objectSnapshot) {
+			if (objectSnapshot.Is<ISequence>()) {
+				return objectSnapshot.As<ISequence>();
 			}
 			return null;
 		}

@@ -100,21 +100,21 @@ namespace SmartMovie
             ISequenceDeleteCommand deleteCommand = CreateCommand<ISequenceDeleteCommand>();
 
             uint trackIndex = 0;
-            List<uint> clipIndex = new List<uint>();
+            List<uint> clipIndexes = new List<uint>();
             // Nothing is deleted when no track or clip is selected.
-            if (!GetSelectTrackClipIndex(ref trackIndex, ref clipIndex))
+            if (!GetSelectTrackClipIndex(ref trackIndex, ref clipIndexes))
             {
                 return result;
             }
 
             deleteCommand.TrackIndex = trackIndex;
-            deleteCommand.ClipIndexs = clipIndex;
+            deleteCommand.ClipIndexs = clipIndexes;
             deleteCommand.SetSequence(this.GetSequenceId());
             result.CanDo = this.ExecuteCommand(deleteCommand, actionType == EditActionType.simulateIt);
             if (result.CanDo)
             {
                 // The border listeners are told only after a real or simulated delete succeeds.
-                RefreshBorderWhenDeleteClipEvent(trackIndex, clipIndex);
+                RefreshBorderWhenDeleteClipEvent(trackIndex, clipIndexes);
             }
 
             return result;
@@ -431,13 +431,13 @@ namespace SmartMovie
 
                 //update _lastSelectClipIndex
                 uint trackIndex = 0;
-                List<uint> clipIndex = new List<uint>();
+                List<uint> clipIndexes = new List<uint>();
                 // Selection is re-read so LastSelectClipIndex matches the new document; 0 when
                 // nothing is selected.
-                GetSelectTrackClipIndex(ref trackIndex, ref clipIndex);
-                if (clipIndex != null && clipIndex.Count > 0)
+                GetSelectTrackClipIndex(ref trackIndex, ref clipIndexes);
+                if (clipIndexes != null && clipIndexes.Count > 0)
                 {
-                    _lastSelectClipIndex = clipIndex[0];
+                    _lastSelectClipIndex = clipIndexes[0];
                 }
                 else
                 {
