@@ -154,11 +154,11 @@ namespace SmartMovie
 			if (base.InternalChildren.Count < GetMaxChildsBackGroundCreate())
 			{
 				ITimelineClipControl timelineClipControl = CreateClipContainer();
-				UIElement uIElement = timelineClipControl as UIElement;
+				UIElement element = timelineClipControl as UIElement;
 				// Hidden children are skipped by MeasureOverride and ArrangeOverride, so
 				// pre-created controls cost no layout until reused.
-				uIElement.Visibility = Visibility.Hidden;
-				base.InternalChildren.Add(uIElement);
+				element.Visibility = Visibility.Hidden;
+				base.InternalChildren.Add(element);
 			}
 			else
 			{
@@ -260,12 +260,12 @@ namespace SmartMovie
 		{
 			UIElementCollection internalChildren = base.InternalChildren;
 			// Takes any unused child of the right view type, scanning from the end.
-			for (int num = internalChildren.Count - 1; num >= 0; num--)
+			for (int i = internalChildren.Count - 1; i >= 0; i--)
 			{
-				IBasicControlInfo basicControlInfo = internalChildren[num] as IBasicControlInfo;
+				IBasicControlInfo basicControlInfo = internalChildren[i] as IBasicControlInfo;
 				if (!basicControlInfo.IsUsed && _clipRegister.IsControlMatchViewId(basicControlInfo, GenericViewID))
 				{
-					return internalChildren[num] as FrameworkElement;
+					return internalChildren[i] as FrameworkElement;
 				}
 			}
 			return null;
@@ -373,18 +373,18 @@ namespace SmartMovie
 					return;
 				}
 				OnUpdateInternalChildren();
-				foreach (UIElement internalChild2 in base.InternalChildren)
+				foreach (UIElement child in base.InternalChildren)
 				{
-					IBasicControlInfo basicControlInfo = internalChild2 as IBasicControlInfo;
+					IBasicControlInfo basicControlInfo = child as IBasicControlInfo;
 					if (basicControlInfo.IsUsed)
 					{
-						OnSetZOrder(internalChild2);
+						OnSetZOrder(child);
 					}
 					else
 					{
 						// Children not claimed in this pass are hidden rather than removed, which
 						// keeps them in the pool.
-						internalChild2.Visibility = Visibility.Hidden;
+						child.Visibility = Visibility.Hidden;
 					}
 				}
 				_lastActiveChildren.Clear();
