@@ -413,7 +413,7 @@ namespace SmartMovie
 			}
 			IBasicClipRenderInfo basicClipRenderInfo = CreateClipContainer();
 			OnCreateRenderInfo(basicClipRenderInfo);
-			_renderInfoList.Add(basicClipRenderInfo as IBasicClipRenderInfo);
+			_renderInfoList.Add(basicClipRenderInfo);
 			return basicClipRenderInfo;
 		}
 
@@ -457,7 +457,7 @@ namespace SmartMovie
 			FrameworkElement matchingFreeChildElement = GetMatchingFreeChildElement(request, out isNativeControl);
 			if (matchingFreeChildElement != null)
 			{
-				ReuseContainer(matchingFreeChildElement as FrameworkElement, request, isNativeControl);
+				ReuseContainer(matchingFreeChildElement, request, isNativeControl);
 			}
 			else
 			{

@@ -384,7 +384,7 @@ namespace SmartMovie
                         _renderInfo.RenderSimple(dc, _renderRect, _track, _clipIndex, _track.IsSelected(_clipIndex));
                         break;
                     case ViewDetail.full:
-                        _renderInfo.RenderFull(dc, _renderRect, (uint)_clipIndex);
+                        _renderInfo.RenderFull(dc, _renderRect, _clipIndex);
                         break;
                 }
             }

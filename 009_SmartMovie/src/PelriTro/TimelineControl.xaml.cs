@@ -104,8 +104,8 @@ namespace PelriTro
                 timelineview.TimelineModel.RefreshBorderWhenDeleteClipEvent -= OnDeleteBorder;
                 timelineview.TimelineModel.RefreshBorderWhenDeleteClipEvent += OnDeleteBorder;
 
-                ((Model)timelineview.TimelineModel).PropertyChanged -= OnModelPropertyChanged;
-                ((Model)timelineview.TimelineModel).PropertyChanged += OnModelPropertyChanged;
+                timelineview.TimelineModel.PropertyChanged -= OnModelPropertyChanged;
+                timelineview.TimelineModel.PropertyChanged += OnModelPropertyChanged;
             }
             _editStateMachine.EditStateChangeEvent -= OnEditStateChanged;
             _editStateMachine.EditStateChangeEvent += OnEditStateChanged;
@@ -598,7 +598,7 @@ namespace PelriTro
                 double mouseTime = GetMouseTime(e);
                 UInt32 clipIndexInStart;
 
-                ITrack track = (ITrack)Sequence.GetTrack(trackIndex);
+                ITrack track = Sequence.GetTrack(trackIndex);
                 /// first see if we are over a real clip or not
                 if (GetClipIndexUnderMouse(e, out clipIndexInStart, trackIndex))
                 {
@@ -643,7 +643,7 @@ namespace PelriTro
                 else if (clipIndexInStart == gapCount)
                 {
                     gapSize = (double)(track.GetRecIn(gapCount - 1) + track.GetDuration(gapCount - 1));
-                    gapTime = (double)mouseTime - gapSize;
+                    gapTime = mouseTime - gapSize;
                     nearClipIndex = (int)gapCount - 1;
                 }
                 else
@@ -678,7 +678,7 @@ namespace PelriTro
             if (GetTrackIndexUnderMouse(e, out trackIndex))
             {
                 uint clipIndex;
-                ITrack track = (ITrack)Sequence.GetTrack(trackIndex);
+                ITrack track = Sequence.GetTrack(trackIndex);
                 double mouseTime = GetMouseTime(e);
                 if (GetClipIndexUnderMouse(e, out clipIndex,trackIndex))
                 {
@@ -1005,7 +1005,7 @@ namespace PelriTro
                     // indexes refer to that track.
                     if (track.GetTrackType() != TrackType.TrackType_BG)
                     {
-                        UInt32 clipCount = (UInt32)track.GetClipCount();
+                        UInt32 clipCount = track.GetClipCount();
                         return clipCount;
                     }
                 }
@@ -1445,7 +1445,7 @@ namespace PelriTro
                 return false;
             }
 
-            ITrack track = (timelineview.TimelineModel.Sequence == null) ? null : (ITrack)timelineview.TimelineModel.Sequence.GetTrack(trackIndex);
+            ITrack track = (timelineview.TimelineModel.Sequence == null) ? null : timelineview.TimelineModel.Sequence.GetTrack(trackIndex);
             if (track == null)
             {
                 return false;
