@@ -230,8 +230,7 @@ namespace SmartMovie
 
 		protected ITimelineClipControl CreateClipContainer()
 		{
-			ITimelineClipControl result = _clipRegister.CreateControl(GenericViewID);
-			return result;
+			return _clipRegister.CreateControl(GenericViewID);
 		}
 
 		protected virtual bool MatchReuseRequest(IBasicControlInfo child, IReuseRequest request)
@@ -436,8 +435,7 @@ namespace SmartMovie
 			{
 				// Iterates over a copy, so the pending list can change during RefreshClip without
 				// breaking the loop.
-				IEnumerable<IReuseRequest> enumerable = new List<IReuseRequest>(_pendingReuseRequestList);
-				foreach (IReuseRequest item in enumerable)
+				foreach (IReuseRequest item in new List<IReuseRequest>(_pendingReuseRequestList))
 				{
 					FrameworkElement frameworkElement = GetNextFreeChildElement();
 					if (frameworkElement == null)

@@ -241,8 +241,7 @@ namespace SmartMovie
             // directly in OnRender.
             if (GetViewDetail(renderInfo, GetViewDetailWidth(duration), clipIndex, track) == ViewDetail.fullcontrol)
             {
-                ReuseRequest request = new ReuseRequest(clipIndex, oldClipIndex);
-                CreateOrReuseInternalChild(request);
+                CreateOrReuseInternalChild(new ReuseRequest(clipIndex, oldClipIndex));
             }
         }
         private void updateInternalChildByIndex(ITrack track, IBasicClipRenderInfo renderInfo, uint clipIndex)

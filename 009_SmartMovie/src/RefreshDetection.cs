@@ -10,8 +10,7 @@ namespace SmartMovie
         /// </summary>
         public static bool IsTrackInChangedInfos(ISequence sequence, IList<ObjectChangedInfo> changeInfos, ITrackViewStructure trackStructure, bool listenToChildElements)
         {
-            uint trackIndex = trackStructure.TrackIndex;
-            return IsTrackInChangedInfos(sequence, changeInfos, trackIndex, listenToChildElements);
+            return IsTrackInChangedInfos(sequence, changeInfos, trackStructure.TrackIndex, listenToChildElements);
         }
 
         public static bool IsTrackInChangedInfos(ISequence sequence, IList<ObjectChangedInfo> changeInfos, uint trackIndex, bool listenToChildElements)

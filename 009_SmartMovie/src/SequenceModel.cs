@@ -107,8 +107,7 @@ namespace SmartMovie {
 				ScrubberTime = 0;
 				RangeStart = 0;
 				var rootObject = _doc.GetObject(_doc.RootObjectId);
-				var seq = rootObject == null ? null : rootObject.As<ISequence>();
-				this._seq = seq;
+				this._seq = rootObject == null ? null : rootObject.As<ISequence>();
 				_doc.Changed += this.OnDocChanged;
                 this.UpdateSequenceStartEnd();
             }

@@ -572,9 +572,7 @@ namespace SmartMovie
             time %= 3600;
             int min = (int)(time / 60);
             time %= 60;
-            string str = hour.ToString("D" + 2) + ":" + min.ToString("D" + 2) + ":" + ((int)time).ToString("D" + 2);
-
-            return str;
+            return hour.ToString("D" + 2) + ":" + min.ToString("D" + 2) + ":" + ((int)time).ToString("D" + 2);
         }
 
 
@@ -647,7 +645,6 @@ namespace SmartMovie
                 return false;
             }
 
-            List<uint> list = new List<uint>();
             uint trackCount = Sequence.GetTrackCount();
             int clipCount = 0;
             for (uint trackIndex = 0; trackIndex < trackCount; trackIndex++)
@@ -665,7 +662,7 @@ namespace SmartMovie
 
         public void DoModifyMovieSettings(IModeSetting mode, Dictionary<int, List<DbFileRecord>> records)
         {
-            ISequenceModifyMovieSettings command = CreateCommand<ISequenceModifyMovieSettings>(); ;
+            ISequenceModifyMovieSettings command = CreateCommand<ISequenceModifyMovieSettings>();
             command.ModeSettings = mode;
             command.Records = records;
             command.SetSequence(GetSequenceId());

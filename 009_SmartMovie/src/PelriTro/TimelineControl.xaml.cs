@@ -479,10 +479,9 @@ namespace PelriTro
             }
         }
 
-        void DoDragInsertBrowserDragData(DragEventArgs e, EditActionType actionType, uint TrackIndex)
+        void DoDragInsertBrowserDragData(DragEventArgs e, EditActionType actionType, uint trackIndex)
         {
             double time = GetMouseTime(null);
-            uint trackIndex = TrackIndex;
 
             _insertAction = EditActions.clipInsert;
 
@@ -536,7 +535,6 @@ namespace PelriTro
                 double pixelFromEdgeMin = ADJUST_DISTANCEPIXELS_MIN;
                 double pixelFromEdgeMaxGap = ADJUST_DISTANCEPIXELSGAP_MAX;
 
-                bool MouseInMoveRegion;
                 bool MouseInMoveRegionIsGap;
                 int nearClipIndex;
 
@@ -796,11 +794,10 @@ namespace PelriTro
 
         public double GetTimeFromX(double x)
         {
-            double x2 = x;
             double track_width = trackTree.ActualWidth;
             if (track_width > 0)
             {
-                return VisibleStartTime + x2 * VisibleTimespan / track_width;
+                return VisibleStartTime + x * VisibleTimespan / track_width;
             }
             return 0.0;
         }
@@ -1005,8 +1002,7 @@ namespace PelriTro
                     // indexes refer to that track.
                     if (track.GetTrackType() != TrackType.TrackType_BG)
                     {
-                        UInt32 clipCount = track.GetClipCount();
-                        return clipCount;
+                        return track.GetClipCount();
                     }
                 }
             }
@@ -1591,7 +1587,6 @@ namespace PelriTro
         void OnEditStateChanged()
         {
             UpdateCursorMode();
-            EditStates _tempStates = _editStateMachine.EditState;
         }
 
         void UpdateCursorMode()
