@@ -607,18 +607,18 @@ namespace PelriTro
                     {
                         return false;
                     }
-                    double someTime = (double)track.GetRecIn(clipIndexInStart);
-                    double edgeTime = someTime + duration;
+                    double clipStart = (double)track.GetRecIn(clipIndexInStart);
+                    double clipEnd = clipStart + duration;
                     // The edge zones are one sixth of the clip on each side, clamped to between 1
                     // px and distanceMaxPixels. For example, a 300 px clip gives 50 px, clamped to
                     // 15 px, so the middle 270 px moves the clip.
-                    double distanceTime = (edgeTime - someTime) / 6;
+                    double distanceTime = (clipEnd - clipStart) / 6;
                     double distancePixels = Math.Max(1, Math.Min(GetWidthFromTime(distanceTime), distanceMaxPixels));
                     distanceTime = GetTimeFromWidth(distancePixels);
 
                     nearClipIndex = (int)clipIndexInStart;
-                    bool mouseInMiddleOfClip = mouseTime > someTime + distanceTime &&
-                                               mouseTime < edgeTime - distanceTime;
+                    bool mouseInMiddleOfClip = mouseTime > clipStart + distanceTime &&
+                                               mouseTime < clipEnd - distanceTime;
                     return mouseInMiddleOfClip;
                 }
                 /// else we are in a gap
@@ -680,14 +680,14 @@ namespace PelriTro
                 double mouseTime = GetMouseTime(e);
                 if (GetClipIndexUnderMouse(e, out clipIndex,trackIndex))
                 {
-                    double someTime =  (double)track.GetRecIn(clipIndex);
+                    double clipStart =  (double)track.GetRecIn(clipIndex);
                     double duration = track.GetDuration(clipIndex);
-                    double edgeTime = someTime + duration;
-                    double someTimeToMouse = edgeTime - mouseTime;
-                    double edgeTimeToMouse = mouseTime - someTime;
+                    double clipEnd = clipStart + duration;
+                    double mouseToEnd = clipEnd - mouseTime;
+                    double startToMouse = mouseTime - clipStart;
 
                     // true means the pointer is nearer the clip's out point than its in point.
-                    isPointingToRight = someTimeToMouse < edgeTimeToMouse;
+                    isPointingToRight = mouseToEnd < startToMouse;
 
                     return true;
                 }
@@ -700,15 +700,15 @@ namespace PelriTro
 
                 UInt32 index = track.GetClipCount() - 1;
                 UInt32 startIndex, endIndex;
-                double someTime2 = (double)(track.GetRecIn(index) + track.GetDuration(index));
+                double lastClipEnd = (double)(track.GetRecIn(index) + track.GetDuration(index));
 
                 //确定是不是在最后时间之后
-                if (mouseTime >= someTime2)
+                if (mouseTime >= lastClipEnd)
                 {
                     isPointingToRight = false;
                     return true;
                 }
-                Sequence.GetRange(trackIndex, mouseTime, someTime2, out startIndex, out endIndex);
+                Sequence.GetRange(trackIndex, mouseTime, lastClipEnd, out startIndex, out endIndex);
                 if (endIndex - startIndex == 0)
                 {
                     isPointingToRight = false;
@@ -887,13 +887,13 @@ namespace PelriTro
             UIElement[] uiArr = new UIElement[childCount];
             TrackGrid.Children.CopyTo(uiArr, 0);
 
-            int Count = 0;
+            int removedCount = 0;
             if (TrackGrid.Children.Count > 1)
             {
                 // The scan starts at 1 so that trackTree at child 0 is never considered.
                 for (int i = 1; i < uiArr.Length; i++)
                 {
-                    if (Count == deletePosList.Count)
+                    if (removedCount == deletePosList.Count)
                     {
                         break;
                     }
@@ -914,7 +914,7 @@ namespace PelriTro
                                 // valid. Child i pairs with list entry i - 1, which goes too.
                                 _borderStartTimeList.RemoveAt(TrackGrid.Children.IndexOf(borderDrag) - 1);
                                 TrackGrid.Children.Remove(borderDrag);
-                                Count++;
+                                removedCount++;
                             }
                         }                        
                     }
@@ -1046,11 +1046,11 @@ namespace PelriTro
             {
                 for (int i = 1; i < TrackGrid.Children.Count; i++)
                 {
-                    Border TheOutBorder = TrackGrid.Children[i] as Border;
-                    if (TheOutBorder != null)
+                    Border border = TrackGrid.Children[i] as Border;
+                    if (border != null)
                     {
-                        double itemstart = TheOutBorder.Margin.Left;
-                        double itemend = itemstart + TheOutBorder.Width;
+                        double itemstart = border.Margin.Left;
+                        double itemend = itemstart + border.Width;
 
                         // Only borders lying wholly to the left of start, or starting at or after
                         // end, count as neighbours, so the border being dragged never limits
@@ -1078,8 +1078,8 @@ namespace PelriTro
             {
                 return;
             }
-            Point TheOutPoint = GetMousePoint(e, timelineScroller);
-            _mouseHitPos = SetHitPos(border, TheOutPoint);
+            Point point = GetMousePoint(e, timelineScroller);
+            _mouseHitPos = SetHitPos(border, point);
             // Border_MouseMove works with the change in time between events, so the starting time
             // is recorded here.
             _lastTime = GetMouseTime(e);
@@ -1189,12 +1189,12 @@ namespace PelriTro
                         alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
                         border.Width = alignOne;
 
-                        CutClipPos CutSame;
-                        CutSame = new CutClipPos();
+                        CutClipPos cutPos;
+                        cutPos = new CutClipPos();
 
                         alignOne = (MTime)curTime;
                         alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                        CutSame.MarkInPos = alignOne;
+                        cutPos.MarkInPos = alignOne;
 
                         BorderInfo Info;
                         Info = new BorderInfo();
@@ -1204,19 +1204,19 @@ namespace PelriTro
 
                         alignOne += (MTime)GetTimeFromWidth(border.Width);
                         alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                        CutSame.MarkOutPos = alignOne;
+                        cutPos.MarkOutPos = alignOne;
 
-                        Info.Duration = CutSame.MarkOutPos - CutSame.MarkInPos;
+                        Info.Duration = cutPos.MarkOutPos - cutPos.MarkInPos;
                         _borderStartTimeList.RemoveAt(BorderIndex);
                         _borderStartTimeList.Insert(BorderIndex, Info);
 
-                        // Tag still holds the pre-move position here, so CutSame.Tag identifies
+                        // Tag still holds the pre-move position here, so cutPos.Tag identifies
                         // which entry RefreshCutClipList should replace. Tag is updated only after
                         // the model has been told.
                         alignOne = (MTime)GetTimeFromWidth((double)border.Tag);
                         alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                        CutSame.Tag = alignOne;
-                        timelineview.TimelineModel.RefreshCutClipList(CutSame);
+                        cutPos.Tag = alignOne;
+                        timelineview.TimelineModel.RefreshCutClipList(cutPos);
 
                         border.Tag = GetWidthFromTime(curTime);
                     }
@@ -1228,16 +1228,16 @@ namespace PelriTro
                         alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
                         border.Width = alignOne;
 
-                        CutClipPos CutSame;
-                        CutSame = new CutClipPos();
+                        CutClipPos cutPos;
+                        cutPos = new CutClipPos();
 
                         alignOne = (MTime)GetTimeFromWidth((double)border.Tag);
                         alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                        CutSame.Tag = alignOne;
+                        cutPos.Tag = alignOne;
 
                         // The mark-in is unchanged for a right-edge drag, so the old tag time is
                         // both the key and the new MarkInPos.
-                        CutSame.MarkInPos = alignOne;
+                        cutPos.MarkInPos = alignOne;
 
                         BorderInfo Info;
                         Info = new BorderInfo();
@@ -1247,13 +1247,13 @@ namespace PelriTro
 
                         alignOne = (MTime)GetTimeFromWidth(border.Width) + alignOne;
                         alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                        CutSame.MarkOutPos = alignOne;
+                        cutPos.MarkOutPos = alignOne;
 
-                        Info.Duration = CutSame.MarkOutPos - CutSame.MarkInPos;
+                        Info.Duration = cutPos.MarkOutPos - cutPos.MarkInPos;
                         _borderStartTimeList.RemoveAt(BorderIndex);
                         _borderStartTimeList.Insert(BorderIndex, Info);
 
-                        timelineview.TimelineModel.RefreshCutClipList(CutSame);
+                        timelineview.TimelineModel.RefreshCutClipList(cutPos);
                     }
                 }
             }
@@ -1317,19 +1317,19 @@ namespace PelriTro
             {
                 for (int i = 1; i < TrackGrid.Children.Count; i++)
                 {
-                    Border TheOutBorder = TrackGrid.Children[i] as Border;
-                    if (TheOutBorder != null)
+                    Border border = TrackGrid.Children[i] as Border;
+                    if (border != null)
                     {
-                        double NeWidth = GetWidthFromTime(VisibleStartTime);
+                        double visibleStartWidth = GetWidthFromTime(VisibleStartTime);
 
                         // Tag is the absolute pixel position; subtracting the pixel width of
                         // VisibleStartTime turns it into the on-screen margin. For example, a tag
                         // of 500 with a visible start of 120 px gives a margin of 380.
-                        TheOutBorder.Margin = new Thickness((double)TheOutBorder.Tag - NeWidth, 0, 0, 0);
+                        border.Margin = new Thickness((double)border.Tag - visibleStartWidth, 0, 0, 0);
                         // The border is removed and re-inserted at the same index, so the order of
                         // children, and their pairing with _borderStartTimeList, is kept.
                         TrackGrid.Children.RemoveAt(i);
-                        TrackGrid.Children.Insert(i, TheOutBorder);
+                        TrackGrid.Children.Insert(i, border);
                     }
 
                 }
@@ -1353,53 +1353,53 @@ namespace PelriTro
                 }
                 for (int i = 1; i < TrackGrid.Children.Count; i++)
                 {
-                    Border TheOutBorder = TrackGrid.Children[i] as Border;
-                    if (TheOutBorder != null)
+                    Border border = TrackGrid.Children[i] as Border;
+                    if (border != null)
                     {
                         MTime alignOne = 0;
                         // Icon markers have a fixed 4 px width and no cut range, so only their
                         // position is recomputed and the model is not updated.
                         if (_borderStartTimeList[i - 1].Tag == "Icon")
                         {
-                            double titleWidth = GetWidthFromTime(_borderStartTimeList[i - 1].StartTime - VisibleStartTime);
-                            alignOne = (MTime)titleWidth;
+                            double leftMargin = GetWidthFromTime(_borderStartTimeList[i - 1].StartTime - VisibleStartTime);
+                            alignOne = (MTime)leftMargin;
                             alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                            TheOutBorder.Margin = new Thickness(alignOne, 0, 0, 0);
+                            border.Margin = new Thickness(alignOne, 0, 0, 0);
                             double curTime = GetTimeFromWidth(alignOne) + VisibleStartTime;
-                            TheOutBorder.Tag = GetWidthFromTime(curTime);
+                            border.Tag = GetWidthFromTime(curTime);
                         }
                         else
                         {
-                            CutClipPos CutSame;
-                            CutSame = new CutClipPos();
+                            CutClipPos cutPos;
+                            cutPos = new CutClipPos();
 
-                            double NeWidth = GetWidthFromTime(_borderStartTimeList[i - 1].StartTime - VisibleStartTime);
-                            alignOne = (MTime)NeWidth;
+                            double leftMargin = GetWidthFromTime(_borderStartTimeList[i - 1].StartTime - VisibleStartTime);
+                            alignOne = (MTime)leftMargin;
                             alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                            TheOutBorder.Margin = new Thickness(alignOne, 0, 0, 0);
+                            border.Margin = new Thickness(alignOne, 0, 0, 0);
 
                             double curTime = GetTimeFromWidth(alignOne) + VisibleStartTime;
                             alignOne = (MTime)curTime;
                             alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                            CutSame.MarkInPos = alignOne;
+                            cutPos.MarkInPos = alignOne;
 
                             // The duration is kept in time, so zooming changes the pixel width but
                             // never the length of the cut range.
-                            CutSame.MarkOutPos = alignOne + (MTime)_borderStartTimeList[i - 1].Duration;
+                            cutPos.MarkOutPos = alignOne + (MTime)_borderStartTimeList[i - 1].Duration;
 
                             // The old tag is converted before Tag is overwritten, so the model can
                             // find the entry under its previous key.
-                            alignOne = (MTime)GetTimeFromWidth((double)TheOutBorder.Tag);
+                            alignOne = (MTime)GetTimeFromWidth((double)border.Tag);
                             alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                            CutSame.Tag = alignOne;
+                            cutPos.Tag = alignOne;
 
-                            TheOutBorder.Tag = GetWidthFromTime(curTime);
+                            border.Tag = GetWidthFromTime(curTime);
 
                             alignOne = (MTime)GetWidthFromTime(_borderStartTimeList[i - 1].Duration);
                             alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-                            TheOutBorder.Width = alignOne;
+                            border.Width = alignOne;
                             
-                            timelineview.TimelineModel.RefreshCutClipList(CutSame);
+                            timelineview.TimelineModel.RefreshCutClipList(cutPos);
                         }
                     }
                 }
@@ -1466,15 +1466,15 @@ namespace PelriTro
                     for (int i = 0; i < borderCount; i++)
                     {
                         double start = _borderStartTimeList[i].StartTime;
-                        double duration2 = _borderStartTimeList[i].Duration;
+                        double borderDuration = _borderStartTimeList[i].Duration;
 
                         //在选择剪辑的左边
-                        if (start < startTime && (start + duration2 < startTime))
+                        if (start < startTime && (start + borderDuration < startTime))
                         {
                             continue;
                         }
                         //选中剪辑之内或跳过选中剪辑
-                        if ((start < startTime && start + duration2 > startTime) || 
+                        if ((start < startTime && start + borderDuration > startTime) || 
                             (start >= startTime && start < startTime + duration))
                         {
                             //选中剪辑之内或跳过选中剪辑--删除这个Border
@@ -1489,8 +1489,8 @@ namespace PelriTro
                                 // Border i pairs with child i + 1 because child 0 is trackTree.
                                 Border border = TrackGrid.Children[i+1] as Border;
 
-                                double dulWidth = GetWidthFromTime(duration);
-                                double margin = border.Margin.Left - dulWidth;
+                                double durationWidth = GetWidthFromTime(duration);
+                                double margin = border.Margin.Left - durationWidth;
                                 MoveBorder(border, margin, i);
                             }
                         }
@@ -1507,14 +1507,14 @@ namespace PelriTro
                     DeleteIndex.Reverse();
                     foreach (int i in DeleteIndex)
                     {
-                        CutClipPos CutSame;
-                        CutSame = new CutClipPos();
-                        CutSame.Tag = _borderStartTimeList[i].StartTime;
+                        CutClipPos cutPos;
+                        cutPos = new CutClipPos();
+                        cutPos.Tag = _borderStartTimeList[i].StartTime;
                         // MarkInPos and MarkOutPos of -1, together with the old start as Tag, tell
                         // RefreshCutClipList to drop that entry.
-                        CutSame.MarkInPos = -1;
-                        CutSame.MarkOutPos = -1;
-                        timelineview.TimelineModel.RefreshCutClipList(CutSame);
+                        cutPos.MarkInPos = -1;
+                        cutPos.MarkOutPos = -1;
+                        timelineview.TimelineModel.RefreshCutClipList(cutPos);
                         TrackGrid.Children.RemoveAt(i + 1);
 
                         _borderStartTimeList.RemoveAt(i);
@@ -1542,16 +1542,16 @@ namespace PelriTro
             MTime alignOne = 0;
             border.Margin = new Thickness(newMargin, 0, 0, 0);
 
-            double StartTimeWidth = GetTimeFromWidth(newMargin);
-            double curTime = StartTimeWidth + VisibleStartTime;
+            double marginTime = GetTimeFromWidth(newMargin);
+            double curTime = marginTime + VisibleStartTime;
             double durTime = GetTimeFromWidth(border.Width);
 
-            CutClipPos CutSame;
-            CutSame = new CutClipPos();
+            CutClipPos cutPos;
+            cutPos = new CutClipPos();
 
             alignOne = (MTime)curTime;
             alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-            CutSame.MarkInPos = alignOne;
+            cutPos.MarkInPos = alignOne;
 
             BorderInfo Info;
             Info = new BorderInfo();
@@ -1568,14 +1568,14 @@ namespace PelriTro
 
             alignOne = (MTime)(curTime + durTime);
             alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-            CutSame.MarkOutPos = alignOne;
+            cutPos.MarkOutPos = alignOne;
 
-            // Tag must be read here, before it is replaced below, because CutSame.Tag is the key
+            // Tag must be read here, before it is replaced below, because cutPos.Tag is the key
             // of the old entry in the model.
             alignOne = (MTime)GetTimeFromWidth((double)border.Tag);
             alignOne.Align(timelineview.TimelineModel.VideoFormat.FrameLength);
-            CutSame.Tag = alignOne;
-            timelineview.TimelineModel.RefreshCutClipList(CutSame);
+            cutPos.Tag = alignOne;
+            timelineview.TimelineModel.RefreshCutClipList(cutPos);
 
             border.Tag = GetWidthFromTime(curTime);
         }
