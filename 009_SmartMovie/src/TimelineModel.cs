@@ -211,7 +211,7 @@ namespace SmartMovie
             {
                 // The aspect stored by the preview wins over the 16:9 default; the stored int is
                 // cast straight to AspectType.
-                aspect = (AspectType)setting.ReadSettingInt("Preview", "Aspect", 0);
+                aspect = (AspectType)setting.ReadSettingInt("Preview", "Aspect", (int)AspectType.WideScreen);
             }
 
             MTime pos = position;

@@ -45,7 +45,7 @@ namespace PelriTro
         BorderHitPos _mouseHitPos;
 
         //默认out剪辑点在最右侧
-        double rightBorder = 2147483647;
+        double rightBorder = int.MaxValue;
 
         bool _dragInProgress = false;
         double _lastTime = 0;
