@@ -186,14 +186,14 @@ namespace SmartMovie
             _track = Track;
 
             //添加强制刷新的可能性
-            bool bForceChange = RefreshDetection.IsTrackInChangedInfos(Sequence, changeInfos, TrackStructure, true);
+            bool bTrackChanged = RefreshDetection.IsTrackInChangedInfos(Sequence, changeInfos, TrackStructure, true);
 
             // Listening panels redraw at once on a relevant change or a forced refresh. Other
             // panels only set the dirty flag and redraw later; bForceRefresh is ignored for them.
             if (IsListenToSimulation)
             {
                 //出现了发生变化,或者要求强制刷新的情况,需要进行刷新
-                if (bForceChange || bForceRefresh)
+                if (bTrackChanged || bForceRefresh)
                 {
                     RefreshTrigger(viewChangeState);
                 }
@@ -201,7 +201,7 @@ namespace SmartMovie
             else
             {
                 //出现了发生变化
-                if (bForceChange)
+                if (bTrackChanged)
                 {
                     _isDirty = true;
                 }
