@@ -22,7 +22,7 @@ namespace SmartMovie
     /// Registered under the name "ClipSelectionBrush" to match the CLR property. AffectsRender
     /// makes a new value invalidate rendering.
     /// </summary>
-    public static readonly DependencyProperty ClipSelectionBackGroundProperty =
+    public static readonly DependencyProperty ClipSelectionBrushProperty =
         DependencyProperty.Register("ClipSelectionBrush",
         typeof(Brush),
         typeof(BasicClipControl),
@@ -46,7 +46,7 @@ namespace SmartMovie
     BitmapSource _source;
     uint _clipIndex;
     ID _objID;
-    ITrackViewStructure _trackStucture;
+    ITrackViewStructure _trackStructure;
     ITrack _track;
     bool _isUsed;
     string _genericViewID;
@@ -255,8 +255,8 @@ namespace SmartMovie
 
     public Brush ClipSelectionBrush
     {
-      get { return ((Brush)GetValue(ClipSelectionBackGroundProperty)); }
-      set { this.SetValue(ClipSelectionBackGroundProperty, value); }
+      get { return ((Brush)GetValue(ClipSelectionBrushProperty)); }
+      set { this.SetValue(ClipSelectionBrushProperty, value); }
     }
 
     #endregion
@@ -557,12 +557,12 @@ namespace SmartMovie
     /// </summary>
     public ITrackViewStructure TrackStructure
     {
-      get { return _trackStucture; }
+      get { return _trackStructure; }
       set
       {
-        if (_trackStucture != value)
+        if (_trackStructure != value)
         {
-          _trackStucture = value;
+          _trackStructure = value;
         }
       }
     }

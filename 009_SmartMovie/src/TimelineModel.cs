@@ -100,21 +100,21 @@ namespace SmartMovie
             ISequenceDeleteCommand deleteCommand = CreateCommand<ISequenceDeleteCommand>();
 
             uint trackIndex = 0;
-            List<uint> clipIndex = new List<uint>();
+            List<uint> clipIndexes = new List<uint>();
             // Nothing is deleted when no track or clip is selected.
-            if (!GetSelectTrackClipIndex(ref trackIndex, ref clipIndex))
+            if (!GetSelectTrackClipIndex(ref trackIndex, ref clipIndexes))
             {
                 return result;
             }
 
             deleteCommand.TrackIndex = trackIndex;
-            deleteCommand.ClipIndexs = clipIndex;
-            deleteCommand.SetSequence(this.GetSequence());
+            deleteCommand.ClipIndexs = clipIndexes;
+            deleteCommand.SetSequence(this.GetSequenceId());
             result.CanDo = this.ExecuteCommand(deleteCommand, actionType == EditActionType.simulateIt);
             if (result.CanDo)
             {
                 // The border listeners are told only after a real or simulated delete succeeds.
-                RefreshBorderWhenDeleteClipEvent(trackIndex, clipIndex);
+                RefreshBorderWhenDeleteClipEvent(trackIndex, clipIndexes);
             }
 
             return result;
@@ -211,13 +211,13 @@ namespace SmartMovie
             {
                 // The aspect stored by the preview wins over the 16:9 default; the stored int is
                 // cast straight to AspectType.
-                aspect = (AspectType)setting.ReadSettingInt("Preview", "Aspect", 0);
+                aspect = (AspectType)setting.ReadSettingInt("Preview", "Aspect", (int)AspectType.WideScreen);
             }
 
             MTime pos = position;
             pos = pos.Align(this.VideoFormat.FrameLength);
 
-            insertCommand.SetSequence(this.GetSequence());
+            insertCommand.SetSequence(this.GetSequenceId());
             insertCommand.Position = pos;
             insertCommand.TrackIndex = param.ToTrackIndex;
             insertCommand.Aspect = aspect;
@@ -251,7 +251,7 @@ namespace SmartMovie
             ISequenceClipSelectCommand selCommand = CreateCommand<ISequenceClipSelectCommand>();
             selCommand.TrackIndex = param.TrackIndex;
             selCommand.ClipIndexs = param.ClipIndexs;
-            selCommand.SetSequence(this.GetSequence());
+            selCommand.SetSequence(this.GetSequenceId());
             result.CanDo = this.ExecuteCommand(selCommand, actionType == EditActionType.simulateIt);
 
             return result;
@@ -266,7 +266,7 @@ namespace SmartMovie
             }
 
             ISequenceClipSelectionClearCommand clearCommand = CreateCommand<ISequenceClipSelectionClearCommand>();
-            clearCommand.SetSequence(this.GetSequence());
+            clearCommand.SetSequence(this.GetSequenceId());
 
             result.CanDo = this.ExecuteCommand(clearCommand, actionType == EditActionType.simulateIt);
 
@@ -295,7 +295,7 @@ namespace SmartMovie
             adjustCommand.ClipIndex = param.ClipIndex;
             adjustCommand.Shift = shift;
             adjustCommand.IsClipIn = param.IsClipIn;
-            adjustCommand.SetSequence(this.GetSequence());
+            adjustCommand.SetSequence(this.GetSequenceId());
             result.CanDo = this.ExecuteCommand(adjustCommand, actionType == EditActionType.simulateIt);
 
             // While testing (dragging), the mode stays trimming so the view shows trim feedback;
@@ -323,7 +323,7 @@ namespace SmartMovie
             MTime position = new MTime(param.Position).Align(this.VideoFormat.FrameLength);
             moveCommand.TrackIndex = param.TrackIndex;
             moveCommand.Position = position;
-            moveCommand.SetSequence(GetSequence());
+            moveCommand.SetSequence(GetSequenceId());
             result.CanDo = this.ExecuteCommand(moveCommand, actionType == EditActionType.simulateIt);
 
             // Same pattern as trimming: clipMoving only while the move is being simulated.
@@ -384,7 +384,7 @@ namespace SmartMovie
                 ISequenceClipSelectCommand selCommand = CreateCommand<ISequenceClipSelectCommand>();
                 selCommand.TrackIndex = trackIndex;
                 selCommand.ClipIndexs = clipIndexList;
-                selCommand.SetSequence(this.GetSequence());
+                selCommand.SetSequence(this.GetSequenceId());
                 result.CanDo = this.ExecuteCommand(selCommand, actionType == EditActionType.simulateIt);
             }
 
@@ -431,13 +431,13 @@ namespace SmartMovie
 
                 //update _lastSelectClipIndex
                 uint trackIndex = 0;
-                List<uint> clipIndex = new List<uint>();
+                List<uint> clipIndexes = new List<uint>();
                 // Selection is re-read so LastSelectClipIndex matches the new document; 0 when
                 // nothing is selected.
-                GetSelectTrackClipIndex(ref trackIndex, ref clipIndex);
-                if (clipIndex != null && clipIndex.Count > 0)
+                GetSelectTrackClipIndex(ref trackIndex, ref clipIndexes);
+                if (clipIndexes != null && clipIndexes.Count > 0)
                 {
-                    _lastSelectClipIndex = clipIndex[0];
+                    _lastSelectClipIndex = clipIndexes[0];
                 }
                 else
                 {
@@ -572,9 +572,7 @@ namespace SmartMovie
             time %= 3600;
             int min = (int)(time / 60);
             time %= 60;
-            string str = hour.ToString("D" + 2) + ":" + min.ToString("D" + 2) + ":" + ((int)time).ToString("D" + 2);
-
-            return str;
+            return hour.ToString("D" + 2) + ":" + min.ToString("D" + 2) + ":" + ((int)time).ToString("D" + 2);
         }
 
 
@@ -647,7 +645,6 @@ namespace SmartMovie
                 return false;
             }
 
-            List<uint> list = new List<uint>();
             uint trackCount = Sequence.GetTrackCount();
             int clipCount = 0;
             for (uint trackIndex = 0; trackIndex < trackCount; trackIndex++)
@@ -665,10 +662,10 @@ namespace SmartMovie
 
         public void DoModifyMovieSettings(IModeSetting mode, Dictionary<int, List<DbFileRecord>> records)
         {
-            ISequenceModifyMovieSettings command = CreateCommand<ISequenceModifyMovieSettings>(); ;
+            ISequenceModifyMovieSettings command = CreateCommand<ISequenceModifyMovieSettings>();
             command.ModeSettings = mode;
             command.Records = records;
-            command.SetSequence(GetSequence());
+            command.SetSequence(GetSequenceId());
 
             ExecuteCommand(command, false);
         }
@@ -768,7 +765,7 @@ namespace SmartMovie
             {
                 ISequenceSetAspectRatioCommand command = CreateCommand<ISequenceSetAspectRatioCommand>();
                 command.Aspect = type;
-                command.SetSequence(GetSequence());
+                command.SetSequence(GetSequenceId());
 
                 ExecuteCommand(command, false);
             }
