@@ -38,7 +38,7 @@ namespace SmartMovie
         /// Makes the control of an item and adds it to Children.
         /// </summary>
         protected abstract ItemsPanelControl CreateItem(IItemsPanelItem item);
-        protected abstract bool CamparePanelItem(IItemsPanelItem c, IItemsPanelItem t);
+        protected abstract bool ComparePanelItem(IItemsPanelItem c, IItemsPanelItem t);
         protected abstract void ReMeasureOverride();
 
         protected virtual HorizontalAlignment HorizontalChildAlignment
@@ -130,7 +130,7 @@ namespace SmartMovie
             List<ItemsPanelControl> controls = new List<ItemsPanelControl>();
             foreach (IItemsPanelItem item in PanelChildren ?? new List<IItemsPanelItem>())
             {
-                ItemsPanelControl control = _controls.Find(c => c.DataContext is IItemsPanelItem && CamparePanelItem((IItemsPanelItem)c.DataContext, item));
+                ItemsPanelControl control = _controls.Find(c => c.DataContext is IItemsPanelItem && ComparePanelItem((IItemsPanelItem)c.DataContext, item));
                 if (control != null)
                 {
                     _controls.Remove(control);

@@ -119,7 +119,7 @@ namespace SmartMovie
         /// <param name="c"></param>
         /// <param name="t"></param>
         /// <returns></returns>
-        protected override bool CamparePanelItem(IItemsPanelItem c, IItemsPanelItem t)
+        protected override bool ComparePanelItem(IItemsPanelItem c, IItemsPanelItem t)
         {
             // Only groups of the same runtime type can match, and only by FaceID. Any other item
             // pair is always treated as different.

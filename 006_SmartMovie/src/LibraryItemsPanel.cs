@@ -128,7 +128,7 @@ namespace SmartMovie
         /// Two panel items match only when both are LibraryItem with the same RecordID; any other
         /// type never matches.
         /// </summary>
-        protected override bool CamparePanelItem(IItemsPanelItem c, IItemsPanelItem t)
+        protected override bool ComparePanelItem(IItemsPanelItem c, IItemsPanelItem t)
         {
             if(!(c is LibraryItem) || !(t is LibraryItem))
             {
