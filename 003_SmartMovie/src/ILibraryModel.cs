@@ -27,6 +27,6 @@ namespace SmartMovie
         event CreateCommandEventHandler CreateCommandEvent;
         event CreateCommandEventHandler ModifyCommandEvent;
         event RefreshCreateModeEventHandler RefreshCreateModeEvent;
-        event GenerateFaceGroupEventHander GenerateFaceGroupEvent;
+        event GenerateFaceGroupEventHandler GenerateFaceGroupEvent;
     }
 }

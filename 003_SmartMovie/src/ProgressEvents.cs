@@ -36,7 +36,7 @@ namespace SmartMovie
 
     public delegate void CreateProgressEventHandler(CreateProgressEventArgs args);
     public delegate void CreateCommandEventHandler(IModeSetting modeSetting);
-    public delegate void GenerateFaceGroupEventHander(bool isSetFaceIDs);
+    public delegate void GenerateFaceGroupEventHandler(bool isSetFaceIDs);
     public delegate bool DrawBorderEventHandler(CutClipPos cutClipPos, List<CutClipPos> deletePosList);
     public delegate bool DrawMarkInIconEventHandler(double pos);
 }

@@ -208,7 +208,7 @@ namespace SmartMovie
         public event CreateCommandEventHandler CreateCommandEvent;
         public event CreateCommandEventHandler ModifyCommandEvent;
         public event RefreshCreateModeEventHandler RefreshCreateModeEvent;
-        public event GenerateFaceGroupEventHander GenerateFaceGroupEvent;
+        public event GenerateFaceGroupEventHandler GenerateFaceGroupEvent;
 
         public List<LibraryGroup> Groups
         {
