@@ -30,7 +30,7 @@ namespace SmartMovie
         /// </summary>
         void DoDrawBorder(CutClipPos cutClipPos, List<CutClipPos> deletePosList);
         void ClearBorder();
-        void DoDrawMarkInICon(double pos);
+        void DoDrawMarkInIcon(double pos);
         VideoFormat VideoFormat { get; set; }
         /// <summary>
         /// Makes the movie shown again from the library's records by the mode settings.

@@ -150,7 +150,7 @@ namespace SmartMovie
 
         private bool OnDrawMarkInIcon(double pos)
         {
-            TimelineModel.DoDrawMarkInICon(pos);
+            TimelineModel.DoDrawMarkInIcon(pos);
             return true;
         }
 

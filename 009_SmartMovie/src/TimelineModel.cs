@@ -712,7 +712,7 @@ namespace SmartMovie
             TimelineDrawBorderEvent(cutClipPos, deletePosList);
         }
 
-        public void DoDrawMarkInICon(double pos)
+        public void DoDrawMarkInIcon(double pos)
         {
 
             TimelineDrawMarkInIconEvent(pos);
