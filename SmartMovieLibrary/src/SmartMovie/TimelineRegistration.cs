@@ -35,7 +35,7 @@ namespace SmartMovie
             register.Register(new BasicClipControlFactory());
             PublicInterface.Publish<IClipControlRegister>(register);
             // BasicClipControl's static constructor, run by RegisterThread, looks up these brushes.
-            Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/SmartMovieLibrary;component/009/TimelineResources.xaml", UriKind.Relative) });
+            Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/SmartMovieLibrary;component/src/SmartMovie/TimelineResources.xaml", UriKind.Relative) });
             BasicClipControl.RegisterThread();
             return ExtenderRegistration.Error.NoError;
         }
