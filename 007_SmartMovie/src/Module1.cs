@@ -109,7 +109,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseRtObjectWrapper(NativeObject* d) => cby((CPRTObject*) d);
 
-    internal static unsafe void ReleaseCqObject(CqObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseRawClipObject(RawClipObjectHandle* d) => cby((CPRTObject*) d);
 
     internal static unsafe NativeObject* ResetRtObjectWrapper(NativeObject* d)
     {
@@ -128,7 +128,7 @@ internal partial class Module1
       return d;
     }
 
-    internal static unsafe void ReleaseCuObject(CuObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseExternalMediaObject(ExternalMediaObjectHandle* d) => cby((CPRTObject*) d);
 
     /// <summary>
     /// The placement form of delete does nothing, because placement new does not allocate.
@@ -142,7 +142,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* PlacementNew(ulong __unnamed000, void* _Where, m.__clr_placement_new_t __unnamed002) => _Where;
 
-    internal static unsafe void ReleaseDeObject(DeObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseTrackObject(TrackObjectHandle* d) => cby((CPRTObject*) d);
 
     /// <summary>
     /// Any value not listed, including unknown future states, maps to PLAYER_LOADING.
@@ -174,9 +174,9 @@ internal partial class Module1
       return playerStatus;
     }
 
-    internal static unsafe void ReleaseBxObject(FixedBlock8A* d) => cbl((CPNGObject*) d);
+    internal static unsafe void ReleaseNgObjectRef(NgObjectRef* d) => cbl((CPNGObject*) d);
 
-    internal static unsafe FixedBlock8A* ResetBxObject(FixedBlock8A* d)
+    internal static unsafe NgObjectRef* ResetNgObjectRef(NgObjectRef* d)
     {
       cbu((CPNGObject*) d);
       return d;
@@ -190,9 +190,9 @@ internal partial class Module1
 
     internal static unsafe void ReleaseEpObject(FixedBlock8C* d) => cbl((CPNGObject*) d);
 
-    internal static unsafe DyObjectHandle* ResetDyObject(DyObjectHandle* d)
+    internal static unsafe SampleObjectHandle* ResetSampleObject(SampleObjectHandle* d)
     {
-      att((EtObjectHandle*) d);
+      att((SampleSlot*) d);
       return d;
     }
 
@@ -220,7 +220,7 @@ internal partial class Module1
       return !progressEventArgs.IsCancel;
     }
 
-    internal static unsafe void ReleaseEvObject(EvObjectHandle* d) => ReleasePlayerSlot((FkObjectHandle*) d);
+    internal static unsafe void ReleasePlayeeObject(PlayeeObjectHandle* d) => ReleasePlayerSlot((PlayerSlot*) d);
 
     internal static Dictionary<int, List<CreateResource>> FilterResource_SimilarityDetection_VIDEO(
       Dictionary<int, List<CreateResource>> res)

@@ -66,24 +66,24 @@ internal partial class Module1
     #region Handles
 
     internal static unsafe NativeObject* ase() => NewHandle<NativeObject>();
-    internal static unsafe CqObjectHandle* asg() => NewHandle<CqObjectHandle>();
-    internal static unsafe CuObjectHandle* asl() => NewHandle<CuObjectHandle>();
+    internal static unsafe RawClipObjectHandle* asg() => NewHandle<RawClipObjectHandle>();
+    internal static unsafe ExternalMediaObjectHandle* asl() => NewHandle<ExternalMediaObjectHandle>();
     internal static unsafe RtObjectRef* aso() => NewHandle<RtObjectRef>();
-    internal static unsafe DeObjectHandle* ast() => NewHandle<DeObjectHandle>();
-    internal static unsafe FixedBlock8A* ata() => NewHandle<FixedBlock8A>();
+    internal static unsafe TrackObjectHandle* ast() => NewHandle<TrackObjectHandle>();
+    internal static unsafe NgObjectRef* ata() => NewHandle<NgObjectRef>();
 
     internal static unsafe void asf(NativeObject* p) { ReleaseRtObjectWrapper(p); delete(p, 8UL); }
-    internal static unsafe void ash(CqObjectHandle* p) { ReleaseCqObject(p); delete(p, 8UL); }
-    internal static unsafe void asm(CuObjectHandle* p) { ReleaseCuObject(p); delete(p, 8UL); }
+    internal static unsafe void ash(RawClipObjectHandle* p) { ReleaseRawClipObject(p); delete(p, 8UL); }
+    internal static unsafe void asm(ExternalMediaObjectHandle* p) { ReleaseExternalMediaObject(p); delete(p, 8UL); }
     internal static unsafe void asp(RtObjectRef* p) { ReleaseRtObjectRef(p); delete(p, 8UL); }
-    internal static unsafe void asu(DeObjectHandle* p) { ReleaseDeObject(p); delete(p, 8UL); }
-    internal static unsafe void atb(FixedBlock8A* p) { ReleaseBxObject(p); delete(p, 8UL); }
+    internal static unsafe void asu(TrackObjectHandle* p) { ReleaseTrackObject(p); delete(p, 8UL); }
+    internal static unsafe void atb(NgObjectRef* p) { ReleaseNgObjectRef(p); delete(p, 8UL); }
 
     internal static unsafe void asn(RtObjectRef* p, RtObjectRef* other) => Assign<EngineSequence>(p, other);
-    internal static unsafe void ass(DeObjectHandle* p, DeObjectHandle* other) => Assign<EngineTrack>(p, other);
-    internal static unsafe void asc(CqObjectHandle* p, CqObjectHandle* other) => Assign<EngineClip>(p, other);
-    internal static unsafe void ask(CuObjectHandle* p, CuObjectHandle* other) => Assign<EngineClip>(p, other);
-    internal static unsafe void asz(FixedBlock8A* p, CPRTObject* other) => Assign<object>(p, other);
+    internal static unsafe void ass(TrackObjectHandle* p, TrackObjectHandle* other) => Assign<EngineTrack>(p, other);
+    internal static unsafe void asc(RawClipObjectHandle* p, RawClipObjectHandle* other) => Assign<EngineClip>(p, other);
+    internal static unsafe void ask(ExternalMediaObjectHandle* p, ExternalMediaObjectHandle* other) => Assign<EngineClip>(p, other);
+    internal static unsafe void asz(NgObjectRef* p, CPRTObject* other) => Assign<object>(p, other);
     internal static unsafe void cbq(CPRTObject* p, CPRTObject* other) => Assign<object>(p, other);
     internal static unsafe void cbx(CPObjectMemory* p, CPObjectMemory* other) => Assign<object>(p, other);
     internal static unsafe void ari(BjObjectHandle* p, BjObjectHandle* other) => Assign<object>(p, other);
@@ -96,9 +96,9 @@ internal partial class Module1
     internal static unsafe void cbu(CPNGObject* p) => Release(p);
     internal static unsafe void cbn(CNGDocument* p) => Release(p);
     internal static unsafe void ari(BjObjectHandle* p) => Release(p);
-    internal static unsafe void att(EtObjectHandle* p) => Release(p);
+    internal static unsafe void att(SampleSlot* p) => Release(p);
     internal static unsafe void awi(FlObjectHandle* p) => Release(p);
-    internal static unsafe void ReleasePlayerSlot(FkObjectHandle* p) => Release(p);
+    internal static unsafe void ReleasePlayerSlot(PlayerSlot* p) => Release(p);
 
     /// <summary>True when the handle holds an object.</summary>
     internal static unsafe bool ccm(CPRTObject* p) => Target(p) != null;

@@ -10,9 +10,9 @@ namespace vfcore
     public struct NativeObject { internal IntPtr Ref; internal EngineObject Object => Module1.Target(Ref) as EngineObject; }
     public struct CPRTObject { internal IntPtr Ref; }
     /// <summary>The raw clip interface of a clip.</summary>
-    public struct CqObjectHandle { internal IntPtr Ref; internal EngineClip Object => Module1.Target(Ref) as EngineClip; }
+    public struct RawClipObjectHandle { internal IntPtr Ref; internal EngineClip Object => Module1.Target(Ref) as EngineClip; }
     /// <summary>The external media interface of a clip.</summary>
-    public struct CuObjectHandle { internal IntPtr Ref; internal EngineClip Object => Module1.Target(Ref) as EngineClip; }
+    public struct ExternalMediaObjectHandle { internal IntPtr Ref; internal EngineClip Object => Module1.Target(Ref) as EngineClip; }
 
     /// <summary>A time in seconds; NaN when unassigned.</summary>
     public struct mtime
@@ -33,20 +33,20 @@ public struct ObjectMemoryHandle { internal IntPtr Ref; }
 /// <summary>The sequence interface.</summary>
 public struct RtObjectRef { internal IntPtr Ref; internal EngineSequence Object => Module1.Target(Ref) as EngineSequence; }
 /// <summary>The track interface.</summary>
-public struct DeObjectHandle { internal IntPtr Ref; internal EngineTrack Object => Module1.Target(Ref) as EngineTrack; }
+public struct TrackObjectHandle { internal IntPtr Ref; internal EngineTrack Object => Module1.Target(Ref) as EngineTrack; }
 /// <summary>A rendered player sample.</summary>
-public struct DyObjectHandle { internal IntPtr Ref; internal EngineSample Object => Module1.Target(Ref) as EngineSample; }
-public struct FixedBlock8A { internal IntPtr Ref; }
+public struct SampleObjectHandle { internal IntPtr Ref; internal EngineSample Object => Module1.Target(Ref) as EngineSample; }
+public struct NgObjectRef { internal IntPtr Ref; }
 public struct FixedBlock8B { internal IntPtr Ref; }
 public struct FixedBlock8C { internal IntPtr Ref; }
 public struct BjObjectHandle { internal IntPtr Ref; }
 public struct BwObjectHandle { internal IntPtr Ref; }
 public struct EnObjectHandle { internal IntPtr Ref; }
 public struct EoObjectHandle { internal IntPtr Ref; }
-public struct EtObjectHandle { internal IntPtr Ref; }
+public struct SampleSlot { internal IntPtr Ref; }
 public struct EuObjectHandle { internal IntPtr Ref; }
-public struct EvObjectHandle { internal IntPtr Ref; }
-public struct FkObjectHandle { internal IntPtr Ref; }
+public struct PlayeeObjectHandle { internal IntPtr Ref; }
+public struct PlayerSlot { internal IntPtr Ref; }
 public struct FlObjectHandle { internal IntPtr Ref; }
 public struct Playee { internal IntPtr Ref; internal EnginePlayee Object => Module1.Target(Ref) as EnginePlayee; }
 public struct ExporterWrapper { internal IntPtr Ref; internal EngineExporter Object => Module1.Target(Ref) as EngineExporter; }

@@ -195,7 +195,7 @@ namespace sip.play
 
         internal static void SetVolume_(Playee* p, double volume) => p->Object.Volume = volume;
 
-        internal static void GetSample_(Playee* p, DyObjectHandle* sample) => Module1.Set(sample, p->Object.Render());
+        internal static void GetSample_(Playee* p, SampleObjectHandle* sample) => Module1.Set(sample, p->Object.Render());
 
         /// <summary>Closes the playee; releasing the handle is the player slot's.</summary>
         internal static void Close_(Playee* p) => p->Object.Close();

@@ -29,7 +29,7 @@ namespace SmartMovie
 
 		private unsafe void _SetObject(vfcore.NativeObject* pObj)
 		{
-			_pInterface.op_Assign((vfcore.CuObjectHandle*)pObj);
+			_pInterface.op_Assign((vfcore.ExternalMediaObjectHandle*)pObj);
 			GC.KeepAlive(this);
 		}
 
@@ -39,7 +39,7 @@ namespace SmartMovie
 		public virtual unsafe bool IsAssignable(vfcore.NativeObject* pObj)
 		{
 			using (NativeMediaHandle test = new NativeMediaHandle()) {
-				test.op_Assign((vfcore.CuObjectHandle*)pObj);
+				test.op_Assign((vfcore.ExternalMediaObjectHandle*)pObj);
 				return test;
 			}
 		}

@@ -10,7 +10,7 @@ namespace SmartMovie
 		/// <summary>
 		/// Owned native pointer. It is null once released.
 		/// </summary>
-		private unsafe vfcore.CqObjectHandle* _t;
+		private unsafe vfcore.RawClipObjectHandle* _t;
 
 		public unsafe NativeClipHandle()
 		{
@@ -37,7 +37,7 @@ namespace SmartMovie
 			DisposableInstanceTracker.RemoveInstance(this);
 			// The field is cleared before the native release, so a second Dispose or the finalizer
 			// sees null and does not release twice.
-			vfcore.CqObjectHandle* pointer = _t;
+			vfcore.RawClipObjectHandle* pointer = _t;
 			_t = null;
 			if (pointer != null) {
 				Module1.ash(pointer);
@@ -45,7 +45,7 @@ namespace SmartMovie
 			GC.KeepAlive(this);
 		}
 
-		public unsafe NativeClipHandle op_Assign(vfcore.CqObjectHandle* pT)
+		public unsafe NativeClipHandle op_Assign(vfcore.RawClipObjectHandle* pT)
 		{
 			// The pointer is assigned through the native call rather than by replacing _t, so the
 			// handle keeps the same owned pointer.
@@ -64,12 +64,12 @@ namespace SmartMovie
 			return false;
 		}
 
-		public unsafe vfcore.CqObjectHandle* GetPointer()
+		public unsafe vfcore.RawClipObjectHandle* GetPointer()
 		{
 			return GetPointerInternal();
 		}
 
-		protected unsafe vfcore.CqObjectHandle* GetPointerInternal()
+		protected unsafe vfcore.RawClipObjectHandle* GetPointerInternal()
 		{
 			return _t;
 		}

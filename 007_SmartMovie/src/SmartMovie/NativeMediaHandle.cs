@@ -10,7 +10,7 @@ namespace SmartMovie
 		/// <summary>
 		/// Owned native pointer. It is null once released.
 		/// </summary>
-		private unsafe vfcore.CuObjectHandle* _t;
+		private unsafe vfcore.ExternalMediaObjectHandle* _t;
 
 		public unsafe NativeMediaHandle()
 		{
@@ -36,7 +36,7 @@ namespace SmartMovie
 			DisposableInstanceTracker.RemoveInstance(this);
 			// The field is cleared before the native release, so a second Dispose or the finalizer
 			// sees null and does not release twice.
-			vfcore.CuObjectHandle* pointer = _t;
+			vfcore.ExternalMediaObjectHandle* pointer = _t;
 			_t = null;
 			if (pointer != null) {
 				Module1.asm(pointer);
@@ -44,7 +44,7 @@ namespace SmartMovie
 			GC.KeepAlive(this);
 		}
 
-		public unsafe NativeMediaHandle op_Assign(vfcore.CuObjectHandle* pT)
+		public unsafe NativeMediaHandle op_Assign(vfcore.ExternalMediaObjectHandle* pT)
 		{
 			// The pointer is assigned through the native call rather than by replacing _t.
 			Module1.ask(GetPointer(), pT);
@@ -62,12 +62,12 @@ namespace SmartMovie
 			return false;
 		}
 
-		public unsafe vfcore.CuObjectHandle* GetPointer()
+		public unsafe vfcore.ExternalMediaObjectHandle* GetPointer()
 		{
 			return GetPointerInternal();
 		}
 
-		protected unsafe vfcore.CuObjectHandle* GetPointerInternal()
+		protected unsafe vfcore.ExternalMediaObjectHandle* GetPointerInternal()
 		{
 			return _t;
 		}
@@ -90,7 +90,7 @@ namespace SmartMovie
 		/// <summary>
 		/// Returns null after the handle has been disposed.
 		/// </summary>
-		public static unsafe vfcore.CuObjectHandle* op_MemberSelection(NativeMediaHandle Other)
+		public static unsafe vfcore.ExternalMediaObjectHandle* op_MemberSelection(NativeMediaHandle Other)
 		{
 			return Other.GetPointer();
 		}

@@ -7,10 +7,10 @@ using vfcore;
 
 namespace SmartMovie {
 /// <summary>
-/// Owns one native DeObjectHandle pointer, registered with DisposableInstanceTracker while alive.
+/// Owns one native TrackObjectHandle pointer, registered with DisposableInstanceTracker while alive.
 /// </summary>
 public class NativeTrackHandle : CDisposableInstance, IDisposable {
-	private unsafe DeObjectHandle* _t;
+	private unsafe TrackObjectHandle* _t;
 
 	public unsafe NativeTrackHandle() {
 		DisposableInstanceTracker.AddInstance(this);
@@ -26,14 +26,14 @@ public class NativeTrackHandle : CDisposableInstance, IDisposable {
 	private unsafe void ReleaseHandle() {
 		DisposableInstanceTracker.RemoveInstance(this);
 		// The pointer is taken and the field nulled first, so a second release does nothing.
-		DeObjectHandle* t = _t;
+		TrackObjectHandle* t = _t;
 		_t = null;
 		if (t != null) Module1.asu(t);
 		GC.KeepAlive(this);
 	}
 
 	[SpecialName]
-	public unsafe NativeTrackHandle op_Assign(DeObjectHandle* pT) {
+	public unsafe NativeTrackHandle op_Assign(TrackObjectHandle* pT) {
 		Module1.ass(GetPointer(), pT);
 		GC.KeepAlive(this);
 		return this;
@@ -44,11 +44,11 @@ public class NativeTrackHandle : CDisposableInstance, IDisposable {
 		return Other._t != null && Module1.ccm((CPRTObject*)Other._t);
 	}
 
-	public unsafe DeObjectHandle* GetPointer() {
+	public unsafe TrackObjectHandle* GetPointer() {
 		return GetPointerCore();
 	}
 
-	protected unsafe DeObjectHandle* GetPointerCore() {
+	protected unsafe TrackObjectHandle* GetPointerCore() {
 		return _t;
 	}
 
@@ -67,7 +67,7 @@ public class NativeTrackHandle : CDisposableInstance, IDisposable {
 	}
 
 	[SpecialName]
-	public static unsafe DeObjectHandle* op_MemberSelection(NativeTrackHandle Other) {
+	public static unsafe TrackObjectHandle* op_MemberSelection(NativeTrackHandle Other) {
 		return Other.GetPointer();
 	}
 }

@@ -8,7 +8,7 @@ namespace SmartMovie
 {
     public class NgObjectHandle : CDisposableInstance, IDisposable
     {
-        unsafe FixedBlock8A* _t;
+        unsafe NgObjectRef* _t;
 
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -50,7 +50,7 @@ namespace SmartMovie
         {
             DisposableInstanceTracker.RemoveInstance(this);
 
-            FixedBlock8A* p = _t;
+            NgObjectRef* p = _t;
             // The field is cleared before the native free, so a second Release finds null and
             // frees nothing.
             _t = null;
@@ -80,7 +80,7 @@ namespace SmartMovie
             return Module1.ccm((vfcore.CPRTObject*)Other._t);
         }
 
-        public unsafe FixedBlock8A* GetHandle()
+        public unsafe NgObjectRef* GetHandle()
         {
             return _t;
         }

@@ -61,7 +61,7 @@ namespace SmartMovie
         /// the rectangle is applied in the resized _width and _height. Blanking also happens before
         /// the copy, so _data includes it.
         /// </summary>
-        public unsafe void SetSample(DyObjectHandle* piRS, PlayerAdditionContentParameter pacp, int maxSize)
+        public unsafe void SetSample(SampleObjectHandle* piRS, PlayerAdditionContentParameter pacp, int maxSize)
         {
             ReadSample(piRS);
             ResizeBuf(maxSize, false);
@@ -84,7 +84,7 @@ namespace SmartMovie
         /// Reads the native sample into the buffer, growing the buffer and the managed copy to
         /// its size.
         /// </summary>
-        unsafe private void ReadSample(DyObjectHandle* piRS)
+        unsafe private void ReadSample(SampleObjectHandle* piRS)
         {
             EngineSample sample = piRS->Object;
             _width = sample.Width;
@@ -403,7 +403,7 @@ namespace SmartMovie
 
         unsafe private void ReleasePlayee()
         {
-            Module1.ReleaseEvObject((EvObjectHandle*)_playee);
+            Module1.ReleasePlayeeObject((PlayeeObjectHandle*)_playee);
             Module1.delete(_playee, 8UL);
             _playee = null;
         }
@@ -450,7 +450,7 @@ namespace SmartMovie
         /// </summary>
         unsafe private void RefreshSample(bool played)
         {
-            DyObjectHandle* sample = Module1.NewHandle<DyObjectHandle>();
+            SampleObjectHandle* sample = Module1.NewHandle<SampleObjectHandle>();
             sip.play.PlayeeBasic.GetSample_(_playee, sample);
             if (_curSample == null || _docChanged || sample->Object.Frame != _curSample.Frame)
             {
@@ -461,7 +461,7 @@ namespace SmartMovie
                 _curSample = current;
                 raise_CurSampleChanged(this, EventArgs.Empty);
             }
-            Module1.ResetDyObject(sample);
+            Module1.ResetSampleObject(sample);
             Module1.delete(sample, 8UL);
         }
 

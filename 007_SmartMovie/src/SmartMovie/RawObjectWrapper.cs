@@ -29,7 +29,7 @@ namespace SmartMovie
 
 		private unsafe void _SetObject(vfcore.NativeObject* pObj)
 		{
-			_pInterface.op_Assign((vfcore.CqObjectHandle*)pObj);
+			_pInterface.op_Assign((vfcore.RawClipObjectHandle*)pObj);
 			GC.KeepAlive(this);
 		}
 
@@ -39,7 +39,7 @@ namespace SmartMovie
 		public virtual unsafe bool IsAssignable(vfcore.NativeObject* pObj)
 		{
 			using (NativeClipHandle test = new NativeClipHandle()) {
-				test.op_Assign((vfcore.CqObjectHandle*)pObj);
+				test.op_Assign((vfcore.RawClipObjectHandle*)pObj);
 				return test;
 			}
 		}

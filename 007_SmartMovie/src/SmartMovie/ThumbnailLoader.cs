@@ -62,15 +62,15 @@ namespace SmartMovie
                     return false;
                 }
                 Playee* playee = sip.play.PlayeeBasic.OpenFile_(record.FullPath, ThumbWidth, ThumbHeight);
-                DyObjectHandle* frame = Module1.NewHandle<DyObjectHandle>();
+                SampleObjectHandle* frame = Module1.NewHandle<SampleObjectHandle>();
                 sip.play.PlayeeBasic.GetSample_(playee, frame);
                 NGSample sample = new NGSample();
                 sample.SetSample(frame, null, ThumbWidth);
                 _thumbs[str.RecordID] = sample;
-                Module1.ResetDyObject(frame);
+                Module1.ResetSampleObject(frame);
                 Module1.delete(frame, 8UL);
                 sip.play.PlayeeBasic.Close_(playee);
-                Module1.ReleaseEvObject((EvObjectHandle*)playee);
+                Module1.ReleasePlayeeObject((PlayeeObjectHandle*)playee);
                 Module1.delete(playee, 8UL);
                 return true;
             }

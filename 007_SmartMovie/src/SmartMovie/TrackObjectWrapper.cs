@@ -24,7 +24,7 @@ public partial class TrackObjectWrapper : IRTObjectWrapper, IDisposable {
 	}
 
 	private unsafe void _SetObject(NativeObject* pObj) {
-		_pInterface.op_Assign((DeObjectHandle*)pObj);
+		_pInterface.op_Assign((TrackObjectHandle*)pObj);
 		GC.KeepAlive(this);
 	}
 
@@ -34,7 +34,7 @@ public partial class TrackObjectWrapper : IRTObjectWrapper, IDisposable {
 	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual unsafe bool IsAssignable(NativeObject* pObj) {
 		using (NativeTrackHandle test = new NativeTrackHandle()) {
-			test.op_Assign((DeObjectHandle*)pObj);
+			test.op_Assign((TrackObjectHandle*)pObj);
 			return test;
 		}
 	}
