@@ -24,17 +24,17 @@ internal partial class Module1
       aqv(notificationWrapper, dwReason, lpParam);
     }
 
-    internal static unsafe void ReleaseObjectMemory(ObjectMemoryHandle* d) => cbz((CPObjectMemory*) d);
+    internal static unsafe void ReleaseObjectMemory(ObjectMemoryHandle* d) => ReleaseCPObjectMemory((CPObjectMemory*) d);
 
     internal static unsafe ObjectMemoryHandle* AssignObjectMemory(
       ObjectMemoryHandle* d,
       ObjectMemoryHandle* other)
     {
-      cbx((CPObjectMemory*) d, (CPObjectMemory*) other);
+      AssignCPObjectMemory((CPObjectMemory*) d, (CPObjectMemory*) other);
       return d;
     }
 
-    internal static unsafe void ReleaseRtObjectRef(RtObjectRef* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseRtObjectRef(RtObjectRef* d) => ReleaseCPRTObject((CPRTObject*) d);
 
     /// <summary>
     /// Always releases the held memory. Bit 0 of flags also frees the 8-byte handle itself. The
@@ -50,34 +50,34 @@ internal partial class Module1
 
     internal static unsafe ObjectMemoryHandle* ResetObjectMemory(ObjectMemoryHandle* d)
     {
-      cbt((CPObjectMemory*) d);
+      ResetCPObjectMemory((CPObjectMemory*) d);
       return d;
     }
 
     internal static unsafe CNGDocument* ResolveNgDocument(ObjectMemoryHandle* d)
     {
-      return arg(d);
+      return AsCNGDocument(d);
     }
 
     /// <summary>
-    /// Identical to ResolveNgDocument. Both return what arg gives for the handle.
+    /// Identical to ResolveNgDocument. Both return what AsCNGDocument gives for the handle.
     /// </summary>
     internal static unsafe CNGDocument* ResolveNgDocumentAlt(ObjectMemoryHandle* d)
     {
-      return arg(d);
+      return AsCNGDocument(d);
     }
 
-    internal static unsafe void ReleaseBjObject(void* pObject, ulong sSizeObject) => ari((BjObjectHandle*) pObject);
+    internal static unsafe void ReleaseBjObject(void* pObject, ulong sSizeObject) => ReleaseBjObjectHandle((BjObjectHandle*) pObject);
 
     internal static unsafe void AssignBjObject(
       void* pObject,
       void* pOther,
       ulong sSizeObject)
     {
-      ari((BjObjectHandle*) pObject, (BjObjectHandle*) pOther);
+      AssignBjObjectHandle((BjObjectHandle*) pObject, (BjObjectHandle*) pOther);
     }
 
-    internal static unsafe void ReleaseNgDocument(void* pObject, ulong sSizeObject) => cbn((CNGDocument*) pObject);
+    internal static unsafe void ReleaseNgDocument(void* pObject, ulong sSizeObject) => ReleaseCNGDocument((CNGDocument*) pObject);
 
     internal static unsafe void InitObjectAllocator()
     {
@@ -107,28 +107,28 @@ internal partial class Module1
 
     internal static unsafe void FreeRtiAllocation(CCPRTIAllocator.CCPRTINewDelete* d, void* p) => ccr(nv, p);
 
-    internal static unsafe void ReleaseRtObjectWrapper(NativeObject* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseRtObjectWrapper(NativeObject* d) => ReleaseCPRTObject((CPRTObject*) d);
 
-    internal static unsafe void ReleaseRawClipObject(RawClipObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseRawClipObject(RawClipObjectHandle* d) => ReleaseCPRTObject((CPRTObject*) d);
 
     internal static unsafe NativeObject* ResetRtObjectWrapper(NativeObject* d)
     {
-      cbs((CPRTObject*) d);
+      ResetCPRTObject((CPRTObject*) d);
       return d;
     }
 
     internal static unsafe CRTObject* GetCrtObject(NativeObject* d)
     {
-      return ccv((CPRTObject*) d);
+      return AsCRTObject((CPRTObject*) d);
     }
 
     internal static unsafe NativeObject* AssignRtObjectWrapper(NativeObject* d, NativeObject* other)
     {
-      cbq((CPRTObject*) d, (CPRTObject*) other);
+      AssignCPRTObject((CPRTObject*) d, (CPRTObject*) other);
       return d;
     }
 
-    internal static unsafe void ReleaseExternalMediaObject(ExternalMediaObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseExternalMediaObject(ExternalMediaObjectHandle* d) => ReleaseCPRTObject((CPRTObject*) d);
 
     /// <summary>
     /// The placement form of delete does nothing, because placement new does not allocate.
@@ -142,7 +142,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* PlacementNew(ulong __unnamed000, void* _Where, m.__clr_placement_new_t __unnamed002) => _Where;
 
-    internal static unsafe void ReleaseTrackObject(TrackObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseTrackObject(TrackObjectHandle* d) => ReleaseCPRTObject((CPRTObject*) d);
 
     /// <summary>
     /// Any value not listed, including unknown future states, maps to PLAYER_LOADING.
@@ -174,31 +174,31 @@ internal partial class Module1
       return playerStatus;
     }
 
-    internal static unsafe void ReleaseNgObjectRef(NgObjectRef* d) => cbl((CPNGObject*) d);
+    internal static unsafe void ReleaseNgObjectRef(NgObjectRef* d) => ReleaseCPNGObject((CPNGObject*) d);
 
     internal static unsafe NgObjectRef* ResetNgObjectRef(NgObjectRef* d)
     {
-      cbu((CPNGObject*) d);
+      ResetCPNGObject((CPNGObject*) d);
       return d;
     }
 
-    internal static unsafe void ReleaseBvObject(FixedBlock8B* d) => cbl((CPNGObject*) d);
+    internal static unsafe void ReleaseBvObject(FixedBlock8B* d) => ReleaseCPNGObject((CPNGObject*) d);
 
-    internal static unsafe void ReleaseEnObject(EnObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseEnObject(EnObjectHandle* d) => ReleaseCPRTObject((CPRTObject*) d);
 
-    internal static unsafe void ReleaseEoObject(EoObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseEoObject(EoObjectHandle* d) => ReleaseCPRTObject((CPRTObject*) d);
 
-    internal static unsafe void ReleaseEpObject(FixedBlock8C* d) => cbl((CPNGObject*) d);
+    internal static unsafe void ReleaseEpObject(FixedBlock8C* d) => ReleaseCPNGObject((CPNGObject*) d);
 
     internal static unsafe SampleObjectHandle* ResetSampleObject(SampleObjectHandle* d)
     {
-      att((SampleSlot*) d);
+      ReleaseSampleSlot((SampleSlot*) d);
       return d;
     }
 
-    internal static unsafe void ReleaseBwObject(BwObjectHandle* d) => cby((CPRTObject*) d);
+    internal static unsafe void ReleaseBwObject(BwObjectHandle* d) => ReleaseCPRTObject((CPRTObject*) d);
 
-    internal static unsafe void ReleaseEuObject(EuObjectHandle* d) => awi((FlObjectHandle*) d);
+    internal static unsafe void ReleaseEuObject(EuObjectHandle* d) => ReleaseFlObjectHandle((FlObjectHandle*) d);
 
     /// <summary>
     /// Returns true to continue and false when a listener set IsCancel. RemainFiles is count minus

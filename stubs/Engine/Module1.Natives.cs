@@ -1,9 +1,9 @@
 // Stands in for Module1's native functions of the engine behind folder 007 (the database's are in
 // Database*.cs). Every handle is an 8-byte slot from the native heap that holds a GCHandle
 // of an engine object (EngineObjects.cs) or is zero: allocating gives an empty slot, assigning
-// copies the reference (a typed assign such as asn, the sequence interface, stays empty when the
-// object does not have that interface), releasing and resetting empty the slot, and the short
-// release names of the handle classes also free the slot. Object paths are slots holding a list of
+// copies the reference (a typed assign such as AssignRtObjectRef, the sequence interface, stays empty when the
+// object does not have that interface), releasing and resetting empty the slot, and the Delete
+// functions of the handle classes also free the slot. Object paths are slots holding a list of
 // ids. The allocators are fixed-size tags over the same heap.
 using System;
 using System.Collections.Generic;
@@ -65,48 +65,48 @@ internal partial class Module1
 
     #region Handles
 
-    internal static unsafe NativeObject* ase() => NewHandle<NativeObject>();
-    internal static unsafe RawClipObjectHandle* asg() => NewHandle<RawClipObjectHandle>();
-    internal static unsafe ExternalMediaObjectHandle* asl() => NewHandle<ExternalMediaObjectHandle>();
-    internal static unsafe RtObjectRef* aso() => NewHandle<RtObjectRef>();
-    internal static unsafe TrackObjectHandle* ast() => NewHandle<TrackObjectHandle>();
-    internal static unsafe NgObjectRef* ata() => NewHandle<NgObjectRef>();
+    internal static unsafe NativeObject* NewRtObjectWrapper() => NewHandle<NativeObject>();
+    internal static unsafe RawClipObjectHandle* NewRawClipObjectHandle() => NewHandle<RawClipObjectHandle>();
+    internal static unsafe ExternalMediaObjectHandle* NewExternalMediaObjectHandle() => NewHandle<ExternalMediaObjectHandle>();
+    internal static unsafe RtObjectRef* NewRtObjectRef() => NewHandle<RtObjectRef>();
+    internal static unsafe TrackObjectHandle* NewTrackObjectHandle() => NewHandle<TrackObjectHandle>();
+    internal static unsafe NgObjectRef* NewNgObjectRef() => NewHandle<NgObjectRef>();
 
-    internal static unsafe void asf(NativeObject* p) { ReleaseRtObjectWrapper(p); delete(p, 8UL); }
-    internal static unsafe void ash(RawClipObjectHandle* p) { ReleaseRawClipObject(p); delete(p, 8UL); }
-    internal static unsafe void asm(ExternalMediaObjectHandle* p) { ReleaseExternalMediaObject(p); delete(p, 8UL); }
-    internal static unsafe void asp(RtObjectRef* p) { ReleaseRtObjectRef(p); delete(p, 8UL); }
-    internal static unsafe void asu(TrackObjectHandle* p) { ReleaseTrackObject(p); delete(p, 8UL); }
-    internal static unsafe void atb(NgObjectRef* p) { ReleaseNgObjectRef(p); delete(p, 8UL); }
+    internal static unsafe void DeleteRtObjectWrapper(NativeObject* p) { ReleaseRtObjectWrapper(p); delete(p, 8UL); }
+    internal static unsafe void DeleteRawClipObjectHandle(RawClipObjectHandle* p) { ReleaseRawClipObject(p); delete(p, 8UL); }
+    internal static unsafe void DeleteExternalMediaObjectHandle(ExternalMediaObjectHandle* p) { ReleaseExternalMediaObject(p); delete(p, 8UL); }
+    internal static unsafe void DeleteRtObjectRef(RtObjectRef* p) { ReleaseRtObjectRef(p); delete(p, 8UL); }
+    internal static unsafe void DeleteTrackObjectHandle(TrackObjectHandle* p) { ReleaseTrackObject(p); delete(p, 8UL); }
+    internal static unsafe void DeleteNgObjectRef(NgObjectRef* p) { ReleaseNgObjectRef(p); delete(p, 8UL); }
 
-    internal static unsafe void asn(RtObjectRef* p, RtObjectRef* other) => Assign<EngineSequence>(p, other);
-    internal static unsafe void ass(TrackObjectHandle* p, TrackObjectHandle* other) => Assign<EngineTrack>(p, other);
-    internal static unsafe void asc(RawClipObjectHandle* p, RawClipObjectHandle* other) => Assign<EngineClip>(p, other);
-    internal static unsafe void ask(ExternalMediaObjectHandle* p, ExternalMediaObjectHandle* other) => Assign<EngineClip>(p, other);
-    internal static unsafe void asz(NgObjectRef* p, CPRTObject* other) => Assign<object>(p, other);
-    internal static unsafe void cbq(CPRTObject* p, CPRTObject* other) => Assign<object>(p, other);
-    internal static unsafe void cbx(CPObjectMemory* p, CPObjectMemory* other) => Assign<object>(p, other);
-    internal static unsafe void ari(BjObjectHandle* p, BjObjectHandle* other) => Assign<object>(p, other);
+    internal static unsafe void AssignRtObjectRef(RtObjectRef* p, RtObjectRef* other) => Assign<EngineSequence>(p, other);
+    internal static unsafe void AssignTrackObject(TrackObjectHandle* p, TrackObjectHandle* other) => Assign<EngineTrack>(p, other);
+    internal static unsafe void AssignRawClipObject(RawClipObjectHandle* p, RawClipObjectHandle* other) => Assign<EngineClip>(p, other);
+    internal static unsafe void AssignExternalMediaObject(ExternalMediaObjectHandle* p, ExternalMediaObjectHandle* other) => Assign<EngineClip>(p, other);
+    internal static unsafe void AssignNgObjectRef(NgObjectRef* p, CPRTObject* other) => Assign<object>(p, other);
+    internal static unsafe void AssignCPRTObject(CPRTObject* p, CPRTObject* other) => Assign<object>(p, other);
+    internal static unsafe void AssignCPObjectMemory(CPObjectMemory* p, CPObjectMemory* other) => Assign<object>(p, other);
+    internal static unsafe void AssignBjObjectHandle(BjObjectHandle* p, BjObjectHandle* other) => Assign<object>(p, other);
 
-    internal static unsafe void cby(CPRTObject* p) => Release(p);
-    internal static unsafe void cbs(CPRTObject* p) => Release(p);
-    internal static unsafe void cbz(CPObjectMemory* p) => Release(p);
-    internal static unsafe void cbt(CPObjectMemory* p) => Release(p);
-    internal static unsafe void cbl(CPNGObject* p) => Release(p);
-    internal static unsafe void cbu(CPNGObject* p) => Release(p);
-    internal static unsafe void cbn(CNGDocument* p) => Release(p);
-    internal static unsafe void ari(BjObjectHandle* p) => Release(p);
-    internal static unsafe void att(SampleSlot* p) => Release(p);
-    internal static unsafe void awi(FlObjectHandle* p) => Release(p);
+    internal static unsafe void ReleaseCPRTObject(CPRTObject* p) => Release(p);
+    internal static unsafe void ResetCPRTObject(CPRTObject* p) => Release(p);
+    internal static unsafe void ReleaseCPObjectMemory(CPObjectMemory* p) => Release(p);
+    internal static unsafe void ResetCPObjectMemory(CPObjectMemory* p) => Release(p);
+    internal static unsafe void ReleaseCPNGObject(CPNGObject* p) => Release(p);
+    internal static unsafe void ResetCPNGObject(CPNGObject* p) => Release(p);
+    internal static unsafe void ReleaseCNGDocument(CNGDocument* p) => Release(p);
+    internal static unsafe void ReleaseBjObjectHandle(BjObjectHandle* p) => Release(p);
+    internal static unsafe void ReleaseSampleSlot(SampleSlot* p) => Release(p);
+    internal static unsafe void ReleaseFlObjectHandle(FlObjectHandle* p) => Release(p);
     internal static unsafe void ReleasePlayerSlot(PlayerSlot* p) => Release(p);
 
     /// <summary>True when the handle holds an object.</summary>
-    internal static unsafe bool ccm(CPRTObject* p) => Target(p) != null;
+    internal static unsafe bool HoldsObject(CPRTObject* p) => Target(p) != null;
 
-    internal static unsafe CRTObject* ccv(CPRTObject* p) => Target(p) == null ? null : (CRTObject*)p;
+    internal static unsafe CRTObject* AsCRTObject(CPRTObject* p) => Target(p) == null ? null : (CRTObject*)p;
 
     /// <summary>The document the memory object holds, or null.</summary>
-    internal static unsafe CNGDocument* arg(ObjectMemoryHandle* p) => Target(p) is EngineDocument ? (CNGDocument*)p : null;
+    internal static unsafe CNGDocument* AsCNGDocument(ObjectMemoryHandle* p) => Target(p) is EngineDocument ? (CNGDocument*)p : null;
 
     /// <summary>True when the object's class, or a class it derives from, has the GUID.</summary>
     internal static unsafe bool IsObjectKindOf(CRTObject* p, _GUID* classId)

@@ -17,7 +17,7 @@ namespace SmartMovie
 			DisposableInstanceTracker.AddInstance(this);
 			// Registered with the tracker before the native allocation, so the tracker also knows
 			// about an instance whose allocation fails.
-			_t = Module1.asg();
+			_t = Module1.NewRawClipObjectHandle();
 			// Keeps this object reachable until the native call has returned.
 			GC.KeepAlive(this);
 		}
@@ -40,7 +40,7 @@ namespace SmartMovie
 			vfcore.RawClipObjectHandle* pointer = _t;
 			_t = null;
 			if (pointer != null) {
-				Module1.ash(pointer);
+				Module1.DeleteRawClipObjectHandle(pointer);
 			}
 			GC.KeepAlive(this);
 		}
@@ -49,7 +49,7 @@ namespace SmartMovie
 		{
 			// The pointer is assigned through the native call rather than by replacing _t, so the
 			// handle keeps the same owned pointer.
-			Module1.asc(GetPointer(), pT);
+			Module1.AssignRawClipObject(GetPointer(), pT);
 			GC.KeepAlive(this);
 			return this;
 		}
@@ -58,7 +58,7 @@ namespace SmartMovie
 		{
 			// Throws NullReferenceException when Other is null. False once the handle has been
 			// released or the native check fails.
-			if (Other._t != null && Module1.ccm((vfcore.CPRTObject*)Other._t)) {
+			if (Other._t != null && Module1.HoldsObject((vfcore.CPRTObject*)Other._t)) {
 				return true;
 			}
 			return false;

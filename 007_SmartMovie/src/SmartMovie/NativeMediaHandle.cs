@@ -17,7 +17,7 @@ namespace SmartMovie
 			DisposableInstanceTracker.AddInstance(this);
 			// Registered with the tracker before the native allocation, so the tracker also knows
 			// about an instance whose allocation fails.
-			_t = Module1.asl();
+			_t = Module1.NewExternalMediaObjectHandle();
 			GC.KeepAlive(this);
 		}
 
@@ -39,7 +39,7 @@ namespace SmartMovie
 			vfcore.ExternalMediaObjectHandle* pointer = _t;
 			_t = null;
 			if (pointer != null) {
-				Module1.asm(pointer);
+				Module1.DeleteExternalMediaObjectHandle(pointer);
 			}
 			GC.KeepAlive(this);
 		}
@@ -47,7 +47,7 @@ namespace SmartMovie
 		public unsafe NativeMediaHandle op_Assign(vfcore.ExternalMediaObjectHandle* pT)
 		{
 			// The pointer is assigned through the native call rather than by replacing _t.
-			Module1.ask(GetPointer(), pT);
+			Module1.AssignExternalMediaObject(GetPointer(), pT);
 			GC.KeepAlive(this);
 			return this;
 		}
@@ -56,7 +56,7 @@ namespace SmartMovie
 		{
 			// Throws NullReferenceException when Other is null. False once the handle has been
 			// released or the native check fails.
-			if (Other._t != null && Module1.ccm((vfcore.CPRTObject*)Other._t)) {
+			if (Other._t != null && Module1.HoldsObject((vfcore.CPRTObject*)Other._t)) {
 				return true;
 			}
 			return false;

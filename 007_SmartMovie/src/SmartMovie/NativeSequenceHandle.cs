@@ -15,7 +15,7 @@ public class NativeSequenceHandle : CDisposableInstance, IDisposable {
 
 	public unsafe NativeSequenceHandle() {
 		DisposableInstanceTracker.AddInstance(this);
-		_t = Module1.aso();
+		_t = Module1.NewRtObjectRef();
 		// Keeps this instance reachable until the native allocation has been stored in _t.
 		GC.KeepAlive(this);
 	}
@@ -27,23 +27,23 @@ public class NativeSequenceHandle : CDisposableInstance, IDisposable {
 	private unsafe void ReleaseHandle() {
 		DisposableInstanceTracker.RemoveInstance(this);
 		// The field is cleared before the native release, so a repeated Dispose finds null and
-		// skips asp.
+		// skips DeleteRtObjectRef.
 		RtObjectRef* t = _t;
 		_t = null;
-		if (t != null) Module1.asp(t);
+		if (t != null) Module1.DeleteRtObjectRef(t);
 		GC.KeepAlive(this);
 	}
 
 	[SpecialName]
 	public unsafe NativeSequenceHandle op_Assign(RtObjectRef* pT) {
-		Module1.asn(GetPointer(), pT);
+		Module1.AssignRtObjectRef(GetPointer(), pT);
 		GC.KeepAlive(this);
 		return this;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static unsafe implicit operator bool(NativeSequenceHandle Other) {
-		return Other._t != null && Module1.ccm((CPRTObject*)Other._t);
+		return Other._t != null && Module1.HoldsObject((CPRTObject*)Other._t);
 	}
 
 	public unsafe RtObjectRef* GetPointer() {

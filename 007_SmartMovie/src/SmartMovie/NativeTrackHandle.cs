@@ -14,7 +14,7 @@ public class NativeTrackHandle : CDisposableInstance, IDisposable {
 
 	public unsafe NativeTrackHandle() {
 		DisposableInstanceTracker.AddInstance(this);
-		_t = Module1.ast();
+		_t = Module1.NewTrackObjectHandle();
 		// Keeps this instance reachable until the native allocation has been stored in _t.
 		GC.KeepAlive(this);
 	}
@@ -28,20 +28,20 @@ public class NativeTrackHandle : CDisposableInstance, IDisposable {
 		// The pointer is taken and the field nulled first, so a second release does nothing.
 		TrackObjectHandle* t = _t;
 		_t = null;
-		if (t != null) Module1.asu(t);
+		if (t != null) Module1.DeleteTrackObjectHandle(t);
 		GC.KeepAlive(this);
 	}
 
 	[SpecialName]
 	public unsafe NativeTrackHandle op_Assign(TrackObjectHandle* pT) {
-		Module1.ass(GetPointer(), pT);
+		Module1.AssignTrackObject(GetPointer(), pT);
 		GC.KeepAlive(this);
 		return this;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static unsafe implicit operator bool(NativeTrackHandle Other) {
-		return Other._t != null && Module1.ccm((CPRTObject*)Other._t);
+		return Other._t != null && Module1.HoldsObject((CPRTObject*)Other._t);
 	}
 
 	public unsafe TrackObjectHandle* GetPointer() {

@@ -37,7 +37,7 @@ namespace SmartMovie
             // The instance is registered before the native block is allocated, and Release
             // unregisters it, so the tracker pairs one AddInstance with one RemoveInstance.
             DisposableInstanceTracker.AddInstance(this);
-            _t = Module1.ata();
+            _t = Module1.NewNgObjectRef();
             GC.KeepAlive(this);
         }
 
@@ -56,7 +56,7 @@ namespace SmartMovie
             _t = null;
             if (p != null)
             {
-                Module1.atb(p);
+                Module1.DeleteNgObjectRef(p);
             }
             // KeepAlive keeps this object from being finalized while the native call above still
             // uses its pointer.
@@ -67,7 +67,7 @@ namespace SmartMovie
         {
             // This writes into the existing native handle in place, so _t keeps pointing at the
             // same block.
-            Module1.asz(GetHandle(), (vfcore.CPRTObject*)Other);
+            Module1.AssignNgObjectRef(GetHandle(), (vfcore.CPRTObject*)Other);
             GC.KeepAlive(this);
             return this;
         }
@@ -77,7 +77,7 @@ namespace SmartMovie
         {
             // This reads Other._t directly, so a null Other throws, and a released handle passes a
             // null pointer to native code.
-            return Module1.ccm((vfcore.CPRTObject*)Other._t);
+            return Module1.HoldsObject((vfcore.CPRTObject*)Other._t);
         }
 
         public unsafe NgObjectRef* GetHandle()

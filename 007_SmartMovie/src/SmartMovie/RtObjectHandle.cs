@@ -14,7 +14,7 @@ namespace SmartMovie
         public unsafe RtObjectHandle()
         {
             DisposableInstanceTracker.AddInstance(this);
-            _t = Module1.ase();
+            _t = Module1.NewRtObjectWrapper();
             GC.KeepAlive(this);
         }
         private void Dtor()
@@ -30,7 +30,7 @@ namespace SmartMovie
             _t = null;
             if (p != null)
             {
-                Module1.asf(p);
+                Module1.DeleteRtObjectWrapper(p);
             }
             GC.KeepAlive(this);
         }
@@ -74,7 +74,7 @@ namespace SmartMovie
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe implicit operator bool(RtObjectHandle Other)
         {
-            return Module1.ccm((vfcore.CPRTObject*)Other._t);
+            return Module1.HoldsObject((vfcore.CPRTObject*)Other._t);
         }
 
         public unsafe NativeObject* GetHandle()
