@@ -81,31 +81,31 @@ internal partial class Module1
 
     internal static unsafe void InitObjectAllocator()
     {
-      oh = cct(8UL);
+      ObjectAllocator = NewFixedAllocator(8UL);
     }
 
-    internal static unsafe void FreeObjectAllocation(CCPRTObjectAllocator.CCPRTObjectNewDelete* d, void* p) => ccr(oh, p);
+    internal static unsafe void FreeObjectAllocation(CCPRTObjectAllocator.CCPRTObjectNewDelete* d, void* p) => FreeAllocation(ObjectAllocator, p);
 
     internal static unsafe void InitRtoAllocator()
     {
-      od = cct(8UL);
+      RtoAllocator = NewFixedAllocator(8UL);
     }
 
-    internal static unsafe void FreeRtoAllocation(CCPRTOAllocator.CCPRTONewDelete* d, void* p) => ccr(od, p);
+    internal static unsafe void FreeRtoAllocation(CCPRTOAllocator.CCPRTONewDelete* d, void* p) => FreeAllocation(RtoAllocator, p);
 
     internal static unsafe void InitNgoAllocator()
     {
-      nz = cct(8UL);
+      NgoAllocator = NewFixedAllocator(8UL);
     }
 
-    internal static unsafe void FreeNgoAllocation(CCPNGOAllocator.CCPNGONewDelete* d, void* p) => ccr(nz, p);
+    internal static unsafe void FreeNgoAllocation(CCPNGOAllocator.CCPNGONewDelete* d, void* p) => FreeAllocation(NgoAllocator, p);
 
     internal static unsafe void InitRtiAllocator()
     {
-      nv = cct(16UL);
+      RtiAllocator = NewFixedAllocator(16UL);
     }
 
-    internal static unsafe void FreeRtiAllocation(CCPRTIAllocator.CCPRTINewDelete* d, void* p) => ccr(nv, p);
+    internal static unsafe void FreeRtiAllocation(CCPRTIAllocator.CCPRTINewDelete* d, void* p) => FreeAllocation(RtiAllocator, p);
 
     internal static unsafe void ReleaseRtObjectWrapper(NativeObject* d) => ReleaseCPRTObject((CPRTObject*) d);
 

@@ -14,10 +14,10 @@ using vfcore;
 
 internal partial class Module1
 {
-    internal static unsafe void* oh;
-    internal static unsafe void* od;
-    internal static unsafe void* nz;
-    internal static unsafe void* nv;
+    internal static unsafe void* ObjectAllocator;
+    internal static unsafe void* RtoAllocator;
+    internal static unsafe void* NgoAllocator;
+    internal static unsafe void* RtiAllocator;
     /// <summary>The LCID the engine's texts follow.</summary>
     internal static int UILanguage;
 
@@ -127,14 +127,14 @@ internal partial class Module1
     #region Allocators, memory, time
 
     /// <summary>A fixed-size allocator: a tag holding the block size.</summary>
-    internal static unsafe void* cct(ulong blockSize)
+    internal static unsafe void* NewFixedAllocator(ulong blockSize)
     {
         ulong* allocator = (ulong*)Marshal.AllocHGlobal(8);
         *allocator = blockSize;
         return allocator;
     }
 
-    internal static unsafe void ccr(void* allocator, void* p) => Marshal.FreeHGlobal((IntPtr)p);
+    internal static unsafe void FreeAllocation(void* allocator, void* p) => Marshal.FreeHGlobal((IntPtr)p);
 
     internal static unsafe void cfx(void* p) => Marshal.FreeHGlobal((IntPtr)p);
 
