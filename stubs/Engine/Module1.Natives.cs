@@ -136,15 +136,15 @@ internal partial class Module1
 
     internal static unsafe void FreeAllocation(void* allocator, void* p) => Marshal.FreeHGlobal((IntPtr)p);
 
-    internal static unsafe void cfx(void* p) => Marshal.FreeHGlobal((IntPtr)p);
+    internal static unsafe void FreeMemory(void* p) => Marshal.FreeHGlobal((IntPtr)p);
 
-    internal static unsafe void cgo(CXMLObject* p) => *(long*)p = 0;
+    internal static unsafe void InitCXMLObject(CXMLObject* p) => *(long*)p = 0;
 
     internal static void SetUILanguage(int lcid) => UILanguage = lcid;
 
-    internal static unsafe bool cdz(mtime* t) => !double.IsNaN(t->Value);
+    internal static unsafe bool IsTimeAssigned(mtime* t) => !double.IsNaN(t->Value);
 
-    internal static unsafe double cdy(mtime* t) => t->Value;
+    internal static unsafe double GetTimeSeconds(mtime* t) => t->Value;
 
     #endregion
 
@@ -237,7 +237,7 @@ internal partial class Module1
     }
 
     /// <summary>Stops the renderer and empties the handle; bit 0 of flags also frees it.</summary>
-    internal static unsafe void bln(ExporterWrapper* exporter, uint flags)
+    internal static unsafe void FreeExporter(ExporterWrapper* exporter, uint flags)
     {
         exporter->Object?.Stop();
         Release(exporter);

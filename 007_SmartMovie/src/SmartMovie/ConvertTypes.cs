@@ -6,8 +6,8 @@ namespace SmartMovie {
   public unsafe class ConvertTypes {
 
     unsafe public static MTime To_MTime(vfcore.mtime *t) {
-      if (Module1.cdz(t)) {
-        return new MTime(Module1.cdy(t));
+      if (Module1.IsTimeAssigned(t)) {
+        return new MTime(Module1.GetTimeSeconds(t));
       }
       else {
         // Returned whenever the check on the native value fails, instead of a converted time.

@@ -117,7 +117,7 @@ namespace SmartMovie
                     {
                         // The exporter pointer is released under the lock and the field is
                         // cleared, so a second Close finds null and releases nothing.
-                        Module1.bln(exporter, 1U);
+                        Module1.FreeExporter(exporter, 1U);
                     }
                     _iExporter = null;
                 }

@@ -36,7 +36,7 @@ namespace msclr.interop {
     }
 
     private unsafe void Release() {
-      Module1.cfx((void*)_ptr);
+      Module1.FreeMemory((void*)_ptr);
       // Keeps this instance reachable until the native release returns, so its finalizer cannot
       // run during the release.
       GC.KeepAlive(this);

@@ -16,7 +16,7 @@ namespace vfcore
         {
             // The pointer is passed straight to native code, so the struct must stay pinned or on
             // the stack for the length of the call.
-            Module1.cgo(obj);
+            Module1.InitCXMLObject(obj);
         }
     }
 }
