@@ -21,7 +21,7 @@ internal partial class Module1
 
     internal static unsafe void ForwardAssetDbNotification(AssetDbNotificationWrapper* notificationWrapper, uint dwReason, void* lpParam)
     {
-      aqv(notificationWrapper, dwReason, lpParam);
+      HandleAssetDbNotification(notificationWrapper, dwReason, lpParam);
     }
 
     internal static unsafe void ReleaseObjectMemory(ObjectMemoryHandle* d) => ReleaseCPObjectMemory((CPObjectMemory*) d);

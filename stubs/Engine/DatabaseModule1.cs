@@ -1,6 +1,6 @@
 // Stands in for the native engine's array of record ids (vfcore.CPUIntArray with its bases
 // CPMemory and CPDynArray) that ResultsArray wraps, Module1's native functions on it, and the
-// native end of the database notifications (aqv). An array's items are a managed list held
+// native end of the database notifications (HandleAssetDbNotification). An array's items are a managed list held
 // through a GC handle.
 using System;
 using System.Collections.Generic;
@@ -45,29 +45,29 @@ internal partial class Module1
         Marshal.FreeHGlobal((IntPtr)array);
     }
 
-    internal static unsafe void clg(vfcore.CPUIntArray* d, vfcore.CPUIntArray* src)
+    internal static unsafe void CopyUIntArray(vfcore.CPUIntArray* d, vfcore.CPUIntArray* src)
     {
         List<uint> items = Items(d);
         items.Clear();
         items.AddRange(Items(src));
     }
 
-    internal static unsafe void clk(vfcore.CPMemory* d) => Items(d).Clear();
+    internal static unsafe void ClearMemory(vfcore.CPMemory* d) => Items(d).Clear();
 
-    internal static unsafe void cli(vfcore.CPDynArray* d, uint index) => Items(d).RemoveAt((int)index);
+    internal static unsafe void RemoveDynArrayItem(vfcore.CPDynArray* d, uint index) => Items(d).RemoveAt((int)index);
 
-    internal static unsafe void clh(vfcore.CPUIntArray* d, uint index, uint value) => Items(d).Insert((int)index, value);
+    internal static unsafe void InsertUIntArrayItem(vfcore.CPUIntArray* d, uint index, uint value) => Items(d).Insert((int)index, value);
 
-    internal static unsafe void cfh(vfcore.CPUIntArray* d, uint value) => Items(d).Add(value);
+    internal static unsafe void AddUIntArrayItem(vfcore.CPUIntArray* d, uint value) => Items(d).Add(value);
 
-    internal static unsafe uint cff(vfcore.CPDynArray* d) => (uint)Items(d).Count;
+    internal static unsafe uint GetDynArrayCount(vfcore.CPDynArray* d) => (uint)Items(d).Count;
 
     internal static unsafe uint GetUIntArrayItem(vfcore.CPUIntArray* d, uint index) => Items(d)[(int)index];
 
     /// <summary>
     /// Hands a database notification to the FileCenterAssetDb of the wrapper, as AssetDbChanged.
     /// </summary>
-    internal static unsafe void aqv(AssetDbNotificationWrapper* notificationWrapper, uint dwReason, void* lpParam)
+    internal static unsafe void HandleAssetDbNotification(AssetDbNotificationWrapper* notificationWrapper, uint dwReason, void* lpParam)
     {
         FileCenterAssetDb assetDb = GCHandle.FromIntPtr(notificationWrapper->Target).Target as FileCenterAssetDb;
         assetDb?.RaiseEvent(new AssetDbChangedEventArgs());

@@ -195,7 +195,7 @@ namespace SmartMovie
             }
             foreach (object[] row in rows)
             {
-                global::Module1.cfh(results, (uint)Convert.ToInt64(row[0]));
+                global::Module1.AddUIntArrayItem(results, (uint)Convert.ToInt64(row[0]));
             }
             return true;
         }

@@ -73,7 +73,7 @@ namespace SmartMovie
 
         unsafe public void CopyFrom(vfcore.CPUIntArray* srcArray)
         {
-            global::Module1.clg(this._array, srcArray);
+            global::Module1.CopyUIntArray(this._array, srcArray);
             // Keeps this object reachable until the native call returns, so cleanup through
             // Dispose(false) cannot run while _array is in use.
             GC.KeepAlive(this);
@@ -81,32 +81,32 @@ namespace SmartMovie
 
         unsafe public void CopyFrom(ResultsArray srcArray)
         {
-            global::Module1.clg(this._array, srcArray._array);
+            global::Module1.CopyUIntArray(this._array, srcArray._array);
             GC.KeepAlive(this);
         }
 
         unsafe public void Clear()
         {
-            global::Module1.clk((vfcore.CPMemory*)this._array);
+            global::Module1.ClearMemory((vfcore.CPMemory*)this._array);
             GC.KeepAlive(this);
         }
 
         unsafe public void Delete(int index)
         {
             // A negative index is reinterpreted as a large unsigned value, not rejected here.
-            global::Module1.cli((vfcore.CPDynArray*)this._array, (uint)index);
+            global::Module1.RemoveDynArrayItem((vfcore.CPDynArray*)this._array, (uint)index);
             GC.KeepAlive(this);
         }
 
         unsafe public void Insert(int index, uint recordId)
         {
-            global::Module1.clh(this._array, (uint)index, recordId);
+            global::Module1.InsertUIntArrayItem(this._array, (uint)index, recordId);
             GC.KeepAlive(this);
         }
 
         unsafe public void Add(uint recordId)
         {
-            global::Module1.cfh(this._array, recordId);
+            global::Module1.AddUIntArrayItem(this._array, recordId);
             GC.KeepAlive(this);
         }
 
@@ -126,7 +126,7 @@ namespace SmartMovie
             get
             {
                 // Read from the native array on every access, never cached.
-                uint count = global::Module1.cff((vfcore.CPDynArray*)this._array);
+                uint count = global::Module1.GetDynArrayCount((vfcore.CPDynArray*)this._array);
                 GC.KeepAlive(this);
                 return count;
             }
