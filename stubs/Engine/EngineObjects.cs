@@ -558,8 +558,8 @@ internal class EngineClip : EngineObject
 
     internal override string Name => Path == null ? MediaRef.ToString() : System.IO.Path.GetFileName(Path);
 
-    internal override ObjectType Type => Categories == eSourceCategory.SourceCategory_eyeo && double.IsPositiveInfinity(MediaLength) ? ObjectType.Still
-        : Categories == eSourceCategory.SourceCategory_ashfall ? ObjectType.Audio_Clip : ObjectType.AV_Clip;
+    internal override ObjectType Type => Categories == eSourceCategory.SourceCategory_Video && double.IsPositiveInfinity(MediaLength) ? ObjectType.Still
+        : Categories == eSourceCategory.SourceCategory_Audio ? ObjectType.Audio_Clip : ObjectType.AV_Clip;
 
     internal override object[] SaveState() => new object[] { Parent, RecIn, MarkIn, Duration, Selected };
 

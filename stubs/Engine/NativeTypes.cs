@@ -91,9 +91,9 @@ public enum eObjectChangeType
 [Flags]
 public enum eSourceCategory
 {
-    SourceCategory_eyeo = 0x1,
-    SourceCategory_ashfall = 0x2,
-    SourceCategory_atrendigital = 0x4,
+    SourceCategory_Video = 0x1,
+    SourceCategory_Audio = 0x2,
+    SourceCategory_Virtual = 0x4,
 }
 
 public enum eTrimType

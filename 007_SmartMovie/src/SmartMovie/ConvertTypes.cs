@@ -39,15 +39,15 @@ namespace SmartMovie {
 
       eSourceCategory categoryCombination = 0x00;
       // Only bits 0x1, 0x2 and 0x4 are mapped, and any other bits are dropped. For example, 0x5
-      // maps to eyeo | atrendigital.
+      // maps to Video | Virtual.
       if ((sourceCategories & SourceCategories.Video) == SourceCategories.Video) {
-        categoryCombination |= eSourceCategory.SourceCategory_eyeo;
+        categoryCombination |= eSourceCategory.SourceCategory_Video;
       }
       if ((sourceCategories & SourceCategories.Audio) == SourceCategories.Audio) {
-        categoryCombination |= eSourceCategory.SourceCategory_ashfall;
+        categoryCombination |= eSourceCategory.SourceCategory_Audio;
       }
       if ((sourceCategories & SourceCategories.Virtual) == SourceCategories.Virtual) {
-        categoryCombination |= eSourceCategory.SourceCategory_atrendigital;
+        categoryCombination |= eSourceCategory.SourceCategory_Virtual;
       }
       return categoryCombination;
     }

@@ -115,8 +115,8 @@ namespace SmartMovie
 			{
 				DbFileRecord record = query == null ? null : query.GetDbObject(info.RecordGuid) as DbFileRecord;
 				uint assetType = record == null ? DbAssetManager.InValid : record.AssetType;
-				eSourceCategory categories = assetType == DbAssetManager.PictureAsset ? eSourceCategory.SourceCategory_eyeo
-					: assetType == DbAssetManager.MusicAsset ? eSourceCategory.SourceCategory_ashfall : eSourceCategory.SourceCategory_eyeo | eSourceCategory.SourceCategory_ashfall;
+				eSourceCategory categories = assetType == DbAssetManager.PictureAsset ? eSourceCategory.SourceCategory_Video
+					: assetType == DbAssetManager.MusicAsset ? eSourceCategory.SourceCategory_Audio : eSourceCategory.SourceCategory_Video | eSourceCategory.SourceCategory_Audio;
 				double mediaLength = assetType == DbAssetManager.VideoAsset || assetType == DbAssetManager.MusicAsset ? (double)record.Duration : double.PositiveInfinity;
 				EngineClip clip = new EngineClip(sequence, info.RecordGuid, record == null ? null : record.FullPath, categories, mediaLength, info.MarkIn.IsAssigned ? (double)info.MarkIn : 0.0, info.Duration);
 				clip.Metadata["Aspect"] = _aspect.ToString();
