@@ -10,14 +10,14 @@ namespace SmartMovie
 		/// <summary>
 		/// Owned native pointer. It is null once released.
 		/// </summary>
-		private unsafe vfcore.CqObjectHandle* _t;
+		private unsafe vfcore.RawClipObjectHandle* _t;
 
 		public unsafe NativeClipHandle()
 		{
 			DisposableInstanceTracker.AddInstance(this);
 			// Registered with the tracker before the native allocation, so the tracker also knows
 			// about an instance whose allocation fails.
-			_t = Module1.asg();
+			_t = Module1.NewRawClipObjectHandle();
 			// Keeps this object reachable until the native call has returned.
 			GC.KeepAlive(this);
 		}
@@ -37,19 +37,19 @@ namespace SmartMovie
 			DisposableInstanceTracker.RemoveInstance(this);
 			// The field is cleared before the native release, so a second Dispose or the finalizer
 			// sees null and does not release twice.
-			vfcore.CqObjectHandle* pointer = _t;
+			vfcore.RawClipObjectHandle* pointer = _t;
 			_t = null;
 			if (pointer != null) {
-				Module1.ash(pointer);
+				Module1.DeleteRawClipObjectHandle(pointer);
 			}
 			GC.KeepAlive(this);
 		}
 
-		public unsafe NativeClipHandle op_Assign(vfcore.CqObjectHandle* pT)
+		public unsafe NativeClipHandle op_Assign(vfcore.RawClipObjectHandle* pT)
 		{
 			// The pointer is assigned through the native call rather than by replacing _t, so the
 			// handle keeps the same owned pointer.
-			Module1.asc(GetPointer(), pT);
+			Module1.AssignRawClipObject(GetPointer(), pT);
 			GC.KeepAlive(this);
 			return this;
 		}
@@ -58,18 +58,18 @@ namespace SmartMovie
 		{
 			// Throws NullReferenceException when Other is null. False once the handle has been
 			// released or the native check fails.
-			if (Other._t != null && Module1.ccm((vfcore.CPRTObject*)Other._t)) {
+			if (Other._t != null && Module1.HoldsObject((vfcore.CPRTObject*)Other._t)) {
 				return true;
 			}
 			return false;
 		}
 
-		public unsafe vfcore.CqObjectHandle* GetPointer()
+		public unsafe vfcore.RawClipObjectHandle* GetPointer()
 		{
 			return GetPointerInternal();
 		}
 
-		protected unsafe vfcore.CqObjectHandle* GetPointerInternal()
+		protected unsafe vfcore.RawClipObjectHandle* GetPointerInternal()
 		{
 			return _t;
 		}

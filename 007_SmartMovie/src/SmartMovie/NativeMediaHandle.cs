@@ -10,14 +10,14 @@ namespace SmartMovie
 		/// <summary>
 		/// Owned native pointer. It is null once released.
 		/// </summary>
-		private unsafe vfcore.CuObjectHandle* _t;
+		private unsafe vfcore.ExternalMediaObjectHandle* _t;
 
 		public unsafe NativeMediaHandle()
 		{
 			DisposableInstanceTracker.AddInstance(this);
 			// Registered with the tracker before the native allocation, so the tracker also knows
 			// about an instance whose allocation fails.
-			_t = Module1.asl();
+			_t = Module1.NewExternalMediaObjectHandle();
 			GC.KeepAlive(this);
 		}
 
@@ -36,18 +36,18 @@ namespace SmartMovie
 			DisposableInstanceTracker.RemoveInstance(this);
 			// The field is cleared before the native release, so a second Dispose or the finalizer
 			// sees null and does not release twice.
-			vfcore.CuObjectHandle* pointer = _t;
+			vfcore.ExternalMediaObjectHandle* pointer = _t;
 			_t = null;
 			if (pointer != null) {
-				Module1.asm(pointer);
+				Module1.DeleteExternalMediaObjectHandle(pointer);
 			}
 			GC.KeepAlive(this);
 		}
 
-		public unsafe NativeMediaHandle op_Assign(vfcore.CuObjectHandle* pT)
+		public unsafe NativeMediaHandle op_Assign(vfcore.ExternalMediaObjectHandle* pT)
 		{
 			// The pointer is assigned through the native call rather than by replacing _t.
-			Module1.ask(GetPointer(), pT);
+			Module1.AssignExternalMediaObject(GetPointer(), pT);
 			GC.KeepAlive(this);
 			return this;
 		}
@@ -56,18 +56,18 @@ namespace SmartMovie
 		{
 			// Throws NullReferenceException when Other is null. False once the handle has been
 			// released or the native check fails.
-			if (Other._t != null && Module1.ccm((vfcore.CPRTObject*)Other._t)) {
+			if (Other._t != null && Module1.HoldsObject((vfcore.CPRTObject*)Other._t)) {
 				return true;
 			}
 			return false;
 		}
 
-		public unsafe vfcore.CuObjectHandle* GetPointer()
+		public unsafe vfcore.ExternalMediaObjectHandle* GetPointer()
 		{
 			return GetPointerInternal();
 		}
 
-		protected unsafe vfcore.CuObjectHandle* GetPointerInternal()
+		protected unsafe vfcore.ExternalMediaObjectHandle* GetPointerInternal()
 		{
 			return _t;
 		}
@@ -90,7 +90,7 @@ namespace SmartMovie
 		/// <summary>
 		/// Returns null after the handle has been disposed.
 		/// </summary>
-		public static unsafe vfcore.CuObjectHandle* op_MemberSelection(NativeMediaHandle Other)
+		public static unsafe vfcore.ExternalMediaObjectHandle* op_MemberSelection(NativeMediaHandle Other)
 		{
 			return Other.GetPointer();
 		}

@@ -8,7 +8,7 @@ namespace SmartMovie
 {
     public class NgObjectHandle : CDisposableInstance, IDisposable
     {
-        unsafe FixedBlock8A* _t;
+        unsafe NgObjectRef* _t;
 
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -37,7 +37,7 @@ namespace SmartMovie
             // The instance is registered before the native block is allocated, and Release
             // unregisters it, so the tracker pairs one AddInstance with one RemoveInstance.
             DisposableInstanceTracker.AddInstance(this);
-            _t = Module1.ata();
+            _t = Module1.NewNgObjectRef();
             GC.KeepAlive(this);
         }
 
@@ -50,13 +50,13 @@ namespace SmartMovie
         {
             DisposableInstanceTracker.RemoveInstance(this);
 
-            FixedBlock8A* p = _t;
+            NgObjectRef* p = _t;
             // The field is cleared before the native free, so a second Release finds null and
             // frees nothing.
             _t = null;
             if (p != null)
             {
-                Module1.atb(p);
+                Module1.DeleteNgObjectRef(p);
             }
             // KeepAlive keeps this object from being finalized while the native call above still
             // uses its pointer.
@@ -67,7 +67,7 @@ namespace SmartMovie
         {
             // This writes into the existing native handle in place, so _t keeps pointing at the
             // same block.
-            Module1.asz(GetHandle(), (vfcore.CPRTObject*)Other);
+            Module1.AssignNgObjectRef(GetHandle(), (vfcore.CPRTObject*)Other);
             GC.KeepAlive(this);
             return this;
         }
@@ -77,10 +77,10 @@ namespace SmartMovie
         {
             // This reads Other._t directly, so a null Other throws, and a released handle passes a
             // null pointer to native code.
-            return Module1.ccm((vfcore.CPRTObject*)Other._t);
+            return Module1.HoldsObject((vfcore.CPRTObject*)Other._t);
         }
 
-        public unsafe FixedBlock8A* GetHandle()
+        public unsafe NgObjectRef* GetHandle()
         {
             return _t;
         }
