@@ -1,4 +1,4 @@
-// Stands in for the native engine's document model behind folder 007: a document holds one
+// Stands in for the native engine's document model behind part 007: a document holds one
 // sequence of tracks of clips in memory (media guid and path, record-in, mark-in, duration,
 // selection). Tracks keep their clips end to end from 0, so every edit lays the clips out again.
 // An edit runs between BeginEdit and EndEdit: EndEdit compares each object with its state before

@@ -1,4 +1,4 @@
-// Stands in for the native renderer behind folder 007's Exporter. It writes the output file as
+// Stands in for the native renderer behind part 007's Exporter. It writes the output file as
 // text: a header with the container, video and audio settings, the frame count and the movie-mode
 // choices of the renderer's work that the sequence has on (its metadata), then one line per
 // rendered frame giving its time and, per track, the media shown (or "-"). Render writes the next

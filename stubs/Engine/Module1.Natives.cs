@@ -1,4 +1,4 @@
-// Stands in for Module1's native functions of the engine behind folder 007 (the database's are in
+// Stands in for Module1's native functions of the engine behind part 007 (the database's are in
 // Database*.cs). Every handle is an 8-byte slot from the native heap that holds a GCHandle
 // of an engine object (EngineObjects.cs) or is zero: allocating gives an empty slot, assigning
 // copies the reference (a typed assign such as AssignRtObjectRef, the sequence interface, stays empty when the

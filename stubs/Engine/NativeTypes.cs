@@ -1,4 +1,4 @@
-// Stands in for the native engine's types behind folder 007: the smart-pointer structs the
+// Stands in for the native engine's types behind part 007: the smart-pointer structs the
 // wrappers hold (each one 8-byte slot holding a reference to an engine object of
 // EngineObjects.cs, empty when zero), the native enums, the GUID, object paths and ids, the
 // allocator tags and the helper types of the C++ runtime (placement new, std arrays).

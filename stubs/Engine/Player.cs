@@ -1,4 +1,4 @@
-// Stands in for the native player behind folder 007's Player (sip::play::PlayeeBasic and the
+// Stands in for the native player behind part 007's Player (sip::play::PlayeeBasic and the
 // playee it drives): a clock that moves the position while playing, from the play start at one
 // second per second, up to the end of the document's sequence (PLAYER_PLAY_FINISH) or of the range
 // given by SetEndPos_ (back to PLAYER_READY). A sample is a black RGB frame of the playee's size,
